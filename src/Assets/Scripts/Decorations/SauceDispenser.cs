@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class SauceDispenser : MonoBehaviour
+{
+    public ParticleSystem juicyDrops;
+
+
+    void OnTriggerEnter()
+    {
+    }
+
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class ReboundManager : MonoBehaviour
+{
+	
+	public Sprite sprite;
+	[HideInInspector] public bool ignore;
+	public bool showReboundAngle;
+	public BallFilter Filter = null;
+
+}

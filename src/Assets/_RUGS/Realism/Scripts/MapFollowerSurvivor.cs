@@ -1,0 +1,19 @@
+using UnityEngine;
+using Rugs;
+using Rugs.Sprites;
+
+public class MapFollowerSurvivor : MapFollower{
+
+    public PoolPanicSaveData.MapBlockerNames mapBlockerName;
+
+    // Use this for initialization
+    internal override void Start()
+    {
+        base.Start();
+    }
+
+    internal override void FixedUpdate()
+    {
+        base.FixedUpdate();
+    }
+}

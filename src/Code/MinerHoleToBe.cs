@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class MinerHoleToBe : MonoBehaviour
+{
+    public ParticleSystem HoleDiggingParticles;
+    public SpriteRenderer HoleCover;
+}

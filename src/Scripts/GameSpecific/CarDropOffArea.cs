@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class CarDropOffArea : MonoBehaviour
+{
+    public float Radius = 30f;
+}

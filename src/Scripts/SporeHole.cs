@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class SporeHole : MonoBehaviour
+{
+    public SporeType Type;
+    public bool Filled;
+}

@@ -1,0 +1,73 @@
+using Rugs;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class PolyVelocityRider : MonoBehaviour
+{
+	private RugsPoly rugsPoly;
+
+	private Vector3 tv;
+
+	private Vector3 tv2;
+
+	public float angularDotThreashold;
+
+	public bool rollingOnly = true;
+
+	public float constantSpeedForce = -1f;
+
+	private List<RugsPolyVelocityFollower> velocityPolyFollowers;
+
+	private void Start()
+	{
+		velocityPolyFollowers = new List<RugsPolyVelocityFollower>();
+		rugsPoly = GetComponent<RugsPoly>();
+	}
+
+	private void FixedUpdate()
+	{
+		int num = BallManager.Instance.ballPersonList.Count;
+		while (--num >= 0)
+		{
+			BallPerson ballPerson = BallManager.Instance.ballPersonList[num];
+			if (ballPerson.polyFollower != null && ballPerson.polyFollower.active && (Object)ballPerson.polyFollower.poly == (Object)rugsPoly && !Mathf.Approximately(constantSpeedForce, 0f))
+			{
+				ballPerson.polyFollower.speed += constantSpeedForce * Time.deltaTime;
+			}
+		}
+	}
+
+	private void OnTriggerEnter(Collider col)
+	{
+		BallPerson ballPersonFromCollider = col.GetBallPersonFromCollider();
+		if ((Object)ballPersonFromCollider != (Object)null && (!rollingOnly || !ballPersonFromCollider.isStanding()))
+		{
+			AttachToPolyIfWithinThreashold(ballPersonFromCollider, angularDotThreashold);
+		}
+	}
+
+	public bool AttachToPolyIfWithinThreashold(BallPerson bp, float dotThreashold)
+	{
+		int num = RugsUtilities.getClosestPointIndexOnVectorPoly(ref rugsPoly.positions, bp.GetPosition(), false);
+		int num2 = num;
+		int num3 = num + 1;
+		int direction = 1;
+		if (num2 > 2)
+		{
+			num3 = num2 - 1;
+			direction = -1;
+		}
+		tv = rugsPoly.positions[num3] - rugsPoly.positions[num2];
+		tv2 = bp.rb.velocity;
+		tv.Normalize();
+		tv2.Normalize();
+		if (Vector3.Dot(tv, tv2) > dotThreashold)
+		{
+			bp.AddBallToPoly(rugsPoly, bp.rb.velocity.magnitude * 0.5f, direction, 1f, true, true, false, 3f);
+			bp.polyFollower.Update();
+			bp.rb.velocity = Vector3.zero;
+			return true;
+		}
+		return false;
+	}
+}

@@ -1,0 +1,87 @@
+using System;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+public class SmashUpController : MonoBehaviour
+{
+	[Serializable]
+	public class SmashableCollider
+	{
+		public Collider collider;
+
+		public string AnimatorIntParamName;
+
+		public bool removeColliderOnEnd;
+
+		[HideInInspector]
+		public int currentHit;
+
+		[HideInInspector]
+		public bool finished;
+
+		public int maxHits = 4;
+
+		public float minForce = 90f;
+	}
+
+	public SmashableCollider[] smashableColliders;
+
+	private float timeSinceLastBump;
+
+	private Animator anim;
+
+	private void Start()
+	{
+		anim = GetComponent<Animator>();
+		int num = smashableColliders.Length;
+		while (--num >= 0)
+		{
+			smashableColliders[num].finished = false;
+		}
+		timeSinceLastBump = 2f;
+	}
+
+	private void Update()
+	{
+		timeSinceLastBump += Time.deltaTime;
+	}
+
+	private void OnCollisionEnter(Collision col)
+	{
+		BallPerson ballPersonFromCollision = col.GetBallPersonFromCollision();
+		if ((Object)ballPersonFromCollision != (Object)null && !(timeSinceLastBump < 0.3f))
+		{
+			SmashableCollider smashableColliderFromCollision = GetSmashableColliderFromCollision(col);
+			if (smashableColliderFromCollision != null && !smashableColliderFromCollision.finished)
+			{
+				smashableColliderFromCollision.currentHit++;
+				if (smashableColliderFromCollision.AnimatorIntParamName != string.Empty)
+				{
+					anim.SetInteger(smashableColliderFromCollision.AnimatorIntParamName, smashableColliderFromCollision.currentHit + 1);
+				}
+				if (smashableColliderFromCollision.currentHit >= smashableColliderFromCollision.maxHits)
+				{
+					smashableColliderFromCollision.finished = true;
+					if (smashableColliderFromCollision.removeColliderOnEnd)
+					{
+						smashableColliderFromCollision.collider.enabled = false;
+					}
+				}
+			}
+		}
+	}
+
+	private SmashableCollider GetSmashableColliderFromCollision(Collision col)
+	{
+		Collider thisCollider = col.contacts[0].thisCollider;
+		int num = smashableColliders.Length;
+		while (--num >= 0)
+		{
+			if ((Object)smashableColliders[num].collider == (Object)thisCollider)
+			{
+				return smashableColliders[num];
+			}
+		}
+		return null;
+	}
+}
