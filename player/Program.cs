@@ -1,0 +1,88 @@
+// The start: does the Unity player's part and nothing more. It opens the first scene, creates the objects a scene
+// would hold (each component named on the command line on its own object, its public fields set from
+// Type.field=value), feeds the input script and runs the frame loop for N frames or until Application.Quit.
+// Usage: dotnet run --project player -- [--frames N] [--scene NAME] [--input FILE] [Type ...] [Type.field=value ...]
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+
+static class Program
+{
+    static readonly Assembly Game = Assembly.Load("Assembly-CSharp");
+
+    static int Main(string[] args)
+    {
+        int frames = int.MaxValue;
+        string scene = "SampleScene";
+        var components = new List<string>();
+        var settings = new List<(string type, string field, string value)>();
+        for (int i = 0; i < args.Length; i++)
+        {
+            switch (args[i])
+            {
+                case "--frames": frames = int.Parse(args[++i], CultureInfo.InvariantCulture); break;
+                case "--scene": scene = args[++i]; break;
+                case "--input": InputScript.LoadFile(args[++i]); break;
+                default:
+                    int eq = args[i].IndexOf('=');
+                    int dot = eq < 0 ? -1 : args[i].LastIndexOf('.', eq);
+                    if (eq < 0) components.Add(args[i]);
+                    else if (dot > 0) settings.Add((args[i].Substring(0, dot), args[i].Substring(dot + 1, eq - dot - 1), args[i].Substring(eq + 1)));
+                    else return Usage("not Type.field=value: " + args[i]);
+                    break;
+            }
+        }
+
+        EngineLoop.OpenScene(scene);
+        foreach (var name in components)
+        {
+            Type type = FindType(name);
+            if (type == null || !typeof(Component).IsAssignableFrom(type)) return Usage("no component named " + name);
+            // as a scene does: the fields are set before the object wakes
+            var go = new GameObject(type.Name);
+            go.SetActive(false);
+            var component = go.AddComponent(type);
+            foreach (var (typeName, field, value) in settings.Where(s => FindType(s.type) == type))
+                if (!SetField(component, field, value)) return Usage("no public field " + typeName + "." + field + " of a simple type");
+            go.SetActive(true);
+        }
+        EngineLoop.Run(frames);
+        return 0;
+    }
+
+    static Type FindType(string name) =>
+        Game.GetType(name) ?? Game.GetTypes().FirstOrDefault(t => t.Name == name);
+
+    static bool SetField(object target, string name, string text)
+    {
+        FieldInfo f = target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public);
+        if (f == null) return false;
+        object value = Parse(f.FieldType, text);
+        if (value == null) return false;
+        f.SetValue(target, value);
+        return true;
+    }
+
+    static object Parse(Type t, string text)
+    {
+        var inv = CultureInfo.InvariantCulture;
+        if (t == typeof(string)) return text;
+        if (t.IsEnum) return Enum.Parse(t, text, true);
+        if (t == typeof(bool)) return bool.Parse(text);
+        if (t.IsPrimitive) return Convert.ChangeType(text, t, inv);
+        float[] v = text.Split(',').Select(p => float.Parse(p, inv)).ToArray();
+        if (t == typeof(Vector3) && v.Length == 3) return new Vector3(v[0], v[1], v[2]);
+        if (t == typeof(Vector2) && v.Length == 2) return new Vector2(v[0], v[1]);
+        return null;
+    }
+
+    static int Usage(string problem)
+    {
+        Console.Error.WriteLine(problem);
+        Console.Error.WriteLine("usage: dotnet run --project player -- [--frames N] [--scene NAME] [--input FILE] [Type ...] [Type.field=value ...]");
+        return 2;
+    }
+}

@@ -1,0 +1,243 @@
+// Stand-in for UnityEngine.Component, Behaviour and MonoBehaviour: messages found by reflection, coroutines, Invoke.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+
+namespace UnityEngine
+{
+    public class Component : Object
+    {
+        internal GameObject gameObjectRef;
+
+        internal override bool IsAlive => !destroyed && !ReferenceEquals(gameObjectRef, null) && !gameObjectRef.destroyed;
+
+        public GameObject gameObject => IsAlive || !ReferenceEquals(gameObjectRef, null) ? gameObjectRef : throw new MissingReferenceException("The object of type '" + GetType().Name + "' has been destroyed but you are still trying to access it.");
+        public Transform transform => gameObject.transform;
+        public string tag { get => gameObject.tag; set => gameObject.tag = value; }
+
+        public bool CompareTag(string tag) => gameObject.CompareTag(tag);
+
+        public T GetComponent<T>() => gameObject.GetComponent<T>();
+        public Component GetComponent(Type type) => gameObject.GetComponent(type);
+        public Component GetComponent(string type) => gameObject.GetComponent(type);
+        public bool TryGetComponent<T>(out T component) => gameObject.TryGetComponent(out component);
+        public T[] GetComponents<T>() => gameObject.GetComponents<T>();
+        public void GetComponents<T>(List<T> results) => gameObject.GetComponents(results);
+        public Component[] GetComponents(Type type) => gameObject.GetComponents(type);
+        public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
+        public T GetComponentInChildren<T>(bool includeInactive) => gameObject.GetComponentInChildren<T>(includeInactive);
+        public Component GetComponentInChildren(Type t) => gameObject.GetComponentInChildren(t);
+        public Component GetComponentInChildren(Type t, bool includeInactive) => gameObject.GetComponentInChildren(t, includeInactive);
+        public T[] GetComponentsInChildren<T>() => gameObject.GetComponentsInChildren<T>();
+        public T[] GetComponentsInChildren<T>(bool includeInactive) => gameObject.GetComponentsInChildren<T>(includeInactive);
+        public void GetComponentsInChildren<T>(List<T> results) => gameObject.GetComponentsInChildren(results);
+        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) => gameObject.GetComponentsInChildren(includeInactive, results);
+        public Component[] GetComponentsInChildren(Type t) => gameObject.GetComponentsInChildren(t);
+        public Component[] GetComponentsInChildren(Type t, bool includeInactive) => gameObject.GetComponentsInChildren(t, includeInactive);
+        public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
+        public T GetComponentInParent<T>(bool includeInactive) => gameObject.GetComponentInParent<T>(includeInactive);
+        public Component GetComponentInParent(Type t) => gameObject.GetComponentInParent(t);
+        public T[] GetComponentsInParent<T>() => gameObject.GetComponentsInParent<T>();
+        public T[] GetComponentsInParent<T>(bool includeInactive) => gameObject.GetComponentsInParent<T>(includeInactive);
+        public Component[] GetComponentsInParent(Type t, bool includeInactive = false) => gameObject.GetComponentsInParent(t, includeInactive);
+
+        public void SendMessage(string methodName) => gameObject.SendMessage(methodName);
+        public void SendMessage(string methodName, object value) => gameObject.SendMessage(methodName, value);
+        public void SendMessage(string methodName, SendMessageOptions options) => gameObject.SendMessage(methodName, options);
+        public void SendMessage(string methodName, object value, SendMessageOptions options) => gameObject.SendMessage(methodName, value, options);
+        public void BroadcastMessage(string methodName) => gameObject.BroadcastMessage(methodName);
+        public void BroadcastMessage(string methodName, object parameter) => gameObject.BroadcastMessage(methodName, parameter);
+        public void BroadcastMessage(string methodName, SendMessageOptions options) => gameObject.BroadcastMessage(methodName, options);
+        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) => gameObject.BroadcastMessage(methodName, parameter, options);
+        public void SendMessageUpwards(string methodName) => gameObject.SendMessageUpwards(methodName);
+        public void SendMessageUpwards(string methodName, object value) => gameObject.SendMessageUpwards(methodName, value);
+        public void SendMessageUpwards(string methodName, SendMessageOptions options) => gameObject.SendMessageUpwards(methodName, options);
+        public void SendMessageUpwards(string methodName, object value, SendMessageOptions options) => gameObject.SendMessageUpwards(methodName, value, options);
+
+        internal void MarkDestroyed()
+        {
+            destroyed = true;
+            EngineLoop.Unregister(this);
+        }
+
+        internal override void DestroyNow()
+        {
+            if (destroyed) return;
+            if (this is Transform) { gameObjectRef.DestroyNow(); return; }
+            if (this is Behaviour b) b.DestroyBehaviour(gameObjectRef.activeInHierarchy);
+            gameObjectRef.RemoveComponent(this);
+            MarkDestroyed();
+        }
+    }
+
+    public class Behaviour : Component
+    {
+        bool enabledValue = true;
+        internal bool awoken, onEnableCalled, started;
+
+        public bool enabled
+        {
+            get => enabledValue;
+            set
+            {
+                if (enabledValue == value) return;
+                enabledValue = value;
+                if (IsAlive && !gameObjectRef.dormant) RefreshState(gameObjectRef.activeInHierarchy);
+            }
+        }
+
+        public bool isActiveAndEnabled => IsAlive && enabledValue && gameObjectRef.activeInHierarchy;
+
+        // Awake once the object is first active, then OnEnable/OnDisable as its enabled-and-active state changes.
+        internal void RefreshState(bool goActive)
+        {
+            if (goActive && !awoken)
+            {
+                awoken = true;
+                Messages.Call(this, "Awake");
+                if (!IsAlive) return;
+            }
+            bool shouldBeEnabled = goActive && enabledValue && awoken;
+            if (shouldBeEnabled && !onEnableCalled)
+            {
+                onEnableCalled = true;
+                Messages.Call(this, "OnEnable");
+            }
+            else if (!shouldBeEnabled && onEnableCalled)
+            {
+                onEnableCalled = false;
+                if (!goActive && this is MonoBehaviour mb) mb.StopAllCoroutines();
+                Messages.Call(this, "OnDisable");
+            }
+        }
+
+        internal void DestroyBehaviour(bool wasActive)
+        {
+            if (onEnableCalled)
+            {
+                onEnableCalled = false;
+                Messages.Call(this, "OnDisable");
+            }
+            if (this is MonoBehaviour mb) { mb.StopAllCoroutines(); mb.CancelInvoke(); }
+            if (awoken) Messages.Call(this, "OnDestroy");
+        }
+    }
+
+    public class MonoBehaviour : Behaviour
+    {
+        public bool useGUILayout { get; set; } = true;
+        public bool runInEditMode { get; set; }
+
+        public static void print(object message) => Debug.Log(message);
+
+        // ---- coroutines ----
+        public Coroutine StartCoroutine(IEnumerator routine)
+        {
+            if (routine == null) throw new NullReferenceException("routine is null");
+            if (!IsAlive || !gameObjectRef.activeInHierarchy)
+            {
+                Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
+                return null;
+            }
+            return EngineLoop.StartCoroutine(this, routine, null);
+        }
+
+        public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
+
+        public Coroutine StartCoroutine(string methodName, object value)
+        {
+            var m = Messages.Find(GetType(), methodName);
+            if (m == null) { Debug.LogError("Coroutine '" + methodName + "' couldn't be started!"); return null; }
+            var routine = (IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value });
+            if (!IsAlive || !gameObjectRef.activeInHierarchy) return null;
+            return EngineLoop.StartCoroutine(this, routine, methodName);
+        }
+
+        public Coroutine StartCoroutine_Auto(IEnumerator routine) => StartCoroutine(routine);
+
+        public void StopCoroutine(IEnumerator routine) => EngineLoop.StopCoroutines(this, c => c.Routine == routine);
+        public void StopCoroutine(Coroutine routine) { if (routine != null) EngineLoop.StopCoroutines(this, c => c == routine); }
+        public void StopCoroutine(string methodName) => EngineLoop.StopCoroutines(this, c => c.MethodName == methodName);
+        public void StopAllCoroutines() => EngineLoop.StopCoroutines(this, c => true);
+
+        // ---- Invoke ----
+        public void Invoke(string methodName, float time) => EngineLoop.AddInvoke(this, methodName, time, -1f);
+        public void InvokeRepeating(string methodName, float time, float repeatRate) => EngineLoop.AddInvoke(this, methodName, time, repeatRate);
+        public void CancelInvoke() => EngineLoop.CancelInvokes(this, null);
+        public void CancelInvoke(string methodName) => EngineLoop.CancelInvokes(this, methodName);
+        public bool IsInvoking() => EngineLoop.IsInvoking(this, null);
+        public bool IsInvoking(string methodName) => EngineLoop.IsInvoking(this, methodName);
+    }
+
+    public class MissingReferenceException : Exception
+    {
+        public MissingReferenceException() { }
+        public MissingReferenceException(string message) : base(message) { }
+    }
+
+    public class UnassignedReferenceException : Exception
+    {
+        public UnassignedReferenceException() { }
+        public UnassignedReferenceException(string message) : base(message) { }
+    }
+
+    // The engine's messages: methods looked up by name, public or not, on the script and its base classes.
+    static class Messages
+    {
+        static readonly Dictionary<(Type, string), MethodInfo> cache = new Dictionary<(Type, string), MethodInfo>();
+
+        internal static MethodInfo Find(Type type, string name)
+        {
+            if (cache.TryGetValue((type, name), out var m)) return m;
+            for (Type t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(ScriptableObject) && t != typeof(Object) && m == null; t = t.BaseType)
+                m = t.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                     .Where(x => x.Name == name && x.GetParameters().Length <= 1 && !x.IsGenericMethodDefinition)
+                     .OrderBy(x => x.GetParameters().Length).FirstOrDefault();
+            cache[(type, name)] = m;
+            return m;
+        }
+
+        
+        // Calls a message; an exception is logged and the frame goes on, as in Unity.
+        internal static bool Call(object target, string name, object arg = null)
+        {
+            var m = Find(target.GetType(), name);
+            if (m == null) return false;
+            Invoke(target, m, arg);
+            return true;
+        }
+
+        internal static void Invoke(object target, MethodInfo m, object arg)
+        {
+            try
+            {
+                var ps = m.GetParameters();
+                object[] args = ps.Length == 0 ? null : new[] { arg ?? (ps[0].ParameterType.IsValueType ? Activator.CreateInstance(ps[0].ParameterType) : null) };
+                object result = m.Invoke(m.IsStatic ? null : target, args);
+                if (result is IEnumerator routine && target is MonoBehaviour mb && mb.IsAlive)
+                    EngineLoop.StartCoroutine(mb, routine, null);
+            }
+            catch (TargetInvocationException e)
+            {
+                Debug.LogException(e.InnerException ?? e);
+            }
+        }
+
+        internal static bool SendToObject(GameObject go, string name, object arg)
+        {
+            bool received = false;
+            foreach (var c in go.AllComponents.ToArray())
+            {
+                if (!(c is MonoBehaviour mb) || !mb.IsAlive) continue;
+                var m = Find(c.GetType(), name);
+                if (m == null) continue;
+                if (m.GetParameters().Length == 1 && arg != null && !m.GetParameters()[0].ParameterType.IsInstanceOfType(arg)) continue;
+                received = true;
+                Invoke(c, m, arg);
+            }
+            return received;
+        }
+    }
+}

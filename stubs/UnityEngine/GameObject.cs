@@ -1,0 +1,285 @@
+// Stand-in for UnityEngine.GameObject: components, active state, tag, layer, Find and SendMessage.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+
+namespace UnityEngine
+{
+    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
+    public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
+
+    public sealed class GameObject : Object
+    {
+        readonly List<Component> components = new List<Component>();
+        internal bool activeSelfValue = true;
+        internal bool dormant;          // an asset (prefab) or a copy still being built: no messages
+        internal int sceneHandle;
+        string tagValue = "Untagged";
+
+        public GameObject() : this("New Game Object") { }
+        public GameObject(string name) : this(name, new Type[0]) { }
+        public GameObject(string name, params Type[] components)
+        {
+            this.name = name;
+            sceneHandle = SceneManagement.SceneManager.ActiveHandle;
+            AddTransform();
+            EngineLoop.Register(this);
+            foreach (var t in components) AddComponent(t);
+        }
+
+        GameObject(string name, bool dormant)
+        {
+            this.name = name;
+            this.dormant = dormant;
+            AddTransform();
+            EngineLoop.Register(this);
+        }
+
+        internal static GameObject CreateDormant(string name) => new GameObject(name, true);
+
+        void AddTransform()
+        {
+            var t = new Transform();
+            t.gameObjectRef = this;
+            components.Add(t);
+        }
+
+        internal IReadOnlyList<Component> AllComponents => components;
+
+        public Transform transform => (Transform)components[0];
+        public GameObject gameObject => this;
+        public SceneManagement.Scene scene => new SceneManagement.Scene(transform.root.gameObject.sceneHandle);
+        public bool isStatic { get; set; }
+        public int layer { get; set; }
+
+        public string tag
+        {
+            get => tagValue;
+            set => tagValue = value ?? "Untagged";
+        }
+
+        public bool CompareTag(string tag) => tagValue == tag;
+
+        public bool activeSelf => activeSelfValue;
+
+        public bool activeInHierarchy
+        {
+            get
+            {
+                if (!IsAlive || dormant) return false;
+                for (Transform t = transform; t != null; t = t.parentRef)
+                    if (!t.gameObjectRef.activeSelfValue) return false;
+                return true;
+            }
+        }
+
+        public bool active { get => activeInHierarchy; set => SetActive(value); }
+
+        public void SetActive(bool value)
+        {
+            if (!IsAlive || activeSelfValue == value) return;
+            activeSelfValue = value;
+            RefreshActivation();
+        }
+
+        public void SetActiveRecursively(bool state)
+        {
+            transform.ForEachInHierarchy(t => t.gameObject.activeSelfValue = state);
+            RefreshActivation();
+        }
+
+        // Sends Awake/OnEnable/OnDisable to the hierarchy after its active state may have changed.
+        internal void RefreshActivation()
+        {
+            foreach (var t in transform.HierarchyList())
+            {
+                var go = t.gameObjectRef;
+                bool active = go.activeInHierarchy;
+                foreach (var c in go.components.ToArray())
+                    if (c is Behaviour b && b.IsAlive) b.RefreshState(active);
+                    else if (!active && c is Component) { }
+            }
+        }
+
+        // ---- components ----
+        public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
+
+        public Component AddComponent(Type componentType)
+        {
+            var c = AddComponentDormant(componentType);
+            if (c is Behaviour b && !dormant) b.RefreshState(activeInHierarchy);
+            return c;
+        }
+
+        internal Component AddComponentDormant(Type type)
+        {
+            if (type == typeof(Transform)) return transform;
+            if (type == typeof(RectTransform)) return transform as RectTransform ?? SwapToRectTransform();
+            foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
+                foreach (var rt in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
+                    if (rt != null && !rt.IsAbstract && GetComponent(rt) == null) AddComponentDormant(rt);
+            var c = (Component)Activator.CreateInstance(type, true);
+            c.gameObjectRef = this;
+            components.Add(c);
+            EngineLoop.Register(c);
+            return c;
+        }
+
+        // UI components turn the plain Transform into a RectTransform, keeping its place in the hierarchy.
+        RectTransform SwapToRectTransform()
+        {
+            var old = transform;
+            var rt = new RectTransform { gameObjectRef = this };
+            rt.CopyLocalFrom(old);
+            var parent = old.parentRef;
+            int index = old.GetSiblingIndex();
+            old.SetParentRaw(null);
+            if (parent != null) { rt.SetParentRaw(parent); rt.SetSiblingIndex(index); }
+            foreach (var child in old.ChildList.ToArray()) child.SetParentRaw(rt);
+            components[0] = rt;
+            return rt;
+        }
+
+        internal void RemoveComponent(Component c) => components.Remove(c);
+
+        public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
+
+        public Component GetComponent(Type type)
+        {
+            foreach (var c in components)
+                if (c.IsAlive && type.IsInstanceOfType(c)) return c;
+            return null;
+        }
+
+        public Component GetComponent(string type) => components.FirstOrDefault(c => c.IsAlive && c.GetType().Name == type);
+
+        public bool TryGetComponent<T>(out T component)
+        {
+            component = GetComponent<T>();
+            return component != null && !(component is Object o && o == null);
+        }
+
+        public T[] GetComponents<T>() => GetComponents(typeof(T)).Cast<T>().ToArray();
+        public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
+        public Component[] GetComponents(Type type) => components.Where(c => c.IsAlive && type.IsInstanceOfType(c)).ToArray();
+
+        public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
+        public T GetComponentInChildren<T>(bool includeInactive) => (T)(object)GetComponentInChildren(typeof(T), includeInactive);
+        public Component GetComponentInChildren(Type type) => GetComponentInChildren(type, false);
+        public Component GetComponentInChildren(Type type, bool includeInactive) => GetComponentsInChildren(type, includeInactive).FirstOrDefault();
+
+        public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
+        public T[] GetComponentsInChildren<T>(bool includeInactive) => GetComponentsInChildren(typeof(T), includeInactive).Cast<T>().ToArray();
+        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(GetComponentsInChildren<T>(includeInactive)); }
+        public void GetComponentsInChildren<T>(List<T> results) => GetComponentsInChildren(false, results);
+        public Component[] GetComponentsInChildren(Type type) => GetComponentsInChildren(type, false);
+        public Component[] GetComponentsInChildren(Type type, bool includeInactive)
+        {
+            var list = new List<Component>();
+            foreach (var t in transform.HierarchyList())
+                if (includeInactive || t.gameObjectRef.activeInHierarchy || (t.gameObjectRef.dormant && t.gameObjectRef.activeSelf))
+                    list.AddRange(t.gameObjectRef.GetComponents(type));
+            return list.ToArray();
+        }
+
+        public T GetComponentInParent<T>() => (T)(object)GetComponentInParent(typeof(T));
+        public T GetComponentInParent<T>(bool includeInactive) => (T)(object)GetComponentsInParent(typeof(T), includeInactive).FirstOrDefault();
+        public Component GetComponentInParent(Type type) => GetComponentsInParent(type, false).FirstOrDefault();
+        public T[] GetComponentsInParent<T>() => GetComponentsInParent<T>(false);
+        public T[] GetComponentsInParent<T>(bool includeInactive) => GetComponentsInParent(typeof(T), includeInactive).Cast<T>().ToArray();
+        public Component[] GetComponentsInParent(Type type, bool includeInactive = false)
+        {
+            var list = new List<Component>();
+            for (Transform t = transform; t != null; t = t.parentRef)
+                if (includeInactive || t.gameObjectRef.activeInHierarchy || t.gameObjectRef.dormant)
+                    list.AddRange(t.gameObjectRef.GetComponents(type));
+            return list.ToArray();
+        }
+
+        // ---- messages ----
+        public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
+        public void SendMessage(string methodName, object value) => SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
+        public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
+        public void SendMessage(string methodName, object value, SendMessageOptions options)
+        {
+            bool received = Messages.SendToObject(this, methodName, value);
+            if (!received && options == SendMessageOptions.RequireReceiver)
+                Debug.LogError("SendMessage " + methodName + " has no receiver!");
+        }
+
+        public void BroadcastMessage(string methodName) => BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver);
+        public void BroadcastMessage(string methodName, object parameter) => BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver);
+        public void BroadcastMessage(string methodName, SendMessageOptions options) => BroadcastMessage(methodName, null, options);
+        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
+        {
+            bool received = false;
+            foreach (var t in transform.HierarchyList())
+                if (t.gameObjectRef.activeInHierarchy) received |= Messages.SendToObject(t.gameObjectRef, methodName, parameter);
+            if (!received && options == SendMessageOptions.RequireReceiver)
+                Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
+        }
+
+        public void SendMessageUpwards(string methodName) => SendMessageUpwards(methodName, null, SendMessageOptions.RequireReceiver);
+        public void SendMessageUpwards(string methodName, object value) => SendMessageUpwards(methodName, value, SendMessageOptions.RequireReceiver);
+        public void SendMessageUpwards(string methodName, SendMessageOptions options) => SendMessageUpwards(methodName, null, options);
+        public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
+        {
+            bool received = false;
+            for (Transform t = transform; t != null; t = t.parentRef) received |= Messages.SendToObject(t.gameObjectRef, methodName, value);
+            if (!received && options == SendMessageOptions.RequireReceiver)
+                Debug.LogError("SendMessageUpwards " + methodName + " has no receiver!");
+        }
+
+        // ---- finding ----
+        public static GameObject Find(string name)
+        {
+            if (name == null) return null;
+            if (name.Contains("/"))
+            {
+                string path = name.TrimStart('/');
+                string first = path.Split('/')[0];
+                foreach (var root in EngineLoop.LiveGameObjects().Where(g => g.transform.parentRef == null && g.name == first && g.activeInHierarchy))
+                {
+                    if (path == first) return root;
+                    var found = root.transform.Find(path.Substring(first.Length + 1));
+                    if (found != null && found.gameObject.activeInHierarchy) return found.gameObject;
+                }
+                return null;
+            }
+            return EngineLoop.LiveGameObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
+        }
+
+        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
+        public static GameObject FindGameObjectWithTag(string tag) => FindGameObjectsWithTag(tag).FirstOrDefault();
+        public static GameObject[] FindGameObjectsWithTag(string tag) => EngineLoop.LiveGameObjects().Where(g => g.tagValue == tag && g.activeInHierarchy).ToArray();
+
+        public static GameObject CreatePrimitive(PrimitiveType type)
+        {
+            var go = new GameObject(type.ToString());
+            go.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = type.ToString() };
+            go.AddComponent<MeshRenderer>();
+            switch (type)
+            {
+                case PrimitiveType.Sphere: go.AddComponent<SphereCollider>(); break;
+                case PrimitiveType.Capsule: go.AddComponent<CapsuleCollider>(); break;
+                case PrimitiveType.Plane: case PrimitiveType.Quad: go.AddComponent<MeshCollider>(); break;
+                default: go.AddComponent<BoxCollider>(); break;
+            }
+            return go;
+        }
+
+        internal override void DestroyNow()
+        {
+            if (destroyed) return;
+            foreach (Transform child in transform.ChildList.ToArray()) child.gameObjectRef.DestroyNow();
+            bool wasActive = activeInHierarchy;
+            foreach (var c in components.ToArray())
+                if (c is Behaviour b) b.DestroyBehaviour(wasActive);
+            foreach (var c in components.ToArray()) c.MarkDestroyed();
+            transform.SetParentRaw(null);
+            destroyed = true;
+            EngineLoop.Unregister(this);
+        }
+    }
+}
