@@ -1,4 +1,3 @@
-using DG;
 using System;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using DG;
 using Rugs;
 using UnityEngine;
 using BallInDirection = SwipeDetection.BallInDirection;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.UI.Extensions;
 
 [SelectionBase]
 public class Mushroom : MonoBehaviour {

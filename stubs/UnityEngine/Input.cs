@@ -42,6 +42,7 @@ namespace UnityEngine
         /// <summary>The value of a control at a frame: 0 when nothing presses it.</summary>
         public static float ValueAt(string control, int frame)
         {
+            control = Input.Normalize(control);
             float v = 0f;
             foreach (var p in presses)
                 if (p.control == control && frame >= p.frame && frame < p.frame + p.frames) v = p.value;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Rewired;
 using TMPro;
 
 public class PoolPanicButtonPrompt : MonoBehaviour

@@ -1,7 +1,5 @@
 using UnityEngine;
 using System.Linq;
-using Photon;
-using Photon.Pun;
 using NetMessage;
 using UnityEngine.UI;
 using TMPro;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using FullInspector;
 
 public class OverlayControlSettings : OverlayMenuBaseController {
 

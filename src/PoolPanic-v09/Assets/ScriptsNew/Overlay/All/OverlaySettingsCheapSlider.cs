@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using FullInspector;
 using UnityEngine.Audio;
 
 public class OverlaySettingsCheapSlider : OverlayMenuBaseController
