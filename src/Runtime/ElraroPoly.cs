@@ -1,15 +1,15 @@
 using System;  
 using UnityEngine;
-using Elraro;
+using Rugs;
 
 [ExecuteInEditMode]
-public class ElraroPoly : MonoBehaviour
+public class RugsPoly : MonoBehaviour
 {
     public bool close;
     internal Vector3 tv;
 
-    public ElraroPoly mimicPoly;
-    public ElraroPoly copyFrom;
+    public RugsPoly mimicPoly;
+    public RugsPoly copyFrom;
     [SerializeField] public Vector3[] positions = new Vector3[ 0 ];
 
     public Vector3 GetGlobalPoint( int index )
@@ -168,7 +168,7 @@ public class ElraroPoly : MonoBehaviour
     public static float GetDistanceFromStart( ref Vector3[] _positions, Vector3 position )
     {
         float tX = 0, tZ = 0, adjustedY = 0;
-        int pointIndexOnPath = ElraroUtilities.getClosestPointIndexOnVectorPoly( ref _positions, position, ref tX, ref tZ, ref adjustedY );
+        int pointIndexOnPath = RugsUtilities.getClosestPointIndexOnVectorPoly( ref _positions, position, ref tX, ref tZ, ref adjustedY );
 
         float dist = 0;
         for (int i = 0; i < pointIndexOnPath; i++)
@@ -183,7 +183,7 @@ public class ElraroPoly : MonoBehaviour
     public static float GetDistanceFromStartWithInbetweens( ref Vector3[] _positions, Vector3 position )
     {
         float tX = 0, tZ = 0, adjustedY = 0;
-        int pointIndexOnPath = ElraroUtilities.getClosestPointIndexOnVectorPoly( ref _positions, position, ref tX, ref tZ, ref adjustedY );
+        int pointIndexOnPath = RugsUtilities.getClosestPointIndexOnVectorPoly( ref _positions, position, ref tX, ref tZ, ref adjustedY );
 
         position.Set( tX, tZ, adjustedY );
 

@@ -1,10 +1,10 @@
 using System;
 using UnityEngine;
-using Elraro;
+using Rugs;
 
 [RequireComponent( typeof( MeshFilter ) )]
 [RequireComponent( typeof( MeshRenderer ) )]
-public class ElraroPolyFilled : ElraroPoly
+public class RugsPolyFilled : RugsPoly
 {
     public Color color;
     public Texture texture;
@@ -77,7 +77,7 @@ public class ElraroPolyFilled : ElraroPoly
     public int steinerPointCount = 0;
     public bool automaticallyReverseToMakeClockwise = true;
 
-    public ElraroPoly CutThisPolyOutOfMe;
+    public RugsPoly CutThisPolyOutOfMe;
 
     void Start()
     {
@@ -152,7 +152,7 @@ public class ElraroPolyFilled : ElraroPoly
             NextPoint();
             for (int i = 0; i < vertexCount; ++i)
             {
-                ElraroUtilities.GetCatmullRomSplinePoint( ref nextPosition, point0, point1, point2, point3, currentSplinePercentage );
+                RugsUtilities.GetCatmullRomSplinePoint( ref nextPosition, point0, point1, point2, point3, currentSplinePercentage );
                 points[ i ] = nextPosition;
                 currentSplinePercentage += percentPerStep;
                 if (currentSplinePercentage > 1)

@@ -120,6 +120,7 @@ namespace UnityEngine
                 foreach (var rt in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
                     if (rt != null && !rt.IsAbstract && GetComponent(rt) == null) AddComponentDormant(rt);
             var c = (Component)Activator.CreateInstance(type, true);
+            Cloner.InitSerializedFields(c);
             c.gameObjectRef = this;
             components.Add(c);
             EngineLoop.Register(c);

@@ -207,6 +207,36 @@ namespace UnityEngine
             return value;
         }
 
+        // What Unity's serializer gives a new script: serialized strings "", arrays and lists empty, and
+        // [Serializable] class fields made, to the depth Unity goes.
+        internal static void InitSerializedFields(object o, int depth = 0)
+        {
+            if (depth > 7) return;
+            for (Type t = o.GetType(); t != null && t.Assembly != typeof(Object).Assembly && t != typeof(object); t = t.BaseType)
+            {
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (f.IsInitOnly || f.IsNotSerialized || (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null)) continue;
+                    if (f.GetValue(o) != null) continue;
+                    Type ft = f.FieldType;
+                    if (ft == typeof(string)) f.SetValue(o, "");
+                    else if (ft.IsArray && ft.GetArrayRank() == 1) f.SetValue(o, Array.CreateInstance(ft.GetElementType(), 0));
+                    else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(o, Activator.CreateInstance(ft));
+                    else if (IsSerializableClass(ft))
+                    {
+                        var value = Activator.CreateInstance(ft, true);
+                        f.SetValue(o, value);
+                        InitSerializedFields(value, depth + 1);
+                    }
+                }
+            }
+        }
+
+        static bool IsSerializableClass(Type t) =>
+            t.IsClass && t.IsSerializable && !t.IsAbstract && !t.IsGenericTypeDefinition && !typeof(Object).IsAssignableFrom(t)
+            && !typeof(Delegate).IsAssignableFrom(t) && t.Assembly != typeof(object).Assembly
+            && t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null;
+
         internal static void Activate(GameObject root)
         {
             root.sceneHandle = SceneManagement.SceneManager.ActiveHandle;

@@ -1,9 +1,9 @@
 using UnityEngine;
 
-using Elraro.XNet.Matchmaking;
+using Rugs.XNet.Matchmaking;
 
 
-namespace Elraro.XNet.Utility
+namespace Rugs.XNet.Utility
 {
     public class PacketOrderBuffer
     {

@@ -2,11 +2,11 @@ using System;
 using System.IO;
 using UnityEngine;
 
-using Elraro.XNet.Matchmaking;
-using Elraro.XNet.Utility;
+using Rugs.XNet.Matchmaking;
+using Rugs.XNet.Utility;
 
 
-namespace Elraro.XNet.Utility
+namespace Rugs.XNet.Utility
 {
     public class PacketRecorder
     {

@@ -1,4 +1,4 @@
-namespace Elraro.XNet.Utility
+namespace Rugs.XNet.Utility
 {
     //=========================================================================
     public class NetPacket : IMemoryPoolType

@@ -1,7 +1,7 @@
 using System;
-using Elraro.XNet.Matchmaking;
+using Rugs.XNet.Matchmaking;
 
-namespace Elraro.XNet.Utility
+namespace Rugs.XNet.Utility
 {
     //===============================================================
     public class OutOfOrderBuffer

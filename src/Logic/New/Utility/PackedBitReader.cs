@@ -2,7 +2,7 @@ using System;
 using System.Text;
 
 
-namespace Elraro.XNet.Utility
+namespace Rugs.XNet.Utility
 {
     //=========================================================================
     public class PackedBitReader

@@ -1,6 +1,6 @@
-using Elraro.XNet.Matchmaking;
+using Rugs.XNet.Matchmaking;
 
-namespace Elraro.XNet.Utility
+namespace Rugs.XNet.Utility
 {
     //===============================================================
     public class ReliableDelivery

@@ -1,5 +1,4 @@
 using Rugs;
-using Rugs.ElasticEasings;
 using UnityEngine;
 
 public class WhiteBallKilledByGhost : MonoBehaviour

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Rugs.ElasticEasings;
 using Rugs;
 
 public class WicketBail : MonoBehaviour
