@@ -67,7 +67,7 @@ public class PoolPanicAchievementManager {
             Rugs.XNet.Social.Achievement social = core.GetSocialAchievements();
             if (social != null) {
             	Rugs.XNet.Result.eReturnCode returnCode = social.UnlockTrophy(instance.AchievementNames[(int)achievement]);
-                if (returnCode != Rugs.XNet.Result.eReturnCode.kOk) {
+                if (returnCode != Rugs.XNet.Result.eReturnCode.kOK) {
                     Rugs.XNet.Result.LogOutput(Rugs.XNet.Result.eLogType.kError, "PoolPanicAchievementSet: UnlockTrophy returned " + returnCode, Rugs.XNet.CoreBase.eModule.kAll);
                 }
             }
@@ -91,7 +91,7 @@ public class PoolPanicAchievementManager {
 		        for (int a = (int)PPAchievements.CANON_SHOT; a < achievementCount; a++) {
 					if (GameController.Instance.saveData.IsAchievmentAchieved(a)==true) {
 		                Rugs.XNet.Result.eReturnCode returnCode = xnetAchievements.IsTrophyUnlocked(instance.AchievementNames[a]);
-		                if (returnCode != Rugs.XNet.Result.eReturnCode.kOk) {
+		                if (returnCode != Rugs.XNet.Result.eReturnCode.kOK) {
 							SetAchievement((PPAchievements)a);
 							float delay = 2f;
 							while (delay > 0f) {

@@ -1,6 +1,4 @@
 using Rugs.XNet;
-using Rugs.XResult;
-using Result = Rugs.XResult.Result;
 
 
 namespace Rugs.XNet.Utility

@@ -1738,7 +1738,7 @@ public class NetLobbyManager
                 {
                     AddLog("ERROR! Message " + msgType.ToString() + " had an invalid BODY size!");
                     arrivedMessagesFail++;
-                    MemoryPoolManager.Free<NetMessage>(msg);
+                    MemoryPoolManager.Free(msg);
                     return;
                 }
                 msg.Deserialise(pbr);
@@ -1748,7 +1748,7 @@ public class NetLobbyManager
 
                 messageTypesRecvd[(int)msg.msgType]++;
 
-                if (msg.msgType == NetMessage.NetMessageType.kConnect)
+                if (msg.msgType == NetMessage.NetMessageType.kConnection)
                 {
                     if (!bypassConnectionChecks &&
                         !debugOptions.blockConnectMessages)

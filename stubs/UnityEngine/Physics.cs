@@ -194,6 +194,7 @@ namespace UnityEngine
 
         public void AddRelativeForce(Vector3 force) => AddForce(transform.TransformDirection(force));
         public void AddRelativeForce(Vector3 force, ForceMode mode) => AddForce(transform.TransformDirection(force), mode);
+        public void AddRelativeForce(float x, float y, float z) => AddRelativeForce(new Vector3(x, y, z));
         public void AddRelativeForce(float x, float y, float z, ForceMode mode) => AddRelativeForce(new Vector3(x, y, z), mode);
         public void AddForceAtPosition(Vector3 force, Vector3 position) => AddForce(force);
         public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode) => AddForce(force, mode);

@@ -465,6 +465,7 @@ namespace UnityEngine
         public static void Box(Rect position, string text) { }
         public static void Box(Rect position, string text, GUIStyle style) { }
         public static void Box(Rect position, GUIContent content) { }
+        public static void Box(Rect position, GUIContent content, GUIStyle style) { }
         public static bool Button(Rect position, string text) => false;
         public static void DrawTexture(Rect position, Texture image) { }
     }

@@ -3,6 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using Rugs.XNet.Matchmaking.LobbyVariable;
+using LobbyVariable = Rugs.XNet.Matchmaking.LobbyVariable;
 using Rugs.XNet.Matchmaking;
 using Rugs.XNet.Utility;
 

@@ -4,7 +4,6 @@ using System.Linq;
 
 using Rugs.XNet;
 using Rugs.XNet.Utility;
-using Rugs.XNet.XMath;
 using Rugs.XNet.Matchmaking;
 using Rugs.XNet.Unity;
 using Rugs.XNet.Unity.UI;

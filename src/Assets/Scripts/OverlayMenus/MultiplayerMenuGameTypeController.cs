@@ -6,6 +6,7 @@ using Rugs.XNet;
 using Rugs.XNet.Utility;
 using Rugs.XNet.Matchmaking;
 using Rugs.XNet.Matchmaking.LobbyVariable;
+using LobbyVariable = Rugs.XNet.Matchmaking.LobbyVariable;
 
 
 public class MultiplayerMenuGameTypeController : MenuOptionsController
@@ -52,7 +53,7 @@ public class MultiplayerMenuGameTypeController : MenuOptionsController
 			return;
 		}
 
-		bool canMove = (NetLobbyManager.GetInstance().GetConnectManagerLocalConnectionState() == NetConnectionManager.ConnectionState.kNoState) ||
+		bool canMove = (NetLobbyManager.GetInstance().GetConnectManagerLocalConnectionState() == NetConnectionManager.ConnectionState.kUnused) ||
 					   (NetLobbyManager.GetInstance().GetConnectManagerLocalConnectionState() == NetConnectionManager.ConnectionState.kDisconnected);
 
 		if (t == MenuSelectionType.kOK && canMove)

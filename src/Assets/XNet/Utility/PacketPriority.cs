@@ -87,7 +87,7 @@ namespace Rugs.XNet.Utility
         }
 
 
-        public bool PackAll( PackedBitWriter pbw, bool keepPackets )
+        public bool PackAll( PackedBitWriter pbw, bool keepPackets = false )
         {
             bool status = true;
             lock ( pools )

@@ -98,7 +98,7 @@ namespace Rugs.XNet.Utility
             }
         }
 
-        public int GetLengthInBytes(bool includeSizeBytes)
+        public int GetLengthInBytes(bool includeSizeBytes = false)
         {
             if (includeSizeBytes)
             {
@@ -110,7 +110,7 @@ namespace Rugs.XNet.Utility
             }
         }
 
-        public int GetLengthInBits(bool includeSizeBytes)
+        public int GetLengthInBits(bool includeSizeBytes = false)
         {
             if (includeSizeBytes)
             {
@@ -146,7 +146,7 @@ namespace Rugs.XNet.Utility
 
         public void Write(byte b, int bits=8)
         {
-            Write(BitConverter.GetBytes(b), (bits > 8) ? 8 : bits, 0);
+            Write(BitConverter.GetBytes((short)b), (bits > 8) ? 8 : bits, 0);
         }
 
         

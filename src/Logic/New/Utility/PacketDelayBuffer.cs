@@ -94,7 +94,7 @@ namespace Rugs.XNet.Utility
 
 
         //===============================================================
-        public void ClearAll(bool freeMemory)
+        public void ClearAll(bool freeMemory = false)
         {
             index = 0;
             start = 0;

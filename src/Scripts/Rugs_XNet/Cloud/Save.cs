@@ -89,7 +89,7 @@ namespace Rugs.XNet.Cloud
             if (data == null)
                 return Result.eReturnCode.kBadParam;
 
-            if (Core.GetInstance().IsInitialised() != Core.eState.kInitAndConnected)
+            if (Core.GetInstance().IsInitialised() != Result.eReturnCode.kOK)
                 return Result.eReturnCode.kNotInit;
 
             if (!SteamRemoteStorage.IsCloudEnabledForAccount() || !SteamRemoteStorage.IsCloudEnabledForApp())
@@ -123,7 +123,7 @@ namespace Rugs.XNet.Cloud
 
         public override Result.eReturnCode DownloadData()
         {
-            if (Core.GetInstance().IsInitialised() != Core.eState.kInitAndConnected)
+            if (Core.GetInstance().IsInitialised() != Result.eReturnCode.kOK)
                 return Result.eReturnCode.kNotInit;
 
             if (!SteamRemoteStorage.IsCloudEnabledForAccount() || !SteamRemoteStorage.IsCloudEnabledForApp())

@@ -88,7 +88,7 @@ namespace Rugs.XNet.Matchmaking
                 return (Result.eReturnCode.kBusy);
             }
 
-            if (Core.GetInstance().IsInitialised() == CoreBase.eInitialised.kTrue)
+            if (Core.GetInstance().IsInitialised() == Result.eReturnCode.kOK)
             {
                 if (SteamUser.BLoggedOn() == false)
                 {
@@ -117,7 +117,7 @@ namespace Rugs.XNet.Matchmaking
                 return (Result.eReturnCode.kBusy);
             }
 
-            if (Core.GetInstance().IsInitialised() == CoreBase.eInitialised.kTrue)
+            if (Core.GetInstance().IsInitialised() == Result.eReturnCode.kOK)
             {
                 if (SteamUser.BLoggedOn() == false)
                 {
@@ -243,7 +243,7 @@ namespace Rugs.XNet.Matchmaking
 
             foundLobbies.Clear();
 
-            if (Core.GetInstance().IsInitialised() == CoreBase.eInitialised.kTrue)
+            if (Core.GetInstance().IsInitialised() == Result.eReturnCode.kOK)
             {
                 if (SteamUser.BLoggedOn() == false)
                 {
@@ -272,7 +272,7 @@ namespace Rugs.XNet.Matchmaking
                 return (Result.eReturnCode.kBusy);
             }
 
-            if (Core.GetInstance().IsInitialised() == CoreBase.eInitialised.kTrue)
+            if (Core.GetInstance().IsInitialised() == Result.eReturnCode.kOK)
             {
                 if (SteamUser.BLoggedOn() == false)
                 {
@@ -302,7 +302,7 @@ namespace Rugs.XNet.Matchmaking
                 return (Result.eReturnCode.kBusy);
             }
 
-            if ((Core.GetInstance().IsInitialised() == CoreBase.eInitialised.kTrue) && (currentLobby != null))
+            if ((Core.GetInstance().IsInitialised() == Result.eReturnCode.kOK) && (currentLobby != null))
             {
                 if (SteamUser.BLoggedOn() == false)
                 {
@@ -406,7 +406,7 @@ namespace Rugs.XNet.Matchmaking
         /// <summary>Disconnect from all peer to peer clients (steam networking)</summary>
         public Result.eReturnCode DisconnectAllP2PClients()
         {
-            if (Core.GetInstance().IsInitialised() == CoreBase.eInitialised.kTrue)
+            if (Core.GetInstance().IsInitialised() == Result.eReturnCode.kOK)
             {
                 if (currentLobby != null)
                 {

@@ -17,7 +17,7 @@ namespace Rugs.XPlatform.PersistentData
 
         public delegate void SaveEvent(SaveType se, Result.eReturnCode code, byte[] data);
         public event SaveEvent OnSaveEvent;
-        protected virtual Result.eReturnCode NotifySaveEvent(SaveType se, Result.eReturnCode code, byte[] data)
+        protected virtual Result.eReturnCode NotifySaveEvent(SaveType se, Result.eReturnCode code, byte[] data = null)
         {
             if (OnSaveEvent != null)
             {

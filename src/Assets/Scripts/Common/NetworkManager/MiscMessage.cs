@@ -18,7 +18,7 @@ namespace Rugs.XNet.Utility
         {
             base.OnMemoryPoolAlloc();
             msgType = NetMessage.NetMessageType.kConnection;
-            type = NetMessageType.GetMessageIndex(typeof(RequestJoinMessage));
+            type = XNet.Utility.NetMessageType.GetMessageIndex(typeof(RequestJoinMessage));
         }
     }
 
@@ -56,7 +56,7 @@ namespace Rugs.XNet.Utility
 
             base.OnMemoryPoolAlloc();
             msgType = NetMessage.NetMessageType.kConnection;
-            type = NetMessageType.GetMessageIndex(typeof(JoinResponseMessage));
+            type = XNet.Utility.NetMessageType.GetMessageIndex(typeof(JoinResponseMessage));
         }
     }
 
@@ -90,7 +90,7 @@ namespace Rugs.XNet.Utility
 
             base.OnMemoryPoolAlloc();
             msgType = NetMessage.NetMessageType.kConnection;
-            type = NetMessageType.GetMessageIndex(typeof(ClientJoinedMessage));
+            type = XNet.Utility.NetMessageType.GetMessageIndex(typeof(ClientJoinedMessage));
         }
     }
 
@@ -110,7 +110,7 @@ namespace Rugs.XNet.Utility
         {
             base.OnMemoryPoolAlloc();
             msgType = NetMessage.NetMessageType.kConnection;
-            type = NetMessageType.GetMessageIndex(typeof(ConnectErrorMessage));
+            type = XNet.Utility.NetMessageType.GetMessageIndex(typeof(ConnectErrorMessage));
         }
     }
 
@@ -148,7 +148,7 @@ namespace Rugs.XNet.Utility
 
             base.OnMemoryPoolAlloc();
             msgType = NetMessage.NetMessageType.kConnection;
-            type = NetMessageType.GetMessageIndex(typeof(DisconnectingMessage));
+            type = XNet.Utility.NetMessageType.GetMessageIndex(typeof(DisconnectingMessage));
         }
     }
 
@@ -186,7 +186,7 @@ namespace Rugs.XNet.Utility
 
             base.OnMemoryPoolAlloc();
             msgType = NetMessage.NetMessageType.kConnection;
-            type = NetMessageType.GetMessageIndex(typeof(DisconnectRecvdMessage));
+            type = XNet.Utility.NetMessageType.GetMessageIndex(typeof(DisconnectRecvdMessage));
         }
     }
 
@@ -224,7 +224,7 @@ namespace Rugs.XNet.Utility
         {
             base.OnMemoryPoolAlloc();
             msgType = NetMessage.NetMessageType.kConnection;
-            type = NetMessageType.GetMessageIndex(typeof(NotifyJoinedMessage));
+            type = XNet.Utility.NetMessageType.GetMessageIndex(typeof(NotifyJoinedMessage));
             playerName = string.Empty;
             playerIndex = ushort.MaxValue;
             sessionNumber = ushort.MaxValue;
@@ -262,7 +262,7 @@ namespace Rugs.XNet.Utility
         {
             base.OnMemoryPoolAlloc();
             msgType = NetMessage.NetMessageType.kConnection;
-            type = NetMessageType.GetMessageIndex(typeof(KeepAliveMessage));
+            type = XNet.Utility.NetMessageType.GetMessageIndex(typeof(KeepAliveMessage));
             sessionNumber = ushort.MaxValue;
             playerIndex = ushort.MaxValue;
         }
@@ -303,7 +303,7 @@ namespace Rugs.XNet.Utility
         {
             base.OnMemoryPoolAlloc();
             msgType = NetMessage.NetMessageType.kConnection;
-            type = NetMessageType.GetMessageIndex(typeof(RoundTripTimeMessage));
+            type = XNet.Utility.NetMessageType.GetMessageIndex(typeof(RoundTripTimeMessage));
             sessionNumber = ushort.MaxValue;
             playerIndex = ushort.MaxValue;
         }

@@ -7,6 +7,7 @@ public class NetworkObjID : MonoBehaviour
     #region Members and Accessors
     [SerializeField]
     public ushort uniqueObjIndex = ushort.MaxValue;
+    public const ushort NET_ID_NULL = ushort.MaxValue;
 
     private INetMessageHandler iNetObj;
     #endregion

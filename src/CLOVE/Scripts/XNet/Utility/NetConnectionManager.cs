@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using Rugs.XNet.Matchmaking;
-using Rugs.XNet.Matchmaking.Friends;
 
 namespace Rugs.XNet.Utility
 {

@@ -121,7 +121,7 @@ public class PoolPanicSaveManager
             global::Rugs.XNet.Result.eReturnCode code = PersistentData.GetInstance().Save(data);
 
             // decide if there is anything left to do
-            if (code != global::Rugs.XNet.Result.eReturnCode.kSuccess)
+            if (code != global::Rugs.XNet.Result.eReturnCode.kOK)
             {
                 global::Rugs.XNet.Result.LogOutput(
                     global::Rugs.XNet.Result.eLogType.kError,
@@ -156,7 +156,7 @@ public class PoolPanicSaveManager
         }
         global::Rugs.XNet.Result.eReturnCode code = PersistentData.GetInstance().Load();
         // decide if there is anything left to do
-        if (code != global::Rugs.XNet.Result.eReturnCode.kSuccess)
+        if (code != global::Rugs.XNet.Result.eReturnCode.kOK)
         {
             instance.loadingActive = false;
             if (code == global::Rugs.XNet.Result.eReturnCode.kEmpty)
@@ -177,7 +177,7 @@ public class PoolPanicSaveManager
     private static void GameController_OnSaveEvent(PersistentDataBase.SaveType se, global::Rugs.XNet.Result.eReturnCode code, byte[] data)
     {
         if (se == PersistentDataBase.SaveType.kLoad &&
-                code == global::Rugs.XNet.Result.eReturnCode.kSuccess)
+                code == global::Rugs.XNet.Result.eReturnCode.kOK)
         {
             try
             {
