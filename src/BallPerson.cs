@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Rugs.XNet.Utility;
 using Rugs.XNet.Unity;
-using Rugs.XNet.Pool;
-using Rugs.Data;
 using Rugs;
 
 [SelectionBase]
@@ -442,7 +440,7 @@ public partial class BallPerson : MonoBehaviour, INetMessageHandler
     [HideInInspector]
     public Vector3 pinToTransformOffset;
 
-    public void SetPinToTransform(Transform pinToThis, Vector3 offset)
+    public void SetPinToTransform(Transform pinToThis, Vector3 offset = default)
     {
         pinToTransform = pinToThis;
         pinToTransformOffset = offset;
@@ -2037,6 +2035,16 @@ public partial class BallPerson : MonoBehaviour, INetMessageHandler
 		spriteContainer.transform.position = positionStore + ExtraSpriteContainerOffset;
 		spriteContainer.transform.localPosition += SpriteContainerOffset;
 	}
+
+    private void updateAimCircle()
+    {
+        aimCircleScale = Mathf.SmoothDamp(aimCircleScale, aimCircleScaleTarget, ref aimCircleScaleVelocity, 0.1f);
+
+        tv.Set(aimCircleScale, aimCircleScale, aimCircleScale);
+
+        aimCircle.transform.localScale = tv;
+        aimCircle.transform.position = shadowPos;
+    }
 	
 	public void NotifyBehavavioursOfAnimationEvent(int index)
 	{
@@ -3525,7 +3533,7 @@ public partial class BallPerson : MonoBehaviour, INetMessageHandler
         return _ballPerson;
     }
 
-    public static GameObject GetClosestHole(Vector3 newPos, float minDist)
+    public static GameObject GetClosestHole(Vector3 newPos, float minDist = float.MaxValue)
     {
         float minDistSQ = minDist * minDist;
 
@@ -4142,7 +4150,7 @@ public partial class BallPerson : MonoBehaviour, INetMessageHandler
         return ballCollisionDataTemp;
     }
 
-    public float GetAngleAdjustmentForAvoidance(Vector3 travelData, float maxDistance, GameObject ignoreObject)
+    public float GetAngleAdjustmentForAvoidance(Vector3 travelData, float maxDistance = float.MaxValue, GameObject ignoreObject = null)
     {
         ballCollisionDataTemp = GetClosestBallCollision(travelData, 1.5f);
 
@@ -5030,7 +5038,7 @@ public partial class BallPerson : MonoBehaviour, INetMessageHandler
         return attemptKnockOver(1.0f, true);
     }
 
-    public bool attemptKnockOver(float force, bool forced = false)
+    public bool attemptKnockOver(float force = 100f, bool forced = false)
 	{
 		if((freezeUntilBallCollide == true && !forced) || holdStanding == true)
 		{

@@ -14,6 +14,14 @@ public class CameraManager
         CameraTrackWithOptionalValues = 3
     }
 
+    // focus priority buckets used by AddFocusItem: the player's ball, other balls, aim path and holes
+    public enum FocusType
+    {
+        HIGHEST = 0,
+        MEDIUM = 1,
+        PATH = 2
+    }
+
     public CameraManager.CameraType cameraType;
 
     private CameraControllerLevel cameraControllerLevel;

@@ -3,7 +3,6 @@ using UnityEngine;
 using System;
 
 using Rugs;
-using Rugs.Utilities;
 
 using UnityEngine.UI;
 using TMPro;

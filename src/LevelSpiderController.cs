@@ -1,7 +1,6 @@
 using UnityEngine;
 
 using Rugs;
-using Rugs.Utilities;
 
 public class LevelSpiderController : MonoBehaviour
 {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Rugs.PoolPanic;
 
 public static class MultiplayerMenuLevelData
 {

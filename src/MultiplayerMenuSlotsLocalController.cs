@@ -4,7 +4,6 @@ using UnityEngine.UI;
 
 using Rugs;
 using Rugs.XNet;
-using Rugs.SoundFramework;
 
 public class legacy2_MultiplayerMenuSlotsLocalController : MenuOptionsController
 {
@@ -69,9 +68,9 @@ public class legacy2_MultiplayerMenuSlotsLocalController : MenuOptionsController
 	{
 		base.Update();
 
-		player2SlotText.text = PoolPanicLanguage.GetText(slotType[0]==SlotType.kClosed?PoolPanicLanguage.Words.MultiplayerMenuSlotLocalType_CLOSED:PoolPanicLanguage.Words.MultiplayerMenuSlotLocalType_PRESSBUTTONTOJOIN, true);
-		player3SlotText.text = PoolPanicLanguage.GetText(slotType[1]==SlotType.kClosed?PoolPanicLanguage.Words.MultiplayerMenuSlotLocalType_CLOSED:PoolPanicLanguage.Words.MultiplayerMenuSlotLocalType_PRESSBUTTONTOJOIN, true);
-		player4SlotText.text = PoolPanicLanguage.GetText(slotType[2]==SlotType.kClosed?PoolPanicLanguage.Words.MultiplayerMenuSlotLocalType_CLOSED:PoolPanicLanguage.Words.MultiplayerMenuSlotLocalType_PRESSBUTTONTOJOIN, true);
+		player2SlotText.text = PoolPanicLanguage.GetText(slotType[0]==SlotType.kClosed?PoolPanicLanguage.Words.MultiplayerMenuSlotType_CLOSED:PoolPanicLanguage.Words.MultiplayerMenuSlotLocalType_PRESSBUTTONTOJOIN, true);
+		player3SlotText.text = PoolPanicLanguage.GetText(slotType[1]==SlotType.kClosed?PoolPanicLanguage.Words.MultiplayerMenuSlotType_CLOSED:PoolPanicLanguage.Words.MultiplayerMenuSlotLocalType_PRESSBUTTONTOJOIN, true);
+		player4SlotText.text = PoolPanicLanguage.GetText(slotType[2]==SlotType.kClosed?PoolPanicLanguage.Words.MultiplayerMenuSlotType_CLOSED:PoolPanicLanguage.Words.MultiplayerMenuSlotLocalType_PRESSBUTTONTOJOIN, true);
 		for (int i=1;i<4;i++)
 		{
             PoolPanicPlayer p = PoolPanicGame.Instance.playerManager.GetPlayer(i);

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Rugs.XNet;
-using Rugs.PoolPanic;
 using Rugs.XNet.Matchmaking;
 using Rugs.XNet.Utility;
 using Rugs;
@@ -74,7 +73,7 @@ public class NetGameLobbyController : NetGameModeController
             {
                 if (MultiplayerMenuSlotsController.slotType[i] == MultiplayerMenuSlotsController.SlotType.kInvite
                     || MultiplayerMenuSlotsController.slotType[i] == MultiplayerMenuSlotsController.SlotType.kLocal
-                    || MultiplayerMenuSlotsController.slotType[i] == MultiplayerMenuSlotsController.SlotType.kNone)
+                    || MultiplayerMenuSlotsController.slotType[i] == MultiplayerMenuSlotsController.SlotType.kPublic)
                 {
                     spotsLeft++;
                 }

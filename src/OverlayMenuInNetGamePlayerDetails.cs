@@ -81,7 +81,7 @@ public class OverlayMenuInNetGamePlayerDetails : ModeBridge
 				}
 			}
 		}
-		else if ( MultiplayerMenuLevelData.lobbyType == MultiplayerMenuLevelData.LobbyType.kLocal2Player )
+		else if ( MultiplayerMenuLevelData.lobbyType == MultiplayerMenuLevelData.LobbyType.kLocal )
 		{
 			playerCount = MultiplayerMenuLobbyLocal2Controller.GetActivePlayers();
 			int maxPlayers = MultiplayerMenuLobbyLocal2Controller.GetMaxPlayers();
@@ -145,7 +145,7 @@ public class OverlayMenuInNetGamePlayerDetails : ModeBridge
 				}
 			}
 		}
-		else if ( MultiplayerMenuLevelData.lobbyType == MultiplayerMenuLevelData.LobbyType.kLocal2Player )
+		else if ( MultiplayerMenuLevelData.lobbyType == MultiplayerMenuLevelData.LobbyType.kLocal )
 		{
 			for ( int i = 0; i < scores.Length; i++ )
 			{

@@ -9,6 +9,7 @@ using UnityEngine.EventSystems;
 
 using Rugs.XNet;
 using Rugs.XNet.Utility;
+using Rugs;
 
 public class OverlayMenuInNetGameRandomResults : OverlayMenuBaseController
 {

@@ -9,6 +9,7 @@ using UnityEngine.UI;
 using TMPro;
 using UnityEngine.EventSystems;
 using Rugs.XNet.Matchmaking;
+using Rugs;
 
 public class OverlayMenuInNetMatchOptions : OverlayMenuBaseController
 {
@@ -191,7 +192,7 @@ public class OverlayMenuInNetMatchOptions : OverlayMenuBaseController
 				valueToSet = ( valueToSet + 1 ) % MultiplayerMenuLevelData.randomLevelNames.Length;
 			}
 		}
-		else if ( MultiplayerMenuLevelData.lobbyType == MultiplayerMenuLevelData.LobbyType.kLocal2Player )
+		else if ( MultiplayerMenuLevelData.lobbyType == MultiplayerMenuLevelData.LobbyType.kLocal )
 		{
 			while ( !NetRandomLevelProgress.HasEnoughPlayers( MultiplayerMenuLevelData.randomLevelNames[valueToSet] ) && MultiplayerMenuLevelData.LevelTypeAllowed( MultiplayerMenuLevelData.randomLevelNames[valueToSet].gameType ) )
 			{

@@ -3,6 +3,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using TMPro;
 using UnityEngine.EventSystems;
+using Rugs;
 
 public class OverlayMenuInNetMatchOptionsLevels : OverlayMenuBaseController
 {

@@ -146,7 +146,7 @@ public class WalkTarget
 				return true;
 			}
 		}
-		if (cancelIfKnocked && (otherObjectType == BallPerson.BallCollisionType.BallOther || otherObjectType == BallPerson.BallCollisionType.BallPlayer || otherObjectType == BallPerson.BallCollisionType.Cushion)) {
+		if (cancelIfKnocked && (otherObjectType == BallPerson.BallCollisionType.Ball || otherObjectType == BallPerson.BallCollisionType.BallPlayer || otherObjectType == BallPerson.BallCollisionType.Cushion)) {
 			NotifyEnd();
 			return true;
 		}

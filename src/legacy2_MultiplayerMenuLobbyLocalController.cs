@@ -4,7 +4,6 @@ using UnityEngine.UI;
 
 using Rugs;
 using Rugs.XNet;
-using Rugs.SoundFramework;
 using Rugs.XNet.Utility;
 
 public class legacy2_MultiplayerMenuLobbyLocalController : MenuOptionsController
@@ -71,7 +70,7 @@ public class legacy2_MultiplayerMenuLobbyLocalController : MenuOptionsController
 		for (int i=0;i<MultiplayerMenuLevelData.levelNames.Length;i++)
 		{
 			MultiplayerMenuLevelData.LevelData l = MultiplayerMenuLevelData.levelNames[i];
-			if (l.gameType==MultiplayerMenuLevelData.LevelType.kNone)
+			if (l.gameType==MultiplayerMenuLevelData.LevelType.kAny)
 				continue;
 			gameTypeMenu.AddItem(l.word, l);
 		}

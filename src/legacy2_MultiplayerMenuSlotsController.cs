@@ -4,7 +4,6 @@ using UnityEngine.UI;
 
 using Rugs;
 using Rugs.XNet;
-using Rugs.SoundFramework;
 
 public class MultiplayerMenuSlotsController : MenuOptionsController
 {

@@ -83,7 +83,7 @@ public class PocketFlareController : MonoBehaviour {
 
 	void Instance_OnBallEvent(BallEventType eventType, BallPerson ball) {
 		if(eventType == BallEventType.Destroy){
-			if(ball.ballPersonType == BallPerson.EBallPersonType.WhiteBall && whiteBallList.Count > 0){
+			if(ball.ballPersonType == BallPerson.BallPersonType.White && whiteBallList.Count > 0){
 				if(whiteBallList.Contains(ball)){
 					whiteBallList.Remove(ball);
 				}

@@ -79,7 +79,7 @@ public class CherryBombController : MonoBehaviour
 
     public void OnDestroy()
     {
-        CameraManager.instance.RemoveFocusItem(gameObject,lookAtBall:true);
+        CameraManager.instance.RemoveFocusItem(gameObject);
     }
 
     public void OnCollisionEnter(Collision col)
@@ -114,7 +114,7 @@ public class CherryBombController : MonoBehaviour
 
     public void kill()
     {
-        CameraManager.instance.RemoveFocusItem(gameObject,lookAtBall:true);
+        CameraManager.instance.RemoveFocusItem(gameObject);
 
         exploded = true;
         Destroy(GetComponent<Rigidbody>());

@@ -183,7 +183,7 @@ public class TrafficPuzzleController : MonoBehaviour
             .Wait(6)
             .WalkTo(blackBall, CrashLocation, 16, 200,  true);
 
-        CameraManager.instance.RemoveFocusItem(CrashLocation.gameObject, lookAtBall: true);
+        CameraManager.instance.RemoveFocusItem(CrashLocation.gameObject);
         CameraManager.instance.AddFocusItem(Tire.gameObject);
 
         PoolPanicAchievementManager
@@ -195,7 +195,7 @@ public class TrafficPuzzleController : MonoBehaviour
         CrashExplosion.transform.position = Tire.transform.position;
         CrashExplosion.Play("BankExplosion", 0, 0);
         TableManager.instance.MakeHoleHere(Tire.transform.position, 8, mayFall: false, createBerm: false, -1);
-        CameraManager.instance.RemoveFocusItem(Tire.gameObject, lookAtBall: true);
+        CameraManager.instance.RemoveFocusItem(Tire.gameObject);
         SFXController.Play("CITY_BALL_TIRE_EXPLODE", TireAudioSource);
     }
 
@@ -216,7 +216,7 @@ public class TrafficPuzzleController : MonoBehaviour
     IEnumerator UnfocusWaitingCar()
     {
         yield return new WaitForSeconds(2);
-        CameraManager.instance.RemoveFocusItem(WaitingCar, lookAtBall: true);
+        CameraManager.instance.RemoveFocusItem(WaitingCar);
     }
 
     void InsertBall(BallPerson ball)

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Rugs;
 using UnityEngine;
-using BallInDirection = SwipeDetection.BallInDirection;
 
 public class RevolvingDoor : BallRespawnPoint
 {
@@ -75,7 +74,7 @@ public class RevolvingDoor : BallRespawnPoint
         ball.Hide(false, true);
         ball.ignoreFocus = true;
         ball.SetNewSpawnPoint(this);
-        ball.BallPottedStart(endcap:false);
+        ball.BallPottedStart();
     }
 
     void SpinUp(BallPerson ball, bool forceSpitOut = false)
@@ -115,7 +114,7 @@ public class RevolvingDoor : BallRespawnPoint
             transform.rotation = Quaternion.identity;
         }
 
-        CameraManager.instance.RemoveFocusItem(gameObject, lookAtBall: true);
+        CameraManager.instance.RemoveFocusItem(gameObject);
 
         particles.Play();
         rb.angularVelocity = Vector3.zero;

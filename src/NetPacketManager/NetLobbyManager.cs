@@ -479,6 +479,19 @@ public class NetLobbyManager
     private void Init()
     {
         netSyncObjects = new INetMessageHandler[lobbyOptions.maxSyncObjects];
+        netConnectionManager = new NetConnectionManager();
+        netConnectionManager.Init(lobbyOptions.maxPlayers, true);
+        reliableDelivery = new ReliableDelivery(1024, lobbyOptions.maxPlayers);
+        packetPriority = new PacketPriority();
+        packetPriority.Init(true);
+        updSocket = new Rugs.XNet.Transport.UDPSocket();
+        updSocket.Init();
+        packetRecorder = new PacketRecorder();
+        packetRecorder.Init(1024);
+        packetOrderBuffer = new PacketOrderBuffer();
+        packetOrderBuffer.Init(lobbyOptions.maxPlayers, 1024);
+        packetDelayBuffer = new PacketDelayBuffer();
+        packetDelayBuffer.Init(1024);
 
         AddLobbyDebugMenuItems();
         XNetSetupController.GetInstance().AddGlobalDebugMenuItems();

@@ -640,7 +640,8 @@ public static class Poly2Mesh
         }
 
         // Lawson's flips: an inside edge whose far corner lies within the circle through a triangle is swapped
-        // for the other diagonal of the pair, until no edge needs it. Edges on the outline have one triangle and stay.
+        // for the other diagonal of the pair, and the pair's outer edges are looked at again, until no edge needs it.
+        // Edges on the outline have one triangle only and stay.
         private void FlipToDelaunay()
         {
             int triangleCount = work.Count / 3;
@@ -648,56 +649,59 @@ public static class Poly2Mesh
             {
                 return;
             }
-            Dictionary<long, int> edges = new Dictionary<long, int>();
-            bool[] touched = new bool[ triangleCount ];
-            int maxPasses = 16 + triangleCount;
-            for (int pass = 0; pass < maxPasses; pass++)
+            Dictionary<long, int> edgeOwner = new Dictionary<long, int>( triangleCount * 3 );
+            Stack<long> toCheck = new Stack<long>( triangleCount * 3 );
+            for (int t = 0; t < triangleCount; t++)
             {
-                edges.Clear();
-                for (int t = 0; t < triangleCount; t++)
+                for (int k = 0; k < 3; k++)
                 {
-                    touched[ t ] = false;
-                    for (int k = 0; k < 3; k++)
-                    {
-                        edges[ EdgeKey( work[ t * 3 + k ], work[ t * 3 + (k + 1) % 3 ] ) ] = t;
-                    }
+                    long key = EdgeKey( work[ t * 3 + k ], work[ t * 3 + (k + 1) % 3 ] );
+                    edgeOwner[ key ] = t;
+                    toCheck.Push( key );
+                }
+            }
+
+            int flipsLeft = 64 * triangleCount + 1024; // rounding could otherwise keep a pair flipping
+            while (toCheck.Count > 0 && flipsLeft > 0)
+            {
+                long key = toCheck.Pop();
+                int a = (int)(key / vertices.Count), b = (int)(key % vertices.Count);
+                int t, u;
+                if (!edgeOwner.TryGetValue( key, out t ) || !HasEdge( t, a, b ))
+                {
+                    continue;
+                }
+                if (!edgeOwner.TryGetValue( EdgeKey( b, a ), out u ) || u == t || !HasEdge( u, b, a ))
+                {
+                    continue;
+                }
+                int c = ThirdCorner( t * 3, a, b );
+                int d = ThirdCorner( u * 3, b, a );
+                if (c == d)
+                {
+                    continue;
+                }
+                // the pair a, d, b, c must be convex for the other diagonal to lie inside it
+                if (Area( a, d, c ) <= epsilon || Area( d, b, c ) <= epsilon || !InCircleClearly( a, b, c, d ))
+                {
+                    continue;
                 }
 
-                bool flipped = false;
-                for (int t = 0; t < triangleCount; t++)
-                {
-                    for (int k = 0; k < 3 && !touched[ t ]; k++)
-                    {
-                        int a = work[ t * 3 + k ], b = work[ t * 3 + (k + 1) % 3 ], c = work[ t * 3 + (k + 2) % 3 ];
-                        int u;
-                        if (!edges.TryGetValue( EdgeKey( b, a ), out u ) || u == t || touched[ u ])
-                        {
-                            continue;
-                        }
-                        int d = ThirdCorner( u * 3, b, a );
-                        if (d == a || d == b || d == c || !HasEdge( u, b, a ))
-                        {
-                            continue;
-                        }
-                        // the pair a, d, b, c must be convex for the other diagonal to lie inside it
-                        if (Area( a, d, c ) <= epsilon || Area( d, b, c ) <= epsilon)
-                        {
-                            continue;
-                        }
-                        if (!InCircleClearly( a, b, c, d ))
-                        {
-                            continue;
-                        }
-                        SetWorkTriangle( t * 3, a, d, c );
-                        SetWorkTriangle( u * 3, d, b, c );
-                        touched[ t ] = touched[ u ] = true;
-                        flipped = true;
-                    }
-                }
-                if (!flipped)
-                {
-                    return;
-                }
+                SetWorkTriangle( t * 3, a, d, c );
+                SetWorkTriangle( u * 3, d, b, c );
+                edgeOwner.Remove( key );
+                edgeOwner.Remove( EdgeKey( b, a ) );
+                edgeOwner[ EdgeKey( a, d ) ] = t;
+                edgeOwner[ EdgeKey( d, c ) ] = t;
+                edgeOwner[ EdgeKey( c, a ) ] = t;
+                edgeOwner[ EdgeKey( d, b ) ] = u;
+                edgeOwner[ EdgeKey( b, c ) ] = u;
+                edgeOwner[ EdgeKey( c, d ) ] = u;
+                toCheck.Push( EdgeKey( a, d ) );
+                toCheck.Push( EdgeKey( d, b ) );
+                toCheck.Push( EdgeKey( b, c ) );
+                toCheck.Push( EdgeKey( c, a ) );
+                flipsLeft--;
             }
         }
 
@@ -713,9 +717,10 @@ public static class Poly2Mesh
             return false;
         }
 
-        private static long EdgeKey( int a, int b )
+        // one number per directed edge; small and spread out, so that it hashes well
+        private long EdgeKey( int a, int b )
         {
-            return ((long)a << 32) | (uint)b;
+            return (long)a * vertices.Count + b;
         }
 
         // whether d lies inside the circle through the counter-clockwise triangle a, b, c, by more than rounding
@@ -730,7 +735,7 @@ public static class Poly2Mesh
             double cd = cdx * cdx + cdy * cdy;
             double det = adx * (bdy * cd - bd * cdy) - ady * (bdx * cd - bd * cdx) + ad * (bdx * cdy - bdy * cdx);
             double scale = Math.Max( ad, Math.Max( bd, cd ) );
-            return det > scale * scale * 1e-9;
+            return det > scale * scale * 1e-12;
         }
 
         #endregion

@@ -38,7 +38,7 @@ public class BallBehaviourArcheologist : BallBehaviour
 			return false;
 		}
 		
-		if (BallPerson.WhiteBall1.ballPersonState != BallPerson.BallPersonState.StateFallingDownHole && skullController.State == GiantSkullState.Inactive) {
+		if (BallPerson.WhiteBall1.ballPersonState != BallPerson.BallPersonState.StateFallingDownHole && skullController.State == GiantSkullStates.Idle) {
 			Vector3 toSkull = BallPerson.WhiteBall1.GetPosition() - skullController.transform.position;
 			float distToSkull = toSkull.magnitude;
 			Vector3 newPos = ballPerson.GetPosition();

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Rugs.Extensions;
 using UnityEngine.Events;
 
 /// <summary>

@@ -113,7 +113,7 @@ public class BallBehaviourQueuer : BallBehaviour
                         else
                         {
                             // Make the food disappear
-                            Destroy(food);
+                            GameObject.Destroy(food);
                         }
                     }
                 }

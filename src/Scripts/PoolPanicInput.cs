@@ -1,6 +1,58 @@
 using InControl;
 using UnityEngine;
 
+public interface PoolPanicInput
+{
+	bool aimInverted { get; set; }
+	bool manualLockOn { get; set; }
+
+	void Activate(int _playerIndex);
+	void DeActivate();
+	void FixedUpdate();
+	void Update();
+
+	Vector2 GetAim();
+	float GetAimX();
+	float GetAimY();
+	bool GetAiming();
+	bool GetBreaking();
+	bool GetFireHard();
+	bool GetFireSoft();
+	bool GetThirdButton();
+	bool IsWalking();
+	Vector2 GetWalk();
+	float GetWalkX();
+	float GetWalkY();
+	bool GetJump();
+	bool GetLockOn();
+	bool GetLockOnCancel();
+	bool GetCheat1();
+	bool GetCheat2();
+	bool GetSelect();
+	bool GetCancel();
+	bool GetMenu();
+	bool GetMenuUp();
+	bool GetMenuDown();
+	bool GetMenuLeft();
+	bool GetMenuRight();
+	bool GetUp();
+	bool GetOKButton(bool released = false);
+	bool GetCancelButton(bool released = false);
+
+	bool AllowFocus();
+	bool AllowFocusMultiplier();
+
+	void Vibrate(float v1, float v2, float hold, float ease = 0.98f);
+	void VibrateSpecial(PPVibrateHD v);
+	void DisableVibrate(bool disable);
+
+	PoolPanicInputButtonPromptData GetButtonSprite(PPButtonNames button);
+	ControlTypes GetControlType();
+
+	void ResetAim();
+	void StartAim();
+}
+
 public class PoolPanicInputButtonPromptData
 {
 	public string resourceName;
@@ -112,6 +164,11 @@ public class PoolPanicInputBlank : PoolPanicInput
 	public float GetAimY()
 	{
 		return 0f;
+	}
+
+	public bool GetAiming()
+	{
+		return false;
 	}
 
 	public bool GetBreaking()
@@ -307,9 +364,9 @@ public class PoolPanicInputBlank : PoolPanicInput
 		}};
 	}
 
-	public PoolPanicInput.ControlTypes GetControlType()
+	public ControlTypes GetControlType()
 	{
-		return PoolPanicInput.ControlTypes.JOYPAD;
+		return ControlTypes.JOYPAD;
 	}
 
 	public void ResetAim()

@@ -47,7 +47,7 @@ public class ShotPutPile : MonoBehaviour
 
             if (currentTimeBetweenThrows > timeBetweenThrows)
             {
-                if (behaviour.State == BallBehaviourWrestler.WrestlingState.NotWrestling)
+                if (behaviour.State == BallWrestlerState.Idle)
                 {
                     if (myWrestler.isStanding() == true)
                     {

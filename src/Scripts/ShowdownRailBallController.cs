@@ -50,7 +50,7 @@ public class ShowdownRailBallController : MonoBehaviour
     {
         if (eventType == BallEventType.Pot)
         {
-            if (ballPotted.ballPersonType != BallPerson.BallPersonType.WhiteBall)
+            if (ballPotted.ballPersonType != BallPerson.BallPersonType.White)
             {
                 if (ballPotted.ballPersonType != BallPerson.BallPersonType.Stone)
                 {

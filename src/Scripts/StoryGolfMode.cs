@@ -61,7 +61,7 @@ public class StoryGolfMode : StoryMode
         startTime = Time.timeSinceLevelLoad;
 
         golfMode = GolfModes.Whole9;
-        if (GameController.Instance.PreviousScene != GameController.Scenes.TutorialCrazyGolf)
+        if (GameController.Instance.PreviousScene != GameController.SceneTypes.Scene)
         {
             for (int i = 0; i < pars.Length; i++)
             {

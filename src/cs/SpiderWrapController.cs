@@ -96,7 +96,7 @@ public class SpiderWrapController : MonoBehaviour {
     void Start () {
 
         offset = Vector3.back * 0.02f;
-        if (ballPerson.ballPersonType == BallPerson.BallPersonType.Cat){
+        if (ballPerson.ballPersonType == BallPerson.BallPersonType.White){
             transform.localScale = Vector3.one;
         } else {
             offset.y -= 0.66f;
@@ -212,7 +212,7 @@ public class SpiderWrapController : MonoBehaviour {
 
             var wrap = spiderWraps[i];
 
-            if (wrap.isProne && wrap.ballPerson.ballPersonType != BallPerson.BallPersonType.Cat){
+            if (wrap.isProne && wrap.ballPerson.ballPersonType != BallPerson.BallPersonType.White){
                 continue;
             }
 

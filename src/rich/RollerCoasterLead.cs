@@ -1,6 +1,4 @@
 using UnityEngine;
-using path;
-using RugsPoly;
 using Rugs;
 
 public class RollerCoasterLead : MonoBehaviour

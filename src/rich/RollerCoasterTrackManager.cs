@@ -1,7 +1,5 @@
 using UnityEngine;
 
-using path;
-using RugsPoly;
 
 public class RollerCoasterTrackManager : MonoBehaviour
 {

@@ -55,7 +55,11 @@ namespace UnityEngine
         public float weight { get; internal set; }
     }
 
-    public class StateMachineBehaviour : ScriptableObject { }
+    public class StateMachineBehaviour : ScriptableObject
+    {
+        public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
+        public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
+    }
 
     public class Animator : Behaviour
     {

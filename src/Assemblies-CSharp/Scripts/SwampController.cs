@@ -218,7 +218,7 @@ public class SwampController : MonoBehaviour
             {
                 bool isDeep = InAnyDeepSwamp(swamp.GetPosition());
 
-                swamp.SwampState = isDeep ? BallInSwamp.SwampStates.InDeep : BallInSwamp.SwampStates.In;
+                swamp.SwampState = isDeep ? BallInSwamp.SwampStates.InDeep : BallInSwamp.SwampStates.InShallow;
 
                 float computedTimeToSink = isDeep ? TimeToSink : TimeToSink * 0.5f;
                 float computedDepth = isDeep ? Depth : Depth * 0.5f;

@@ -74,7 +74,7 @@ public class BankCounterHole : MonoBehaviour {
 
                 if (liteHit)
                 {
-                    RugsUtilities.getDistanceSquaredBetweenLineAndPoint(frontMarker.position.x, frontMarker.position.z, backMarker.position.x, backMarker.position.z, bp.GetX(), bp.GetZ(), out dx, out dz);
+                    RugsUtilities.getDistanceSquaredBetweenLineAndPoint(frontMarker.position.x, frontMarker.position.z, backMarker.position.x, backMarker.position.z, bp.GetX(), bp.GetZ(), ref dx, ref dz);
 
                     tv = bp.GetPosition();
                     tv.x = dx;

@@ -1,8 +1,8 @@
 using UnityEngine;
 
-internal class BallPersonHelpers
+internal static class BallPersonHelpers
 {
-    public static BallPerson GetBallPersonFromCollider(Collider other)
+    public static BallPerson GetBallPersonFromCollider(this Collider other)
     {
         if (other.gameObject.CompareTag("Sphere"))
         {
@@ -14,7 +14,7 @@ internal class BallPersonHelpers
         }
         return null;
     }
-    public static BallPerson GetBallPersonFromCollision(Collision other)
+    public static BallPerson GetBallPersonFromCollision(this Collision other)
     {
         if (other.gameObject.CompareTag("Sphere"))
         {

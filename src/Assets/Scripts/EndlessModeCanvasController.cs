@@ -74,7 +74,7 @@ public class EndlessModeCanvasController : MonoBehaviour
             LevelTitleText.text = PoolPanicLanguage.GetText(PoolPanicLanguage.Words.Level, false) + " " + endless.LevelsPlayed;
         }
 
-        if (endless.Properties.actionOnWhitePot == EndlessModeScriptableObject.WinGameControllerActions.loseLife)
+        if (endless.Properties.actionOnWhitePot == EndlessMode.EndlessModeProperties.WhiteBallPotActions.LoseLife)
             SockLives.gameObject.SetActive(true);
         else
             SockLives.gameObject.SetActive(false);

@@ -1,4 +1,3 @@
-using Rugs.XCamera;
 using UnityEngine;
 using System.Collections;
 using Rugs;

@@ -246,7 +246,7 @@ public class FoodStandController : MonoBehaviour
         // Send the chef to the path.
         if(ChefExitPath != null && regularClosure && Chef != null && Chef.isActiveAndEnabled)
         {       
-            Chef.AddBallToWalkPoly(ChefExitPath, 12);
+            Chef.AddBallToWalkPoly(ChefExitPath, 12, 1);
         }
 
         waitingForChefExit = true;

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.Collections;
 using Rugs.XNet.Utility;
-using Rugs.LoggingContext;
 using System.Text;
 
 public class GolfLevelDisplay : MonoBehaviour

@@ -1,9 +1,7 @@
 using UnityEngine;
 using System.Collections;
-using Rugs.Network;
 using System.Collections.Generic;
 using Rugs.XNet.Utility;
-using Rugs.LoggingContext;
 
 public class GraveStoneController : MonoBehaviour, INetMessageHandler
 {

@@ -1,4 +1,3 @@
-using Rugs.XCamera;
 using UnityEngine;
 using Rugs.XNet.Unity.UI;
 using Rugs.XNet.Unity;

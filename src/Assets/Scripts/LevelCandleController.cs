@@ -1,4 +1,3 @@
-using Rugs.XCamera;
 using UnityEngine;
 using Rugs;
 
@@ -201,7 +200,7 @@ public class LevelCandleController : MonoBehaviour
     void Start()
     {
         ColorController cc = new ColorController();
-        cc.SetupBall(BallPerson.WhiteBall1, BallPerson.WhiteBall1.faceRenderer);
+        cc.SetupBall(BallPerson.WhiteBall1, BallPerson.WhiteBall1.faceRenderer as SpriteRenderer);
         colorControllers.Add(cc);
 
         flames = flameContainerTransform.GetComponentsInChildren<CandleFlameController>();
@@ -222,7 +221,7 @@ public class LevelCandleController : MonoBehaviour
         {
             cc = new ColorController();
             BallPerson bp = litBalls[i];
-            cc.SetupBall(bp, bp.faceRenderer);
+            cc.SetupBall(bp, bp.faceRenderer as SpriteRenderer);
             colorControllers.Add(cc);
         }
 

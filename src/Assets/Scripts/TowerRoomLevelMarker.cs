@@ -42,7 +42,7 @@ public class TowerRoomLevelMarker : MonoBehaviour
             color = Color.red;
         }
 
-        if (hasMapBlocker != PoolPanicSaveData.MapBlockerNames.Undefined && !GameController.Instance.saveData.IsMapBlockerAtState(hasMapBlocker, PoolPanicSaveData.MapBlockerStates.Found))
+        if (hasMapBlocker != PoolPanicSaveData.MapBlockerNames.BLANK && !GameController.Instance.saveData.IsMapBlockerAtState(hasMapBlocker, PoolPanicSaveData.MapBlockerStates.Found))
         {
             survivor = true;
         }

@@ -42,7 +42,7 @@ public class TutorialController : MonoBehaviour
                     }
 
                     line2Symbols = "<sprite name=\"buttonPrompts_Run_0\">";
-                    if(WhiteBallController.P1.player.Input.GetControlType() == InputHelpers.ControlTypes.Controller)
+                    if(WhiteBallController.P1.player.Input.GetControlType() == ControlTypes.JOYPAD)
                     {
                         line2Symbols += PoolPanicLanguage.GetText(PoolPanicLanguage.Words.Controller_LEFTSTICK);
                     }
@@ -66,7 +66,7 @@ public class TutorialController : MonoBehaviour
                         return;
                     }
 
-                    if (WhiteBallController.P1.player.Input.GetControlType() == InputHelpers.ControlTypes.Controller)
+                    if (WhiteBallController.P1.player.Input.GetControlType() == ControlTypes.JOYPAD)
                     {
                         line2Symbols = "<sprite name=\"buttonPrompts_Aim_0\">";
                         line2Symbols += PoolPanicLanguage.GetText(PoolPanicLanguage.Words.Controller_RIGHTSTICK);
@@ -91,7 +91,7 @@ public class TutorialController : MonoBehaviour
                             return;
                         }
 
-                        if (WhiteBallController.P1.player.Input.GetControlType() == InputHelpers.ControlTypes.Controller)
+                        if (WhiteBallController.P1.player.Input.GetControlType() == ControlTypes.JOYPAD)
                         {
                             line2Symbols = "<sprite name=\"buttonPrompts_Run_0\">";
                             line2Symbols += PoolPanicLanguage.GetText(PoolPanicLanguage.Words.Controller_LEFTSTICK);
@@ -120,7 +120,7 @@ public class TutorialController : MonoBehaviour
                         }
                         else
                         {
-                            if (WhiteBallController.P1.player.Input.GetControlType() == InputHelpers.ControlTypes.Controller)
+                            if (WhiteBallController.P1.player.Input.GetControlType() == ControlTypes.JOYPAD)
                             {
                                 line2Symbols = "<sprite name=\"buttonPrompts_LockClear_0\">";
                                 line2Symbols += PoolPanicLanguage.GetText(PoolPanicLanguage.Words.Controller_PUSHRIGHTSTICK);
@@ -148,7 +148,7 @@ public class TutorialController : MonoBehaviour
                         if (shotCount == 2)
                         {
                             line2Symbols = "<sprite name=\"buttonPrompts_ShotSoft_0\">";
-                            if (WhiteBallController.P1.player.Input.GetControlType() == InputHelpers.ControlTypes.Controller)
+                            if (WhiteBallController.P1.player.Input.GetControlType() == ControlTypes.JOYPAD)
                             {
                                 line2Symbols += PoolPanicLanguage.GetText(PoolPanicLanguage.Words.Controller_RIGHTBUMPER);
                             }
@@ -161,7 +161,7 @@ public class TutorialController : MonoBehaviour
                         else
                         {
                             line2Symbols = "<sprite name=\"buttonPrompts_ShotHard_0\">";
-                            if (WhiteBallController.P1.player.Input.GetControlType() == InputHelpers.ControlTypes.Controller)
+                            if (WhiteBallController.P1.player.Input.GetControlType() == ControlTypes.JOYPAD)
                             {
                                 line2Symbols += PoolPanicLanguage.GetText(PoolPanicLanguage.Words.Controller_RIGHTTRIGGER);
                             }

@@ -393,7 +393,7 @@ public class WhiteBallController : MonoBehaviour
         for (int b = 0; b < BallManager.GetBallCount(); b++)
         {
             BallPerson balls = BallManager.GetBall(b);
-            if (balls != null && balls.ballPersonType == BallPerson.BallPersonType.WhiteBall)
+            if (balls != null && balls.ballPersonType == BallPerson.BallPersonType.White)
             {
                 AudioListener a = balls.sphere.GetComponent<AudioListener>();
                 if (a != null)
@@ -422,7 +422,7 @@ public class WhiteBallController : MonoBehaviour
             PowerUpController.PowerUpTypes type = (PowerUpController.PowerUpTypes)powerUps[0];
             switch (type)
             {
-                case PowerUpController.PowerUpTypes.MegaBall:
+                case PowerUpController.PowerUpTypes.JumpSmash:
                     ballPerson.ballPersonState = BallPerson.BallPersonState.StatePowerSlam;
                     break;
             }
@@ -1047,7 +1047,7 @@ public class WhiteBallController : MonoBehaviour
         }
     }
 
-    public void Vibrate(float v1, float v2, float hold, float ease = 0.98f)
+    public void Vibrate(float v1, float v2, float hold = 0.1f, float ease = 0.98f)
     {
         player.Input.Vibrate(v1, v2, hold, ease);
       
@@ -1648,7 +1648,7 @@ public class WhiteBallController : MonoBehaviour
         {
             switch (type)
             {
-                case PowerUpController.PowerUpTypes.MegaBall:
+                case PowerUpController.PowerUpTypes.JumpSmash:
                     powerUps.Add(type);
                     break;
             }

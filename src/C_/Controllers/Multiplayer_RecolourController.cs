@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Linq;
-using NetMessage;
 using UnityEngine.UI;
 using TMPro;
 using Rugs.XNet;
@@ -89,7 +88,7 @@ public class Multiplayer_RecolourController : NetGameModeCountdownController
 			actualScores[(int)bp1.affectedByPlayerIndex - 1]++;
 			SpawnFlyingCoin ((int)bp1.affectedByPlayerIndex - 1, 1);
 			bp1.Legs.color = bp1.affectedByPlayerObject.GetBallColour ();
-			bp1.ballBodyRenderer.color = bp1.affectedByPlayerObject.GetBallColour ();
+			bp1.ballBodyRenderer.material.color = bp1.affectedByPlayerObject.GetBallColour ();
         }
 	}
 	
@@ -164,7 +163,7 @@ public class Multiplayer_RecolourController : NetGameModeCountdownController
 		}
 		
 		// Send the message.
-		NetLobbyManager.GetInstance().AddPriorityMessage(ballState, PacketPriority.Priority.kVeryHigh, false);
+		NetLobbyManager.GetInstance().AddPriorityMessage(ballState, PacketPriority.Priority.kVeryHigh);
 	}
 	
 	public override void OnFlyingScoreArrived(FlyingScore fs, int amount, BallPerson bp)

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Linq;
-using NetMessage;
 using UnityEngine.UI;
 using TMPro;
 using Rugs.XNet;
@@ -72,7 +71,7 @@ public class Multiplayer_RegionsController : NetGameModeCountdownController
 		for (int i = 0; i < BallManager.GetBallCount (); i ++)
 		{
 			BallPerson bp = BallManager.GetBall (i);
-			if (bp.ballPersonType == BallPerson.BallPersonType.kPlayer || bp.freeze == true)
+			if (bp.ballPersonType == BallPerson.BallPersonType.White || bp.freeze == true)
 			{
 				continue;
 			}
@@ -80,7 +79,7 @@ public class Multiplayer_RegionsController : NetGameModeCountdownController
 			if (bp.Legs.color == startBallColor)
 			{
 				bp.Legs.color = inactiveColor;
-				bp.ballBodyRenderer.color = inactiveColor;
+				bp.ballBodyRenderer.material.color = inactiveColor;
 			}
 		}
 	}
@@ -97,7 +96,7 @@ public class Multiplayer_RegionsController : NetGameModeCountdownController
 			return;
         }
 
-		if (bp1.ballPersonType == BallPerson.BallPersonType.kPlayer || bp1.freeze == true)
+		if (bp1.ballPersonType == BallPerson.BallPersonType.White || bp1.freeze == true)
 		{
 			return;
 		}
@@ -143,7 +142,7 @@ public class Multiplayer_RegionsController : NetGameModeCountdownController
             }
 
 			bp1.Legs.color = bodyColor;
-			bp1.ballBodyRenderer.color = bodyColor;
+			bp1.ballBodyRenderer.material.color = bodyColor;
         }
 	}
 
@@ -225,7 +224,7 @@ public class Multiplayer_RegionsController : NetGameModeCountdownController
 		}
 		
 		// Send the message.
-		NetLobbyManager.GetInstance().AddPriorityMessage(ballState, PacketPriority.Priority.kVeryHigh, false);
+		NetLobbyManager.GetInstance().AddPriorityMessage(ballState, PacketPriority.Priority.kVeryHigh);
 	}
 	
 	public override void OnFlyingScoreArrived(FlyingScore fs, int amount, BallPerson bp)

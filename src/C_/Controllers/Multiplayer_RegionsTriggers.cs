@@ -13,7 +13,7 @@ public class Multiplayer_RegionsTriggers : MonoBehaviour {
 		for (int i = 0; i < BallManager.GetBallCount (); i ++)
 		{
 			BallPerson bp = BallManager.GetBall (i);
-			if (bp.ballPersonType == BallPerson.BallPersonType.kPlayer)
+			if (bp.ballPersonType == BallPerson.BallPersonType.White)
 			{
 				continue;
 			}

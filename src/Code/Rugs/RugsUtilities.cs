@@ -5,7 +5,7 @@ using UnityEngine;
 using Random = UnityEngine.Random;
 namespace Rugs
 {
-    public class RugsUtilities
+    public static class RugsUtilities
     {
         public enum FacingDirs
         {
@@ -70,7 +70,7 @@ namespace Rugs
             point1.y = (2 * point1.y) - (0.5f * (point0.y + point2.y));
             point1.z = (2 * point1.z) - (0.5f * (point0.z + point2.z));
         }
-        internal static bool IsWithinRadiusXZ(Vector3 pos1, Vector3 pos2, float rad)
+        internal static bool IsWithinRadiusXZ(this Vector3 pos1, Vector3 pos2, float rad)
         {
             float dist = Vector3XZSqrDistance(pos1, pos2);
             return dist < (rad * rad);
@@ -93,11 +93,15 @@ namespace Rugs
             vec.z = (float)(Mathf.Sin(phi) * r);
             vec.y = (float)y;
         }
-        public static float Vector3XZSqrDistance(Vector3 a, Vector3 b)
+        public static float Vector3XZSqrDistance(this Vector3 a, Vector3 b)
         {
             float x = (a.x - b.x);
             float z = (a.z - b.z);
             return (x * x) + (z * z);
+        }
+        public static float Vector3MagnitudeXZ(Vector3 v)
+        {
+            return Mathf.Sqrt((v.x * v.x) + (v.z * v.z));
         }
 
         public static float DistanceSqr(float x, float y, float x2, float y2)
@@ -106,11 +110,11 @@ namespace Rugs
             float dy = y - y2;
             return dx * dx + dy * dy;
         }
-        public static float DotXZ(Vector3 v1, Vector3 v2)
+        public static float DotXZ(this Vector3 v1, Vector3 v2)
         {
             return ((v1.x * v2.x) + (v1.z * v2.z));
         }
-        public static bool FastApproximately(float a, float b, float threshold)
+        public static bool FastApproximately(this float a, float b, float threshold = 0.0001f)
         {
             return (((a - b) < 0) ? ((a - b) * -1) : (a - b)) <= threshold;
         }
@@ -623,7 +627,7 @@ namespace Rugs
             retY = tsinx + tcosy;
         }
 
-        public static bool IsOnLeft(Vector3 pos, Vector3 point)
+        public static bool IsOnLeft(this Vector3 pos, Vector3 point)
         {
             return pos.x * point.z > pos.z * point.x;
         }
@@ -731,7 +735,7 @@ namespace Rugs
             tdir = (57.2958f) * tdir;
             return tdir;
         }
-        public static float getAngleXZ(Vector3 d)
+        public static float getAngleXZ(this Vector3 d)
         {
             //convert angle to 0-360
             float tdir = Mathf.Atan2(d.z, d.x) + (Mathf.PI * .5f);
@@ -988,7 +992,7 @@ namespace Rugs
             }
 
 
-        public static bool AnimatorHasParameter(Animator anim, int paramKey)
+        public static bool AnimatorHasParameter(this Animator anim, int paramKey)
         {
             //http://forum.unity3d.com/threads/can-we-get-a-list-of-parameters-from-an-animator-controller.306545/
             int i = anim.parameterCount;

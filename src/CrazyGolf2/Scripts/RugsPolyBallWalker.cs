@@ -65,7 +65,7 @@ public class RugsPolyBallWalker
 				if (angleAdjust != 0)
 				{
 					const float maxAngleAdjust = 1.2f;//arbitariliy minimise swirling
-					PridedexUtils.GetProjectedPoint2D(travelVector.x, travelVector.z, Mathf.Clamp(angleAdjust, -maxAngleAdjust, maxAngleAdjust), out travelVector);
+					PridedexUtils.GetProjectedPoint2D(travelVector.x, travelVector.z, Mathf.Clamp(angleAdjust, -maxAngleAdjust, maxAngleAdjust), ref travelVector);
 				}
 			}
 

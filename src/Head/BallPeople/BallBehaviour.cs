@@ -204,7 +204,7 @@ public class BallBehaviour
     {
         whiteBallAimingAtMe = null;
         holeEscapeVector = Vector3.zero;
-        walkTarget = new WalkTarget(holeEscapeVector, 1, 1, 20, true);
+        walkTarget = new WalkTarget(holeEscapeVector, 1, 1, 20, true, string.Empty, null);
         minDisFromPocket = 18f; // adjust in derived
         force = 18;
         minDisSqFromPocket = minDisFromPocket * minDisFromPocket;

@@ -18,9 +18,9 @@ public class WhiteBallControlAdjusterRotateUntilStop : WhiteBallControlAdjuster 
 		if (stopOnceStill && Mathf.Abs(moveHorizontal) + Mathf.Abs(moveVertical) < 0.2f) rotationMovement = 0;
 
 		if (rotationMovement != 0)
-			Rugs.RugsUtilities.GetProjectedPoint2D(moveHorizontal, moveVertical, rotationMovement, out moveHorizontal, out moveVertical);
+			Rugs.RugsUtilities.GetProjectedPoint2D(moveHorizontal, moveVertical, rotationMovement, ref moveHorizontal, ref moveVertical);
 		if (rotationAim != 0)
-			Rugs.RugsUtilities.GetProjectedPoint2D(aimX, aimY, rotationAim, out aimX, out aimY);
+			Rugs.RugsUtilities.GetProjectedPoint2D(aimX, aimY, rotationAim, ref aimX, ref aimY);
 	}	
 
 	public float GetRadianFromMovement(float x, float y, float angle)

@@ -37,9 +37,9 @@ public class WhiteBallControlAdjusterSlipAndSlide : WhiteBallControlAdjuster {
 			rotationAim += rotationSpeed;
 			
 			if (rotationMovement != 0)
-				Rugs.RugsUtilities.GetProjectedPoint2D(moveHorizontal, moveVertical, rotationMovement, out moveHorizontal, out moveVertical);
+				Rugs.RugsUtilities.GetProjectedPoint2D(moveHorizontal, moveVertical, rotationMovement, ref moveHorizontal, ref moveVertical);
 			if (rotationAim != 0)
-				Rugs.RugsUtilities.GetProjectedPoint2D(aimX, aimY, rotationAim, out aimX, out aimY);
+				Rugs.RugsUtilities.GetProjectedPoint2D(aimX, aimY, rotationAim, ref aimX, ref aimY);
 		}
 		else
 		{

@@ -52,7 +52,7 @@ public class WhiteBallControlAdjusterWrestlingRope : WhiteBallControlAdjuster {
 
 
 		if (rotationAmount != 0)
-			Rugs.RugsUtilities.GetProjectedPoint2D (aimX, aimY, rotationAmount, out aimX, out aimY);
+			Rugs.RugsUtilities.GetProjectedPoint2D (aimX, aimY, rotationAmount, ref aimX, ref aimY);
 		
 		// Now we need to check our angle and work out if we are acceptable
 		var angle = Rugs.RugsUtilities.getAngle (aimX, aimY);

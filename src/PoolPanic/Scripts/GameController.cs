@@ -288,11 +288,11 @@ public class GameController {
 			instance.kickedOutOfLastLevel = false;
 			bool s = instance.saveData.CompleteLevel(instance.LastPlayedArea, instance.LastPlayedLevel,
 			                                         instance.currentTimeTrophy, instance.currentShotsTakenTrophy, instance.currentAllPottedTrophy, instance.currentNoFoulTrophy,
-			                                         out instance.newTimeTrophy, out instance.newShotsTakenTrophy, out instance.newAllPottedTrophy, out instance.newNoFoul,
+			                                         ref instance.newTimeTrophy, ref instance.newShotsTakenTrophy, ref instance.newAllPottedTrophy, ref instance.newNoFoul,
 			                                         level.includeInStoryLevelCount);
 
 			if(instance.GetLevelsLeftInGame() <= 0) {
-				if(!instance.saveData.IsAchievmentAchieved(PoolPanicAchievementManager.PPAchievements.ALL_LEVELS_COMPLETE)) {
+				if(!instance.saveData.IsAchievmentAchieved((int)PoolPanicAchievementManager.PPAchievements.ALL_LEVELS_COMPLETE)) {
 					PoolPanicAchievementManager.SetAchievement(PoolPanicAchievementManager.PPAchievements.ALL_LEVELS_COMPLETE);
 				}
 			}

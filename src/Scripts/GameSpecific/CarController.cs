@@ -555,7 +555,7 @@ public class CarController : MonoBehaviour
             {
                 if (ballPersonFromCollision.rb.velocity.magnitude > MinSpeedForDismountOther)
                 {
-                    if (driver.ballPersonType != BallPerson.BALLPERSON_TYPE.PLAYER || OthersCanDismountPlayer)
+                    if (driver.ballPersonType != BallPerson.BallPersonType.White || OthersCanDismountPlayer)
                     {
                         RemoveDriver(ballPersonFromCollision.rb.velocity * EjectBallForceMultiplier);
                         SetDriver(ballPersonFromCollision);
@@ -688,7 +688,7 @@ public class CarController : MonoBehaviour
         {
             if (ball.rb.velocity.magnitude > 20f)
             {
-                if (driver.ballPersonType != BallPerson.BALLPERSON_TYPE.PLAYER || OthersCanDismountPlayer)
+                if (driver.ballPersonType != BallPerson.BallPersonType.White || OthersCanDismountPlayer)
                 {
                     RemoveDriver(ball.rb.velocity * EjectBallForceMultiplier);
                     SetDriver(ball);

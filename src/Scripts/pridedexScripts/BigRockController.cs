@@ -1,4 +1,3 @@
-using Rugs.Helper;
 using Rugs;
 using UnityEngine;
 

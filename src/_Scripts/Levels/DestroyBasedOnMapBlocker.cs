@@ -1,9 +1,9 @@
 using UnityEngine;
-using PoolPanicSaveData;
+using static PoolPanicSaveData;
 
 public class DestroyBasedOnMapBlocker : MonoBehaviour
 {
-    public MapBlockerNames mapBlockerName = MapBlockerNames.None;
+    public MapBlockerNames mapBlockerName = MapBlockerNames.BLANK;
 
     public bool checkIfNameWasFollowingOnMap = false;
 

@@ -198,13 +198,12 @@ public class BallBehaviourHorse : BallBehaviour
 		{
 			if (this.timeInState > 4f && !this.disableRiders)
 			{
-				BallPerson closestNonFrozenBall = BallPerson.GetClosestNonFrozenBall(this.ballPerson.GetPosition(), 80f, new BallPerson.BallPersonType[]
-				{
+				BallPerson closestNonFrozenBall = BallPerson.GetClosestNonFrozenBall(this.ballPerson.GetPosition(), 80f,
 					BallPerson.BallPersonType.Horse,
 					BallPerson.BallPersonType.Count,
 					BallPerson.WhiteBall1,
 					BallPerson.WhiteBall2
-				});
+				);
 				if (closestNonFrozenBall != null && !closestNonFrozenBall.playerControlled && closestNonFrozenBall.isStanding() && !closestNonFrozenBall.ballActions.active)
 				{
 					closestNonFrozenBall.autoAvoidObstacles = true;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Rugs;
-using RugsKittyHell;
 
 public class BankSecurityDoor : MonoBehaviour
 {

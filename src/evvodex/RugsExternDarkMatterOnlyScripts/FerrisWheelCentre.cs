@@ -1,5 +1,4 @@
 using UnityEngine;
-using RugsKittyHell;
 using Rugs;
 
 public class FerrisWheelCentre : MonoBehaviour

@@ -523,7 +523,7 @@ public class MultiplayerMenuLobbyLocal2Controller : MenuOptionsController
 
 	public static void PrepareMatch()
 	{
-		if (MultiplayerMenuLevelData.gameMode == MultiplayerMenuLevelData.GameMode.kPuzzle)
+		if (MultiplayerMenuLevelData.gameMode == MultiplayerMenuLevelData.GameMode.kRandom)
 		{
 			MultiplayerMenuLevelData.gameType = MultiplayerMenuLevelData.LevelType.kRandom;
 			MultiplayerMenuLevelData.roundCount = MultiplayerMenuLobbyLocal2Controller.PUZZLE_ROUND_COUNT;
@@ -541,7 +541,7 @@ public class MultiplayerMenuLobbyLocal2Controller : MenuOptionsController
 	{
 		OverlayMenuNetGameInfoMessage.message = PoolPanicLanguage.GetText(PoolPanicLanguage.Words.MultiplayerMenuOverlay_LOADING, true);
 		OverlayMenuBaseController.OpenMenu(OverlayMenuBaseController.OverlayTypes.NetInfoMessage, PoolPanicGame.Instance.playerManager.GetPlayer(0), false);
-		if (MultiplayerMenuLevelData.gameMode == MultiplayerMenuLevelData.GameMode.kPuzzle)
+		if (MultiplayerMenuLevelData.gameMode == MultiplayerMenuLevelData.GameMode.kRandom)
 		{
 			MultiplayerMenuLevelData.gameType = MultiplayerMenuLevelData.LevelType.kRandom;
 			NetRandomLevelProgress.StartRandomMatch();
@@ -565,7 +565,7 @@ public class MultiplayerMenuLobbyLocal2Controller : MenuOptionsController
 				this.ShowArrow(this.playerGUIComponents[i], false);
 			}
 			this.startMatchText.enabled = false;
-			if (MultiplayerMenuLevelData.gameMode == MultiplayerMenuLevelData.GameMode.kPuzzle)
+			if (MultiplayerMenuLevelData.gameMode == MultiplayerMenuLevelData.GameMode.kRandom)
 			{
 				OverlayMenuBaseController.OpenMenu(OverlayMenuBaseController.OverlayTypes.InNetMatchOptions, PoolPanicGame.Instance.playerManager.GetPlayer(0), false);
 			}

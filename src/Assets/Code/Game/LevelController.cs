@@ -3,18 +3,11 @@ using UnityEngine.UI;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using Rugs.Stream;
-using Poly2TriJSON;
 using Rugs;
 using Debug = UnityEngine.Debug;
 using Rugs.XNet;
-using Rugs.XNet.Core;
-using Rugs.XNet.UI;
 using Rugs.XNet.Unity;
 using Rugs.XNet.Unity.UI;
-using Rugs.Shots;
-using Rugs.XRandom;
-using SceneLib;
 
 /// <summary>
 /// Level controller.

@@ -75,7 +75,7 @@ public class FootBallManager : MonoBehaviour
         timeBeforeCancelIfKnocked = 2f;
         if (focusCamera)
         {
-            Rugs.CameraManager.instance.AddFocusItem(this.gameObject);
+            CameraManager.instance.AddFocusItem(this.gameObject);
         }
         LevelController.instance.OnBallEvent += Instance_OnBallEvent;
     }
@@ -102,7 +102,7 @@ public class FootBallManager : MonoBehaviour
         {
             instance = null;
         }
-        Rugs.CameraManager.instance.RemoveFocusItem(this.gameObject);
+        CameraManager.instance.RemoveFocusItem(this.gameObject);
     }
 
     void FixedUpdate()

@@ -72,7 +72,7 @@ public class ForestBBQController : MonoBehaviour {
             if (returnCameraFocusAfter <= 0)
             {
                 returnCameraFocusAfter = 0;
-                Rugs.CameraManager.instance.RemoveFocusItem(this.gameObject);
+                CameraManager.instance.RemoveFocusItem(this.gameObject);
             }
         }
 
@@ -110,7 +110,7 @@ public class ForestBBQController : MonoBehaviour {
                 anim.SetTrigger("Bumped");
                 // play sound here - Hit the BBQ
                 SFXController.Play("SCOUTCAMP_BBQ_HIT", audioSource);
-                Rugs.CameraManager.instance.AddFocusItem(this.gameObject, 2);
+                CameraManager.instance.AddFocusItem(this.gameObject, 2);
                 returnCameraFocusAfter = 3f;
                 shakeAmount = 1f;
 

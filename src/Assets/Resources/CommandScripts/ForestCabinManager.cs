@@ -50,7 +50,7 @@ public class ForestCabinManager : MonoBehaviour {
                 internalCamera.enabled = true;
                 externalCamera.enabled = false;
 
-                Rugs.CameraManager.instance.SetSoloTarget(cameraFocalPoint);
+                CameraManager.instance.SetSoloTarget(cameraFocalPoint);
 
                 // Open blinds
                 iTween.MoveTo(border.gameObject, borderPositionOpen, 3f);

@@ -328,7 +328,7 @@ public class BallActions
 		return this;
 	}
 
-	internal BallActions PinTo(BallPerson _bp, Transform targetTransform, Vector3 offset, bool autoOffset = false)
+	internal BallActions PinTo(BallPerson _bp, Transform targetTransform, Vector3 offset = default, bool autoOffset = false)
 	{
 
 		if (actionArrayLength >= ballActionList.Length)
@@ -377,7 +377,7 @@ public class BallActions
 		return this;
 	}
 
-	internal BallActions JumpTo(BallPerson _bp, Vector3 targetPosition, float time, bool wait, bool forceIntoFinalPosition = true)
+	internal BallActions JumpTo(BallPerson _bp, Vector3 targetPosition, float time = 1f, bool wait = true, bool forceIntoFinalPosition = true)
 	{
 		if (actionArrayLength >= ballActionList.Length)
 		{
@@ -457,7 +457,7 @@ public class BallActions
 		return this;
 	}
 
-	internal BallActions RollTowards(Transform targetTransform, float power, BallPerson _bp = null, float time = 0f)
+	internal BallActions RollTowards(Transform targetTransform, float power = 140f, BallPerson _bp = null, float time = 0f)
 	{
 		if (actionArrayLength >= ballActionList.Length)
 		{

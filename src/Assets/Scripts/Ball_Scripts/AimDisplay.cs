@@ -144,7 +144,7 @@ public class AimDisplay
             if(_collisionHole != null)
             {
                 
-                CameraManager.instance.AddFocusItem(_collisionHole.gameObject, CameraManager.FocusType.MEDIUM);
+                CameraManager.instance.AddFocusItem(_collisionHole.gameObject, (int)CameraManager.FocusType.MEDIUM);
             }
         }
     }
@@ -180,7 +180,7 @@ public class AimDisplay
                     CameraManager.instance.RemoveFocusItem(collisionHole.gameObject, true);
                 }
                 collisionHole = collisionNonBall;
-                CameraManager.instance.AddFocusItem(collisionHole.gameObject, CameraManager.FocusType.HIGHEST);
+                CameraManager.instance.AddFocusItem(collisionHole.gameObject, (int)CameraManager.FocusType.HIGHEST);
                 
             }
             else if (collisionHole != null)

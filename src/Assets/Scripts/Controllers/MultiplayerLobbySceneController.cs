@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Linq;
-using NetMessage;
 using UnityEngine.UI;
 using TMPro;
 using Rugs.XNet;
@@ -19,7 +18,7 @@ public class MultiplayerLobbySceneController : NetGameModeController
 		// Add users if necessary.
 		if(NetLobbyManager.GetInstance().debugOptions.testLocally)
         {
-			NetGameController.GetInstance().AddNewPlayer("Tester", true); // Master creates both ball peoples for himself and his friend
+			NetGameController.GetInstance().AddNewPlayer("Tester", true, null, 0); // Master creates both ball peoples for himself and his friend
 			NetGameController.GetInstance().AddNewPlayer("Tester2", false, null, 1); // Master creates both ball peoples for himself and his friend
 		}
 		else if(NetLobbyManager.GetInstance().debugOptions.testLocally == false && NetLobbyManager.GetInstance().debugOptions.feedbackLoop) // Feedback on network
@@ -54,7 +53,7 @@ public class MultiplayerLobbySceneController : NetGameModeController
 					BallPerson[] activeBalls = (BallPerson[])FindObjectsOfType(typeof(BallPerson));
 					foreach(BallPerson ball in activeBalls)
 					{
-						if(ball.ballPersonType == BallPerson.BallPersonType.kPlayer)
+						if(ball.ballPersonType == BallPerson.BallPersonType.White)
 						{
 							continue;
 						}
@@ -88,6 +87,6 @@ public class MultiplayerLobbySceneController : NetGameModeController
 		}
 		
 		// Send the message.
-		NetLobbyManager.GetInstance().AddPriorityMessage(ballState, PacketPriority.Priority.kVeryHigh, false);
+		NetLobbyManager.GetInstance().AddPriorityMessage(ballState, PacketPriority.Priority.kVeryHigh);
 	}
 }

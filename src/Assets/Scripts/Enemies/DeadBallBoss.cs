@@ -332,7 +332,7 @@ public class DeadBallBoss : MonoBehaviour
 
 	private void OnBallEvent(BallEventType ballEvent, BallPerson bp)
 	{
-		if(ballEvent != BallEventType.Pot || bp.ballPersonType == BallPerson.BallPersonType.Normal)
+		if(ballEvent != BallEventType.Pot || bp.ballPersonType == BallPerson.BallPersonType.White)
 		{
 			return;
 		}

@@ -1,6 +1,4 @@
 using UnityEngine;
-using Rugs.Logging;
-using Rugs.Utils;
 using Rugs;
 
 public class DeforistationBumpLog : MonoBehaviour {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using Rugs.UI;
 
 public class GolfController : MonoBehaviour {
 	

@@ -226,11 +226,11 @@ public class JungleVineController : MonoBehaviour
             {
                 if (grabbedBall.playerControlled)
                 {
-                    Rugs.SFXController.Play(SoundEventName + "_ROPE_RELEASE_PLAYER", grabbedBall.audioSource, -1f, -1f, enableBankChat: false);
+                    Rugs.SFXController.Play(SoundEventName + "_ROPE_RELEASE_PLAYER", grabbedBall.audioSource, -1f, -1f);
                 }
                 else
                 {
-                    Rugs.SFXController.Play(SoundEventName + "_ROPE_RELEASE_NON_PLAYER", grabbedBall.audioSource, -1f, -1f, enableBankChat: false);
+                    Rugs.SFXController.Play(SoundEventName + "_ROPE_RELEASE_NON_PLAYER", grabbedBall.audioSource, -1f, -1f);
                 }
 
                 Destroy(hingeJoint);
@@ -315,11 +315,11 @@ public class JungleVineController : MonoBehaviour
             if (grabbedBall.playerControlled)
             {
                 fireHardValue = grabbedBall.whiteBallController.player.Input.GetFireHard();
-                Rugs.SFXController.Play(SoundEventName + "_ROPE_GRABBED_PLAYER", grabbedBall.audioSource, -1f, -1f, enableBankChat: false);
+                Rugs.SFXController.Play(SoundEventName + "_ROPE_GRABBED_PLAYER", grabbedBall.audioSource, -1f, -1f);
             }
             else
             {
-                Rugs.SFXController.Play(SoundEventName + "_ROPE_GRABBED_NON_PLAYER", grabbedBall.audioSource, -1f, -1f, enableBankChat: false);
+                Rugs.SFXController.Play(SoundEventName + "_ROPE_GRABBED_NON_PLAYER", grabbedBall.audioSource, -1f, -1f);
             }
 
 

@@ -290,7 +290,7 @@ public class LevelBankController : MonoBehaviour
     IEnumerator StartLockDown()
     {
         isInLockDown = true;
-        CameraManager.instance.AddFocusItem(counterAnim.gameObject, CameraManager.CameraFocusType.PATH);
+        CameraManager.instance.AddFocusItem(counterAnim.gameObject, (int)CameraManager.FocusType.PATH);
 
         VignetteController.instance.FlashVignetteBad(1, 2);
 

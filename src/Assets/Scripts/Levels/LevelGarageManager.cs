@@ -1,5 +1,4 @@
 using Rugs;
-using Rugs.Osprey;
 using UnityEngine;
 
 public class LevelGarageManager : MonoBehaviour {

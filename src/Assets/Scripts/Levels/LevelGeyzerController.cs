@@ -1,4 +1,3 @@
-using Rugs.Osprey;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Rugs;

@@ -1,4 +1,3 @@
-using Rugs.Osprey.Input;
 using UnityEngine;
 
 public class LevelMarchingBandController : MonoBehaviour {

@@ -36,7 +36,7 @@ public class longBallsIntroController : MonoBehaviour
         cameraControllerTop = myCamera.GetComponent<cameraControllerSimplePan>();
         introFinished = false;
         finishTrigger.OnTriggerEnterDelegate += ConveyorTriggerEnter;
-        temporaryVictimBall.SetWalkTowards(temporaryVictimBall.GetPosition() + Vector3.back * 5f, 18f, 1f, interuptable: false);
+        temporaryVictimBall.SetWalkTowards(temporaryVictimBall.GetPosition() + Vector3.back * 5f, 18f, 1f);
         Rugs.SFXController.Play("LONGBALLS_PISTON_LOOP", audioSource, -1f, -1f);
     }
 
@@ -86,6 +86,6 @@ public class longBallsIntroController : MonoBehaviour
             ballPerson.KnockOver();
             ballPerson.rb.AddForce(Vector3.left * fireOutPower + Vector3.up * fireOutPower * 0.8f);
         }
-        bp.BallPottedStart(fast: false);
+        bp.BallPottedStart();
     }
 }

@@ -127,7 +127,7 @@ public class Multiplayer_SumoController : NetGameModeCountdownController
 			return;
 		}
 
-		if (ballPerson.ballPersonType != BallPerson.BallPersonType.WHITE_BALL)
+		if (ballPerson.ballPersonType != BallPerson.BallPersonType.White)
 		{
 			List<BallPerson> ballPeopleCopy = new List<BallPerson>(ballPeople);
 			BallPerson dest = ballPeopleCopy.Find(x => x.whiteBallController.playerIndex == ballPerson.affectedByPlayerIndex);

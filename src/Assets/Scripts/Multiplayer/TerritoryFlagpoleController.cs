@@ -44,7 +44,7 @@ public class TerritoryFlagpoleController : MonoBehaviour, INetMessageHandler
 	{
 		var ballPerson = BallPersonHelpers.GetBallPersonFromCollision(col);
 		if (ballPerson != null && !ballPerson.isStanding() && ballPerson.isFastEnoughToKnockOver(60f) 
-			&& ballPerson.ballPersonType == BallPerson.BallPersonType.WHITE_BALL)
+			&& ballPerson.ballPersonType == BallPerson.BallPersonType.White)
 		{
 			runObjSpriteRender.color = ballPerson.netPlayerColourIdent.color;
 

@@ -468,12 +468,12 @@ public class NetGameController : MonoBehaviour
             GUIShowMessage castedMsg = (GUIShowMessage)msg;
             if (castedMsg.overlayType == GUIShowMessage.OverlayType.kResults)
             {
-                OverlayMenuInNetGameResults menu = (OverlayMenuInNetGameResults)OverlayMenuBaseController.OpenMenu(OverlayMenuBaseController.OverlayTypes.InNetGameResults, PoolPanicGame.Instance.playerManager.GetPlayer(0), doOpenEffect: false);
+                OverlayMenuInNetGameResults menu = (OverlayMenuInNetGameResults)OverlayMenuBaseController.OpenMenu(OverlayMenuBaseController.OverlayTypes.InNetGameResults, PoolPanicGame.Instance.playerManager.GetPlayer(0));
                 menu.SetData(p_names, castedMsg.scores);
             } 
             else if (castedMsg.overlayType == GUIShowMessage.OverlayType.kRandomResults)
             {
-                OverlayMenuInNetGameRandomResults menu = (OverlayMenuInNetGameRandomResults)OverlayMenuBaseController.OpenMenu(OverlayMenuBaseController.OverlayTypes.InNetGameRandomResults, PoolPanicGame.Instance.playerManager.GetPlayer(0), doOpenEffect: false);
+                OverlayMenuInNetGameRandomResults menu = (OverlayMenuInNetGameRandomResults)OverlayMenuBaseController.OpenMenu(OverlayMenuBaseController.OverlayTypes.InNetGameRandomResults, PoolPanicGame.Instance.playerManager.GetPlayer(0));
                 menu.SetData(p_names, castedMsg.wins, castedMsg.scores);
             } 
         }
@@ -523,7 +523,7 @@ public class NetGameController : MonoBehaviour
                 if (messageHandler is BallPerson)
                 {
                     BallPerson bp = (BallPerson)messageHandler;
-                    if (bp.ballPersonType == BallPersonType.whiteBall)
+                    if (bp.ballPersonType == BallPerson.BallPersonType.White)
                     {
                         continue;
                     }
@@ -562,7 +562,7 @@ public class NetGameController : MonoBehaviour
             netGameModeController.OnAddDebugOptions(stage);
         }
 
-        if (stage == NetGameModeController.DebugMenuStage.ROOT)
+        if (stage == NetGameModeController.DebugMenuStage.kPre)
         {
             DebugMenu debugMenu = XNetSetupController.GetInstance().GetDebugMenu();
             DebugMenuItemString wb0 = new DebugMenuItemString(debugMenu.GetRootMenu());

@@ -189,7 +189,7 @@ public class ZombieVSModeNetController : NetGameModeCountdownController, IZombie
                continue;
             }
 
-            if (ballPerson.ballPersonType == BallPerson.BallPersonType.kPlayer)
+            if (ballPerson.ballPersonType == BallPerson.BallPersonType.White)
             {
                if (ballPerson.HasBehaviour(typeof(BallBehaviourZombie)) == false)
                {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using ExtensionMethods;
 using UnityEngine;
 
 public static class NetLevelProgress
@@ -32,7 +31,7 @@ public static class NetLevelProgress
     {
         matchCurrentRound = 0;
         matchMaxRounds = 1;
-        if (MultiplayerMenuLevelData.lobbyType == MultiplayerMenuLevelData.LobbyType.kLocal2P) {
+        if (MultiplayerMenuLevelData.lobbyType == MultiplayerMenuLevelData.LobbyType.kLocal) {
             InitForLocal();
         } else if (MultiplayerMenuLevelData.lobbyType == MultiplayerMenuLevelData.LobbyType.kOnline) {
             InitForOnline();
@@ -59,7 +58,7 @@ public static class NetLevelProgress
         {
             MultiplayerMenuLevelData.nextLevel = "level_Multiplayer_MenuLobby";
         }
-        else if (MultiplayerMenuLevelData.lobbyType == MultiplayerMenuLevelData.LobbyType.kLocal2P) 
+        else if (MultiplayerMenuLevelData.lobbyType == MultiplayerMenuLevelData.LobbyType.kLocal) 
         {
             MultiplayerMenuLevelData.nextLevel = "level_Multiplayer_MenuLobbyLocal2";
         }
@@ -88,7 +87,7 @@ public static class NetLevelProgress
                 }
             }
         }
-        else if (MultiplayerMenuLevelData.lobbyType == MultiplayerMenuLevelData.LobbyType.kLocal2P)
+        else if (MultiplayerMenuLevelData.lobbyType == MultiplayerMenuLevelData.LobbyType.kLocal)
         {
             if (playerScores != null)
             {
@@ -137,7 +136,7 @@ public static class NetLevelProgress
                 MultiplayerMenuLobbyController.SetPlayerWins(i, (MultiplayerMenuLobbyController.GetPlayerWins(i) + playerWins[i]));
             }
         }
-        else if(MultiplayerMenuLevelData.lobbyType == MultiplayerMenuLevelData.LobbyType.kLocal2P)
+        else if(MultiplayerMenuLevelData.lobbyType == MultiplayerMenuLevelData.LobbyType.kLocal)
         {
             for (int i = 0; i < playerScores.Length; ++i)
             {

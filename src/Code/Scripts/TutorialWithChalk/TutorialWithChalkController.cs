@@ -1113,7 +1113,7 @@ public class TutorialWithChalkController : MonoBehaviour
                 break;
             case ControlDisplayText.Aim:
                 stringBuilder.Append("<sprite name=\"buttonPrompts_Aim_0\">");
-                if(WhiteBallController.P1.player.Input.GetControlType() == ControlType.Controller || forceController)
+                if(WhiteBallController.P1.player.Input.GetControlType() == ControlTypes.JOYPAD || forceController)
                 {
                     stringBuilder.Append(PoolPanicLanguage.GetText(PoolPanicLanguage.Words.Controller_RIGHTSTICK));
                 }else
@@ -1123,7 +1123,7 @@ public class TutorialWithChalkController : MonoBehaviour
                 break;
             case ControlDisplayText.ShotHard:
                 stringBuilder.Append("<sprite name=\"buttonPrompts_ShotHard_0\">");
-                if (WhiteBallController.P1.player.Input.GetControlType() == ControlType.Controller || forceController)
+                if (WhiteBallController.P1.player.Input.GetControlType() == ControlTypes.JOYPAD || forceController)
                 {
                     stringBuilder.Append(PoolPanicLanguage.GetText(PoolPanicLanguage.Words.Controller_RIGHTTRIGGER));
                 }else
@@ -1133,7 +1133,7 @@ public class TutorialWithChalkController : MonoBehaviour
                 break;
             case ControlDisplayText.ShotSoft:
                 stringBuilder.Append("<sprite name=\"buttonPrompts_ShotSoft_0\">");
-                if (WhiteBallController.P1.player.Input.GetControlType() == ControlType.Controller || forceController)
+                if (WhiteBallController.P1.player.Input.GetControlType() == ControlTypes.JOYPAD || forceController)
                 {
                     stringBuilder.Append(PoolPanicLanguage.GetText(PoolPanicLanguage.Words.Controller_RIGHTBUMPER));
                 }else
@@ -1143,7 +1143,7 @@ public class TutorialWithChalkController : MonoBehaviour
                 break;
             case ControlDisplayText.Walk:
                 stringBuilder.Append("<sprite name=\"buttonPrompts_Run_0\">");
-                if (WhiteBallController.P1.player.Input.GetControlType() == ControlType.Controller || forceController)
+                if (WhiteBallController.P1.player.Input.GetControlType() == ControlTypes.JOYPAD || forceController)
                 {
                     stringBuilder.Append(PoolPanicLanguage.GetText(PoolPanicLanguage.Words.Controller_LEFTSTICK));
                 }else

@@ -106,7 +106,7 @@ public class ArmController : MonoBehaviour {
         }
 
         targetBaseRotationY = Rugs.RugsUtilities.getAngle(-clampedDistanceToTargetVector.x, clampedDistanceToTargetVector.z);
-        Rugs.RugsUtilities.GetProjectedPoint2D(clampedDistanceToTargetVector.x, clampedDistanceToTargetVector.z, targetBaseRotationY * Mathf.Deg2Rad, out clampedDistanceToTargetVector);
+        Rugs.RugsUtilities.GetProjectedPoint2D(clampedDistanceToTargetVector.x, clampedDistanceToTargetVector.z, targetBaseRotationY * Mathf.Deg2Rad, ref clampedDistanceToTargetVector);
 
         float asinInput = Mathf.Clamp((mag * 0.50f) / shoulderToElbowDistance, -1, 1);
         float asinOutput = Mathf.Asin(asinInput) * Mathf.Rad2Deg;

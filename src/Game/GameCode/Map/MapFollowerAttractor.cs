@@ -28,7 +28,7 @@ public class MapFollowerAttractor : MonoBehaviour
         anim = GetComponent<Animator>();
         anims = GetComponentsInChildren<Animator>();
 
-        if (mapBlocker != PoolPanicSaveData.MapBlockerNames.None && GameController.Instance.saveData.IsMapBlockerAtState(mapBlocker, PoolPanicSaveData.MapBlockerStates.Complete))
+        if (mapBlocker != PoolPanicSaveData.MapBlockerNames.BLANK && GameController.Instance.saveData.IsMapBlockerAtState(mapBlocker, PoolPanicSaveData.MapBlockerStates.Complete))
             CompleteFromStart();
     }
 
@@ -58,7 +58,7 @@ public class MapFollowerAttractor : MonoBehaviour
 
         if (!string.IsNullOrEmpty(audioTriggerName))
             Rugs.SFXController.Play("MAP_FOLLOWER_ARRIVED_AT_" + audioTriggerName, audioSource, -1, -1, false);
-        if (mapBlocker != PoolPanicSaveData.MapBlockerNames.None)
+        if (mapBlocker != PoolPanicSaveData.MapBlockerNames.BLANK)
             GameController.Instance.saveData.RegisterMapBlockerState(mapBlocker, PoolPanicSaveData.MapBlockerStates.Complete);
     }
 

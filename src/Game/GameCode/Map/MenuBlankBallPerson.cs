@@ -14,7 +14,7 @@ public class MenuBlankBallPerson : MonoBehaviour
 
     public void TriggerAudio(BallAudioManager.AudioEventType sfxName)
     {
-        if (sfxName == BallAudioManager.AudioEventType.Splash)
+        if (sfxName == BallAudioManager.AudioEventType.StepSound)
         {
             if (isOverWater && waterParticles != null)
                 waterParticles.Play();

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Rugs;
 
 public class GeyzerHoleSmall : MonoBehaviour {
 

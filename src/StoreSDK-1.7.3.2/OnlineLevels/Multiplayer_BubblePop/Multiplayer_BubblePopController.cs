@@ -67,7 +67,7 @@ public class Multiplayer_BubblePopController : NetGameModeCountdownController
 
                switch (MultiplayerMenuLevelData.gameMode)
                {
-                  case MultiplayerMenuLevelData.GameMode.kGauntlet:
+                  case MultiplayerMenuLevelData.GameMode.kRandom:
                      NetRandomLevelProgress.ProgressRandomMatch(playerScores, playerWins);
                      break;
                   case MultiplayerMenuLevelData.GameMode.kTable:
@@ -79,7 +79,7 @@ public class Multiplayer_BubblePopController : NetGameModeCountdownController
             {
                switch (MultiplayerMenuLevelData.gameMode)
                {
-                  case MultiplayerMenuLevelData.GameMode.kGauntlet:
+                  case MultiplayerMenuLevelData.GameMode.kRandom:
                      NetRandomLevelProgress.UpdateRoundScores(playerScores);
                      break;
                   case MultiplayerMenuLevelData.GameMode.kTable:

@@ -114,7 +114,7 @@ public class Multiplayer_CowboyTownController : NetGameModeCountdownController, 
 
                switch (MultiplayerMenuLevelData.gameMode)
                {
-                  case MultiplayerMenuLevelData.GameMode.kGauntlet:
+                  case MultiplayerMenuLevelData.GameMode.kRandom:
                      NetRandomLevelProgress.ProgressRandomMatch(actualScores, playerWins);
                      break;
                   case MultiplayerMenuLevelData.GameMode.kTable:

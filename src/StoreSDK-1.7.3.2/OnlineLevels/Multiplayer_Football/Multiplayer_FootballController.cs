@@ -49,7 +49,7 @@ public class Multiplayer_FootballController : NetGameModeCountdownController
 
                switch (MultiplayerMenuLevelData.gameMode)
                {
-                  case MultiplayerMenuLevelData.GameMode.kGauntlet:
+                  case MultiplayerMenuLevelData.GameMode.kRandom:
                      NetRandomLevelProgress.ProgressRandomMatch(playerScores, playerWins);
                      break;
 
@@ -62,7 +62,7 @@ public class Multiplayer_FootballController : NetGameModeCountdownController
             {
                switch (MultiplayerMenuLevelData.gameMode)
                {
-                  case MultiplayerMenuLevelData.GameMode.kGauntlet:
+                  case MultiplayerMenuLevelData.GameMode.kRandom:
                      NetRandomLevelProgress.UpdateRoundScores(playerScores);
                      break;
 

@@ -110,7 +110,7 @@ public class Multiplayer_GraveyardController : NetGameModeCountdownController, I
 
                      switch (MultiplayerMenuLevelData.gameMode)
                      {
-                        case MultiplayerMenuLevelData.GameMode.kGauntlet:
+                        case MultiplayerMenuLevelData.GameMode.kRandom:
                            NetRandomLevelProgress.ProgressRandomMatch(actualScores, playerWins);
                            break;
                         case MultiplayerMenuLevelData.GameMode.kTable:
@@ -127,7 +127,7 @@ public class Multiplayer_GraveyardController : NetGameModeCountdownController, I
 
                   switch (MultiplayerMenuLevelData.gameMode)
                   {
-                     case MultiplayerMenuLevelData.GameMode.kGauntlet:
+                     case MultiplayerMenuLevelData.GameMode.kRandom:
                         NetRandomLevelProgress.ProgressRandomMatch(actualScores, playerWins);
                         break;
                      case MultiplayerMenuLevelData.GameMode.kTable:
@@ -139,7 +139,7 @@ public class Multiplayer_GraveyardController : NetGameModeCountdownController, I
                {
                   switch (MultiplayerMenuLevelData.gameMode)
                   {
-                     case MultiplayerMenuLevelData.GameMode.kGauntlet:
+                     case MultiplayerMenuLevelData.GameMode.kRandom:
                         NetRandomLevelProgress.UpdateRoundScores(playerScores);
                         break;
                      case MultiplayerMenuLevelData.GameMode.kTable:
@@ -180,7 +180,7 @@ public class Multiplayer_GraveyardController : NetGameModeCountdownController, I
 
                   switch (MultiplayerMenuLevelData.gameMode)
                   {
-                     case MultiplayerMenuLevelData.GameMode.kGauntlet:
+                     case MultiplayerMenuLevelData.GameMode.kRandom:
                         NetRandomLevelProgress.ProgressRandomMatch(actualScores, playerWins);
                         break;
                      case MultiplayerMenuLevelData.GameMode.kTable:

@@ -3,7 +3,6 @@ namespace EndlessMode
     using System;
     using System.Collections;
     using System.Collections.Generic;
-    using Blocks;
     using UnityEngine;
     using UnityEngine.SceneManagement;
 
@@ -487,7 +486,7 @@ namespace EndlessMode
             bonusBall.rb.velocity = Vector3.zero;
             bonusBall.playAnimation("Outro", 0);
             float delay = 0.5f;
-            Rugs.SFXController.Play(Rugs.SFXController.SFXDesigns.ENDLESS_CLOCKS_SHORT, LevelController.instance.audioSourceNoneLooping);
+            Rugs.SFXController.Play("ENDLESS_CLOCKS_SHORT", LevelController.instance.audioSourceNoneLooping);
             while (delay >= 0)
             {
                 yield return null;
@@ -601,7 +600,7 @@ namespace EndlessMode
 
                 bonusBallState = BonusBallStates.Potted;
                 EndlessModeCanvasController.instance.FlashBigText(PoolPanicLanguage.GetText(PoolPanicLanguage.Words.GotBonusBall_GOTBONUSBALL));
-                Rugs.SFXController.Play(Rugs.SFXController.SFXDesigns.BONUS_BALL_AWARD, LevelController.instance.audioSourceNoneLooping);
+                Rugs.SFXController.Play("BONUS_BALL_AWARD", LevelController.instance.audioSourceNoneLooping);
             }
             else
             {
@@ -771,7 +770,7 @@ namespace EndlessMode
 
                     this.actsPlayed++;
 
-                    if (this.Properties.ActRepeat == EndlessModeProperties.TableRepeat.LastX)
+                    if (this.Properties.ActRepeat == EndlessModeProperties.ActRepeatType.Loop)
                     {
                         this.currentAct = this.actsPlayed % this.Properties.ActCount;
 
@@ -933,7 +932,7 @@ namespace EndlessMode
 
             yield return new WaitForSeconds(1f);
 
-            Rugs.SFXController.Play(Rugs.SFXController.SFXDesigns.ENDLESS_START_COUNTDOWN, LevelController.instance.audioSourceNoneLooping);
+            Rugs.SFXController.Play("ENDLESS_START_COUNTDOWN", LevelController.instance.audioSourceNoneLooping);
             this.countDown = 3;
             while (this.countDown > 0)
             {
@@ -1381,7 +1380,7 @@ namespace EndlessMode
             if (!levelSuccess)
             {
                 WhiteBallController.P1.ballPerson.freeze = false;
-                WhiteBallController.P1.ballPerson.attemptKnockOver();
+                WhiteBallController.P1.ballPerson.attemptKnockOver(1f, true);
 				WhiteBallController.P1.ballPerson.rb.velocity = Vector3.up * 500f;
 				WhiteBallController.P1.ballPerson.speed = 100f;
             }

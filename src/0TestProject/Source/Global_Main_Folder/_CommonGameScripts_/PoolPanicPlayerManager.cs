@@ -578,7 +578,7 @@ public class PoolPanicPlayerManager
 
 	internal void Update()
 	{
-		inMenu = GameController.Instance.GameMode == GameController.GameModes.TITLE || OverlayMenuBaseController.overlaysActiveAndInteractive;
+		inMenu = GameController.Instance.GameMode == GameController.GameModes.MainMenu || OverlayMenuBaseController.overlaysActiveAndInteractive;
 		if (requireButtonPressToAddPlayers)
 		{
 	
@@ -632,7 +632,7 @@ public class PoolPanicPlayerManager
 					{
 						return Resources.Load<GameObject>("_Prefabs/Overlays/ControlSchemes/ControlSchemeDS3");
 					} 
-					else if (commonControllerType == PoolPanicInputInControlController.CommonControllerTypes.XBoxOne) 
+					else if (commonControllerType == PoolPanicInputInControlController.CommonControllerTypes.XBox) 
 					{
 						return Resources.Load<GameObject>("_Prefabs/Overlays/ControlSchemes/ControlSchemeXBox");
 					}
@@ -666,7 +666,7 @@ public class PoolPanicPlayerManager
 					{
 						return Resources.Load<GameObject>("_Prefabs/Overlays/ControlSchemes/ControlSchemeMiniDS3");
 					} 
-					else if (commonControllerType == PoolPanicInputInControlController.CommonControllerTypes.XBoxOne) 
+					else if (commonControllerType == PoolPanicInputInControlController.CommonControllerTypes.XBox) 
 					{
 						return Resources.Load<GameObject>("_Prefabs/Overlays/ControlSchemes/ControlSchemeMiniXBox");
 					}
@@ -695,7 +695,7 @@ public class PoolPanicPlayerManager
 					{
 						return Resources.Load<TMP_SpriteAsset>("_Images/ControlSchemes/buttonPrompts_PS4");
 					} 
-					else if (commonControllerType == PoolPanicInputInControlController.CommonControllerTypes.XBoxOne) 
+					else if (commonControllerType == PoolPanicInputInControlController.CommonControllerTypes.XBox) 
 					{
 						return Resources.Load<TMP_SpriteAsset>("_Images/ControlSchemes/buttonPrompts_XB1");
 					}

@@ -287,7 +287,7 @@ public class BallBehaviourCritter : BallBehaviour
 				{
 					closest.critter = this;
 					myHidingPlace = closest;
-					ballPerson.ballActions.WalkTo(ballPerson, closest.entryPoint, 24, 6, false, true).CallFunction(ballPerson,new BallAction.FunctionCall(ArrivedAtHidingPlace), faceForward: true);
+					ballPerson.ballActions.WalkTo(ballPerson, closest.entryPoint, 24, 6, false, true).CallFunction(ballPerson,new BallAction.FunctionCall(ArrivedAtHidingPlace));
 					SetState(CritterStates.HeadingToHidingPlace);
 				}
 				BallPerson closestBall = BallPerson.GetClosestStandingBall(ballPerson, 80f);
@@ -408,7 +408,7 @@ public class BallBehaviourCritter : BallBehaviour
 				break;
 			case CritterStates.HeadingToFood:
 				ballPerson.playFaceAnimation("Talk");
-				ballPerson.ballActions.WalkTo(ballPerson, targetedFood.transform, 22, 6, false, true).CallFunction(ballPerson, new BallAction.FunctionCall(ArrivedAtFood), faceForward: true);
+				ballPerson.ballActions.WalkTo(ballPerson, targetedFood.transform, 22, 6, false, true).CallFunction(ballPerson, new BallAction.FunctionCall(ArrivedAtFood));
 				ballPerson.lookAtThis = targetedFood.transform;
 				break;
 			case CritterStates.EnteringHidingPlace:
@@ -456,7 +456,7 @@ public class BallBehaviourCritter : BallBehaviour
 			if (bp.ballPersonType == BallPerson.BallPersonType.Critter)
 				continue;
 
-			BallPerson shouldScareThisBall = BallPerson.GetClosestBall(bp, maxDistance: 30, ignoreBallType: BallPerson.BallPersonType.Critter);
+			BallPerson shouldScareThisBall = BallPerson.GetClosestBall(bp, 30, ignoreType: BallPerson.BallPersonType.Critter);
 			if(shouldScareThisBall == ballPerson && bp.isStanding())
             {
 				bp.playFaceAnimation(Animator.StringToHash("Scared"), false);

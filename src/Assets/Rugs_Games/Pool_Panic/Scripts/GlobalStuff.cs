@@ -1,6 +1,5 @@
 using UnityEngine;
 using InControl;
-using Rugs.UI;
 
 public class GlobalStuff : MonoBehaviour
 {

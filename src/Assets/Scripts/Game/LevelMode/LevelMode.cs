@@ -1,4 +1,3 @@
-using AS.UI;
 using UnityEngine;
 
 /*

@@ -5,8 +5,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using System.Linq;
-using Rugs.Promotion;
-using Rugs.Extensions;
 
 
 public class VSMode : LevelMode

@@ -257,7 +257,7 @@ public class ForestExtremeWindManager : MonoBehaviour
         bp.MoveToLayer(KEY.LAYER_BALL);
 
         // Toggle the tent open
-        tent.SetOpen();
+        tent.SetOpen(true);
 
         // Find which side of the entrance is closer to the ball, the front or the back.
         Transform exitSide = RugsUtilities.GetClosestTransformIgnoreY(tent.frontMarker, tent.backMarker, bp.rb.transform);

@@ -527,7 +527,7 @@ public class LevelMultiplayerGridController : BallRespawnPoint
 					this.whiteBallIndex = value;
 					this.color = MultiplayerMenuLevelData.sPlayerColorsRef[whiteBallIndex];
 					this.bp.Legs.color = color;
-					this.bp.ballBodyRenderer.color = color;
+					this.bp.ballBodyRenderer.material.color = color;
 				}
 			}
 		}

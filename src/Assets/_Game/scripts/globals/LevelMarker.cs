@@ -112,10 +112,10 @@ public class LevelMarker : MonoBehaviour
 					anim.Play("LevelMarkerLevelOutroGood");
 
 					// Gained some new trophy
-					if (GameController.Instance.newAllPottedTrophy != GameController.TrophyTypes.None || 
-						GameController.Instance.newNoFoul 	 	  != GameController.TrophyTypes.None || 
-						GameController.Instance.newShotsTakenTrophy != GameController.TrophyTypes.None || 
-						GameController.Instance.newTimeTrophy 		  != GameController.TrophyTypes.None)
+					if (GameController.Instance.newAllPottedTrophy != LevelSaveData.TrophyState.None || 
+						GameController.Instance.newNoFoul 	 	  != LevelSaveData.TrophyState.None || 
+						GameController.Instance.newShotsTakenTrophy != LevelSaveData.TrophyState.None || 
+						GameController.Instance.newTimeTrophy 		  != LevelSaveData.TrophyState.None)
 					{
 						GameObject newTrophyPrefab = Resources.Load<GameObject>("_Prefabs/Map/MapTrophyJustWonDisplay");
 

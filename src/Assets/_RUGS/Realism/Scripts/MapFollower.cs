@@ -1,7 +1,6 @@
 using System.Collections;
 using UnityEngine;
 using Rugs;
-using Rugs.Sprites;
 
 public class MapFollower : MonoBehaviour
 {

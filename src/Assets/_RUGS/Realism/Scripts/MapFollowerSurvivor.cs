@@ -1,6 +1,5 @@
 using UnityEngine;
 using Rugs;
-using Rugs.Sprites;
 
 public class MapFollowerSurvivor : MapFollower{
 

@@ -88,7 +88,7 @@ public class CircusPieHat : MonoBehaviour {
         timeInState = 0;
       } else {
         var closestBall =
-          BallPerson.GetClosestBall(transform.position, 60, wearer: ballHat.wearer, ignoreBall: ignoreBall);
+          BallPerson.GetClosestBall(transform.position, 60, ignoreSpecific: ballHat.wearer, ignoreSpecific2: ignoreBall);
         var sqrDist = closestBall == null ? 1000000 : RugsUtilities.Vector3SqrDistance(closestBall.positionStore, transform.position);
         if (closestBall != null) {
           if (!closestBall.isStanding() || !closestBall.isOnTable() || closestBall.timeSinceRoll < 3f || closestBall.hatContainer == null) {

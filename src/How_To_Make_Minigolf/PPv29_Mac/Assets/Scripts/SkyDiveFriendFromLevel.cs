@@ -20,8 +20,8 @@ public class SkyDiveFriendFromLevel : ComponentWithLevelAndArea
         bool inGame = true;
         if (myType == SkyDiveFriendType.Survivor)
         {
-            if (GameController.Instance.mapBlockerFoundFromPotLastLevel >= PoolPanicSaveData.MapBlockerNames.POT_A && GameController.Instance.mapBlockerFoundFromPotLastLevel <= PoolPanicSaveData.MapBlockerNames.EYEBALL ||
-                GameController.Instance.mapBlockerFoundFromPotLastLevel >= PoolPanicSaveData.MapBlockerNames.POT_I && GameController.Instance.mapBlockerFoundFromPotLastLevel <= PoolPanicSaveData.MapBlockerNames.POT_N)
+            if (GameController.Instance.mapBlockerFoundFromPotLastLevel >= PoolPanicSaveData.MapBlockerNames.HM_SB_1 && GameController.Instance.mapBlockerFoundFromPotLastLevel <= PoolPanicSaveData.MapBlockerNames.HM_SB_7 ||
+                GameController.Instance.mapBlockerFoundFromPotLastLevel >= PoolPanicSaveData.MapBlockerNames.HM_SB_8 && GameController.Instance.mapBlockerFoundFromPotLastLevel <= PoolPanicSaveData.MapBlockerNames.HM_SB_13)
             {
                 inGame = false;
             }

@@ -3,7 +3,6 @@ using Rugs;
 using TMPro;
 using UnityEngine;
 using static GameController;
-using static Rugs.GameWideSettings;
 
 public class MapTowerPin : MonoBehaviour {
     public static MapTowerPin instance = null;

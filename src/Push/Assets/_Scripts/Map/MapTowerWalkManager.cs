@@ -1,7 +1,6 @@
 using System;
 using Rugs;
 using UnityEngine;
-using static Rugs.GameWideSettings;
 
 
 internal class MapTowerWalkManager  {

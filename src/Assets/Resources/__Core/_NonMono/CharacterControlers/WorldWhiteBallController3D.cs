@@ -127,7 +127,7 @@ public class WorldWhiteBallController3D : MonoBehaviour
 
     internal void SetStartMarker()
     {
-        if (LevelMarker.lastPlayedMarker != null && GameController.Instance.PreviousScene == GameController.SceneTypes.FrontEnd)
+        if (LevelMarker.lastPlayedMarker != null && GameController.Instance.PreviousScene == GameController.SceneTypes.Menu)
         {
             this.MoveToMarkerPositionAndWait(LevelMarker.lastPlayedMarker.transform.position);
         }

@@ -172,7 +172,7 @@ public class BallBehaviourGoalie : BallBehaviour
 
     public override bool notifyBallHeadingForPocket(BallPerson _ballPerson, TablePoly.TableHole _hole)
     {
-        if (_ballPerson != ballPerson && _ballPerson.ballPersonType != BallPerson.BallPersonType.WhiteBall)
+        if (_ballPerson != ballPerson && _ballPerson.ballPersonType != BallPerson.BallPersonType.White)
         {
             if (ballPerson.currentWalkTarget.active == false || (ballPerson.currentWalkTarget.active && ballPerson.currentWalkTarget.name == "sideStep"))
             {

@@ -1,12 +1,9 @@
 using System.Collections;
 using Rugs;
-using Rugs.Bezier;
 using Rugs.XNet.Utility;
 using Rugs.XNet.Matchmaking;
 using System.Collections.Generic;
 using System.Linq;
-using Rugs.XInput;
-using Rugs.Extensions;
 using UnityEngine;
 
 public class GraveGhostStateNetMessage : NetMessage
@@ -979,7 +976,7 @@ public class VSModeNetController : NetGameModeController
 			return;
 		}
 
-		BallPersonStateNetMessage msg = MemoryPoolManager.Alloc<BallPersonStateNetMessage>(other, objId: ushort.MaxValue);
+		BallPersonStateNetMessage msg = MemoryPoolManager.Alloc<BallPersonStateNetMessage>(other, who: ushort.MaxValue);
 		msg.x = ballPerson.GetX() + 30;
 		msg.z = ballPerson.GetZ();
 		Vector3 horizVelocity = ballPerson.rb.velocity;

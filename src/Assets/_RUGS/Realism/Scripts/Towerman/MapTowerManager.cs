@@ -186,7 +186,7 @@ public class MapTowerManager : MonoBehaviour {
 
         towerEaser.target = GameController.Instance.GetPercentOfTowerComplete();
 
-        if(GameController.Instance.GetLevelsLeftInGame() <= 0 && !GameController.Instance.saveData.IsAchievmentAchieved(PoolPanicAchievementManager.PPAchievements.ALL_LEVELS_COMPLETE))
+        if(GameController.Instance.GetLevelsLeftInGame() <= 0 && !GameController.Instance.saveData.IsAchievmentAchieved((int)PoolPanicAchievementManager.PPAchievements.ALL_LEVELS_COMPLETE))
         {
             PoolPanicAchievementManager.SetAchievement(PoolPanicAchievementManager.PPAchievements.ALL_LEVELS_COMPLETE);
         }

@@ -1,4 +1,3 @@
-using Rugs.PastelDemo;
 using UnityEngine;
 using UnityEngine.SocialPlatforms;
 

@@ -333,7 +333,7 @@ public class MultiplayerMenuLobbyController : MenuOptionsController
 
             OverlayMenuBaseController.OpenMenu(OverlayMenuBaseController.OverlayTypes.NetInfoMessage, PoolPanicGame.Instance.playerManager.GetPlayer(0), false);
 
-            if (MultiplayerMenuLevelData.gameMode == MultiplayerMenuLevelData.GameMode.kTourament)
+            if (MultiplayerMenuLevelData.gameMode == MultiplayerMenuLevelData.GameMode.kRandom)
             {
                 matchmode = MatchMode.kRandom;
                 NetRandomLevelProgress.StartRandomMatch();

@@ -1,4 +1,3 @@
-using Rugs.OberServables;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Rugs.OberServables;
 using UnityEngine.UI;
 
 public class OverlayMenuInNetMatchTableOptions : OverlayMenuBaseController {

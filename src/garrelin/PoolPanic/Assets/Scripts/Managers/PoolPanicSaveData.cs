@@ -688,7 +688,7 @@ public class PoolPanicSaveData
 	}
 
 	/// Mark a level complete.
-	public bool SimpleComplete(int lastPlayedArea, int lastPlayedLevel, bool includeInStoryLevelCount)
+	public bool SimpleComplete(int lastPlayedArea, int lastPlayedLevel, bool includeInStoryLevelCount = false)
 	{
 		LevelSaveData levelData;
 		if (hardMode)

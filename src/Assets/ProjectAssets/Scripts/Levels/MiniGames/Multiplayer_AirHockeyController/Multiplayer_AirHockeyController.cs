@@ -276,7 +276,7 @@ public class Multiplayer_AirHockeyController : NetGameModeCountdownController, A
 
         AirHockeyPuck.notifications = this;
 
-        if (MultiplayerMenuLevelData.lobbyType == MultiplayerMenuLevelData.LobbyType.kLocal2Players)
+        if (MultiplayerMenuLevelData.lobbyType == MultiplayerMenuLevelData.LobbyType.kLocal)
         {
             InitForLocal();
         }
@@ -748,7 +748,7 @@ public class Multiplayer_AirHockeyController : NetGameModeCountdownController, A
 
                 finished = true;
 
-                if (MultiplayerMenuLevelData.gameMode == MultiplayerMenuLevelData.GameMode.kRandomMix) //Multiplayer Random Mix
+                if (MultiplayerMenuLevelData.gameMode == MultiplayerMenuLevelData.GameMode.kRandom) //Multiplayer Random Mix
                 {
                     NetRandomLevelProgress.ProgressRandomMatch(actualScores, playerWins);
                 }
@@ -768,7 +768,7 @@ public class Multiplayer_AirHockeyController : NetGameModeCountdownController, A
 
                 finished = true;
 
-                if (MultiplayerMenuLevelData.gameMode == MultiplayerMenuLevelData.GameMode.kRandomMix) //Multiplayer Random Mix
+                if (MultiplayerMenuLevelData.gameMode == MultiplayerMenuLevelData.GameMode.kRandom) //Multiplayer Random Mix
                 {
                     NetRandomLevelProgress.ProgressRandomMatch(actualScores, playerWins);
                 }

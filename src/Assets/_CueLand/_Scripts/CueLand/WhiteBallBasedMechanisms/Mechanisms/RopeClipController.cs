@@ -509,7 +509,7 @@ public class RopeClipController : MonoBehaviour {
                 bp.rb.velocity *= 0.98f;
                 endPosition = bp.GetPosition();
                 if (bp.isOverHole()){
-                    if(bp.ballPersonType != BallPerson.BallPersonType.Cyclorama)
+                    if(bp.ballPersonType != BallPerson.BallPersonType.White)
                     {
                         if (bp.ballPersonType != BallPerson.BallPersonType.Black || bp.isMagic)
                         {

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using UnityEngine;
+using Rugs;
 using Rugs.XNet;
 using Rugs.XNet.Utility;
 

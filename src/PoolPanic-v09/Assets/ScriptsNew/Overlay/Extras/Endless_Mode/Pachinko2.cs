@@ -141,7 +141,7 @@ namespace EndlessMode {
         {
             ball.ballPerson.freeze = true;
             ball.ballPerson.rb.isKinematic = true;
-            ball.ballPerson.Hide(executeEvents: true);
+            ball.ballPerson.Hide();
 
 
             for (var i = 0; i < pocketBonus.Length; i++)

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Rugs;
-using Rugs.UI;
 
 public class BallHatChess : MonoBehaviour {
     Vector3 tv;

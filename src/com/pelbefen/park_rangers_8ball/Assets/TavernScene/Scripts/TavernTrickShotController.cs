@@ -161,7 +161,7 @@ public class TavernTrickShotController : MonoBehaviour
     {
         if (ballEvent == BallEventType.Pot)
         {
-            if (ballPerson.ballPersonType != BallPerson.BallTypes.White)
+            if (ballPerson.ballPersonType != BallPerson.BallPersonType.White)
             {
                 ballCountDunk.text = myStoryMode.ballsPottedToActivateBlackBall.ToString();
             }

@@ -24,7 +24,7 @@ public class OverlayMenuBaseController : MonoBehaviour
     private static OverlayMenuBaseController currentOpenOverlay;
     private static OverlayMenuBaseController currentOverlay;
 
-    public static OverlayMenuBaseController OpenMenu ( OverlayMenuBaseController.OverlayTypes overlayType, PoolPanicPlayer _playerWhoOpenedMe, bool closeCurrent = false )
+    public static OverlayMenuBaseController OpenMenu ( OverlayMenuBaseController.OverlayTypes overlayType, PoolPanicPlayer _playerWhoOpenedMe = null, bool closeCurrent = false )
     {
         if ( closeCurrent ) { CloseAll(); }
         OverlayMenuBaseController overlayMenu = GetMenuFromType( overlayType );

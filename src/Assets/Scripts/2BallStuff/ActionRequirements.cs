@@ -1,0 +1,7 @@
+/// <summary>
+/// Conditions a BallAction needs before it may start.
+/// </summary>
+public enum ActionRequirements
+{
+	None
+}

@@ -1,0 +1,27 @@
+/// <summary>
+/// The kinds of BallAction that BallActions queues up for a ball person.
+/// </summary>
+public enum BallActionType
+{
+	Animation,
+	Behaviour,
+	Face,
+	Function,
+	LookAt,
+	Wait,
+	Freeze,
+	UnFreeze,
+	Move,
+	WalkTo,
+	DropToFloor,
+	PutOnHat,
+	TakeOffHat,
+	JumpTo,
+	MoveToLayer,
+	PinTo,
+	UnPin,
+	ToggleShadow,
+	SFX,
+	RollTowards,
+	ClearIfTooFar
+}

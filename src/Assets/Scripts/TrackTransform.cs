@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class TrackTransform : MonoBehaviour
+{
+    public Transform trackThis;
+
+	void LateUpdate ()
+    {
+        if (trackThis != null)
+        {
+            transform.position = trackThis.position;
+        }
+	}
+}

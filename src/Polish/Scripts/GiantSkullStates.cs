@@ -1,0 +1,8 @@
+/// <summary>
+/// A giant skull lies idle (guarded by the archeologist) until it is smashed and dead.
+/// </summary>
+public enum GiantSkullStates
+{
+	Idle,
+	Dead
+}

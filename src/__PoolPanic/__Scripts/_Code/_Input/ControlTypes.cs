@@ -1,0 +1,5 @@
+public enum ControlTypes
+{
+	JOYPAD,
+	KEYBOARDMOUSE
+}

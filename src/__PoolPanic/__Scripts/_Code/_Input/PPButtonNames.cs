@@ -1,0 +1,5 @@
+public enum PPButtonNames
+{
+	OK,
+	Cancel
+}

@@ -1,0 +1,7 @@
+public enum PPVibrateHD
+{
+	OPEN_CUE,
+	HIT_CUE_SLOW,
+	HIT_CUE_FAST,
+	BUMP_BALL_HARD
+}
