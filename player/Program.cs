@@ -1,13 +1,20 @@
-// The start: does the Unity player's part and nothing more. It opens the first scene, creates the objects a scene
-// would hold (each component named on the command line on its own object, its public fields set from
-// Type.field=value), feeds the input script and runs the frame loop for N frames or until Application.Quit.
+// The start: does the Unity player's part and nothing more. It opens the first scene and creates the objects that
+// scene and the _Prefabs/XNetSetup prefab hold (the boot chain), or else each component named on the command line on
+// its own object, with public fields set from Type.field=value; then it feeds the input script and runs the frame
+// loop for N frames or until Application.Quit.
 // Usage: dotnet run --project player -- [--frames N] [--scene NAME] [--input FILE] [Type ...] [Type.field=value ...]
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
+using Rugs;
+using Rugs.XNet.Unity;
 using UnityEngine;
+using UnityEngine.SceneManagement;
+
+[assembly: InternalsVisibleTo("Tests")]
 
 static class Program
 {
@@ -37,6 +44,7 @@ static class Program
         }
 
         EngineLoop.OpenScene(scene);
+        if (components.Count == 0) Boot();
         foreach (var name in components)
         {
             Type type = FindType(name);
@@ -51,6 +59,34 @@ static class Program
         }
         EngineLoop.Run(frames);
         return 0;
+    }
+
+    // The boot chain as the first scene and the XNetSetup prefab hold it: XNet's setup with the net game controller
+    // (the prefab bypasses Steam's restart-through-Steam check; SteamAPI.Init still refuses), and the loader, which
+    // loads the GlobalManagers scene: the root and the save canvas.
+    internal static void Boot()
+    {
+        var xnet = new GameObject("XNetSetup");
+        xnet.SetActive(false);
+        xnet.AddComponent<XNetSetupController>().steamBypassChecks = true;
+        xnet.AddComponent<NetGameController>();
+        xnet.SetActive(true);
+        SceneManager.sceneLoaded += FillGlobalManagers;
+        new GameObject("GlobalManagerLoader").AddComponent<GlobalManagerLoader>();
+    }
+
+    static void FillGlobalManagers(Scene scene, LoadSceneMode mode)
+    {
+        if (scene.name != "GlobalManagers") return;
+        new GameObject("PoolPanicRoot").AddComponent<PoolPanicRoot>();
+        var canvas = new GameObject("SaveGameCanvas");
+        canvas.SetActive(false);
+        var save = canvas.AddComponent<SaveGameCanvas>();
+        save.image = new GameObject("Image").AddComponent<UnityEngine.UI.Image>();
+        save.image.transform.SetParent(canvas.transform);
+        save.introText = new GameObject("IntroText");
+        save.introText.transform.SetParent(canvas.transform);
+        canvas.SetActive(true);
     }
 
     static Type FindType(string name) =>

@@ -4,7 +4,9 @@ using Xunit;
 public class DecorationTests : FrameLoopTest
 {
     [Fact]
-    public void SpinThisTurnsItsTransformAtItsRatePerSecond()
+    public void SpinThisTurnsItsTransformAtItsRatePerSecond() => InFreshPlayer(nameof(Spin));
+
+    internal void Spin()
     {
         var spin = Place<SpinThis>(s => s.perSecond = new Vector3(0f, 90f, 0f));
 

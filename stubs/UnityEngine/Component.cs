@@ -11,9 +11,9 @@ namespace UnityEngine
     {
         internal GameObject gameObjectRef;
 
-        internal override bool IsAlive => !destroyed && !ReferenceEquals(gameObjectRef, null) && !gameObjectRef.destroyed;
+        internal override bool IsLive => !destroyed && !ReferenceEquals(gameObjectRef, null) && !gameObjectRef.destroyed;
 
-        public GameObject gameObject => IsAlive || !ReferenceEquals(gameObjectRef, null) ? gameObjectRef : throw new MissingReferenceException("The object of type '" + GetType().Name + "' has been destroyed but you are still trying to access it.");
+        public GameObject gameObject => IsLive || !ReferenceEquals(gameObjectRef, null) ? gameObjectRef : throw new MissingReferenceException("The object of type '" + GetType().Name + "' has been destroyed but you are still trying to access it.");
         public Transform transform => gameObject.transform;
         public string tag { get => gameObject.tag; set => gameObject.tag = value; }
 
@@ -84,11 +84,11 @@ namespace UnityEngine
             {
                 if (enabledValue == value) return;
                 enabledValue = value;
-                if (IsAlive && !gameObjectRef.dormant) RefreshState(gameObjectRef.activeInHierarchy);
+                if (IsLive && !gameObjectRef.dormant) RefreshState(gameObjectRef.activeInHierarchy);
             }
         }
 
-        public bool isActiveAndEnabled => IsAlive && enabledValue && gameObjectRef.activeInHierarchy;
+        public bool isActiveAndEnabled => IsLive && enabledValue && gameObjectRef.activeInHierarchy;
 
         // Awake once the object is first active, then OnEnable/OnDisable as its enabled-and-active state changes.
         internal void RefreshState(bool goActive)
@@ -97,7 +97,7 @@ namespace UnityEngine
             {
                 awoken = true;
                 Messages.Call(this, "Awake");
-                if (!IsAlive) return;
+                if (!IsLive) return;
             }
             bool shouldBeEnabled = goActive && enabledValue && awoken;
             if (shouldBeEnabled && !onEnableCalled)
@@ -136,7 +136,7 @@ namespace UnityEngine
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             if (routine == null) throw new NullReferenceException("routine is null");
-            if (!IsAlive || !gameObjectRef.activeInHierarchy)
+            if (!IsLive || !gameObjectRef.activeInHierarchy)
             {
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
                 return null;
@@ -151,7 +151,7 @@ namespace UnityEngine
             var m = Messages.Find(GetType(), methodName);
             if (m == null) { Debug.LogError("Coroutine '" + methodName + "' couldn't be started!"); return null; }
             var routine = (IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value });
-            if (!IsAlive || !gameObjectRef.activeInHierarchy) return null;
+            if (!IsLive || !gameObjectRef.activeInHierarchy) return null;
             return EngineLoop.StartCoroutine(this, routine, methodName);
         }
 
@@ -216,7 +216,7 @@ namespace UnityEngine
                 var ps = m.GetParameters();
                 object[] args = ps.Length == 0 ? null : new[] { arg ?? (ps[0].ParameterType.IsValueType ? Activator.CreateInstance(ps[0].ParameterType) : null) };
                 object result = m.Invoke(m.IsStatic ? null : target, args);
-                if (result is IEnumerator routine && target is MonoBehaviour mb && mb.IsAlive)
+                if (result is IEnumerator routine && target is MonoBehaviour mb && mb.IsLive)
                     EngineLoop.StartCoroutine(mb, routine, null);
             }
             catch (TargetInvocationException e)
@@ -230,7 +230,7 @@ namespace UnityEngine
             bool received = false;
             foreach (var c in go.AllComponents.ToArray())
             {
-                if (!(c is MonoBehaviour mb) || !mb.IsAlive) continue;
+                if (!(c is MonoBehaviour mb) || !mb.IsLive) continue;
                 var m = Find(c.GetType(), name);
                 if (m == null) continue;
                 if (m.GetParameters().Length == 1 && arg != null && !m.GetParameters()[0].ParameterType.IsInstanceOfType(arg)) continue;

@@ -27,13 +27,13 @@ namespace UnityEngine
         internal static void Register(Object o) { if (liveSet.Add(o)) live.Add(o); }
         internal static void Unregister(Object o) { if (liveSet.Remove(o)) live.Remove(o); }
 
-        internal static IEnumerable<GameObject> LiveGameObjects() => live.OfType<GameObject>().Where(g => g.IsAlive && !g.dormant).ToList();
+        internal static IEnumerable<GameObject> LiveGameObjects() => live.OfType<GameObject>().Where(g => g.IsLive && !g.dormant).ToList();
 
         internal static IEnumerable<Object> FindInScenes(Type type, bool includeInactive)
         {
             foreach (var o in live.ToArray())
             {
-                if (!o.IsAlive || !type.IsInstanceOfType(o)) continue;
+                if (!o.IsLive || !type.IsInstanceOfType(o)) continue;
                 GameObject go = o as GameObject ?? (o as Component)?.gameObjectRef;
                 if (go == null) { yield return o; continue; }
                 if (go.dormant) continue;
@@ -66,7 +66,7 @@ namespace UnityEngine
             {
                 Time.BeginFixedStep();
                 foreach (var b in RunnableBehaviours()) if (b.started) Messages.Call(b, "FixedUpdate");
-                foreach (var rb in live.OfType<Rigidbody>().ToList()) if (rb.IsAlive && rb.gameObjectRef.activeInHierarchy) rb.Integrate(Time.fixedDeltaTime);
+                foreach (var rb in live.OfType<Rigidbody>().ToList()) if (rb.IsLive && rb.gameObjectRef.activeInHierarchy) rb.Integrate(Time.fixedDeltaTime);
                 ResumeCoroutines(c => c.Waiting is WaitForFixedUpdate);
                 Time.EndFixedStep();
             }
@@ -109,7 +109,7 @@ namespace UnityEngine
             {
                 var batch = destroyQueue.ToArray();
                 destroyQueue.Clear();
-                foreach (var o in batch) if (o.IsAlive) o.DestroyNow();
+                foreach (var o in batch) if (o.IsLive) o.DestroyNow();
             }
         }
 
@@ -134,7 +134,7 @@ namespace UnityEngine
             foreach (var c in coroutines.ToArray())
             {
                 if (c.Done) continue;
-                if (!c.Owner.IsAlive || !c.Owner.gameObjectRef.activeInHierarchy) { c.Finish(); continue; }
+                if (!c.Owner.IsLive || !c.Owner.gameObjectRef.activeInHierarchy) { c.Finish(); continue; }
                 if (phase(c) && c.Ready()) c.Step();
             }
             coroutines.RemoveAll(c => c.Done);
@@ -162,7 +162,7 @@ namespace UnityEngine
             foreach (var i in invokes.ToArray())
             {
                 if (!invokes.Contains(i)) continue;
-                if (!i.owner.IsAlive) { invokes.Remove(i); continue; }
+                if (!i.owner.IsLive) { invokes.Remove(i); continue; }
                 if (i.at > Time.time + 1e-6f || !i.owner.gameObjectRef.activeInHierarchy) continue;
                 if (i.repeat > 0f) i.at += i.repeat; else invokes.Remove(i);
                 var m = Messages.Find(i.owner.GetType(), i.method);
@@ -174,14 +174,14 @@ namespace UnityEngine
         /// <summary>Ends the run as Application.Quit does: OnApplicationQuit to every script.</summary>
         internal static void SendApplicationQuit()
         {
-            foreach (var b in live.OfType<MonoBehaviour>().Where(b => b.IsAlive && !b.gameObjectRef.dormant).ToList())
+            foreach (var b in live.OfType<MonoBehaviour>().Where(b => b.IsLive && !b.gameObjectRef.dormant).ToList())
                 Messages.Call(b, "OnApplicationQuit");
         }
 
         /// <summary>Destroys every object and clears time, scenes, input and pending work: a fresh player (for tests).</summary>
         public static void Reset()
         {
-            foreach (var go in live.OfType<GameObject>().Where(g => g.IsAlive && g.transform.parentRef == null).ToList()) go.DestroyNow();
+            foreach (var go in live.OfType<GameObject>().Where(g => g.IsLive && g.transform.parentRef == null).ToList()) go.DestroyNow();
             live.Clear(); liveSet.Clear(); coroutines.Clear(); invokes.Clear(); destroyQueue.Clear(); delayedDestroys.Clear();
             BeforeFrame = null;
             FramesRun = 0;
@@ -287,6 +287,7 @@ namespace UnityEngine
                     Finish();
                     return;
                 }
+                if (Done) return;   // the routine stopped itself (its object was deactivated or destroyed)
                 if (!more)
                 {
                     stack.Pop();

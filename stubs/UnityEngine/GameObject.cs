@@ -67,7 +67,7 @@ namespace UnityEngine
         {
             get
             {
-                if (!IsAlive || dormant) return false;
+                if (!IsLive || dormant) return false;
                 for (Transform t = transform; t != null; t = t.parentRef)
                     if (!t.gameObjectRef.activeSelfValue) return false;
                 return true;
@@ -78,7 +78,7 @@ namespace UnityEngine
 
         public void SetActive(bool value)
         {
-            if (!IsAlive || activeSelfValue == value) return;
+            if (!IsLive || activeSelfValue == value) return;
             activeSelfValue = value;
             RefreshActivation();
         }
@@ -97,7 +97,7 @@ namespace UnityEngine
                 var go = t.gameObjectRef;
                 bool active = go.activeInHierarchy;
                 foreach (var c in go.components.ToArray())
-                    if (c is Behaviour b && b.IsAlive) b.RefreshState(active);
+                    if (c is Behaviour b && b.IsLive) b.RefreshState(active);
                     else if (!active && c is Component) { }
             }
         }
@@ -118,7 +118,7 @@ namespace UnityEngine
             if (type == typeof(RectTransform)) return transform as RectTransform ?? SwapToRectTransform();
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
                 foreach (var rt in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-                    if (rt != null && !rt.IsAbstract && GetComponent(rt) == null) AddComponentDormant(rt);
+                    if (rt != null && typeof(Component).IsAssignableFrom(rt) && !rt.IsAbstract && GetComponent(rt) == null) AddComponentDormant(rt);
             var c = (Component)Activator.CreateInstance(type, true);
             Cloner.InitSerializedFields(c);
             c.gameObjectRef = this;
@@ -149,11 +149,11 @@ namespace UnityEngine
         public Component GetComponent(Type type)
         {
             foreach (var c in components)
-                if (c.IsAlive && type.IsInstanceOfType(c)) return c;
+                if (c.IsLive && type.IsInstanceOfType(c)) return c;
             return null;
         }
 
-        public Component GetComponent(string type) => components.FirstOrDefault(c => c.IsAlive && c.GetType().Name == type);
+        public Component GetComponent(string type) => components.FirstOrDefault(c => c.IsLive && c.GetType().Name == type);
 
         public bool TryGetComponent<T>(out T component)
         {
@@ -163,7 +163,7 @@ namespace UnityEngine
 
         public T[] GetComponents<T>() => GetComponents(typeof(T)).Cast<T>().ToArray();
         public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
-        public Component[] GetComponents(Type type) => components.Where(c => c.IsAlive && type.IsInstanceOfType(c)).ToArray();
+        public Component[] GetComponents(Type type) => components.Where(c => c.IsLive && type.IsInstanceOfType(c)).ToArray();
 
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive) => (T)(object)GetComponentInChildren(typeof(T), includeInactive);

@@ -29,14 +29,14 @@ namespace UnityEngine
 
         public int GetInstanceID() => instanceId;
 
-        internal virtual bool IsAlive => !destroyed;
+        internal virtual bool IsLive => !destroyed;
 
-        public static implicit operator bool(Object o) => !ReferenceEquals(o, null) && o.IsAlive;
+        public static implicit operator bool(Object o) => !ReferenceEquals(o, null) && o.IsLive;
 
         public static bool operator ==(Object a, Object b)
         {
-            bool aNull = ReferenceEquals(a, null) || !a.IsAlive;
-            bool bNull = ReferenceEquals(b, null) || !b.IsAlive;
+            bool aNull = ReferenceEquals(a, null) || !a.IsLive;
+            bool bNull = ReferenceEquals(b, null) || !b.IsLive;
             if (aNull || bNull) return aNull && bNull;
             return ReferenceEquals(a, b);
         }
@@ -46,7 +46,7 @@ namespace UnityEngine
         public override bool Equals(object other)
         {
             if (other is Object o) return this == o;
-            return other == null && !IsAlive;
+            return other == null && !IsLive;
         }
 
         public override int GetHashCode() => instanceId;
@@ -58,7 +58,7 @@ namespace UnityEngine
 
         public static void Destroy(Object obj, float t)
         {
-            if (ReferenceEquals(obj, null) || !obj.IsAlive) return;
+            if (ReferenceEquals(obj, null) || !obj.IsLive) return;
             if (t > 0f) EngineLoop.DestroyLater(obj, t);
             else EngineLoop.DestroyAtEndOfFrame(obj);
         }
@@ -66,7 +66,7 @@ namespace UnityEngine
         public static void DestroyImmediate(Object obj) => DestroyImmediate(obj, false);
         public static void DestroyImmediate(Object obj, bool allowDestroyingAssets)
         {
-            if (ReferenceEquals(obj, null) || !obj.IsAlive) return;
+            if (ReferenceEquals(obj, null) || !obj.IsLive) return;
             obj.DestroyNow();
         }
 

@@ -1,0 +1,24 @@
+using Rugs;
+using UnityEngine;
+using Xunit;
+
+public class BootTests : FrameLoopTest
+{
+    [Fact]
+    public void BootMakesTheManagersLoadsTheSaveAndSetsTheLanguage() => InFreshPlayer(nameof(Boot));
+
+    internal void Boot()
+    {
+        Program.Boot();
+        EngineLoop.Run(300);
+
+        PoolPanicGame game = PoolPanicGame.Instance;
+        Assert.NotNull(game.gameController);
+        Assert.NotNull(game.saveManager);
+        Assert.NotNull(game.playerManager);
+        Assert.NotNull(game.musicController);
+        Assert.NotNull(game.cameraManager);
+        Assert.True(PoolPanicSaveManager.Instance.saveFileBlank);
+        Assert.Equal("Go", PoolPanicLanguage.GetText(PoolPanicLanguage.Words.GO));
+    }
+}
