@@ -1,7 +1,7 @@
-// The start: does the Unity player's part and nothing more. It opens the first scene and creates the objects that
-// scene and the _Prefabs/XNetSetup prefab hold (the boot chain), or else each component named on the command line on
-// its own object, with public fields set from Type.field=value; then it feeds the input script and runs the frame
-// loop for N frames or until Application.Quit.
+// The start: does the Unity player's part and nothing more. It opens the first scene, creates the objects that scene
+// and the _Prefabs/XNetSetup prefab hold (the boot chain), then each component named on the command line on its own
+// object, with public fields set from Type.field=value; it feeds the input script and runs the frame loop for N frames
+// or until Application.Quit.
 // Usage: dotnet run --project player -- [--frames N] [--scene NAME] [--input FILE] [Type ...] [Type.field=value ...]
 using System;
 using System.Collections.Generic;
@@ -44,11 +44,12 @@ static class Program
         }
 
         EngineLoop.OpenScene(scene);
-        if (components.Count == 0) Boot();
+        Boot();
+        if (components.Count > 0) EngineLoop.Run(1);   // the scene's objects come in once the global managers are up
         foreach (var name in components)
         {
             Type type = FindType(name);
-            if (type == null || !typeof(Component).IsAssignableFrom(type)) return Usage("no component named " + name);
+            if (type == null || type.IsAbstract || !typeof(Component).IsAssignableFrom(type)) return Usage("no component named " + name);
             // as a scene does: the fields are set before the object wakes
             var go = new GameObject(type.Name);
             go.SetActive(false);
@@ -57,7 +58,7 @@ static class Program
                 if (!SetField(component, field, value)) return Usage("no public field " + typeName + "." + field + " of a simple type");
             go.SetActive(true);
         }
-        EngineLoop.Run(frames);
+        EngineLoop.Run(components.Count > 0 ? frames - 1 : frames);
         return 0;
     }
 

@@ -1,0 +1,104 @@
+using Rugs.XNet.Matchmaking;
+using Rugs.XNet.Utility;
+using Xunit;
+
+public class NetTests
+{
+    [Fact]
+    public void APacketAndItsMessageReadBackAsWritten()
+    {
+        var packet = new NetPacket { header = new[] { 'X', 'N', 'E', 'T' }, sequence = 513, ack = 40000, ackBits = 0x80000001, sessionIndex = 7 };
+        var sent = new BallPersonStateNetMessage { type = 12, who = 3, objId = 500, force = true, x = -12.5f, y = 0.25f, z = 1e6f, velocMag = 3.75f, s = BallPersonStateNetMessage.State.kRoll };
+        var writer = new PackedBitWriter();
+        packet.SerialiseHeader(writer);
+        sent.SerialiseHeader(writer);
+        sent.Serialise(writer);
+
+        var reader = new PackedBitReader(writer.GetBuffer());
+        var readPacket = new NetPacket();
+        readPacket.DeserialiseHeader(reader);
+        var read = new BallPersonStateNetMessage();
+        read.DeserialiseHeader(reader);
+        read.Deserialise(reader);
+
+        Assert.Equal("XNET", new string(readPacket.header));
+        Assert.Equal((513, 40000, 0x80000001u, 7), (readPacket.sequence, readPacket.ack, readPacket.ackBits, readPacket.sessionIndex));
+        Assert.Equal((12, 3, 500), (read.type, read.who, read.objId));
+        Assert.Equal(NetMessage.NetMessageType.kGame, read.msgType);
+        Assert.True(read.force);
+        Assert.Equal((-12.5f, 0.25f, 1e6f, 3.75f), (read.x, read.y, read.z, read.velocMag));
+        Assert.Equal(BallPersonStateNetMessage.State.kRoll, read.s);
+    }
+
+    [Fact]
+    public void ReliableDeliveryResendsAnUnackedPacketUntilItIsAcked()
+    {
+        var delivery = new ReliableDelivery(64, 1);
+        var packet = new NetPacket { sequence = 5 };
+        byte[] data = { 1, 2, 3 };
+        delivery.OnSendPacket(0, null, packet, data, data.Length);
+
+        delivery.DoResends(0, 2);
+        Assert.Equal(0, delivery.GetResendCount(0));   // not yet due
+        delivery.DoResends(0, 2);
+        Assert.Equal(1, delivery.GetResendCount(0));
+        byte[] resent = null; int size = 0; Player to = null;
+        Assert.True(delivery.GetResendData(0, 0, ref resent, ref size, ref to));
+        Assert.Same(data, resent);
+        Assert.Equal(3, size);
+
+        delivery.OnReceivePacket(0, new NetPacket { sequence = 1, ack = 5 });
+        delivery.DoResends(0, 2);
+        delivery.DoResends(0, 2);
+        Assert.Equal(0, delivery.GetResendCount(0));
+        Assert.True(delivery.IsSentPacketAcked(0, 5));
+    }
+
+    [Fact]
+    public void AckBitsAcknowledgeTheEarlierPacketsTheyName()
+    {
+        var acks = new PacketAckManager(64);
+        for (ushort seq = 10; seq <= 13; seq++) acks.OnSendPacket(seq);
+
+        // the other side received 13 (ack), 12 (bit 0) and 10 (bit 2), not 11
+        acks.OnReceivePacket(new NetPacket { sequence = 3, ack = 13, ackBits = 0b101 });
+
+        Assert.True(acks.IsSentPacketAcked(13));
+        Assert.True(acks.IsSentPacketAcked(12));
+        Assert.False(acks.IsSentPacketAcked(11));
+        Assert.True(acks.IsSentPacketAcked(10));
+    }
+
+    [Fact]
+    public void PriorityMessagesPackFirstAndWhatDoesNotFitWaitsForTheNextPacket()
+    {
+        var priority = new PacketPriority();
+        priority.Init(false, 16);
+        priority.AddMessage(new BallPersonFiredNetMessage { angle = 3f }, PacketPriority.Priority.kLow);
+        priority.AddMessage(new BallPersonFiredNetMessage { angle = 1f }, PacketPriority.Priority.kVeryHigh);
+        priority.AddMessage(new BallPersonFiredNetMessage { angle = 2f }, PacketPriority.Priority.kVeryHigh);
+
+        var writer = new PackedBitWriter(40);   // room for two of these messages
+        Assert.False(priority.PackAll(writer));
+        Assert.Equal(new[] { 1f, 2f }, Angles(writer, 2));
+
+        priority.ClearUsed();   // as the lobby manager does once a packet is sent
+        writer.ClearAll();
+        Assert.True(priority.PackAll(writer));
+        Assert.Equal(new[] { 3f }, Angles(writer, 1));
+    }
+
+    static float[] Angles(PackedBitWriter writer, int count)
+    {
+        var reader = new PackedBitReader(writer.GetBuffer());
+        var angles = new float[count];
+        for (int i = 0; i < count; i++)
+        {
+            var msg = new BallPersonFiredNetMessage();
+            msg.DeserialiseHeader(reader);
+            msg.Deserialise(reader);
+            angles[i] = msg.angle;
+        }
+        return angles;
+    }
+}
