@@ -8,30 +8,21 @@ namespace UnityEngine
 {
     public enum AnimatorCullingMode { AlwaysAnimate, CullUpdateTransforms, CullCompletely }
     public enum AnimatorControllerParameterType { Float = 1, Int = 3, Bool = 4, Trigger = 9 }
-    public enum WrapMode { Once = 1, Loop = 2, PingPong = 4, Default = 0, ClampForever = 8, Clamp = 1 }
 
     public class AnimationClip : Object
     {
         public float length { get; set; } = 1f;
-        public float frameRate { get; set; } = 60f;
-        public WrapMode wrapMode { get; set; }
     }
 
     public class RuntimeAnimatorController : Object
     {
-        public AnimationClip[] animationClips { get; set; } = new AnimationClip[0];
     }
-
-    public class AnimatorOverrideController : RuntimeAnimatorController { }
 
     public class AnimatorControllerParameter
     {
         public string name { get; set; }
         public int nameHash => Animator.StringToHash(name);
         public AnimatorControllerParameterType type { get; set; }
-        public float defaultFloat { get; set; }
-        public int defaultInt { get; set; }
-        public bool defaultBool { get; set; }
     }
 
     public struct AnimatorStateInfo
@@ -39,14 +30,9 @@ namespace UnityEngine
         internal int hash;
         internal float time;
         public int shortNameHash => hash;
-        public int fullPathHash => hash;
-        public int nameHash => hash;
         public float normalizedTime => time;
         public float length => 1f;
-        public float speed => 1f;
-        public bool loop => false;
         public bool IsName(string name) => Animator.StringToHash(name) == hash || Animator.StringToHash("Base Layer." + name) == hash;
-        public bool IsTag(string tag) => false;
     }
 
     public struct AnimatorClipInfo
@@ -69,12 +55,10 @@ namespace UnityEngine
         readonly Dictionary<int, float> layerWeights = new Dictionary<int, float>();
 
         public float speed { get; set; } = 1f;
-        public bool applyRootMotion { get; set; }
         public AnimatorCullingMode cullingMode { get; set; }
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public int layerCount => Math.Max(1, layers.Keys.DefaultIfEmpty(0).Max() + 1);
         public int parameterCount => values.Count;
-        public AnimatorControllerParameter[] parameters => GetParameters();
 
         public static int StringToHash(string name)
         {
@@ -98,21 +82,14 @@ namespace UnityEngine
 
         public void SetBool(string name, bool value) => Set(name, value);
         public void SetBool(int id, bool value) => values[id] = value;
-        public bool GetBool(string name) => Get<bool>(StringToHash(name));
         public bool GetBool(int id) => Get<bool>(id);
         public void SetFloat(string name, float value) => Set(name, value);
         public void SetFloat(int id, float value) => values[id] = value;
-        public void SetFloat(string name, float value, float dampTime, float deltaTime) => Set(name, value);
-        public float GetFloat(string name) => Get<float>(StringToHash(name));
-        public float GetFloat(int id) => Get<float>(id);
         public void SetInteger(string name, int value) => Set(name, value);
         public void SetInteger(int id, int value) => values[id] = value;
-        public int GetInteger(string name) => Get<int>(StringToHash(name));
-        public int GetInteger(int id) => Get<int>(id);
         public void SetTrigger(string name) => Set(name, true);
         public void SetTrigger(int id) => values[id] = true;
         public void ResetTrigger(string name) => Set(name, false);
-        public void ResetTrigger(int id) => values[id] = false;
 
         public void Play(string stateName) => Play(StringToHash(stateName), -1, 0f);
         public void Play(string stateName, int layer) => Play(StringToHash(stateName), layer, 0f);
@@ -121,25 +98,17 @@ namespace UnityEngine
         public void Play(int stateNameHash, int layer) => Play(stateNameHash, layer, 0f);
         public void Play(int stateNameHash, int layer, float normalizedTime) =>
             layers[Math.Max(0, layer)] = (stateNameHash, float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime);
-        public void CrossFade(string stateName, float transitionDuration) => Play(stateName);
-        public void CrossFade(string stateName, float transitionDuration, int layer) => Play(stateName, layer);
-        public void CrossFade(int stateHashName, float transitionDuration, int layer) => Play(stateHashName, layer);
 
         public bool HasState(int layerIndex, int stateID) => runtimeAnimatorController != null;
         public bool IsInTransition(int layerIndex) => false;
         public void SetLayerWeight(int layerIndex, float weight) => layerWeights[layerIndex] = weight;
-        public float GetLayerWeight(int layerIndex) => layerWeights.TryGetValue(layerIndex, out var w) ? w : layerIndex == 0 ? 1f : 0f;
-        public void Rebind() { values.Clear(); layers.Clear(); }
-        public void Update(float deltaTime) => Advance(deltaTime);
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) =>
             layers.TryGetValue(layerIndex, out var s) ? new AnimatorStateInfo { hash = s.hash, time = s.time } : default;
-        public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex) => default;
         public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex) =>
             layers.ContainsKey(layerIndex) ? new[] { new AnimatorClipInfo { clip = new AnimationClip(), weight = 1f } } : new AnimatorClipInfo[0];
 
         public T GetBehaviour<T>() where T : StateMachineBehaviour => null;
-        public T[] GetBehaviours<T>() where T : StateMachineBehaviour => new T[0];
 
         // one frame: the states played run on in normalized time
         internal void Advance(float dt)
@@ -154,15 +123,6 @@ namespace UnityEngine
 
     public class Animation : Behaviour, System.Collections.IEnumerable
     {
-        string playing;
-        public AnimationClip clip { get; set; }
-        public bool playAutomatically { get; set; } = true;
-        public WrapMode wrapMode { get; set; }
-        public bool isPlaying => playing != null;
-        public bool Play() { playing = clip != null ? clip.name : ""; return true; }
-        public bool Play(string animation) { playing = animation; return true; }
-        public void Stop() => playing = null;
-        public bool IsPlaying(string name) => playing == name;
         public System.Collections.IEnumerator GetEnumerator() { yield break; }
     }
 
@@ -170,38 +130,14 @@ namespace UnityEngine
     public struct Keyframe
     {
         public float time, value, inTangent, outTangent;
-        public Keyframe(float time, float value) { this.time = time; this.value = value; inTangent = outTangent = 0f; }
-        public Keyframe(float time, float value, float inTangent, float outTangent) { this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent; }
     }
 
     [Serializable]
     public class AnimationCurve
     {
         public Keyframe[] keys { get; set; }
-        public WrapMode preWrapMode { get; set; }
-        public WrapMode postWrapMode { get; set; }
-        public int length => keys.Length;
-        public Keyframe this[int index] => keys[index];
 
         public AnimationCurve() { keys = new Keyframe[0]; }
-        public AnimationCurve(params Keyframe[] keys) { this.keys = keys ?? new Keyframe[0]; }
-
-        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            float tangent = timeEnd != timeStart ? (valueEnd - valueStart) / (timeEnd - timeStart) : 0f;
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, tangent), new Keyframe(timeEnd, valueEnd, tangent, 0f));
-        }
-
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd) =>
-            new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
-
-        public int AddKey(float time, float value)
-        {
-            var list = keys.ToList();
-            list.Add(new Keyframe(time, value));
-            keys = list.OrderBy(k => k.time).ToArray();
-            return Array.FindIndex(keys, k => k.time == time);
-        }
 
         // cubic Hermite between the keys around time; clamped outside them
         public float Evaluate(float time)

@@ -14,20 +14,14 @@ namespace UnityEngine
 
         public static float timeScale { get; set; } = 1f;
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float maximumDeltaTime { get; set; } = 0.3333333f;
-        public static int captureFramerate { get; set; }
 
         public static float time => inFixed ? fixedTimeValue : timeValue;
         public static float deltaTime => inFixed ? fixedDeltaTime : EngineLoop.FrameTime * timeScale;
         public static float unscaledDeltaTime => EngineLoop.FrameTime;
-        public static float smoothDeltaTime => deltaTime;
         public static float unscaledTime => unscaledTimeValue;
-        public static float fixedTime => fixedTimeValue;
-        public static float fixedUnscaledTime => fixedTimeValue;
         public static float realtimeSinceStartup => unscaledTimeValue;
         public static float timeSinceLevelLoad => timeValue - levelLoadTime;
         public static int frameCount => frames;
-        public static bool inFixedTimeStep => inFixed;
 
         internal static void BeginFrame()
         {
@@ -39,56 +33,32 @@ namespace UnityEngine
         internal static void BeginFixedStep() { fixedTimeValue += fixedDeltaTime; inFixed = true; }
         internal static void EndFixedStep() => inFixed = false;
         internal static void LevelLoaded() => levelLoadTime = timeValue;
-
-        internal static void Reset()
-        {
-            timeValue = unscaledTimeValue = fixedTimeValue = levelLoadTime = 0f;
-            frames = 0; inFixed = false; timeScale = 1f; fixedDeltaTime = 0.02f;
-        }
     }
 
     public enum LogType { Error, Assert, Warning, Log, Exception }
 
     public static class Debug
     {
-        public static bool isDebugBuild => true;
-        public static bool developerConsoleVisible { get; set; }
-
         static void Write(LogType type, string text)
         {
             string prefix = type switch { LogType.Warning => "Warning: ", LogType.Error => "Error: ", LogType.Exception => "Exception: ", LogType.Assert => "Assert: ", _ => "" };
             Console.Out.WriteLine(prefix + text);
-            Application.RaiseLog(text, type);
         }
 
         public static void Log(object message) => Write(LogType.Log, message?.ToString() ?? "Null");
-        public static void Log(object message, Object context) => Log(message);
-        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
         public static void LogWarning(object message) => Write(LogType.Warning, message?.ToString() ?? "Null");
-        public static void LogWarning(object message, Object context) => LogWarning(message);
-        public static void LogWarningFormat(string format, params object[] args) => LogWarning(string.Format(format, args));
         public static void LogError(object message) => Write(LogType.Error, message?.ToString() ?? "Null");
-        public static void LogError(object message, Object context) => LogError(message);
-        public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));
         public static void LogException(Exception exception) => Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message + Environment.NewLine + GameFrames(exception.StackTrace));
 
         // the script's own frames, without the reflection that called it
         static string GameFrames(string trace) =>
             string.Join(Environment.NewLine, (trace ?? "").Split(Environment.NewLine).Where(l => !l.Contains(" System.Reflection.") && !l.Contains(" InvokeStub_")));
-        public static void LogException(Exception exception, Object context) => LogException(exception);
-        public static void LogAssertion(object message) => Write(LogType.Assert, message?.ToString() ?? "Null");
-        public static void Assert(bool condition) { if (!condition) LogAssertion("Assertion failed"); }
-        public static void Assert(bool condition, object message) { if (!condition) LogAssertion(message); }
-        public static void Break() { }
 
-        public static void DrawLine(Vector3 start, Vector3 end) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration, bool depthTest) { }
         public static void DrawRay(Vector3 start, Vector3 dir) { }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration, bool depthTest) { }
     }
 
     public enum RuntimePlatform
@@ -105,8 +75,6 @@ namespace UnityEngine
         Ukrainian, Vietnamese, ChineseSimplified, ChineseTraditional, Unknown, Hungarian = 18
     }
 
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
-
     public static class Application
     {
         internal static bool quitRequested;
@@ -114,31 +82,18 @@ namespace UnityEngine
         /// <summary>Environment variable naming the folder that persistentDataPath points at.</summary>
         public const string PersistentDataPathVariable = "UNITY_PERSISTENT_DATA_PATH";
 
-        public delegate void LogCallback(string condition, string stackTrace, LogType type);
-        public static event LogCallback logMessageReceived;
-        public static event Action quitting;
 
-        internal static void RaiseLog(string text, LogType type) => logMessageReceived?.Invoke(text, "", type);
 
         public static bool isPlaying => true;
         public static bool isEditor => false;
-        public static bool isMobilePlatform => false;
-        public static bool isConsolePlatform => false;
-        public static bool isFocused => true;
         public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
         public static string unityVersion => "2019.4.0f1";
-        public static string version => "1.0";
         public static string productName => "Pool Panic";
         public static string companyName => "Rugs";
-        public static string identifier => "com.rugs.poolpanic";
         public static string absoluteURL => "";
         public static bool runInBackground { get; set; }
-        public static int targetFrameRate { get; set; } = -1;
-        public static NetworkReachability internetReachability => NetworkReachability.NotReachable;
 
         public static string dataPath => Path.Combine(AppContext.BaseDirectory, "Data");
-        public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets");
-        public static string temporaryCachePath => Path.GetTempPath();
 
         public static string persistentDataPath
         {
@@ -168,20 +123,10 @@ namespace UnityEngine
         {
             if (quitRequested) return;
             EngineLoop.SendApplicationQuit();
-            quitting?.Invoke();
             quitRequested = true;
         }
 
-        public static void Quit(int exitCode) => Quit();
-
-        public static void OpenURL(string url) => Debug.Log("OpenURL " + url);
-
-        public static void LoadLevel(string name) => SceneManagement.SceneManager.LoadScene(name);
         public static void LoadLevel(int index) => SceneManagement.SceneManager.LoadScene(index);
-        public static int loadedLevel => SceneManagement.SceneManager.GetActiveScene().buildIndex;
-        public static string loadedLevelName => SceneManagement.SceneManager.GetActiveScene().name;
-
-        internal static void Reset() { quitRequested = false; logMessageReceived = null; quitting = null; }
     }
 
     public struct Resolution
@@ -192,19 +137,12 @@ namespace UnityEngine
         public override string ToString() => width + " x " + height + " @ " + refreshRate + "Hz";
     }
 
-    public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
-    public enum ScreenOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, AutoRotation, Landscape = 3 }
-
     public static class Screen
     {
         static Resolution current = new Resolution { width = 1920, height = 1080, refreshRate = 60 };
         public static int width => current.width;
         public static int height => current.height;
-        public static float dpi => 96f;
         public static bool fullScreen { get; set; } = true;
-        public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
-        public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Landscape;
-        public static int sleepTimeout { get; set; }
         public static Resolution currentResolution => current;
         public static Resolution[] resolutions => new[]
         {
@@ -234,8 +172,5 @@ namespace UnityEngine
         public static string graphicsDeviceVersion => "Null";
         public static string graphicsDeviceVendor => "Null";
         public static string graphicsDeviceName => "Null Device";
-        public static string deviceUniqueIdentifier => Environment.MachineName;
-        public static string deviceName => Environment.MachineName;
-        public static string operatingSystem => Environment.OSVersion.ToString();
     }
 }

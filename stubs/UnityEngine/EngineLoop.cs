@@ -14,15 +14,8 @@ namespace UnityEngine
         static readonly List<Object> live = new List<Object>();
         static readonly HashSet<Object> liveSet = new HashSet<Object>(ReferenceEqualityComparer.Instance);
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
-        static readonly List<InvokeEntry> invokes = new List<InvokeEntry>();
         static readonly List<Object> destroyQueue = new List<Object>();
         static readonly List<(Object obj, float at)> delayedDestroys = new List<(Object, float)>();
-
-        /// <summary>Frames run so far by <see cref="Frame"/>.</summary>
-        public static int FramesRun { get; private set; }
-
-        /// <summary>Raised at the start of each frame, before scripts run; the player feeds its input script here.</summary>
-        public static event Action BeforeFrame;
 
         internal static void Register(Object o) { if (liveSet.Add(o)) live.Add(o); }
         internal static void Unregister(Object o) { if (liveSet.Remove(o)) live.Remove(o); }
@@ -57,7 +50,6 @@ namespace UnityEngine
         public static void Frame()
         {
             Time.BeginFrame();
-            BeforeFrame?.Invoke();
             Input.BeginFrame(Time.frameCount);
 
             CallStarts();
@@ -72,7 +64,6 @@ namespace UnityEngine
             }
 
             foreach (var b in RunnableBehaviours()) if (b.started) Messages.Call(b, "Update");
-            RunInvokes();
             ResumeCoroutines(c => !(c.Waiting is WaitForFixedUpdate) && !(c.Waiting is WaitForEndOfFrame));
             CallStarts();
             foreach (var b in RunnableBehaviours()) if (b.started) Messages.Call(b, "LateUpdate");
@@ -84,7 +75,6 @@ namespace UnityEngine
             ProcessDestroys();
             SceneManagement.SceneManager.ProcessPendingLoads();
             ProcessDestroys();
-            FramesRun++;
         }
 
         static void CallStarts()
@@ -140,56 +130,11 @@ namespace UnityEngine
             coroutines.RemoveAll(c => c.Done);
         }
 
-        // ---- Invoke ----
-        class InvokeEntry
-        {
-            public MonoBehaviour owner;
-            public string method;
-            public float at, repeat;
-        }
-
-        internal static void AddInvoke(MonoBehaviour owner, string method, float delay, float repeat) =>
-            invokes.Add(new InvokeEntry { owner = owner, method = method, at = Time.time + Math.Max(0f, delay), repeat = repeat });
-
-        internal static void CancelInvokes(MonoBehaviour owner, string method) =>
-            invokes.RemoveAll(i => ReferenceEquals(i.owner, owner) && (method == null || i.method == method));
-
-        internal static bool IsInvoking(MonoBehaviour owner, string method) =>
-            invokes.Any(i => ReferenceEquals(i.owner, owner) && (method == null || i.method == method));
-
-        static void RunInvokes()
-        {
-            foreach (var i in invokes.ToArray())
-            {
-                if (!invokes.Contains(i)) continue;
-                if (!i.owner.IsLive) { invokes.Remove(i); continue; }
-                if (i.at > Time.time + 1e-6f || !i.owner.gameObjectRef.activeInHierarchy) continue;
-                if (i.repeat > 0f) i.at += i.repeat; else invokes.Remove(i);
-                var m = Messages.Find(i.owner.GetType(), i.method);
-                if (m == null) Debug.LogError("Trying to Invoke method: " + i.owner.GetType().Name + "." + i.method + " couldn't be called.");
-                else Messages.Invoke(i.owner, m, null);
-            }
-        }
-
         /// <summary>Ends the run as Application.Quit does: OnApplicationQuit to every script.</summary>
         internal static void SendApplicationQuit()
         {
             foreach (var b in live.OfType<MonoBehaviour>().Where(b => b.IsLive && !b.gameObjectRef.dormant).ToList())
                 Messages.Call(b, "OnApplicationQuit");
-        }
-
-        /// <summary>Destroys every object and clears time, scenes, input and pending work: a fresh player (for tests).</summary>
-        public static void Reset()
-        {
-            foreach (var go in live.OfType<GameObject>().Where(g => g.IsLive && g.transform.parentRef == null).ToList()) go.DestroyNow();
-            live.Clear(); liveSet.Clear(); coroutines.Clear(); invokes.Clear(); destroyQueue.Clear(); delayedDestroys.Clear();
-            BeforeFrame = null;
-            FramesRun = 0;
-            Time.Reset();
-            Input.Reset();
-            Application.Reset();
-            SceneManagement.SceneManager.Reset();
-            Resources.Reset();
         }
     }
 
@@ -227,13 +172,6 @@ namespace UnityEngine
                 return wait;
             }
         }
-    }
-
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => !predicate();
     }
 
     public sealed class WaitWhile : CustomYieldInstruction

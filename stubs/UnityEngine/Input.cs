@@ -37,8 +37,6 @@ namespace UnityEngine
 
         public static void LoadFile(string path) => Load(File.ReadAllText(path));
 
-        public static void Clear() => presses.Clear();
-
         /// <summary>The value of a control at a frame: 0 when nothing presses it.</summary>
         public static float ValueAt(string control, int frame)
         {
@@ -73,17 +71,6 @@ namespace UnityEngine
         JoystickButton18, JoystickButton19
     }
 
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
-
-    public struct Touch
-    {
-        public int fingerId { get; set; }
-        public Vector2 position { get; set; }
-        public Vector2 deltaPosition { get; set; }
-        public TouchPhase phase { get; set; }
-        public int tapCount { get; set; }
-    }
-
     public static class Input
     {
         static readonly Dictionary<string, float> now = new Dictionary<string, float>();
@@ -113,8 +100,6 @@ namespace UnityEngine
                 if (frame >= p.frame && frame < p.frame + p.frames) now[p.control] = p.value;
         }
 
-        internal static void Reset() { now.Clear(); before.Clear(); InputScript.Clear(); }
-
         static float Value(string control) => now.TryGetValue(Normalize(control), out var v) ? v : 0f;
         static bool Held(string control) => Value(control) != 0f;
         static bool HeldBefore(string control) => before.TryGetValue(Normalize(control), out var v) && v != 0f;
@@ -126,31 +111,11 @@ namespace UnityEngine
         public static bool GetKeyUp(KeyCode key) => GetKeyUp(key.ToString());
         public static bool GetKeyUp(string name) => !Held(name) && HeldBefore(name);
 
-        public static bool GetButton(string buttonName) => Held(buttonName);
-        public static bool GetButtonDown(string buttonName) => GetKeyDown(buttonName);
-        public static bool GetButtonUp(string buttonName) => GetKeyUp(buttonName);
         public static float GetAxis(string axisName) => Mathf.Clamp(Value(axisName), -1f, 1f);
-        public static float GetAxisRaw(string axisName) => Math.Sign(Value(axisName));
 
         public static bool GetMouseButton(int button) => Held("mouse" + button);
         public static bool GetMouseButtonDown(int button) => GetKeyDown("mouse" + button);
-        public static bool GetMouseButtonUp(int button) => GetKeyUp("mouse" + button);
-        public static Vector3 mousePosition => new Vector3(Value("mousex"), Value("mousey"), 0f);
-        public static Vector2 mouseScrollDelta => new Vector2(0f, Value("mousescroll"));
-        public static bool mousePresent => true;
 
-        public static bool anyKey => now.Values.Any(v => v != 0f);
         public static bool anyKeyDown => now.Any(kv => kv.Value != 0f && !(before.TryGetValue(kv.Key, out var b) && b != 0f));
-        public static string inputString => "";
-
-        public static int touchCount => 0;
-        public static Touch[] touches => new Touch[0];
-        public static Touch GetTouch(int index) => throw new ArgumentOutOfRangeException(nameof(index), "Index out of bounds.");
-        public static bool touchSupported => false;
-        public static bool multiTouchEnabled { get; set; }
-        public static Vector3 acceleration => Vector3.zero;
-
-        public static string[] GetJoystickNames() => new string[0];
-        public static void ResetInputAxes() { now.Clear(); before.Clear(); }
     }
 }

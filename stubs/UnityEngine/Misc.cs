@@ -33,9 +33,7 @@ namespace UnityEngine
         public string url { get; }
         public string error { get; }
         public bool isDone => true;
-        public float progress => 1f;
         public int bytesDownloaded => data.Length;
-        public byte[] bytes => data;
         public string text => Encoding.UTF8.GetString(data);
         public override bool keepWaiting => !isDone;
 
@@ -49,7 +47,6 @@ namespace UnityEngine
     {
         readonly List<string> fields = new List<string>();
         public void AddField(string fieldName, string value) => fields.Add(Uri.EscapeDataString(fieldName) + "=" + Uri.EscapeDataString(value ?? ""));
-        public void AddField(string fieldName, int i) => AddField(fieldName, i.ToString());
         public byte[] data => Encoding.UTF8.GetBytes(string.Join("&", fields));
     }
 }
@@ -58,13 +55,6 @@ namespace UnityEngine.Assertions
 {
     public class AssertionException : Exception
     {
-        public AssertionException(string message, string userMessage) : base(message + (userMessage != null ? " " + userMessage : "")) { }
-    }
-
-    public static class Assert
-    {
-        public static void IsTrue(bool condition, string message = null) { if (!condition) throw new AssertionException("Value was False", message); }
-        public static void IsFalse(bool condition, string message = null) { if (condition) throw new AssertionException("Value was True", message); }
     }
 }
 
@@ -73,8 +63,6 @@ namespace UnityEngine.Serialization
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
     public class FormerlySerializedAsAttribute : Attribute
     {
-        public FormerlySerializedAsAttribute(string oldName) { this.oldName = oldName; }
-        public string oldName { get; }
     }
 }
 

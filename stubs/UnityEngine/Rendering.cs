@@ -8,7 +8,6 @@ namespace UnityEngine
     public class Shader : Object
     {
         static readonly Dictionary<string, int> ids = new Dictionary<string, int>();
-        public static Shader Find(string name) => new Shader { name = name };
         public static int PropertyToID(string name)
         {
             if (!ids.TryGetValue(name, out int id)) ids[name] = id = ids.Count + 1;
@@ -21,11 +20,7 @@ namespace UnityEngine
         readonly Dictionary<string, object> properties = new Dictionary<string, object>();
 
         public Material() { }
-        public Material(Shader shader) { this.shader = shader; }
-        public Material(Material source) { shader = source.shader; foreach (var kv in source.properties) properties[kv.Key] = kv.Value; name = source.name; }
 
-        public Shader shader { get; set; }
-        public int renderQueue { get; set; } = 2000;
         public bool enableInstancing { get; set; }
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
@@ -35,14 +30,10 @@ namespace UnityEngine
         T Get<T>(string key, T fallback) => properties.TryGetValue(key, out var v) && v is T t ? t : fallback;
         static string Key(int id) => "#" + id;
 
-        public bool HasProperty(string name) => properties.ContainsKey(name);
         public Color GetColor(string name) => Get(name, Color.white);
         public void SetColor(string name, Color value) => properties[name] = value;
-        public void SetColor(int id, Color value) => properties[Key(id)] = value;
-        public float GetFloat(string name) => Get(name, 0f);
         public void SetFloat(string name, float value) => properties[name] = value;
         public void SetFloat(int id, float value) => properties[Key(id)] = value;
-        public int GetInt(string name) => Get(name, 0);
         public void SetInt(string name, int value) => properties[name] = value;
         public Texture GetTexture(string name) => Get<Texture>(name, null);
         public void SetTexture(string name, Texture value) => properties[name] = value;
@@ -50,34 +41,16 @@ namespace UnityEngine
         public void SetTextureOffset(string name, Vector2 value) => properties[name + "_ST_offset"] = value;
         public Vector2 GetTextureScale(string name) => Get(name + "_ST_scale", Vector2.one);
         public void SetTextureScale(string name, Vector2 value) => properties[name + "_ST_scale"] = value;
-        public void SetVector(string name, Vector4 value) => properties[name] = value;
-        public Vector4 GetVector(string name) => Get(name, Vector4.zero);
-        public void EnableKeyword(string keyword) => properties["kw:" + keyword] = true;
-        public void DisableKeyword(string keyword) => properties.Remove("kw:" + keyword);
     }
 
     public class MaterialPropertyBlock
     {
-        readonly Dictionary<string, object> values = new Dictionary<string, object>();
-        public void SetColor(string name, Color value) => values[name] = value;
-        public void SetColor(int id, Color value) => values["#" + id] = value;
-        public void SetFloat(string name, float value) => values[name] = value;
-        public void SetFloat(int id, float value) => values["#" + id] = value;
-        public void SetTexture(string name, Texture value) => values[name] = value;
-        public void SetVector(string name, Vector4 value) => values[name] = value;
-        public void Clear() => values.Clear();
     }
-
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
 
     public class Texture : Object
     {
         public virtual int width { get; set; } = 4;
         public virtual int height { get; set; } = 4;
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-        public TextureWrapMode wrapMode { get; set; }
     }
 
     public class Texture2D : Texture
@@ -87,38 +60,21 @@ namespace UnityEngine
 
         public Texture2D() : this(4, 4) { }
         public Texture2D(int width, int height) { this.width = width; this.height = height; pixels = Fill(width * height, Color.white); }
-        public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height) { }
 
         static Color[] Fill(int n, Color c) { var a = new Color[n]; for (int i = 0; i < n; i++) a[i] = c; return a; }
 
         public static Texture2D whiteTexture => white ??= new Texture2D(4, 4) { name = "white" };
 
         public Color GetPixel(int x, int y) => pixels[Math.Clamp(y, 0, height - 1) * width + Math.Clamp(x, 0, width - 1)];
-        public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = color; }
-        public Color[] GetPixels() => (Color[])pixels.Clone();
-        public void SetPixels(Color[] colors) { if (colors.Length == pixels.Length) pixels = (Color[])colors.Clone(); }
-        public Color GetPixelBilinear(float u, float v) => GetPixel((int)(u * width), (int)(v * height));
-        public void Apply() { }
-        public bool LoadImage(byte[] data) => data != null && data.Length > 0;
-    }
-
-    public class RenderTexture : Texture
-    {
-        public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
     }
 
     public class Sprite : Object
     {
         public Texture2D texture { get; set; } = new Texture2D();
         public Rect rect { get; set; } = new Rect(0, 0, 4, 4);
-        public Rect textureRect => rect;
         public Vector2 pivot { get; set; } = new Vector2(2, 2);
         public float pixelsPerUnit { get; set; } = 100f;
         public Bounds bounds => new Bounds(Vector3.zero, new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0f));
-
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => Create(texture, rect, pivot, 100f);
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) =>
-            new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit, name = texture != null ? texture.name : "" };
     }
 
     public class Mesh : Object
@@ -131,23 +87,9 @@ namespace UnityEngine
         public Color32[] colors32 { get; set; } = new Color32[0];
         public int vertexCount => vertices.Length;
         public bool isReadable => true;
-        public Bounds bounds
-        {
-            get
-            {
-                if (vertices.Length == 0) return new Bounds();
-                var b = new Bounds(vertices[0], Vector3.zero);
-                foreach (var v in vertices) b.Encapsulate(v);
-                return b;
-            }
-        }
         public void Clear() { vertices = new Vector3[0]; triangles = new int[0]; uv = new Vector2[0]; normals = new Vector3[0]; colors = new Color[0]; colors32 = new Color32[0]; }
         public void RecalculateNormals() => normals = new Vector3[vertices.Length];
         public void RecalculateBounds() { }
-        public void SetVertices(List<Vector3> inVertices) => vertices = inVertices.ToArray();
-        public void SetTriangles(int[] tris, int submesh) => triangles = tris;
-        public void SetTriangles(List<int> tris, int submesh) => triangles = tris.ToArray();
-        public void SetUVs(int channel, List<Vector2> uvs) => uv = uvs.ToArray();
     }
 
     public class MeshFilter : Component
@@ -164,21 +106,14 @@ namespace UnityEngine
         public bool isVisible => enabled && gameObject.activeInHierarchy;
         public int sortingOrder { get; set; }
         public string sortingLayerName { get; set; } = "Default";
-        public int sortingLayerID { get; set; }
-        public bool receiveShadows { get; set; }
         public Material material { get => materialsValue.Length > 0 ? materialsValue[0] : null; set { if (materialsValue.Length == 0) materialsValue = new Material[1]; materialsValue[0] = value; } }
         public Material sharedMaterial { get => material; set => material = value; }
         public Material[] materials { get => materialsValue; set => materialsValue = value ?? new Material[0]; }
-        public Material[] sharedMaterials { get => materialsValue; set => materials = value; }
         public virtual Bounds bounds => new Bounds(transform.position, transform.lossyScale);
-        public void SetPropertyBlock(MaterialPropertyBlock properties) { }
-        public void GetPropertyBlock(MaterialPropertyBlock dest) { }
     }
 
     public class MeshRenderer : Renderer { }
-    public class SkinnedMeshRenderer : Renderer { public Mesh sharedMesh { get; set; } }
-
-    public enum SpriteDrawMode { Simple, Sliced, Tiled }
+    public class SkinnedMeshRenderer : Renderer { }
 
     public sealed class SpriteRenderer : Renderer
     {
@@ -187,29 +122,22 @@ namespace UnityEngine
         public bool flipX { get; set; }
         public bool flipY { get; set; }
         public Vector2 size { get; set; } = Vector2.one;
-        public SpriteDrawMode drawMode { get; set; }
         public override Bounds bounds => sprite == null ? new Bounds(transform.position, Vector3.zero)
             : new Bounds(transform.position, Vector3.Scale(sprite.bounds.size, transform.lossyScale));
     }
-
-    public enum LineAlignment { View, TransformZ, Local = 1 }
 
     public class LineRenderer : Renderer
     {
         Vector3[] positions = new Vector3[2];
         public bool useWorldSpace { get; set; } = true;
-        public bool loop { get; set; }
         public float startWidth { get; set; } = 1f;
         public float endWidth { get; set; } = 1f;
         public float widthMultiplier { get; set; } = 1f;
         public Color startColor { get; set; } = Color.white;
         public Color endColor { get; set; } = Color.white;
         public int positionCount { get => positions.Length; set => Array.Resize(ref positions, Math.Max(0, value)); }
-        public int numPositions { get => positionCount; set => positionCount = value; }
         public void SetPosition(int index, Vector3 position) => positions[index] = position;
-        public Vector3 GetPosition(int index) => positions[index];
         public void SetPositions(Vector3[] newPositions) { positions = (Vector3[])newPositions.Clone(); }
-        public int GetPositions(Vector3[] buffer) { int n = Math.Min(buffer.Length, positions.Length); Array.Copy(positions, buffer, n); return n; }
         public void SetVertexCount(int count) => positionCount = count;
         public void SetWidth(float start, float end) { startWidth = start; endWidth = end; }
         public void SetColors(Color start, Color end) { startColor = start; endColor = end; }
@@ -230,13 +158,9 @@ namespace UnityEngine
         public float time { get; set; } = 5f;
         public float startWidth { get; set; } = 1f;
         public float endWidth { get; set; } = 1f;
-        public bool emitting { get; set; } = true;
-        public Color startColor { get; set; } = Color.white;
-        public Color endColor { get; set; } = Color.white;
         public void Clear() { }
     }
 
-    public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
     public enum TransparencySortMode { Default, Perspective, Orthographic, CustomAxis }
 
     public class Camera : Behaviour
@@ -255,20 +179,13 @@ namespace UnityEngine
         }
 
         public static Camera current => main;
-        public static Camera[] allCameras => FindObjectsOfType<Camera>();
 
         public float fieldOfView { get; set; } = 60f;
         public float fov { get => fieldOfView; set => fieldOfView = value; }
         public float orthographicSize { get; set; } = 5f;
         public bool orthographic { get; set; }
-        public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
-        public float depth { get; set; }
-        public int cullingMask { get; set; } = -1;
         public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
-        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public Rect rect { get; set; } = new Rect(0, 0, 1, 1);
-        public RenderTexture targetTexture { get; set; }
         public TransparencySortMode transparencySortMode { get; set; }
         public Vector3 transparencySortAxis { get; set; } = Vector3.forward;
         public float aspect => (float)pixelWidth / pixelHeight;
@@ -305,42 +222,12 @@ namespace UnityEngine
             float halfW = halfH * aspect;
             return transform.TransformPoint(new Vector3((position.x - 0.5f) * 2f * halfW, (position.y - 0.5f) * 2f * halfH, position.z));
         }
-
-        public Vector3 ScreenToViewportPoint(Vector3 position) => new Vector3(position.x / pixelWidth, position.y / pixelHeight, position.z);
-        public Vector3 ViewportToScreenPoint(Vector3 position) => new Vector3(position.x * pixelWidth, position.y * pixelHeight, position.z);
-
-        public Ray ScreenPointToRay(Vector3 position) => ViewportPointToRay(ScreenToViewportPoint(position));
-        public Ray ViewportPointToRay(Vector3 position)
-        {
-            if (orthographic) return new Ray(ViewportToWorldPoint(new Vector3(position.x, position.y, nearClipPlane)), transform.forward);
-            Vector3 far = ViewportToWorldPoint(new Vector3(position.x, position.y, 1f));
-            return new Ray(transform.position, far - transform.position);
-        }
-
-        public void Render() { }
     }
-
-    public enum LightType { Spot, Directional, Point, Area }
-
-    public class Light : Behaviour
-    {
-        public LightType type { get; set; } = LightType.Point;
-        public Color color { get; set; } = Color.white;
-        public float intensity { get; set; } = 1f;
-        public float range { get; set; } = 10f;
-    }
-
-    public enum FogMode { Linear = 1, Exponential, ExponentialSquared }
 
     public static class RenderSettings
     {
-        public static bool fog { get; set; }
-        public static Color fogColor { get; set; } = Color.gray;
-        public static float fogDensity { get; set; } = 0.01f;
         public static float fogStartDistance { get; set; }
         public static float fogEndDistance { get; set; } = 300f;
-        public static FogMode fogMode { get; set; } = FogMode.ExponentialSquared;
-        public static Color ambientLight { get; set; } = Color.gray;
     }
 
     public enum GradientMode { Blend, Fixed }
@@ -391,7 +278,6 @@ namespace UnityEngine
     }
 
     public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-    public enum TextAlignment { Left, Center, Right }
     public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
     public enum TextClipping { Overflow, Clip }
 
@@ -401,11 +287,6 @@ namespace UnityEngine
     {
         public string text { get; set; } = "";
         public Color color { get; set; } = Color.white;
-        public int fontSize { get; set; }
-        public float characterSize { get; set; } = 1f;
-        public TextAnchor anchor { get; set; }
-        public TextAlignment alignment { get; set; }
-        public Font font { get; set; }
     }
 
     public struct TextGenerationSettings
@@ -422,14 +303,12 @@ namespace UnityEngine
         // A text's width with every character as wide as half the font size (nothing is drawn here).
         public float GetPreferredWidth(string str, TextGenerationSettings settings) =>
             (str ?? "").Length * settings.fontSize * 0.5f * (settings.scaleFactor == 0f ? 1f : settings.scaleFactor);
-        public float GetPreferredHeight(string str, TextGenerationSettings settings) => settings.fontSize * (settings.scaleFactor == 0f ? 1f : settings.scaleFactor);
     }
 
     public class GUIContent
     {
         public static GUIContent none => new GUIContent("");
         public string text { get; set; }
-        public Texture image { get; set; }
         public GUIContent() { }
         public GUIContent(string text) { this.text = text; }
     }
@@ -443,57 +322,31 @@ namespace UnityEngine
     public class GUIStyle
     {
         public GUIStyle() { }
-        public GUIStyle(GUIStyle other) { normal = other.normal; fontSize = other.fontSize; alignment = other.alignment; clipping = other.clipping; fontStyle = other.fontStyle; }
         public GUIStyleState normal { get; set; } = new GUIStyleState();
         public int fontSize { get; set; }
         public TextAnchor alignment { get; set; }
         public TextClipping clipping { get; set; }
-        public FontStyle fontStyle { get; set; }
-        public bool wordWrap { get; set; }
     }
 
     public static class GUI
     {
-        public static Color color { get; set; } = Color.white;
         public static Color backgroundColor { get; set; } = Color.white;
-        public static Color contentColor { get; set; } = Color.white;
-        public static int depth { get; set; }
-        public static void Label(Rect position, string text) { }
         public static void Label(Rect position, string text, GUIStyle style) { }
-        public static void Label(Rect position, GUIContent content) { }
-        public static void Label(Rect position, GUIContent content, GUIStyle style) { }
-        public static void Box(Rect position, string text) { }
-        public static void Box(Rect position, string text, GUIStyle style) { }
-        public static void Box(Rect position, GUIContent content) { }
         public static void Box(Rect position, GUIContent content, GUIStyle style) { }
-        public static bool Button(Rect position, string text) => false;
-        public static void DrawTexture(Rect position, Texture image) { }
     }
 
     public static class Gizmos
     {
         public static Color color { get; set; } = Color.white;
-        public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
-        public static void DrawLine(Vector3 from, Vector3 to) { }
-        public static void DrawRay(Vector3 from, Vector3 direction) { }
         public static void DrawSphere(Vector3 center, float radius) { }
         public static void DrawWireSphere(Vector3 center, float radius) { }
         public static void DrawCube(Vector3 center, Vector3 size) { }
         public static void DrawWireCube(Vector3 center, Vector3 size) { }
-        public static void DrawIcon(Vector3 center, string name) { }
     }
 
     public struct BoundingSphere
     {
         public Vector3 position;
         public float radius;
-        public BoundingSphere(Vector3 pos, float rad) { position = pos; radius = rad; }
-        public BoundingSphere(Vector4 packedSphere) { position = packedSphere; radius = packedSphere.w; }
-    }
-
-    public class Projector : Behaviour
-    {
-        public Material material { get; set; }
-        public float orthographicSize { get; set; } = 10f;
     }
 }

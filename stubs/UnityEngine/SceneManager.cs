@@ -12,13 +12,10 @@ namespace UnityEngine
         public bool isDone => done;
         public float progress => done ? 1f : allowSceneActivation ? 0f : 0.9f;
         public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
-        public event Action<AsyncOperation> completed;
 
         internal void Complete()
         {
             done = true;
-            completed?.Invoke(this);
         }
     }
 }
@@ -26,7 +23,6 @@ namespace UnityEngine
 namespace UnityEngine.SceneManagement
 {
     public enum LoadSceneMode { Single, Additive }
-    public enum UnloadSceneOptions { None, UnloadAllEmbeddedSceneObjects }
 
     public struct Scene : IEquatable<Scene>
     {
@@ -35,17 +31,9 @@ namespace UnityEngine.SceneManagement
 
         internal int Handle => handle;
         public string name => SceneManager.Data(handle)?.name;
-        public string path => SceneManager.Data(handle) is SceneManager.SceneData d ? "Assets/_scenes/" + d.name + ".unity" : null;
         public int buildIndex => SceneManager.Data(handle)?.buildIndex ?? -1;
         public bool isLoaded => SceneManager.Data(handle)?.loaded ?? false;
         public bool IsValid() => SceneManager.Data(handle) != null;
-        public int rootCount => GetRootGameObjects().Length;
-
-        public GameObject[] GetRootGameObjects()
-        {
-            int h = handle;
-            return EngineLoop.LiveGameObjects().Where(g => g.transform.parentRef == null && g.sceneHandle == h).ToArray();
-        }
 
         public static bool operator ==(Scene a, Scene b) => a.handle == b.handle;
         public static bool operator !=(Scene a, Scene b) => a.handle != b.handle;
@@ -69,49 +57,23 @@ namespace UnityEngine.SceneManagement
         static int activeHandle;
         static int nextHandle = 1;
 
-        /// <summary>Scene names in build order, for loads by index (the player may set it).</summary>
-        public static List<string> BuildScenes { get; } = new List<string>();
-
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
-        public static event Action<Scene> sceneUnloaded;
-        public static event Action<Scene, Scene> activeSceneChanged;
 
-        static SceneManager() => Reset();
+        static SceneManager()
+        {
+            scenes[DontDestroyOnLoadHandle] = new SceneData { name = "DontDestroyOnLoad", buildIndex = -1, loaded = true };
+            activeHandle = NewScene("SampleScene");
+        }
 
         internal static SceneData Data(int handle) => scenes.TryGetValue(handle, out var d) ? d : null;
 
         internal static int ActiveHandle => activeHandle;
         internal static int ActiveHandleFor(GameObject go) => go.sceneHandle == DontDestroyOnLoadHandle ? DontDestroyOnLoadHandle : (Data(go.sceneHandle)?.loaded ?? false) ? go.sceneHandle : activeHandle;
 
-        public static int sceneCount => scenes.Count(s => s.Key != DontDestroyOnLoadHandle && s.Value.loaded);
-        public static int sceneCountInBuildSettings => BuildScenes.Count;
-
         public static Scene GetActiveScene() => new Scene(activeHandle);
-
-        public static bool SetActiveScene(Scene scene)
-        {
-            if (!scene.isLoaded) return false;
-            var old = GetActiveScene();
-            activeHandle = scene.Handle;
-            activeSceneChanged?.Invoke(old, scene);
-            return true;
-        }
 
         public static Scene GetSceneByName(string name) =>
             new Scene(scenes.Where(s => s.Value.loaded && s.Key != DontDestroyOnLoadHandle && (s.Value.name == name || name.EndsWith("/" + s.Value.name))).Select(s => s.Key).FirstOrDefault());
-
-        public static Scene GetSceneByBuildIndex(int buildIndex) =>
-            new Scene(scenes.Where(s => s.Value.loaded && s.Value.buildIndex == buildIndex && s.Key != DontDestroyOnLoadHandle).Select(s => s.Key).FirstOrDefault());
-
-        public static Scene GetSceneAt(int index) =>
-            new Scene(scenes.Where(s => s.Value.loaded && s.Key != DontDestroyOnLoadHandle).Select(s => s.Key).ElementAt(index));
-
-        public static Scene CreateScene(string sceneName) => new Scene(NewScene(sceneName));
-
-        public static void MoveGameObjectToScene(GameObject go, Scene scene)
-        {
-            if (go.transform.parentRef == null) go.sceneHandle = scene.Handle;
-        }
 
         // ---- loading ----
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
@@ -126,11 +88,8 @@ namespace UnityEngine.SceneManagement
             pending.Add((sceneName, mode, op));
             return op;
         }
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) => LoadSceneAsync(NameOf(sceneBuildIndex));
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode) => LoadSceneAsync(NameOf(sceneBuildIndex), mode);
 
         public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByName(sceneName));
-        public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) => UnloadSceneAsync(GetSceneByBuildIndex(sceneBuildIndex));
         public static AsyncOperation UnloadSceneAsync(Scene scene)
         {
             var op = new AsyncOperation();
@@ -139,16 +98,15 @@ namespace UnityEngine.SceneManagement
             op.Complete();
             return op;
         }
-        public static bool UnloadScene(string sceneName) => UnloadSceneAsync(sceneName) != null;
-        public static bool UnloadScene(Scene scene) => UnloadSceneAsync(scene) != null;
 
-        static string NameOf(int buildIndex) => buildIndex >= 0 && buildIndex < BuildScenes.Count ? BuildScenes[buildIndex] : "Scene" + buildIndex;
+        // there are no build settings: a scene loaded by index is named after it
+        static string NameOf(int buildIndex) => "Scene" + buildIndex;
 
         static int NewScene(string name)
         {
             string shortName = name.Contains("/") ? name.Substring(name.LastIndexOf('/') + 1) : name;
             int handle = nextHandle++;
-            scenes[handle] = new SceneData { name = shortName, buildIndex = BuildScenes.IndexOf(shortName), loaded = true };
+            scenes[handle] = new SceneData { name = shortName, buildIndex = shortName.StartsWith("Scene") && int.TryParse(shortName.Substring(5), out int i) ? i : -1, loaded = true };
             return handle;
         }
 
@@ -157,7 +115,6 @@ namespace UnityEngine.SceneManagement
             foreach (var go in EngineLoop.LiveGameObjects().Where(g => g.transform.parentRef == null && g.sceneHandle == handle).ToList())
                 go.DestroyNow();
             scenes[handle].loaded = false;
-            sceneUnloaded?.Invoke(new Scene(handle));
         }
 
         /// <summary>Makes a scene of this name the only one and active, as the player does with the first scene.</summary>
@@ -180,23 +137,12 @@ namespace UnityEngine.SceneManagement
                 var scene = new Scene(handle);
                 if (mode == LoadSceneMode.Single)
                 {
-                    var old = GetActiveScene();
                     activeHandle = handle;
                     Time.LevelLoaded();
-                    activeSceneChanged?.Invoke(old, scene);
                 }
                 sceneLoaded?.Invoke(scene, mode);
                 op?.Complete();
             }
-        }
-
-        internal static void Reset()
-        {
-            scenes.Clear();
-            pending.Clear();
-            sceneLoaded = null; sceneUnloaded = null; activeSceneChanged = null;
-            scenes[DontDestroyOnLoadHandle] = new SceneData { name = "DontDestroyOnLoad", buildIndex = -1, loaded = true };
-            activeHandle = NewScene("SampleScene");
         }
     }
 }

@@ -7,16 +7,10 @@ using UnityEngine.Events;
 
 namespace UnityEngine
 {
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
-
     [RequireComponent(typeof(RectTransform))]
     public sealed class Canvas : Behaviour
     {
         public int sortingOrder { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
-        public RenderMode renderMode { get; set; }
-        public Camera worldCamera { get; set; }
-        public float scaleFactor { get; set; } = 1f;
     }
 }
 
@@ -34,8 +28,6 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         readonly List<UnityAction> listeners = new List<UnityAction>();
-        public void AddListener(UnityAction call) => listeners.Add(call);
-        public void RemoveListener(UnityAction call) => listeners.Remove(call);
         public override void RemoveAllListeners() => listeners.Clear();
         public void Invoke() { foreach (var l in listeners.ToArray()) l(); }
     }
@@ -45,7 +37,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) => listeners.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => listeners.Remove(call);
         public override void RemoveAllListeners() => listeners.Clear();
         public void Invoke(T0 arg0) { foreach (var l in listeners.ToArray()) l(arg0); }
     }
@@ -70,12 +61,8 @@ namespace UnityEngine.EventSystems
         }
 
         public GameObject currentSelectedGameObject => selected;
-        public GameObject firstSelectedGameObject { get; set; }
-        public bool sendNavigationEvents { get; set; } = true;
-        public bool alreadySelecting => false;
 
         public void SetSelectedGameObject(GameObject selected) => this.selected = selected;
-        public void SetSelectedGameObject(GameObject selected, BaseEventData pointer) => this.selected = selected;
     }
 
     public class BaseEventData
@@ -87,8 +74,6 @@ namespace UnityEngine.EventSystems
             get => eventSystem != null ? eventSystem.currentSelectedGameObject : null;
             set { if (eventSystem != null) eventSystem.SetSelectedGameObject(value); }
         }
-        public bool used { get; private set; }
-        public void Use() => used = true;
     }
 
     public enum EventTriggerType
@@ -121,30 +106,17 @@ namespace UnityEngine.UI
     {
         public Color color { get; set; } = Color.white;
         public virtual Material material { get; set; }
-        public bool raycastTarget { get; set; } = true;
         public RectTransform rectTransform => GetComponent<RectTransform>();
-        public Canvas canvas => GetComponentInParent<Canvas>();
-        public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) => color = new Color(color.r, color.g, color.b, alpha);
-        public void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha) => color = targetColor;
-        public void SetAllDirty() { }
     }
 
     public abstract class MaskableGraphic : Graphic { }
 
     public class Image : MaskableGraphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
-        public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
-
         public Sprite sprite { get; set; }
-        public Sprite overrideSprite { get => sprite; set => sprite = value; }
-        public Type type { get; set; }
-        public FillMethod fillMethod { get; set; } = FillMethod.Radial360;
         public float fillAmount { get => fill; set => fill = Mathf.Clamp01(value); }
         float fill = 1f;
-        public bool preserveAspect { get; set; }
         public float pixelsPerUnit => sprite != null ? sprite.pixelsPerUnit / 100f : 1f;
-        public void SetNativeSize() { if (sprite != null) rectTransform.sizeDelta = sprite.rect.size; }
     }
 
     public class Text : MaskableGraphic
@@ -153,18 +125,12 @@ namespace UnityEngine.UI
         public int fontSize { get; set; } = 14;
         public FontStyle fontStyle { get; set; }
         public Font font { get; set; }
-        public TextAnchor alignment { get; set; }
-        public bool resizeTextForBestFit { get; set; }
-        public bool supportRichText { get; set; } = true;
-        public float preferredWidth => new TextGenerator().GetPreferredWidth(text, GetGenerationSettings(Vector2.zero));
         public TextGenerationSettings GetGenerationSettings(Vector2 extents) =>
             new TextGenerationSettings { font = font, fontSize = fontSize, fontStyle = fontStyle, scaleFactor = 1f, generationExtents = extents };
     }
 
     public class Selectable : UIBehaviour
     {
-        public bool interactable { get; set; } = true;
-        public Graphic targetGraphic { get; set; }
         public virtual void Select() { var es = EventSystem.current; if (es != null) es.SetSelectedGameObject(gameObject); }
     }
 
@@ -173,7 +139,6 @@ namespace UnityEngine.UI
         public class OptionData
         {
             public string text { get; set; }
-            public Sprite image { get; set; }
             public OptionData() { }
             public OptionData(string text) { this.text = text; }
         }
@@ -199,21 +164,14 @@ namespace UnityEngine.UI
         }
 
         public void AddOptions(List<string> newOptions) { foreach (var o in newOptions) options.Add(new OptionData(o)); }
-        public void AddOptions(List<OptionData> newOptions) => options.AddRange(newOptions);
         public void ClearOptions() { options.Clear(); valueIndex = 0; }
         public void Show() => expanded = true;
-        public void Hide() => expanded = false;
-        public void RefreshShownValue() { }
     }
 
     public class ScrollRect : UIBehaviour
     {
         public RectTransform content { get; set; }
         public RectTransform viewport { get; set; }
-        public bool horizontal { get; set; } = true;
-        public bool vertical { get; set; } = true;
         public Vector2 normalizedPosition { get; set; }
-        public float verticalNormalizedPosition { get => normalizedPosition.y; set => normalizedPosition = new Vector2(normalizedPosition.x, value); }
-        public float horizontalNormalizedPosition { get => normalizedPosition.x; set => normalizedPosition = new Vector2(value, normalizedPosition.y); }
     }
 }
