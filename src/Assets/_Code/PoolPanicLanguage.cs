@@ -398,6 +398,10 @@ public class PoolPanicLanguage
 			currentLanguage = languageKey;
 			PostLoadUpdates();
 		}
+		else
+		{
+			currentLanguage = string.Empty; // the words were cleared: the next language set must load again
+		}
 		
 		return nonBlankText;
 	}
