@@ -150,13 +150,15 @@ namespace UnityEngine
             {
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsInitOnly || f.IsNotSerialized) continue;
-                    bool serialized = f.IsPublic || f.GetCustomAttribute<SerializeField>() != null || IsEngineState(t);
-                    if (!serialized) continue;
+                    if (f.IsInitOnly || f.IsNotSerialized || !(IsSerialized(f) || IsEngineState(t))) continue;
                     f.SetValue(dst, CopyValue(f.GetValue(src), map));
                 }
             }
         }
+
+        // a script's field that Unity's serializer keeps: public or [SerializeField], and neither readonly nor [NonSerialized]
+        static bool IsSerialized(FieldInfo f) =>
+            !f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.GetCustomAttribute<SerializeField>() != null);
 
         // engine components (renderers, colliders…) keep all their state on copy
         static bool IsEngineState(Type t) => t.Assembly == typeof(Object).Assembly;
@@ -197,7 +199,7 @@ namespace UnityEngine
             {
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsInitOnly || f.IsNotSerialized || (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null)) continue;
+                    if (!IsSerialized(f)) continue;
                     if (f.GetValue(o) != null) continue;
                     Type ft = f.FieldType;
                     if (ft == typeof(string)) f.SetValue(o, "");
