@@ -34,17 +34,15 @@ static class Program
                 case "--scene": scene = args[++i]; break;
                 case "--input": InputScript.LoadFile(args[++i]); break;
                 default:
-                    int eq = args[i].IndexOf('=');
-                    int dot = eq < 0 ? -1 : args[i].LastIndexOf('.', eq);
-                    if (eq < 0) components.Add(args[i]);
-                    else if (dot > 0) settings.Add((args[i].Substring(0, dot), args[i].Substring(dot + 1, eq - dot - 1), args[i].Substring(eq + 1)));
+                    if (!args[i].Contains('=')) components.Add(args[i]);
+                    else if (ParseSetting(args[i]) is { } setting) settings.Add(setting);
                     else return Usage("not Type.field=value: " + args[i]);
                     break;
             }
         }
 
         EngineLoop.OpenScene(scene);
-        Boot();
+        Boot(settings);
         if (components.Count > 0) EngineLoop.Run(1);   // the scene's objects come in once the global managers are up
         foreach (var name in components)
         {
@@ -54,8 +52,7 @@ static class Program
             var go = new GameObject(type.Name);
             go.SetActive(false);
             var component = go.AddComponent(type);
-            foreach (var (typeName, field, value) in settings.Where(s => FindType(s.type) == type))
-                if (!SetField(component, field, value)) return Usage("no public field " + typeName + "." + field + " of a simple type");
+            if (!SetFields(component, settings)) return 2;
             go.SetActive(true);
         }
         EngineLoop.Run(components.Count > 0 ? frames - 1 : frames);
@@ -63,14 +60,17 @@ static class Program
     }
 
     // The boot chain as the first scene and the XNetSetup prefab hold it: XNet's setup with the net game controller
-    // (the prefab bypasses Steam's restart-through-Steam check; SteamAPI.Init still refuses), and the loader, which
-    // loads the GlobalManagers scene: the root and the save canvas.
-    internal static void Boot()
+    // (its fields from Type.field=value, set before it wakes), and the loader, which loads the GlobalManagers scene:
+    // the root and the save canvas.
+    internal static void Boot(params string[] settings) =>
+        Boot(settings.Select(s => ParseSetting(s).Value).ToList());
+
+    static void Boot(List<(string type, string field, string value)> settings)
     {
         var xnet = new GameObject("XNetSetup");
         xnet.SetActive(false);
-        xnet.AddComponent<XNetSetupController>().steamBypassChecks = true;
-        xnet.AddComponent<NetGameController>();
+        SetFields(xnet.AddComponent<XNetSetupController>(), settings);
+        SetFields(xnet.AddComponent<NetGameController>(), settings);
         xnet.SetActive(true);
         SceneManager.sceneLoaded += FillGlobalManagers;
         new GameObject("GlobalManagerLoader").AddComponent<GlobalManagerLoader>();
@@ -88,6 +88,21 @@ static class Program
         save.introText = new GameObject("IntroText");
         save.introText.transform.SetParent(canvas.transform);
         canvas.SetActive(true);
+    }
+
+    static (string type, string field, string value)? ParseSetting(string arg)
+    {
+        int eq = arg.IndexOf('=');
+        int dot = eq < 0 ? -1 : arg.LastIndexOf('.', eq);
+        if (dot <= 0) return null;
+        return (arg.Substring(0, dot), arg.Substring(dot + 1, eq - dot - 1), arg.Substring(eq + 1));
+    }
+
+    static bool SetFields(Component component, List<(string type, string field, string value)> settings)
+    {
+        foreach (var (typeName, field, value) in settings.Where(s => FindType(s.type) == component.GetType()))
+            if (!SetField(component, field, value)) { Usage("no public field " + typeName + "." + field + " of a simple type"); return false; }
+        return true;
     }
 
     static Type FindType(string name) =>

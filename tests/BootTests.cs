@@ -7,9 +7,21 @@ public class BootTests : FrameLoopTest
     [Fact]
     public void BootMakesTheManagersLoadsTheSaveAndSetsTheLanguage() => InFreshPlayer(nameof(Boot));
 
-    internal void Boot()
+    [Fact]
+    public void APlainBootIsRefusedByTheLicenceCheckAndQuits() => InFreshPlayer(nameof(PlainBoot));
+
+    internal void PlainBoot()
     {
         Program.Boot();
+        EngineLoop.Run(300);
+
+        // Application.Quit came before the first frame: the loop runs none
+        Assert.Equal(0, Time.frameCount);
+    }
+
+    internal void Boot()
+    {
+        Program.Boot("XNetSetupController.steamBypassChecks=true");
         EngineLoop.Run(300);
 
         PoolPanicGame game = PoolPanicGame.Instance;

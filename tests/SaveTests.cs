@@ -15,7 +15,7 @@ public class SaveTests : FrameLoopTest
 
     internal void CompleteALevelAndSave()
     {
-        Program.Boot();
+        Program.Boot("XNetSetupController.steamBypassChecks=true");
         EngineLoop.Run(60);
         Assert.False(GameController.Instance.saveData.IsLevelComplete(3, 2));
 
@@ -34,7 +34,7 @@ public class SaveTests : FrameLoopTest
 
     internal void ReadProgressBack()
     {
-        Program.Boot();
+        Program.Boot("XNetSetupController.steamBypassChecks=true");
         EngineLoop.Run(60);
 
         Assert.False(PoolPanicSaveManager.Instance.saveFileBlank);
