@@ -32,5 +32,10 @@ public class BootTests : FrameLoopTest
         Assert.NotNull(game.cameraManager);
         Assert.True(PoolPanicSaveManager.Instance.saveFileBlank);
         Assert.Equal("Go", PoolPanicLanguage.GetText(PoolPanicLanguage.Words.GO));
+
+        // a sound the game plays by name reaches its AudioSource with its clip
+        Place<TowerCutSceneController>();
+        EngineLoop.Run(1);
+        Assert.Equal("LEVEL_UNDERGROUND_INTRO", RugsGlobals.Instance.rootMonoBehaviour.GetComponent<AudioSource>().oneShot.name);
     }
 }

@@ -4,6 +4,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Tests")]
+
 namespace UnityEngine
 {
     public enum AudioRolloffMode { Logarithmic, Linear, Custom }
@@ -43,8 +45,10 @@ namespace UnityEngine
         public void PlayScheduled(double time) => Play();
         public void SetScheduledEndTime(double time) { }
         public void Stop() { playing = false; timeValue = 0f; }
-        public void PlayOneShot(AudioClip clip) { }
-        public void PlayOneShot(AudioClip clip, float volumeScale) { }
+        // a one-shot plays beside clip and leaves it as it is; the last one is kept
+        internal AudioClip oneShot;
+        public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
+        public void PlayOneShot(AudioClip clip, float volumeScale) { oneShot = clip; }
 
         // one frame of playing: a clip that does not loop stops at its end
         internal void Advance(float dt)

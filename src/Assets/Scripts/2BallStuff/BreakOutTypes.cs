@@ -1,10 +1,8 @@
-/// <summary>
-/// What a BallAction does when the ball is knocked out of it: nothing is set (None), carry on,
-/// or give up and report the failure.
-/// </summary>
+// What a BallAction does when the ball is knocked out of it: carry on, which breaks out of nothing (None),
+// or give up and report the failure.
 public enum BreakOutTypes
 {
 	None,
-	Continue,
+	Continue = None,
 	NotifyFail
 }
