@@ -12,10 +12,19 @@ public class EndlessTests : FrameLoopTest
         var properties = (EndlessModeProperties)ScriptableObject.CreateInstance(typeof(EndlessModeProperties));
         properties.LoadSpawnTables();
 
-        AreaData area = Assert.Single(properties.GetAreasForAct(0));
-        Assert.Equal("default", area.Name);
-        Assert.Empty(properties.GetAreasForAct(1));
-        Assert.Equal(BallPerson.BallPersonType.Red, Assert.Single(properties.SpawnTable["default"]).Type);
-        Assert.NotNull(Assert.Single(properties.PropSpawnTable["default"]).PropPrefab);
+        // the run starts in the first area; each act change takes another area of the act (EndlessMode.LoadNextLevel)
+        AreaData area = properties.Areas[0];
+        for (int actsPlayed = 0; actsPlayed <= properties.ActCount; actsPlayed++)
+        {
+            if (actsPlayed > 0)
+            {
+                var areas = properties.GetAreasForAct(Mathf.Max(actsPlayed % properties.ActCount, properties.ActLoop));
+                areas.RemoveAll(a => a.Name == area.Name);
+                Assert.NotEmpty(areas);
+                area = areas[0];
+            }
+            Assert.Equal(BallPerson.BallPersonType.Red, Assert.Single(properties.SpawnTable[area.Name]).Type);
+            Assert.NotNull(Assert.Single(properties.PropSpawnTable[area.Name]).PropPrefab);
+        }
     }
 }

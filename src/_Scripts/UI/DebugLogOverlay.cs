@@ -24,6 +24,19 @@ public class DebugLogOverlay : MonoBehaviour {
     void OnDestroy() {
     }
     public static void Log(string message, MessageType _messageType) {
+        if (instance == null || ((instance.pauseInput || instance.onlyShowRequested) && _messageType != MessageType.Requested)) return;
+        instance.outputString += "<color=" + instance.colors[(int)_messageType] + ">" + message + "</color>\n";
+        instance.outputString2 += message + "\n";
+        // past the most lines, the oldest few go
+        if (++instance.lineCount > instance.maxLineCount) {
+            for (int i = 0; i < instance.lopOffCount; i++) {
+                instance.outputString = instance.outputString.Substring(instance.outputString.IndexOf('\n') + 1);
+                instance.outputString2 = instance.outputString2.Substring(instance.outputString2.IndexOf('\n') + 1);
+            }
+            instance.lineCount -= instance.lopOffCount;
+        }
+        instance.text1.text = instance.outputString2;
+        instance.text2.text = instance.outputString;
     }
 
     void Awake() {

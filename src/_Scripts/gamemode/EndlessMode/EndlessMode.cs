@@ -1395,6 +1395,9 @@ namespace EndlessMode
             }
             else
             {
+                GameController.Instance.saveData.panicModeBestLevel = LastLevelsPlayed;
+                GameController.Instance.saveData.panicModeBestLevelWithChalk = LastLevelsPlayedChalk;
+                GameController.CheckForSaveChangesAndStartCountDown();
                 SceneManager.LoadScene("_scenes/Endless/level_endless_gameover", LoadSceneMode.Additive);
             }
         }

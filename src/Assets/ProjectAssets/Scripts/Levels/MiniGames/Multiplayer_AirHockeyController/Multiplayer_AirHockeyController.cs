@@ -462,6 +462,20 @@ public class Multiplayer_AirHockeyController : NetGameModeCountdownController, A
     //Reset ball position and magnitude
     void ResetPlayerPositions()
     {
+        for (int i = 0; i < 2 && i < ballPeople.Length; ++i)
+        {
+            if (ballPeople[i] == null)
+            {
+                continue;
+            }
+
+            tv = ballPeople[i].GetPosition();
+            tv.x = 0;
+            tv.z = i == 0 ? 82 - 10 : -82 + 10; //Back to the middle of their own side (the one FixedUpdate keeps them on)
+            ballPeople[i].rb.transform.position = tv;
+            ballPeople[i].rb.velocity = Vector3.zero; //No run-up left to drag the puck with
+            ballPeople[i].transform.localScale = Vector3.one;
+        }
     }
 
     /*************************** START of Interface Methods ***************************/
