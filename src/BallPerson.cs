@@ -2961,22 +2961,60 @@ public partial class BallPerson : MonoBehaviour, INetMessageHandler
 
     public void NetReset()
     {
+        if (netObjectId != 0xffff)
+        {
+            NetLobbyManager.GetInstance().UnregisterNetObject(netObjectId);
+            netObjectId = 0xffff;
+        }
 
+        for (int i = 0; i < ballBehaviours.Count; i++)
+        {
+            ballBehaviours[i].NetReset();
+        }
     }
 
     public void NetInitWithID(ushort uniqueNetId)
     {
+        NetLobbyManager.GetInstance().RegisterNetObjectWithID(this, uniqueNetId);
+        netObjectId = uniqueNetId;
 
+        for (int i = 0; i < ballBehaviours.Count; i++)
+        {
+            ballBehaviours[i].NetInit();
+        }
     }
 
     public void NetInit()
     {
-        
+        if (netObjectId != 0xffff)
+        {
+            NetReset();
+        }
+        netObjectId = NetLobbyManager.GetInstance().RegisterNetObject(this);
+
+        for (int i = 0; i < ballBehaviours.Count; i++)
+        {
+            ballBehaviours[i].NetInit();
+        }
     }
 
     public void NetHandleMsg(ushort pktSequence, NetMessage msg)
     {
-
+        if (msg is BallPersonStateNetMessage)
+        {
+            HandleBallPersonStateMsg(pktSequence, this, (BallPersonStateNetMessage)msg);
+        }
+        else if (msg is CueAimNetMessage)
+        {
+            HandleBallPersonCueAimMsg(pktSequence, this, (CueAimNetMessage)msg);
+        }
+        else
+        {
+            // the behaviours in turn, until one has handled it
+            for (int i = 0; i < ballBehaviours.Count && !ballBehaviours[i].NetHandleMsg(pktSequence, msg); i++)
+            {
+            }
+        }
     }
     
     private int ballPersonStateNetIndex = 0;

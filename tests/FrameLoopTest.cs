@@ -1,5 +1,7 @@
 using System;
+using System.Collections;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Runtime.Loader;
@@ -36,6 +38,38 @@ public abstract class FrameLoopTest : IDisposable
         finally { context.Unload(); }
     }
 
+    // Runs the named steps (iterators, a frame a turn) side by side, each in its own fresh player and as its own Steam
+    // user (1, 2...), the players sharing one in-memory Steam, until every step is done; what one throws fails the test.
+    protected void InFreshPlayers(params string[] steps)
+    {
+        var steam = new FreshPlayer(null);
+        Assembly steamworks = steam.LoadFromAssemblyPath(typeof(Steamworks.SteamUser).Assembly.Location);
+        MethodInfo switchUser = steamworks.GetType("Steamworks.SteamUser").GetMethod("SwitchUser");
+        FreshPlayer[] players = steps.Select(_ => new FreshPlayer(steamworks)).ToArray();
+        try
+        {
+            IEnumerator[] runs = steps.Select((step, i) =>
+            {
+                Type type = players[i].LoadFromAssemblyPath(GetType().Assembly.Location).GetType(GetType().FullName);
+                return (IEnumerator)type.GetMethod(step, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(Activator.CreateInstance(type, true), null);
+            }).ToArray();
+            for (bool going = true; going;)
+            {
+                going = false;
+                for (int i = 0; i < runs.Length; i++)
+                {
+                    switchUser.Invoke(null, new object[] { (uint)(i + 1) });
+                    going |= runs[i].MoveNext();
+                }
+            }
+        }
+        finally
+        {
+            foreach (FreshPlayer player in players) player.Unload();
+            steam.Unload();
+        }
+    }
+
     // An object as a scene holds it: fields set before it wakes.
     protected static T Place<T>(Action<T> setup = null) where T : Component
     {
@@ -54,11 +88,14 @@ public abstract class FrameLoopTest : IDisposable
 
     sealed class FreshPlayer : AssemblyLoadContext
     {
-        public FreshPlayer() : base(isCollectible: true) { }
+        readonly Assembly shared;
+
+        public FreshPlayer(Assembly shared = null) : base(isCollectible: true) { this.shared = shared; }
 
         protected override Assembly Load(AssemblyName name)
         {
             if (name.Name.StartsWith("xunit")) return null;
+            if (name.Name == shared?.GetName().Name) return shared;
             string path = Path.Combine(AppContext.BaseDirectory, name.Name + ".dll");
             return File.Exists(path) ? LoadFromAssemblyPath(path) : null;
         }

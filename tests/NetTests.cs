@@ -1,9 +1,62 @@
+using System.Collections;
+using System.Reflection;
+using Rugs.XNet;
 using Rugs.XNet.Matchmaking;
+using Rugs.XNet.Unity;
 using Rugs.XNet.Utility;
+using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
+using State = Rugs.XNet.Utility.NetConnectionManager.ConnectionState;
 
-public class NetTests
+public class NetTests : FrameLoopTest
 {
+    const string Level = "level_Multiplayer_TableTime";
+
+    [Fact]
+    public void AClientJoinsTheHostsLobbyAndBothChangeLevel() => InFreshPlayers(nameof(Host), nameof(Client));
+
+    internal IEnumerator Host()
+    {
+        NetLobbyManager lobby = Online();
+        Assert.True(lobby.CreateGame());
+        while (lobby.GetConnectManagerConnectionState(1) != State.kJoined) yield return Frame();
+        Assert.Equal(State.kJoined, lobby.GetConnectManagerLocalConnectionState());
+        Assert.True(lobby.IsHost());
+
+        lobby.LoadLevelSync(Level);
+        while (SceneManager.GetActiveScene().name != Level) yield return Frame();
+    }
+
+    internal IEnumerator Client()
+    {
+        NetLobbyManager lobby = Online();
+        lobby.Join1stGame();
+        while (lobby.GetConnectManagerLocalConnectionState() != State.kJoined) yield return Frame();
+        Assert.True(lobby.IsClient());
+        Assert.Equal(2, lobby.GetNumPlayers());
+
+        while (SceneManager.GetActiveScene().name != Level) yield return Frame();
+    }
+
+    // Behind the licence check, the test itself makes XNet's matchmaking on the in-memory Steam; the lobby manager
+    // runs as a part of the XNetSetup object
+    static NetLobbyManager Online()
+    {
+        Core core = Core.GetInstance();
+        typeof(CoreBase).GetMethod("InitModule", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(core, new object[] { CoreBase.eModule.kMatchmaking });
+        Program.Boot("XNetSetupController.steamBypassChecks=true");
+        typeof(Core).GetField("initialized", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(core, true);
+        XNetSetupController.GetInstance().gameObject.AddComponent<XNetLobbyManager>();
+        return NetLobbyManager.GetInstance();
+    }
+
+    static object Frame()
+    {
+        EngineLoop.Run(1);
+        Assert.True(Time.frameCount < 1200, "no connection or level change within 20 seconds");
+        return null;
+    }
     [Fact]
     public void APacketAndItsMessageReadBackAsWritten()
     {

@@ -150,6 +150,35 @@ public class NetLobbyManager
 
         public override void Set(DebugOptions value)
         {
+            maxPacketDelayInTicks = value.maxPacketDelayInTicks;
+            testLocally = value.testLocally;
+            feedbackLoop = value.feedbackLoop;
+            blockConnectMessages = value.blockConnectMessages;
+            blockGameMessages = value.blockGameMessages;
+
+            invalidPacket = value.invalidPacket;
+            invalidMessage = value.invalidMessage;
+            drawAckDebugGraph = value.drawAckDebugGraph;
+            drawAckDebugGraphRecvd = value.drawAckDebugGraphRecvd;
+            ackDebugGraphPlayer = value.ackDebugGraphPlayer;
+
+            drawPriorityPools = value.drawPriorityPools;
+            drawPriorityPoolType = value.drawPriorityPoolType;
+
+            drawDataGraphDebug = value.drawDataGraphDebug;
+
+            sendPacketLossPercent = value.sendPacketLossPercent;
+            recvPacketLossPercent = value.recvPacketLossPercent;
+
+            delayPackets = value.delayPackets;
+
+            packetRecordMode = value.packetRecordMode;
+
+            predictionTime = value.predictionTime;
+
+            oversizedMessageData = value.oversizedMessageData;
+
+            maxPacketSendsPerTick = value.maxPacketSendsPerTick;
         }
 
         public override void Get(ref DebugOptions data)
@@ -463,7 +492,7 @@ public class NetLobbyManager
 
     public NetConnectionManager.ConnectionState GetConnectManagerLocalConnectionState()
     {
-        return NetConnectionManager.ConnectionState.kUnused;
+        return netConnectionManager.GetLocalState();
     }
 
     public NetConnectionManager.ConnectionState GetConnectManagerConnectionState(int index)
@@ -492,6 +521,14 @@ public class NetLobbyManager
         packetOrderBuffer.Init(lobbyOptions.maxPlayers, 1024);
         packetDelayBuffer = new PacketDelayBuffer();
         packetDelayBuffer.Init(1024);
+        changingLevelState = new ChangeLevelType[lobbyOptions.maxPlayers];
+        messageTypesRecvd = new int[Enum.GetNames(typeof(NetMessage.NetMessageType)).Length];
+        NetMessageType.Init();
+
+        if (Core.GetInstance().GetMatchmaking() != null)
+        {
+            Core.GetInstance().GetMatchmaking().OnLobbyEvent += OnLobbyEvent;
+        }
 
         AddLobbyDebugMenuItems();
         XNetSetupController.GetInstance().AddGlobalDebugMenuItems();
@@ -967,6 +1004,59 @@ public class NetLobbyManager
 
     public void Update()
     {
+        if (joinGame)
+        {
+            joinGame = false;
+            JoinGame(0);
+        }
+
+        if (lastPacketRecorderMode != debugOptions.packetRecordMode)
+        {
+            lastPacketRecorderMode = debugOptions.packetRecordMode;
+            packetRecorder.ModeStatus = debugOptions.packetRecordMode;
+            packetRecorderTime = 0f;
+        }
+
+        float lastPacketRecorderTime = packetRecorderTime;
+        packetRecorderTime += Time.deltaTime;
+        if (DoPacketRecorderPlayback(lastPacketRecorderTime, packetRecorderTime))
+        {
+            return;
+        }
+
+        netConnectionManager.KeepAlive = lobbyOptions.sendKeepAlive;
+        netConnectionManager.KickDeadClients = lobbyOptions.kickDeadClients;
+        netConnectionManager.ClockSync = lobbyOptions.clockSync;
+
+        // The connection and its packets run at the connection manager's tick rate
+        netTimer += Time.deltaTime;
+        while (netTimer >= NetConnectionManager.TicksToTime(1))
+        {
+            netTimer -= NetConnectionManager.TicksToTime(1);
+            localTick++;
+
+            if (debugOptions.testLocally)
+            {
+                SendAndRecvLocal();
+                continue;
+            }
+
+            netConnectionManager.Update();
+            ReceiveData();
+            UpdateKnownPlayers();
+
+            for (int index = 0; index < netSyncObjects.Length; index++)
+            {
+                if (netSyncObjects[index] != null)
+                {
+                    netSyncObjects[index].NetUpdate();
+                }
+            }
+
+            DoReliableResends();
+            ProcessLeavingGame();
+            BuildAndSendData();
+        }
     }
 
     private bool DoPacketRecorderPlayback(float lastTime, float time)

@@ -68,7 +68,14 @@ namespace UnityEngine
         // ---- finding ----
         public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
         public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType(typeof(T)).Cast<T>().ToArray();
-        public static Object[] FindObjectsOfType(Type type) => EngineLoop.FindInScenes(type, false).ToArray();
+        // as in Unity, the array is of the type asked for, so the game may cast it to that
+        public static Object[] FindObjectsOfType(Type type)
+        {
+            var found = EngineLoop.FindInScenes(type, false).ToArray();
+            var typed = (Object[])Array.CreateInstance(type, found.Length);
+            Array.Copy(found, typed, found.Length);
+            return typed;
+        }
 
         // ---- cloning ----
         public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);

@@ -1,7 +1,7 @@
 // Stand-in for Steamworks.NET's SteamAPI, SteamClient, SteamUtils, SteamUser, SteamFriends, Packsize, DllCheck and
 // its callback machinery. The licence check always refuses: RestartAppIfNecessary answers true and Init answers
 // false, and nothing changes that. The rest is an in-memory Steam for one signed-in local user, whose callbacks and
-// call results are queued and handed out by RunCallbacks.
+// call results are queued and handed out by RunCallbacks; a test's own call may switch to a second user of the process.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -57,7 +57,15 @@ namespace Steamworks
 
     public static class SteamUser
     {
-        internal static readonly CSteamID Me = new CSteamID(76561197960265729UL);
+        internal static CSteamID Me = new CSteamID(76561197960265729UL);
+        internal static readonly HashSet<CSteamID> Users = new HashSet<CSteamID> { Me };
+
+        /// <summary>For a test's own call only: the calls that follow are made as the user of that account number (1 is the first).</summary>
+        public static void SwitchUser(uint account)
+        {
+            Me = new CSteamID(76561197960265728UL + account);
+            Users.Add(Me);
+        }
 
         /// <summary>The one local user is signed in (which grants no licence: SteamAPI.Init still refuses).</summary>
         public static bool BLoggedOn() => true;
@@ -125,20 +133,34 @@ namespace Steamworks
         }
     }
 
-    /// <summary>The queue behind RunCallbacks: broadcast callbacks and the answers of asynchronous calls, in order.</summary>
+    /// <summary>The queue behind RunCallbacks: broadcast callbacks and the answers of asynchronous calls, in order, each user's own.</summary>
     internal static class Dispatch
     {
         internal interface IReceiver { void Receive(ulong call, object data); }
 
         struct Item { public ulong call; public object data; public Action before; }
 
-        static readonly List<Item> queue = new List<Item>();
-        static readonly Dictionary<ulong, Item> unclaimed = new Dictionary<ulong, Item>();
-        static readonly Dictionary<ulong, IReceiver> waiting = new Dictionary<ulong, IReceiver>();
-        static readonly Dictionary<Type, List<IReceiver>> listeners = new Dictionary<Type, List<IReceiver>>();
+        sealed class Queues
+        {
+            public readonly List<Item> queue = new List<Item>();
+            public readonly Dictionary<ulong, Item> unclaimed = new Dictionary<ulong, Item>();
+            public readonly Dictionary<ulong, IReceiver> waiting = new Dictionary<ulong, IReceiver>();
+            public readonly Dictionary<Type, List<IReceiver>> listeners = new Dictionary<Type, List<IReceiver>>();
+        }
+
+        static readonly Dictionary<CSteamID, Queues> users = new Dictionary<CSteamID, Queues>();
         static ulong lastCall;
 
+        static Queues Of(CSteamID user) => users.TryGetValue(user, out var q) ? q : users[user] = new Queues();
+        static List<Item> queue => Of(SteamUser.Me).queue;
+        static Dictionary<ulong, Item> unclaimed => Of(SteamUser.Me).unclaimed;
+        static Dictionary<ulong, IReceiver> waiting => Of(SteamUser.Me).waiting;
+        static Dictionary<Type, List<IReceiver>> listeners => Of(SteamUser.Me).listeners;
+
         internal static void Post<T>(T data) where T : struct => queue.Add(new Item { data = data });
+
+        /// <summary>A callback for another user of this process.</summary>
+        internal static void PostTo<T>(CSteamID user, T data) where T : struct => Of(user).queue.Add(new Item { data = data });
 
         /// <summary>Queues the answer of a new call; before runs as the answer is handed out.</summary>
         internal static SteamAPICall_t Answer<T>(T data, Action before = null) where T : struct
@@ -198,12 +220,6 @@ namespace Steamworks
             catch (Exception e) { UnityEngine.Debug.LogException(e); }
         }
 
-        internal static void Reset()
-        {
-            queue.Clear();
-            unclaimed.Clear();
-            waiting.Clear();
-            listeners.Clear();
-        }
+        internal static void Reset() => users.Remove(SteamUser.Me);
     }
 }

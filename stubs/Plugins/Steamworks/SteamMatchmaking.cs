@@ -1,5 +1,6 @@
 // Stand-in for Steamworks.NET's SteamMatchmaking: lobbies held in memory. The local user creates, joins, searches,
-// leaves and writes data into them; the answers come as callbacks and call results at the next RunCallbacks.
+// leaves and writes data into them; the answers come as callbacks and call results at the next RunCallbacks, and
+// the other members (users of this process) hear of a join by LobbyChatUpdate_t.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -108,7 +109,12 @@ namespace Steamworks
             {
                 if (!lobby.joinable) response = EChatRoomEnterResponse.k_EChatRoomEnterResponseNotAllowed;
                 else if (lobby.members.Count >= lobby.maxMembers) response = EChatRoomEnterResponse.k_EChatRoomEnterResponseFull;
-                else lobby.members.Add(Me);
+                else
+                {
+                    foreach (CSteamID member in lobby.members)
+                        Dispatch.PostTo(member, new LobbyChatUpdate_t { m_ulSteamIDLobby = lobby.id, m_ulSteamIDUserChanged = Me.m_SteamID, m_rgfChatMemberStateChange = (uint)EChatMemberStateChange.k_EChatMemberStateChangeEntered });
+                    lobby.members.Add(Me);
+                }
             }
 
             var enter = new LobbyEnter_t { m_ulSteamIDLobby = steamIDLobby.m_SteamID, m_EChatRoomEnterResponse = (uint)response };

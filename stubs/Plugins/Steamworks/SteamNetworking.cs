@@ -1,6 +1,6 @@
-// Stand-in for Steamworks.NET's SteamNetworking (P2P packets): the local user is the only peer there is, so a
-// packet sent to its own id is queued on its channel and read back; a packet to anyone else never arrives and the
-// session to that id fails with P2PSessionConnectFail_t at the next RunCallbacks.
+// Stand-in for Steamworks.NET's SteamNetworking (P2P packets): the peers are the users of this process, so a packet
+// sent to one of their ids is queued on its channel for that user and read back by it; a packet to anyone else never
+// arrives and the session to that id fails with P2PSessionConnectFail_t at the next RunCallbacks.
 using System;
 using System.Collections.Generic;
 
@@ -10,7 +10,7 @@ namespace Steamworks
     {
         struct Packet { public CSteamID from; public byte[] data; }
 
-        static readonly Dictionary<int, Queue<Packet>> channels = new Dictionary<int, Queue<Packet>>();
+        static readonly Dictionary<(CSteamID, int), Queue<Packet>> channels = new Dictionary<(CSteamID, int), Queue<Packet>>();
         static readonly HashSet<CSteamID> sessions = new HashSet<CSteamID>();
         static readonly HashSet<CSteamID> failed = new HashSet<CSteamID>();
 
@@ -18,7 +18,7 @@ namespace Steamworks
         {
             if (pubData == null || cubData > (uint)pubData.Length) return false;
 
-            if (steamIDRemote != SteamUser.Me)
+            if (!SteamUser.Users.Contains(steamIDRemote))
             {
                 if (failed.Add(steamIDRemote))
                     Dispatch.Post(new P2PSessionConnectFail_t { m_steamIDRemote = steamIDRemote, m_eP2PSessionError = (byte)EP2PSessionError.k_EP2PSessionErrorTimeout });
@@ -28,7 +28,7 @@ namespace Steamworks
             sessions.Add(steamIDRemote);
             var data = new byte[cubData];
             Array.Copy(pubData, data, (int)cubData);
-            if (!channels.TryGetValue(nChannel, out var queue)) channels[nChannel] = queue = new Queue<Packet>();
+            if (!channels.TryGetValue((steamIDRemote, nChannel), out var queue)) channels[(steamIDRemote, nChannel)] = queue = new Queue<Packet>();
             queue.Enqueue(new Packet { from = SteamUser.Me, data = data });
             return true;
         }
@@ -36,7 +36,7 @@ namespace Steamworks
         public static bool IsP2PPacketAvailable(out uint pcubMsgSize, int nChannel)
         {
             pcubMsgSize = 0;
-            if (!channels.TryGetValue(nChannel, out var queue) || queue.Count == 0) return false;
+            if (!channels.TryGetValue((SteamUser.Me, nChannel), out var queue) || queue.Count == 0) return false;
             pcubMsgSize = (uint)queue.Peek().data.Length;
             return true;
         }
@@ -46,7 +46,7 @@ namespace Steamworks
         {
             pcubMsgSize = 0;
             psteamIDRemote = new CSteamID(0);
-            if (pubDest == null || !channels.TryGetValue(nChannel, out var queue) || queue.Count == 0) return false;
+            if (pubDest == null || !channels.TryGetValue((SteamUser.Me, nChannel), out var queue) || queue.Count == 0) return false;
 
             Packet packet = queue.Dequeue();
             int length = (int)Math.Min(Math.Min(cubDest, (uint)pubDest.Length), (uint)packet.data.Length);

@@ -63,6 +63,7 @@ public class NetGameController : MonoBehaviour
 
     public void SetNetGameModeController(NetGameModeController controller)
     {
+        netGameModeController = controller;
         localPlayerIndex = 0;
     }
 

@@ -102,12 +102,14 @@ namespace Rugs.XNet.Utility
             packetIndexLookup = new Dictionary<Type, ushort>();
             packetTypeLookup.Add(1, baseType);
             packetIndexLookup.Add(baseType, 1);
+            MemoryPoolManager.Init(new NetMessage());
 
             List<Type> derivedList = GetDerivedTypes(baseType, Assembly.GetExecutingAssembly());
             for (int i = 0; i < derivedList.Count; ++i)
             {
                 packetTypeLookup.Add((ushort)(i + 2), derivedList[i]);
                 packetIndexLookup.Add(derivedList[i], (ushort)(i + 2));
+                MemoryPoolManager.Init((IMemoryPoolType)Activator.CreateInstance(derivedList[i]));
             }
         }
 

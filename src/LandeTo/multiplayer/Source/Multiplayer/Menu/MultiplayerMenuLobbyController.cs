@@ -336,6 +336,7 @@ public class MultiplayerMenuLobbyController : MenuOptionsController
             if (MultiplayerMenuLevelData.gameMode == MultiplayerMenuLevelData.GameMode.kRandom)
             {
                 matchmode = MatchMode.kRandom;
+                NetRandomLevelProgress.PrepareForMatch();
                 NetRandomLevelProgress.StartRandomMatch();
             }
             else if (MultiplayerMenuLevelData.gameMode == MultiplayerMenuLevelData.GameMode.kTable)

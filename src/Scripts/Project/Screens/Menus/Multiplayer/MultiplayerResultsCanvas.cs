@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Rugs;
 
-public class MultiplayerResultsCanvas : OverlayMenuBaseController
+public class MultiplayerResultsCanvas : OverlayMenuInNetGameRandomResults
 {
 	public string levelLoad = string.Empty;
 
