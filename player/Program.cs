@@ -60,7 +60,8 @@ static class Program
     }
 
     // The boot chain as the first scene and the XNetSetup prefab hold it: XNet's setup with the net game controller
-    // (its fields from Type.field=value, set before it wakes), and the loader, which loads the GlobalManagers scene:
+    // and the lobby manager
+    // (their fields from Type.field=value, set before it wakes), and the loader, which loads the GlobalManagers scene:
     // the root and the save canvas.
     internal static void Boot(params string[] settings) =>
         Boot(settings.Select(s => ParseSetting(s).Value).ToList());
@@ -71,6 +72,7 @@ static class Program
         xnet.SetActive(false);
         SetFields(xnet.AddComponent<XNetSetupController>(), settings);
         SetFields(xnet.AddComponent<NetGameController>(), settings);
+        SetFields(xnet.AddComponent<XNetLobbyManager>(), settings);
         xnet.SetActive(true);
         SceneManager.sceneLoaded += FillGlobalManagers;
         new GameObject("GlobalManagerLoader").AddComponent<GlobalManagerLoader>();

@@ -39,15 +39,13 @@ public class NetTests : FrameLoopTest
         while (SceneManager.GetActiveScene().name != Level) yield return Frame();
     }
 
-    // Behind the licence check, the test itself makes XNet's matchmaking on the in-memory Steam; the lobby manager
-    // runs as a part of the XNetSetup object
+    // Behind the licence check, the test itself makes XNet's matchmaking on the in-memory Steam
     static NetLobbyManager Online()
     {
         Core core = Core.GetInstance();
         typeof(CoreBase).GetMethod("InitModule", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(core, new object[] { CoreBase.eModule.kMatchmaking });
         Program.Boot("XNetSetupController.steamBypassChecks=true");
         typeof(Core).GetField("initialized", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(core, true);
-        XNetSetupController.GetInstance().gameObject.AddComponent<XNetLobbyManager>();
         return NetLobbyManager.GetInstance();
     }
 

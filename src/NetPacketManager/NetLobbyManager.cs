@@ -1028,7 +1028,11 @@ public class NetLobbyManager
         netConnectionManager.KickDeadClients = lobbyOptions.kickDeadClients;
         netConnectionManager.ClockSync = lobbyOptions.clockSync;
 
-        // The connection and its packets run at the connection manager's tick rate
+        // The connection and its packets run at the connection manager's tick rate, once XNet is up
+        if (Core.GetInstance().IsInitialised() != Result.eReturnCode.kOK)
+        {
+            return;
+        }
         netTimer += Time.deltaTime;
         while (netTimer >= NetConnectionManager.TicksToTime(1))
         {
