@@ -25,5 +25,9 @@ public class TableTests : FrameLoopTest
         Assert.False(table.IsOverTablePoly(new Vector3(40, 0, 12), false));
         Assert.True(table.IsOverTablePoly(new Vector3(-40, 0, 12), false));
         Assert.False(table.IsOverTablePoly(new Vector3(140, 0, 12)));
+
+        // off a corner, a point brought in 20 lands 20 inside both edges, not on the rim
+        Vector3 corner = TableManager.instance.GetNearestPointOnTable(new Vector3(150, 0, 80), false, -20);
+        Assert.Equal((80f, 30f), (corner.x, corner.z));
     }
 }

@@ -61,7 +61,7 @@ public class StoryGolfMode : StoryMode
         startTime = Time.timeSinceLevelLoad;
 
         golfMode = GolfModes.Whole9;
-        if (GameController.Instance.PreviousScene != GameController.SceneTypes.Scene)
+        if (GameController.Instance.PreviousScene != GameController.SceneTypes.TutorialCrazyGolf)
         {
             for (int i = 0; i < pars.Length; i++)
             {

@@ -12,7 +12,8 @@ public class GameController {
 		Scene,
 		Tavern,
 		TowerRoom,
-		Menu
+		Menu,
+		TutorialCrazyGolf
 	}
 
 	public enum GameModes {

@@ -568,7 +568,7 @@ public class BallActions
 		return this;
 	}
 
-	public BallActions CallFunction(BallPerson _bp, BallAction.FunctionCall function, float time = 0f, bool _waitForCompletion = true)
+	public BallActions CallFunction(BallPerson _bp, BallAction.FunctionCall function, float time = 0f, bool _waitForCompletion = true, bool faceForward = false)
 	{
 		if (actionArrayLength >= ballActionList.Length)
 		{
@@ -586,6 +586,7 @@ public class BallActions
 			act.actionType = BallActionType.Function;
 			act.maxTime = time;
 			act.waitForCompletion = _waitForCompletion;
+			act.behaviourBool = faceForward;
 		}
 		catch
 		{
@@ -907,6 +908,11 @@ public class BallAction
 				}
             case BallActionType.Function:
 				{
+					if (behaviourBool)
+					{
+						ball.facingAngle = 0;// face forward, as a ball falling in a pocket does
+						ball.targetFacingAngle = 0;
+					}
 					if (function != null)
 					{
 						function(ball);

@@ -315,45 +315,60 @@ public class TableManager : MonoBehaviour {
     }
 
     // The nearest point of the table's edge to a point in the table's space, the edge's outward normal there
-    // (pointing off the table) and the squared distance to it, in x and z. False when the table has no outline.
+    // (pointing off the table) and the squared distance to it, in x and z. At a corner the outward direction
+    // is offset one unit from both edges that meet there. False when the table has no outline.
     private bool GetClosestEdgeLocal(Vector3 local, bool includeCutOut, out Vector3 edge, out Vector3 outward, out float sqrDistance) {
         edge = Vector3.zero;
         outward = Vector3.zero;
         sqrDistance = float.MaxValue;
-        Vector3 segmentStart = Vector3.zero, segmentEnd = Vector3.zero;
+        Vector3[] poly = null;
+        int index = 0;
 
         if (tablePoly.positions.Length > 1)
-            ClosestOnPoly(ref tablePoly.positions, local, ref edge, ref sqrDistance, ref segmentStart, ref segmentEnd);
+            ClosestOnPoly(ref tablePoly.positions, local, ref edge, ref sqrDistance, ref poly, ref index);
         if (includeCutOut && tablePoly.cutOutPositions.Length > 1)
-            ClosestOnPoly(ref tablePoly.cutOutPositions, local, ref edge, ref sqrDistance, ref segmentStart, ref segmentEnd);
-        if (sqrDistance == float.MaxValue)
+            ClosestOnPoly(ref tablePoly.cutOutPositions, local, ref edge, ref sqrDistance, ref poly, ref index);
+        if (poly == null)
             return false;
 
-        Vector3 along = segmentEnd - segmentStart;
-        along.y = 0f;
-        Vector3 normal = new Vector3(along.z, 0f, -along.x);
+        int next = (index + 1) % poly.Length;
+        outward = OutwardNormal(poly[index], poly[next], local - edge);
+        Vector3 other = outward;
+        if (RugsUtilities.DistanceSqr(edge.x, edge.z, poly[index].x, poly[index].z) < 0.0001f)
+            other = OutwardNormal(poly[(index + poly.Length - 1) % poly.Length], poly[index], local - edge);
+        else if (RugsUtilities.DistanceSqr(edge.x, edge.z, poly[next].x, poly[next].z) < 0.0001f)
+            other = OutwardNormal(poly[next], poly[(next + 1) % poly.Length], local - edge);
+        float meet = 1f + Vector3.Dot(outward, other);
+        if (meet > 0.01f)
+            outward = (outward + other) / meet;
+        return true;
+    }
+
+    // the unit normal of the edge from a to b that leads off the table
+    private Vector3 OutwardNormal(Vector3 a, Vector3 b, Vector3 fallback) {
+        Vector3 normal = new Vector3(b.z - a.z, 0f, a.x - b.x);
         if (normal.sqrMagnitude < 0.0001f) {
-            normal = local - edge;
+            normal = fallback;
             normal.y = 0f;
             if (normal.sqrMagnitude < 0.0001f)
                 normal = Vector3.right;
         }
         normal.Normalize();
-        // the normal that leads off the table is the outward one
-        bool leadsOntoTable = IsOverTablePoly(tablePoly.transform.TransformPoint(edge + normal * 0.05f), true);
-        outward = leadsOntoTable ? -normal : normal;
-        return true;
+        Vector3 middle = (a + b) * 0.5f;
+        middle.y = 0f;
+        bool leadsOntoTable = IsOverTablePoly(tablePoly.transform.TransformPoint(middle + normal * 0.05f), true);
+        return leadsOntoTable ? -normal : normal;
     }
 
-    private static void ClosestOnPoly(ref Vector3[] poly, Vector3 local, ref Vector3 edge, ref float sqrDistance, ref Vector3 segmentStart, ref Vector3 segmentEnd) {
+    private static void ClosestOnPoly(ref Vector3[] poly, Vector3 local, ref Vector3 edge, ref float sqrDistance, ref Vector3[] hitPoly, ref int hitIndex) {
         float nx = 0f, nz = 0f;
         int index = RugsUtilities.getClosestPointIndexOnVectorPoly(ref poly, local.x, local.z, ref nx, ref nz, true);
         float sqr = RugsUtilities.DistanceSqr(local.x, local.z, nx, nz);
         if (sqr < sqrDistance) {
             sqrDistance = sqr;
             edge.Set(nx, 0f, nz);
-            segmentStart = poly[index];
-            segmentEnd = poly[(index + 1) % poly.Length];
+            hitPoly = poly;
+            hitIndex = index;
         }
     }
 

@@ -1380,7 +1380,7 @@ namespace EndlessMode
             if (!levelSuccess)
             {
                 WhiteBallController.P1.ballPerson.freeze = false;
-                WhiteBallController.P1.ballPerson.attemptKnockOver(1f, true);
+                WhiteBallController.P1.ballPerson.attemptKnockOver();
 				WhiteBallController.P1.ballPerson.rb.velocity = Vector3.up * 500f;
 				WhiteBallController.P1.ballPerson.speed = 100f;
             }

@@ -287,7 +287,7 @@ public class BallBehaviourCritter : BallBehaviour
 				{
 					closest.critter = this;
 					myHidingPlace = closest;
-					ballPerson.ballActions.WalkTo(ballPerson, closest.entryPoint, 24, 6, false, true).CallFunction(ballPerson,new BallAction.FunctionCall(ArrivedAtHidingPlace));
+					ballPerson.ballActions.WalkTo(ballPerson, closest.entryPoint, 24, 6, false, true).CallFunction(ballPerson,new BallAction.FunctionCall(ArrivedAtHidingPlace), faceForward: true);
 					SetState(CritterStates.HeadingToHidingPlace);
 				}
 				BallPerson closestBall = BallPerson.GetClosestStandingBall(ballPerson, 80f);
@@ -408,7 +408,7 @@ public class BallBehaviourCritter : BallBehaviour
 				break;
 			case CritterStates.HeadingToFood:
 				ballPerson.playFaceAnimation("Talk");
-				ballPerson.ballActions.WalkTo(ballPerson, targetedFood.transform, 22, 6, false, true).CallFunction(ballPerson, new BallAction.FunctionCall(ArrivedAtFood));
+				ballPerson.ballActions.WalkTo(ballPerson, targetedFood.transform, 22, 6, false, true).CallFunction(ballPerson, new BallAction.FunctionCall(ArrivedAtFood), faceForward: true);
 				ballPerson.lookAtThis = targetedFood.transform;
 				break;
 			case CritterStates.EnteringHidingPlace:

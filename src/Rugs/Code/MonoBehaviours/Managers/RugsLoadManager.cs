@@ -138,7 +138,7 @@ namespace Rugs
 		    return null;
 	    }
 	
-	    public IEnumerator LoadSceneAsync(string _name, bool _activateOnLoad = true, float _activateOnCountDown = -1)
+	    public IEnumerator LoadSceneAsync(string _name, bool _activateOnLoad = false, float _activateOnCountDown = -1)
         {
 		    justStarted =true;
 		    yield return new WaitForSeconds(0f);

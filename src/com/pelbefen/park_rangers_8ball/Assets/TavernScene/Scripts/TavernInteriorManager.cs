@@ -104,7 +104,7 @@ public class TavernInteriorManager : MonoBehaviour
     {
         if (enteredTavern)
         {
-            RugsGlobals.StartCoroutine(RugsLoadManager.Instance.LoadSceneAsync(MiniMapScene)); // This is used to re-open the last used mini map level not the level that spawned the player into this scene
+            RugsGlobals.StartCoroutine(RugsLoadManager.Instance.LoadSceneAsync(MiniMapScene, true)); // This is used to re-open the last used mini map level not the level that spawned the player into this scene
         }
     }
 
