@@ -1,9 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-/// <summary>
-/// Story mode counter of the balls still to pot before the black ball can be potted.
-/// </summary>
+// story mode's count of the balls left before the black ball
 public class BallCounterUI : MonoBehaviour
 {
     public Text countText;

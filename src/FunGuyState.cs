@@ -1,7 +1,4 @@
-/// <summary>
-/// What a fun guy (mushroom) ball is doing: standing about, walking to an interesting bush,
-/// or rummaging in it before spores come out.
-/// </summary>
+// what a fun guy (mushroom) ball is doing
 public enum FunGuyState
 {
     Idle,

@@ -2,14 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-// Rugs: turns a flat polygon into a UnityEngine.Mesh, for the filled polys and the table.
-// A Polygon is an outline (outside), optional holes cut out of it and optional Steiner points inside it
-// (extra vertices, so that a gradient or a texture has more vertices to spread over), each with optional UVs.
-// The polygon may lie in any plane (the game's lie on XZ). The outline is triangulated by ear clipping after
-// each hole has been bridged into it; Steiner points then split the triangles they fall in, and edges are
-// flipped until the triangles are as even as the shape allows (Delaunay). The triangles keep the winding of
-// the outline, so an outline that is clockwise seen from above makes a mesh that faces up.
-// Vertices are the outline's points, then those of the holes that were used, then the Steiner points used.
+// turns a flat polygon (outline, holes, Steiner points) into a mesh, facing the way the outline winds
 public static class Poly2Mesh
 {
     public class Polygon
@@ -22,7 +15,7 @@ public static class Poly2Mesh
         public Vector2[] steinerUVs;
     }
 
-    // Fills mesh (made if null) with the polygon's vertices, triangles and uv; an outline of fewer than
+    // Fills mesh (made if null) with the polygon's vertices and triangles; an outline of fewer than
     // three points, or of no area, leaves it empty.
     public static void CreateMesh( Polygon polygon, ref Mesh mesh )
     {
@@ -44,7 +37,6 @@ public static class Poly2Mesh
         }
 
         mesh.vertices = triangulation.vertices.ToArray();
-        mesh.uv = triangulation.uvs.ToArray();
         mesh.triangles = triangulation.triangles.ToArray();
         mesh.RecalculateNormals();
         mesh.RecalculateBounds();
@@ -53,13 +45,11 @@ public static class Poly2Mesh
     private class Triangulation
     {
         public readonly List<Vector3> vertices = new List<Vector3>();
-        public readonly List<Vector2> uvs = new List<Vector2>();
         public readonly List<int> triangles = new List<int>();
 
         // the vertices projected onto the polygon's plane
         private readonly List<double> px = new List<double>();
         private readonly List<double> py = new List<double>();
-        private readonly List<bool> hasUV = new List<bool>();
 
         // triangles while working: three vertex indices each, counter-clockwise in the projection
         private readonly List<int> work = new List<int>();
@@ -79,7 +69,7 @@ public static class Poly2Mesh
             dropAxis = ay >= ax && ay >= az ? 1 : (az >= ax ? 2 : 0);
 
             // the outline
-            List<int> outer = AddRing( polygon.outside, polygon.outsideUVs );
+            List<int> outer = AddRing( polygon.outside );
             minX = minY = double.MaxValue;
             maxX = maxY = double.MinValue;
             for (int i = 0; i < px.Count; i++)
@@ -114,9 +104,8 @@ public static class Poly2Mesh
                     {
                         continue;
                     }
-                    Vector2[] holeUVs = polygon.holesUVs != null && h < polygon.holesUVs.Length ? polygon.holesUVs[ h ] : null;
                     int firstVertex = vertices.Count;
-                    List<int> ring = AddRing( hole, holeUVs );
+                    List<int> ring = AddRing( hole );
                     double area = SignedArea( ring );
                     if (ring.Count < 3 || Math.Abs( area ) <= epsilon || !IsInside( outer, ring[ RightmostIndex( ring ) ] ))
                     {
@@ -142,8 +131,7 @@ public static class Poly2Mesh
             {
                 for (int i = 0; i < polygon.steinerPoints.Length; i++)
                 {
-                    bool givenUV = polygon.steinerUVs != null && i < polygon.steinerUVs.Length;
-                    InsertSteinerPoint( polygon.steinerPoints[ i ], givenUV ? polygon.steinerUVs[ i ] : Vector2.zero, givenUV );
+                    InsertSteinerPoint( polygon.steinerPoints[ i ] );
                 }
             }
 
@@ -152,16 +140,6 @@ public static class Poly2Mesh
             if (work.Count == 0)
             {
                 return false;
-            }
-
-            // planar UVs across the outline's bounds for the vertices that were given none
-            double width = maxX - minX, height = maxY - minY;
-            for (int i = 0; i < vertices.Count; i++)
-            {
-                if (!hasUV[ i ])
-                {
-                    uvs[ i ] = new Vector2( width > 0 ? (float)((px[ i ] - minX) / width) : 0f, height > 0 ? (float)((py[ i ] - minY) / height) : 0f );
-                }
             }
 
             // back to the outline's own winding
@@ -198,11 +176,9 @@ public static class Poly2Mesh
             return n;
         }
 
-        private int AddVertex( Vector3 v, Vector2 uv, bool givenUV )
+        private int AddVertex( Vector3 v )
         {
             vertices.Add( v );
-            uvs.Add( uv );
-            hasUV.Add( givenUV );
             switch (dropAxis)
             {
                 case 0:
@@ -225,20 +201,17 @@ public static class Poly2Mesh
         {
             int count = vertices.Count - first;
             vertices.RemoveRange( first, count );
-            uvs.RemoveRange( first, count );
-            hasUV.RemoveRange( first, count );
             px.RemoveRange( first, count );
             py.RemoveRange( first, count );
         }
 
         // Adds the points as vertices and answers the ring of their indices, without repeated neighbours.
-        private List<int> AddRing( Vector3[] points, Vector2[] ringUVs )
+        private List<int> AddRing( Vector3[] points )
         {
-            bool givenUVs = ringUVs != null && ringUVs.Length == points.Length;
             List<int> ring = new List<int>( points.Length );
             for (int i = 0; i < points.Length; i++)
             {
-                int index = AddVertex( points[ i ], givenUVs ? ringUVs[ i ] : Vector2.zero, givenUVs );
+                int index = AddVertex( points[ i ] );
                 if (ring.Count == 0 || !SamePlace( ring[ ring.Count - 1 ], index ))
                 {
                     ring.Add( index );
@@ -556,9 +529,9 @@ public static class Poly2Mesh
         #region Steiner points and flipping
 
         // Splits the triangle the point falls in into three (or, on an edge, the two triangles beside it into two each).
-        private void InsertSteinerPoint( Vector3 point, Vector2 uv, bool givenUV )
+        private void InsertSteinerPoint( Vector3 point )
         {
-            int s = AddVertex( point, uv, givenUV );
+            int s = AddVertex( point );
             double x = px[ s ], y = py[ s ];
             for (int t = 0; t < work.Count; t += 3)
             {

@@ -1,12 +1,7 @@
 using UnityEngine;
 using Rugs;
 
-// Rugs: carries a Transform along a RugsPoly (rails, slides, ladders, ski lifts...).
-// The follower is a plain object that its owner drives by calling Update() once a frame.
-// speed is the share of the poly travelled per second and carries the direction: positive runs
-// towards the last point, negative towards the first. AttachToPoly takes a speed in world units per second.
-// When the transform reaches the end the ride is over: active goes false and onComplete is called,
-// unless pingPong is set, in which case the follower turns round, calls onComplete and carries on.
+// carries a Transform along a RugsPoly; speed is the share of the poly travelled per second
 public class RugsPolyFollower
 {
     public delegate void PolyNotifier(Transform _transform, RugsPoly _poly, int pointIndex);
@@ -123,7 +118,6 @@ public class RugsPolyFollower
         }
 
         float dt = Time.deltaTime;
-        UpdateSpeed( dt );
 
         int newSign = speed < 0f ? -1 : (speed > 0f ? 1 : travelSign);
         if (newSign != travelSign)
@@ -248,11 +242,6 @@ public class RugsPolyFollower
             index = worldPoints.Length - 2;
         }
         return worldPoints[ index + 1 ] - worldPoints[ index ];
-    }
-
-    // Called each Update before the move, for followers whose speed changes along the way.
-    protected virtual void UpdateSpeed( float deltaTime )
-    {
     }
 
     // Reads the poly's points in world space (the poly may move) and its length.

@@ -1,7 +1,4 @@
-/// <summary>
-/// The stages of a BallSpawnPoint: waiting for its first delay, a ball waiting at the pre-awake spot,
-/// a ball just sent out, and every ball spawned.
-/// </summary>
+// the stages of a BallSpawnPoint
 public enum BallSpawnState
 {
 	Starting,

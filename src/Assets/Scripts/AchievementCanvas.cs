@@ -1,10 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-/// <summary>
-/// The tower room's achievement panel: while the white ball stands on an achievement's plaque it shows that
-/// achievement's picture, name and description, greyed out while the achievement is not yet won.
-/// </summary>
+// the tower room's panel showing the achievement whose plaque the white ball stands on, greyed out until won
 public class AchievementCanvas : MonoBehaviour
 {
     public static AchievementCanvas Instance;
@@ -49,14 +46,8 @@ public class AchievementCanvas : MonoBehaviour
         panel.SetActive(false);
     }
 
-    // Not every achievement has each text in the language table.
     static string Word(string key)
     {
-        PoolPanicLanguage.Words word;
-        if (System.Enum.TryParse(key, out word))
-        {
-            return PoolPanicLanguage.GetText(word);
-        }
-        return string.Empty;
+        return PoolPanicLanguage.GetText(System.Enum.Parse<PoolPanicLanguage.Words>(key));
     }
 }

@@ -1,10 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-/// <summary>
-/// Big text across the Panic mode screen ("Level 3", "3", "2", "1", "GO!", "Bonus ball!"): each flash
-/// pops in large, shrinks to its normal size and disappears after a moment.
-/// </summary>
+// Panic mode's big flashing text
 public class BigFlashText : MonoBehaviour
 {
     public Text text;

@@ -1,9 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-/// <summary>
-/// The Panic mode combo meter: shows the current combo of pots and a bar of the time left to keep it going.
-/// </summary>
+// Panic mode's combo meter
 public class ComboMeterUI : MonoBehaviour
 {
     public Text comboText;

@@ -1,10 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-/// <summary>
-/// The Panic mode clock: shows the time left as whole seconds, and for a moment the time just gained
-/// (or lost, when negative) beside it.
-/// </summary>
+// Panic mode's clock and the time just gained
 public class CountdownTextTimer : MonoBehaviour
 {
     public Text timeText;

@@ -1,14 +1,10 @@
 using UnityEngine;
 
-// A wicket that a sliding triangle sticks against: while a triangle touches it, the triangle cannot be knocked
-// towards it, and a knock that way bumps the wicket instead, which wobbles and tells its listeners (a bail
-// resting on it falls off).
+// a wicket that a sliding triangle sticks against; bumped, it wobbles
 public class StickyWicket : MonoBehaviour {
 	public delegate void BumpDeligate(StickyWicket wicket);
 	public BumpDeligate OnBumpDelegate;
 
-	// how hard a bump sets the wicket wobbling
-	public float bumpWobble = 6f;
 	public RugsElasticEaserFloat wobbler = new RugsElasticEaserFloat();
 
 	private Vector3 rotation;
@@ -25,7 +21,7 @@ public class StickyWicket : MonoBehaviour {
 	}
 
 	public void Bump() {
-		wobbler.velocity = bumpWobble;
+		wobbler.velocity = 6f;
 		if (OnBumpDelegate != null) {
 			OnBumpDelegate(this);
 		}

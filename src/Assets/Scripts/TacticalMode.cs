@@ -1,10 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-/// <summary>
-/// Holds the planned shot chain (TacticalModeTarget) while tactical mode is open.
-/// Balls that stop being part of play are taken out of the plan.
-/// </summary>
+// the planned shot chain while tactical mode is open
 public class TacticalMode : MonoBehaviour
 {
     public static TacticalMode instance;

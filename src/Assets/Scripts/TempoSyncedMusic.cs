@@ -1,15 +1,10 @@
 using System;
 using UnityEngine;
 
-/// <summary>
-/// Music that only starts on the beat (the food stand's countdown).
-/// PlayNext stops the music and queues it to start again on the next beat of a steady tempo that runs from
-/// when this object woke; MusicStarted is raised in the frame the queued start comes round.
-/// </summary>
+// music that starts on the next beat
 public class TempoSyncedMusic : MonoBehaviour
 {
     public AudioSource Music;
-    public float BeatsPerMinute = 120f;
 
     public event Action MusicStarted;
 
@@ -28,7 +23,7 @@ public class TempoSyncedMusic : MonoBehaviour
 
     public void PlayNext()
     {
-        double beatLength = 60.0 / BeatsPerMinute;
+        double beatLength = 0.5; // 120 beats a minute
         double now = AudioSettings.dspTime;
         double nextBeat = Math.Ceiling((now - tempoStartTime) / beatLength);
 

@@ -1,8 +1,7 @@
 using System;
 using UnityEngine;
 
-// A value that springs towards its target: each Update pulls the velocity towards the target by v1,
-// damps it, and moves the current value by it.
+// a value that springs towards its target
 [Serializable]
 public class RugsElasticEaserFloat
 {

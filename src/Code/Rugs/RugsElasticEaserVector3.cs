@@ -1,8 +1,7 @@
 using System;
 using UnityEngine;
 
-// A position that springs towards its target, as RugsElasticEaserFloat does on each axis;
-// percentOfApplication says how much of the spring shows (0: the position sits on its target).
+// a position that springs towards its target
 [Serializable]
 public class RugsElasticEaserVector3
 {

@@ -1,6 +1,3 @@
-/// <summary>
-/// A giant skull lies idle (guarded by the archeologist) until it is smashed and dead.
-/// </summary>
 public enum GiantSkullStates
 {
 	Idle,

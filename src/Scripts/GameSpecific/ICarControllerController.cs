@@ -1,6 +1,4 @@
-/// <summary>
-/// Something other than a driver that steers a CarController (for example a bumper car operator ball).
-/// </summary>
+// steers a CarController in place of a driver
 public interface ICarControllerController
 {
     void GetInput(out float steer, out bool drift);

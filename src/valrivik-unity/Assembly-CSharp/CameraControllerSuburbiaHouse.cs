@@ -1,13 +1,7 @@
 using UnityEngine;
 
-/// <summary>
-/// The camera of a room in a suburbia house, switched on by a LevelDoor (activateThisCamera).
-/// While its camera is on it keeps the white ball where it looked when the scene began (the point of the floor
-/// at the middle of its view), easing after the ball; Snap puts it there at once, for when a door resets the camera.
-/// </summary>
+// a suburbia house room's camera, following the white ball
 public class CameraControllerSuburbiaHouse : MonoBehaviour {
-
-	public float FollowSpeed = 4f;
 
 	Camera cam;
 	Vector3 offsetFromFocus;
@@ -31,7 +25,7 @@ public class CameraControllerSuburbiaHouse : MonoBehaviour {
 
 		Vector3 target;
 		if (GetTargetPosition(out target)) {
-			transform.position = Vector3.Lerp(transform.position, target, FollowSpeed * Time.deltaTime);
+			transform.position = Vector3.Lerp(transform.position, target, 4f * Time.deltaTime);
 		}
 	}
 

@@ -1,6 +1,4 @@
-/// <summary>
-/// What happened to a ball person, as raised by LevelController.OnBallEvent.
-/// </summary>
+// what happened to a ball person (LevelController.OnBallEvent)
 public enum BallEventType
 {
     Spawn,

@@ -1,6 +1,4 @@
-/// <summary>
-/// Conditions a BallAction needs before it may start.
-/// </summary>
+// what a BallAction needs before it starts
 public enum ActionRequirements
 {
 	None

@@ -1,6 +1,4 @@
-/// <summary>
-/// The kinds of BallAction that BallActions queues up for a ball person.
-/// </summary>
+// the kinds of BallAction that BallActions queues
 public enum BallActionType
 {
 	Animation,

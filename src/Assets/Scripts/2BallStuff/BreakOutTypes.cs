@@ -1,7 +1,4 @@
-/// <summary>
-/// What a BallAction does when the ball is knocked out of it: nothing is set (None), carry on,
-/// or give up and report the failure.
-/// </summary>
+// what a BallAction does when its ball is knocked out of it
 public enum BreakOutTypes
 {
 	None,

@@ -1,8 +1,7 @@
 using System.Collections;
 using UnityEngine;
 
-// A mouse hole at one end of a cheese rail. A ball that rides the rail goes in at one hole and comes out at
-// the other; a hole blocked by a stuck ball stays hidden until the ball is popped out of it.
+// a mouse hole at one end of a cheese rail
 public class HouseCheeseHole : MonoBehaviour
 {
     // the opening itself, shown once nothing blocks it any more
@@ -10,9 +9,6 @@ public class HouseCheeseHole : MonoBehaviour
 
     public string EntrySound = "MOUSE_HOLE_ENTER";
     public string ExitSound = "MOUSE_HOLE_EXIT";
-
-    // how long a ball that has reached the end of the rail waits in the hole before it comes out
-    public float ExitDelay = 0.3f;
 
     private AudioSource audioSource;
 
@@ -57,7 +53,7 @@ public class HouseCheeseHole : MonoBehaviour
 
         if (ball.freeze)
         {
-            yield return new WaitForSeconds(ExitDelay);
+            yield return new WaitForSeconds(0.3f);
             ball.UnFreezeAndResume();
         }
 

@@ -1,10 +1,7 @@
 using System;
 using UnityEngine.Events;
 
-/// <summary>
-/// Something a CheeseRail does when the ball riding it arrives at one of the rail's points:
-/// OnArrive is invoked when the ball reaches point Index.
-/// </summary>
+// invoked when the ball riding a CheeseRail reaches point Index
 [Serializable]
 public class RailEvent
 {

@@ -1,6 +1,4 @@
-/// <summary>
-/// The stages of a race on a RaceTrack: waiting for the marshall's gun, running, and won.
-/// </summary>
+// the stages of a race on a RaceTrack
 public enum RaceState
 {
     Starting,

@@ -1,9 +1,7 @@
 using UnityEngine;
 using Rugs;
 
-// The side of a table (or any filled poly) built automatically from its outline: a band that hangs straight
-// down from every edge, depth deep, facing outwards, textured along its length. The poly hands its points in
-// whenever it rebuilds its own mesh.
+// the table's sides, hanging down from its outline
 [RequireComponent(typeof(MeshFilter))]
 [RequireComponent(typeof(MeshRenderer))]
 public class AutoTableEdges : MonoBehaviour {

@@ -2,11 +2,7 @@ using UnityEngine;
 using Rugs;
 using Random = UnityEngine.Random;
 
-// Sits on the table beside its TablePoly and answers what the game asks about the table: its height, its
-// outline (the poly's positions, less its cut-out), its pockets (the poly's holes), random and nearest points
-// on it, where its edge is, and where a ball that left the table without a pocket is thrown back in from.
-// The table's positions are in the table's local space; everything here takes and gives world positions,
-// except MakeHoleHere, which, like TablePoly.AddHole, takes the hole's place in the table's space.
+// answers what the game asks about the table, in world positions
 public class TableManager : MonoBehaviour {
     public static TableManager instance;
 

@@ -1,9 +1,7 @@
 using UnityEngine;
 using Rugs;
 
-// A level's map of where balls can walk: the table's walkable area and the obstacles standing on it.
-// While a level has one, balls that walk about steer round its obstacles instead of using their own edge and
-// hole avoidance, and random spots for new balls are taken only over the table and clear of the obstacles.
+// a level's walkable area and the obstacles on it
 public class TablePoints : MonoBehaviour {
     public static TablePoints instance;
 

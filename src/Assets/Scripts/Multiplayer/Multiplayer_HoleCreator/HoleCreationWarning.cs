@@ -1,16 +1,10 @@
 using System.Collections;
 using UnityEngine;
 
-// A spot on the table where a hole is about to open. Once its count down starts it shows a warning; when that
-// runs out the spot becomes a scoring zone, growing to its full radius, where every ball standing in it scores;
-// after timeGivingPoints the ground gives way and a hole opens there, under whoever stayed.
+// warns, scores the balls standing in its zone, then opens a hole
 public class HoleCreationWarning : MonoBehaviour
 {
-	public float countDownTime = 3f;
 	public float timeGivingPoints = 5f;
-	public float radius = 12f;
-	// how long the zone takes to grow to its full radius
-	public float growTime = 0.5f;
 
 	// shown while counting down
 	public GameObject warning;
@@ -42,26 +36,22 @@ public class HoleCreationWarning : MonoBehaviour
 		if (warning != null) {
 			warning.SetActive (true);
 		}
-		yield return new WaitForSeconds (countDownTime);
+		yield return new WaitForSeconds (3f);
 		if (warning != null) {
 			warning.SetActive (false);
 		}
 
 		isGivingPoints = true;
-		float time = 0;
-		while (time < timeGivingPoints) {
-			time += Time.deltaTime;
-			currentRadius = radius * Mathf.Clamp01 (time / growTime);
-			UpdateZone ();
-			yield return null;
-		}
+		currentRadius = 12f;
+		UpdateZone ();
+		yield return new WaitForSeconds (timeGivingPoints);
 
 		isGivingPoints = false;
 		currentRadius = 0;
 		UpdateZone ();
 
 		Vector3 position = TableManager.instance.tablePoly.transform.InverseTransformPoint (transform.position);
-		TableManager.instance.MakeHoleHere (position, radius, true, false, -1f);
+		TableManager.instance.MakeHoleHere (position, 12f, true, false, -1f);
 	}
 
 	void UpdateZone ()

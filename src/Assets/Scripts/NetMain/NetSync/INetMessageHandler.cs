@@ -1,7 +1,6 @@
 using Rugs.XNet.Utility;
 
-// An object of the net game that the lobby manager registers by id: it is set up, reset and updated with the
-// game, handles the messages sent to its id and builds its own packets.
+// a net game object that the lobby manager registers by id and sends its messages to
 public interface INetMessageHandler
 {
     void NetInit();

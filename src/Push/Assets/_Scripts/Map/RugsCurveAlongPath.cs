@@ -1,12 +1,7 @@
 using UnityEngine;
 using Rugs;
 
-// Rugs: a position that travels along a smooth curve (Catmull-Rom) through a row of marker Transforms,
-// as the map's white ball walks the path round the tower. The place on the curve is currentPoint (the marker the
-// current stretch starts from) and currentPercent (0..1 of the way to the next marker); it stops at either end
-// (currentPoint 0 with currentPercent 0, or the last stretch with currentPercent 1).
-// speed is signed (positive towards the last marker) and, like the map walk, one unit of speed covers five
-// world units a second. The markers are read again each Update, so the path may move.
+// a position travelling along a Catmull-Rom curve through marker Transforms
 public class RugsCurveAlongPath
 {
     private const float DISTANCE_PER_SPEED = 5f;

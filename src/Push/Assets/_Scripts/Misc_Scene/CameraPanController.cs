@@ -1,15 +1,10 @@
 using UnityEngine;
 
-/// <summary>
-/// The camera of a mini map scene. It begins the scene moved by extraOffset (towards the side the white ball
-/// came in from) and zoomed by initialZoom (below 1 is closer, along its view), both set before its Start,
-/// then pans and zooms back to the view it was placed with.
-/// </summary>
+// a mini map scene's camera: pans and zooms back to where it was placed
 public class CameraPanController : MonoBehaviour {
 
     public Vector3 extraOffset = Vector3.zero;
     public float initialZoom = 1f;
-    public float PanSpeed = 1.5f;
 
     private Vector3 restPosition;
     private Vector3 focus;
@@ -32,7 +27,7 @@ public class CameraPanController : MonoBehaviour {
     }
 
     void LateUpdate() {
-        float t = Mathf.Clamp01(PanSpeed * Time.deltaTime);
+        float t = Mathf.Clamp01(1.5f * Time.deltaTime);
         currentOffset = Vector3.Lerp(currentOffset, Vector3.zero, t);
         currentZoom = Mathf.Lerp(currentZoom, 1f, t);
         Place();

@@ -1,7 +1,4 @@
-/// <summary>
-/// What a wrestler ball is doing: waiting for a victim, chasing the white ball,
-/// holding a ball for a throw, or resting after one.
-/// </summary>
+// what a wrestler ball is doing
 public enum BallWrestlerState
 {
 	Idle,
