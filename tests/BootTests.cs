@@ -1,5 +1,6 @@
 using Rugs;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 public class BootTests : FrameLoopTest
@@ -9,6 +10,24 @@ public class BootTests : FrameLoopTest
 
     [Fact]
     public void APlainBootIsRefusedByTheLicenceCheckAndQuits() => InFreshPlayer(nameof(PlainBoot));
+
+    [Fact]
+    public void AStoryLevelPreloadedSwitchesInOnlyWhenActivated() => InFreshPlayer(nameof(PreloadLevel));
+
+    internal void PreloadLevel()
+    {
+        Program.Boot("XNetSetupController.steamBypassChecks=true");
+        EngineLoop.Run(60);
+        string level = GameProperties.Instance.GetLevelData(0, 0).level;
+
+        GameController.StartLoadGameLevel(0, 0);
+        EngineLoop.Run(60);
+        Assert.NotEqual(level, SceneManager.GetActiveScene().name);
+
+        GameController.ActivateLoadedGameLevel(0, 0);
+        EngineLoop.Run(10);
+        Assert.Equal(level, SceneManager.GetActiveScene().name);
+    }
 
     internal void PlainBoot()
     {

@@ -22,14 +22,7 @@ public class SaveTests : FrameLoopTest
         GameController.Instance.saveData.SimpleComplete(3, 2);
         PoolPanicSaveManager.NotifyGoodTimeToSave(true);
 
-        // five seconds on, the save canvas shows and the save runs on a thread; the canvas hides once it is done
-        GameObject canvas = Resources.FindObjectsOfTypeAll<SaveGameCanvas>()[0].gameObject;
-        for (int frame = 0; frame < 300 || canvas.activeSelf; frame++)
-        {
-            Assert.True(frame < 3000, "the save did not finish");
-            EngineLoop.Run(1);
-            if (canvas.activeSelf) Thread.Sleep(1);
-        }
+        WaitForTheSave();
     }
 
     internal void ReadProgressBack()
@@ -40,5 +33,41 @@ public class SaveTests : FrameLoopTest
         Assert.False(PoolPanicSaveManager.Instance.saveFileBlank);
         Assert.True(GameController.Instance.saveData.IsLevelComplete(3, 2));
         Assert.False(GameController.Instance.saveData.IsLevelComplete(3, 1));
+    }
+
+    [Fact]
+    public void AnAchievementTheGameSetsIsInTheSaveReadBackAfterARestart()
+    {
+        InFreshPlayer(nameof(SetAnAchievementAndSave));
+        InFreshPlayer(nameof(ReadAchievementBack));
+    }
+
+    internal void SetAnAchievementAndSave()
+    {
+        Program.Boot("XNetSetupController.steamBypassChecks=true");
+        EngineLoop.Run(60);
+        PoolPanicAchievementManager.SetAchievement(PoolPanicAchievementManager.PPAchievements.TROPHY_10);
+        PoolPanicSaveManager.NotifyGoodTimeToSave(true);
+        WaitForTheSave();
+    }
+
+    internal void ReadAchievementBack()
+    {
+        Program.Boot("XNetSetupController.steamBypassChecks=true");
+        EngineLoop.Run(60);
+        Assert.True(GameController.Instance.saveData.IsAchievmentAchieved((int)PoolPanicAchievementManager.PPAchievements.TROPHY_10));
+        Assert.False(GameController.Instance.saveData.IsAchievmentAchieved((int)PoolPanicAchievementManager.PPAchievements.TROPHY_50));
+    }
+
+    static void WaitForTheSave()
+    {
+        // five seconds on, the save canvas shows and the save runs on a thread; the canvas hides once it is done
+        GameObject canvas = Resources.FindObjectsOfTypeAll<SaveGameCanvas>()[0].gameObject;
+        for (int frame = 0; frame < 300 || canvas.activeSelf; frame++)
+        {
+            Assert.True(frame < 3000, "the save did not finish");
+            EngineLoop.Run(1);
+            if (canvas.activeSelf) Thread.Sleep(1);
+        }
     }
 }
