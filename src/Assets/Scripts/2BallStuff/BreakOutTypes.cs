@@ -1,5 +1,4 @@
-// What a BallAction does when the ball is knocked out of it: carry on, which breaks out of nothing (None),
-// or give up and report the failure.
+// what a BallAction does when its ball is knocked out of it: carry on (breaks out of nothing) or give up
 public enum BreakOutTypes
 {
 	None,
