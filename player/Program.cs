@@ -105,8 +105,9 @@ static class Program
         return true;
     }
 
+    // the game's types, then the engine's (a scene's EventSystem, Canvas…)
     static Type FindType(string name) =>
-        Game.GetType(name) ?? Game.GetTypes().FirstOrDefault(t => t.Name == name);
+        Game.GetType(name) ?? Game.GetTypes().FirstOrDefault(t => t.Name == name) ?? typeof(Component).Assembly.GetTypes().FirstOrDefault(t => t.Name == name);
 
     static bool SetField(object target, string name, string text)
     {

@@ -128,6 +128,7 @@ namespace UnityEngine
             go.tag = source.tag;
             go.layer = source.layer;
             go.activeSelfValue = source.activeSelf;
+            if (source.transform is RectTransform) go.AddComponentDormant(typeof(RectTransform));
             map[source] = go;
             map[source.transform] = go.transform;
             go.transform.CopyLocalFrom(source.transform);
