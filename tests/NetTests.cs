@@ -46,6 +46,8 @@ public class NetTests : FrameLoopTest
         typeof(CoreBase).GetMethod("InitModule", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(core, new object[] { CoreBase.eModule.kMatchmaking });
         Program.Boot("XNetSetupController.steamBypassChecks=true");
         typeof(Core).GetField("initialized", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(core, true);
+        EngineLoop.Run(1);
+        GameController.Instance.GameMode = GameController.GameModes.Multiplayer;   // as MultiplayerMenuStartController does
         return NetLobbyManager.GetInstance();
     }
 
