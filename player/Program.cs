@@ -60,9 +60,8 @@ static class Program
     }
 
     // The boot chain as the first scene and the XNetSetup prefab hold it: XNet's setup with the net game controller
-    // and the lobby manager
-    // (their fields from Type.field=value, set before it wakes), and the loader, which loads the GlobalManagers scene:
-    // the root and the save canvas.
+    // and the lobby manager (their fields from Type.field=value, set before they wake), and the loader, which loads
+    // the GlobalManagers scene: the root and the save canvas.
     internal static void Boot(params string[] settings) =>
         Boot(settings.Select(s => ParseSetting(s).Value).ToList());
 
