@@ -56,7 +56,6 @@ public static class Poly2Mesh
 
         private int dropAxis;
         private double epsilon;
-        private double minX, minY, maxX, maxY;
 
         public bool Build( Polygon polygon )
         {
@@ -70,8 +69,7 @@ public static class Poly2Mesh
 
             // the outline
             List<int> outer = AddRing( polygon.outside );
-            minX = minY = double.MaxValue;
-            maxX = maxY = double.MinValue;
+            double minX = double.MaxValue, minY = double.MaxValue, maxX = double.MinValue, maxY = double.MinValue;
             for (int i = 0; i < px.Count; i++)
             {
                 minX = Math.Min( minX, px[ i ] );
