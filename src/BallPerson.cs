@@ -3008,6 +3008,20 @@ public partial class BallPerson : MonoBehaviour, INetMessageHandler
         {
             HandleBallPersonCueAimMsg(pktSequence, this, (CueAimNetMessage)msg);
         }
+        else if (msg is BallPersonKillMessage)
+        {
+            // the host killed this ball (NetBuildPkts)
+            hasBeenKilled = true;
+            CameraFocusEnd(true);
+            Destroy(gameObject);
+        }
+        else if (msg is ZombieBallStateMessage)
+        {
+            if (zombieConversionObject != null)
+            {
+                zombieConversionObject.CutOffValue = ((ZombieBallStateMessage)msg).cutOffValue;
+            }
+        }
         else
         {
             // the behaviours in turn, until one has handled it

@@ -14,7 +14,7 @@ public class NetTests : FrameLoopTest
     const string Level = "level_Multiplayer_TableTime";
 
     [Fact]
-    public void AClientJoinsTheHostsLobbyAndBothChangeLevel() => InFreshPlayers(nameof(Host), nameof(Client));
+    public void AClientJoinsTheHostsLobbyBothChangeLevelAndABallKilledOnTheHostGoesOnTheClient() => InFreshPlayers(nameof(Host), nameof(Client));
 
     internal IEnumerator Host()
     {
@@ -26,6 +26,11 @@ public class NetTests : FrameLoopTest
 
         lobby.LoadLevelSync(Level);
         while (SceneManager.GetActiveScene().name != Level) yield return Frame();
+
+        BallPerson ball = LevelBall();
+        for (int i = 0; i < 200; i++) yield return Frame();   // the client is in the level and holds its copy
+        ball.generateDestroyedMessage = true;   // as VSMode marks a ball that is out
+        while (ball != null) yield return Frame();
     }
 
     internal IEnumerator Client()
@@ -37,6 +42,37 @@ public class NetTests : FrameLoopTest
         Assert.Equal(2, lobby.GetNumPlayers());
 
         while (SceneManager.GetActiveScene().name != Level) yield return Frame();
+
+        BallPerson ball = LevelBall();
+        while (ball != null) yield return Frame();
+    }
+
+    // A red ball as the level holds it, given its net id as the level's mode controller does at its start
+    static BallPerson LevelBall()
+    {
+        var go = new GameObject("RedBall");
+        go.SetActive(false);
+        go.AddComponent<NetworkObjID>();
+        go.AddComponent<Animator>();
+        Transform head = Child(Child(go.transform, "BallSprites"), "BallHead");
+        Child(head.parent, "SmokeParticleSystem").gameObject.AddComponent<ParticleSystem>();
+        Child(head, "BallBody");
+        Child(Child(head, "Face"), "FaceSprite").parent.gameObject.AddComponent<FaceManager>();
+        Transform sphere = Child(go.transform, "Sphere");
+        sphere.gameObject.AddComponent<Rigidbody>();
+        sphere.gameObject.AddComponent<SphereCollider>();
+        sphere.gameObject.AddComponent<BallPersonSphere>();
+        go.AddComponent<BallPerson>().ballPersonType = BallPerson.BallPersonType.Red;
+        go.SetActive(true);
+        NetGameController.GetInstance().UpdatePlayerBallsForLevel(new BallPerson[0]);
+        return go.GetComponent<BallPerson>();
+    }
+
+    static Transform Child(Transform parent, string name)
+    {
+        Transform child = new GameObject(name).transform;
+        child.SetParent(parent);
+        return child;
     }
 
     // Behind the licence check, the test itself makes XNet's matchmaking on the in-memory Steam
@@ -54,7 +90,7 @@ public class NetTests : FrameLoopTest
     static object Frame()
     {
         EngineLoop.Run(1);
-        Assert.True(Time.frameCount < 1200, "no connection or level change within 20 seconds");
+        Assert.True(Time.frameCount < 1200, "no connection, level change or kill within 20 seconds");
         return null;
     }
     [Fact]
