@@ -81,6 +81,30 @@ public abstract class FrameLoopTest : IDisposable
         return c;
     }
 
+    // A ball person as a level holds it, with the child objects its Awake looks for; setup runs before it wakes
+    protected static BallPerson PlaceBall(BallPerson.BallPersonType type, Action<BallPerson> setup = null) => Place<BallPerson>(ball =>
+    {
+        ball.ballPersonType = type;
+        ball.gameObject.AddComponent<Animator>();
+        if (type == BallPerson.BallPersonType.White) ball.gameObject.AddComponent<WhiteBallController>();
+        Transform head = Child(Child(ball.transform, "BallSprites"), "BallHead");
+        Child(head.parent, "SmokeParticleSystem").gameObject.AddComponent<ParticleSystem>();
+        Child(head, "BallBody");
+        Child(Child(head, "Face"), "FaceSprite").parent.gameObject.AddComponent<FaceManager>();
+        Transform sphere = Child(ball.transform, "Sphere");
+        sphere.gameObject.AddComponent<Rigidbody>();
+        sphere.gameObject.AddComponent<SphereCollider>();
+        sphere.gameObject.AddComponent<BallPersonSphere>();
+        setup?.Invoke(ball);
+    });
+
+    static Transform Child(Transform parent, string name)
+    {
+        Transform child = new GameObject(name).transform;
+        child.SetParent(parent);
+        return child;
+    }
+
     public void Dispose()
     {
         if (AssemblyLoadContext.GetLoadContext(GetType().Assembly) == AssemblyLoadContext.Default && Directory.Exists(dataPath)) Directory.Delete(dataPath, true);

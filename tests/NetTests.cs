@@ -50,29 +50,9 @@ public class NetTests : FrameLoopTest
     // A red ball as the level holds it, given its net id as the level's mode controller does at its start
     static BallPerson LevelBall()
     {
-        var go = new GameObject("RedBall");
-        go.SetActive(false);
-        go.AddComponent<NetworkObjID>();
-        go.AddComponent<Animator>();
-        Transform head = Child(Child(go.transform, "BallSprites"), "BallHead");
-        Child(head.parent, "SmokeParticleSystem").gameObject.AddComponent<ParticleSystem>();
-        Child(head, "BallBody");
-        Child(Child(head, "Face"), "FaceSprite").parent.gameObject.AddComponent<FaceManager>();
-        Transform sphere = Child(go.transform, "Sphere");
-        sphere.gameObject.AddComponent<Rigidbody>();
-        sphere.gameObject.AddComponent<SphereCollider>();
-        sphere.gameObject.AddComponent<BallPersonSphere>();
-        go.AddComponent<BallPerson>().ballPersonType = BallPerson.BallPersonType.Red;
-        go.SetActive(true);
+        BallPerson ball = PlaceBall(BallPerson.BallPersonType.Red, b => b.gameObject.AddComponent<NetworkObjID>());
         NetGameController.GetInstance().UpdatePlayerBallsForLevel(new BallPerson[0]);
-        return go.GetComponent<BallPerson>();
-    }
-
-    static Transform Child(Transform parent, string name)
-    {
-        Transform child = new GameObject(name).transform;
-        child.SetParent(parent);
-        return child;
+        return ball;
     }
 
     // Behind the licence check, the test itself makes XNet's matchmaking on the in-memory Steam

@@ -58,7 +58,7 @@ namespace UnityEngine
         public AnimatorCullingMode cullingMode { get; set; }
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public int layerCount => Math.Max(1, layers.Keys.DefaultIfEmpty(0).Max() + 1);
-        public int parameterCount => values.Count;
+        public int parameterCount => parameterNames.Count;
 
         public static int StringToHash(string name)
         {

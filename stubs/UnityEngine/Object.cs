@@ -144,6 +144,7 @@ namespace UnityEngine
             {
                 if (c is Transform) continue;
                 var copy = go.AddComponentDormant(c.GetType());
+                if (c is Behaviour b) ((Behaviour)copy).enabled = b.enabled;
                 map[c] = copy;
                 pairs.Add((c, copy));
             }
