@@ -234,6 +234,9 @@ public class BallBehaviourCritter : BallBehaviour
 
 				if (!RugsUtilities.IsWithinRadiusXZ(ballPerson.positionStore, myHidingPlace.entryPoint.position, 15) && !RugsUtilities.IsWithinRadiusXZ(ballPerson.positionStore, myHidingPlace.waitPoint.position, 15))
 				{
+					ballPerson.freeze = false;
+					myHidingPlace.critter = null;
+					myHidingPlace = null;
 					SetState(CritterStates.Avoiding);
 					break;
 				}
@@ -486,9 +489,7 @@ public class BallBehaviourCritter : BallBehaviour
                 }
                 else
                 {
-					targetedFoodRb.GetComponent<Collider>().enabled = true;
-					targetedFoodRb = null;
-					targetedFood = null;
+					ReleaseFood();
 				}
 			}
 			
