@@ -154,11 +154,11 @@ public class SwampController : MonoBehaviour
                 splashPosition.y = 0;
                 Quaternion rotation = Quaternion.AngleAxis(swamp.ball.facingAngle, Vector3.down);
                 ParticleSystem.EmissionModule light = swamp.RippleParticles.emission;
-                ParticleSystem.EmissionModule dark = swamp.DarkRippleParticles.emission;
-                swamp.DarkRippleParticles.transform.position = splashPosition;
+                ParticleSystem.EmissionModule dark = swamp.DarkRippleParticles != null ? swamp.DarkRippleParticles.emission : light;
+                (swamp.DarkRippleParticles != null ? swamp.DarkRippleParticles : swamp.RippleParticles).transform.position = splashPosition;
                 swamp.RippleParticles.transform.position = splashPosition;
 
-                if (swamp.SwampState == BallInSwamp.SwampStates.InDeep)
+                if (swamp.SwampState == BallInSwamp.SwampStates.InDeep && swamp.DarkRippleParticles != null)
                 {
                     dark.enabled = true;
                     light.enabled = false;
@@ -223,7 +223,7 @@ public class SwampController : MonoBehaviour
                 float computedTimeToSink = isDeep ? TimeToSink : TimeToSink * 0.5f;
                 float computedDepth = isDeep ? Depth : Depth * 0.5f;
 
-                if (swamp.ball.ballPersonType == BallPerson.BallPersonType.Stone)
+                if (swamp.ball != null && swamp.ball.ballPersonType == BallPerson.BallPersonType.Stone)
                 {
                     computedTimeToSink *= 0.5f; // Sinks twice as fast
                     computedDepth *= 0.5f;
@@ -258,7 +258,7 @@ public class SwampController : MonoBehaviour
                     }
                 }
 
-                swamp.ball.HideLegs();
+                if (swamp.ball != null) swamp.ball.HideLegs();
 
                 if (SetCoverColor)
                 {
@@ -292,14 +292,14 @@ public class SwampController : MonoBehaviour
                     }
                 }
 
-                if(!swamp.ball.isStanding() && !swamp.WasRolling)
+                if(swamp.ball != null && !swamp.ball.isStanding() && !swamp.WasRolling)
                 {
                     DoSplash(swamp);
                 }
 
-                swamp.WasRolling = !swamp.ball.isStanding();
+                swamp.WasRolling = swamp.ball != null && !swamp.ball.isStanding();
 
-                swamp.ball.HideShadow();
+                if (swamp.ball != null) swamp.ball.HideShadow();
                 if (swamp.ball != null && swamp.ball.ControlPhysics)
                 {
                     if (swamp.ball.rb.velocity.magnitude > MinimumVelocityToRise)
@@ -318,7 +318,7 @@ public class SwampController : MonoBehaviour
                 }
 
                 swamp.WasInSwamp = true;
-                if (swamp.ball.playerControlled)
+                if (swamp.ball != null && swamp.ball.playerControlled)
                 {
                     swamp.ball.whiteBallController.canJump = false;
                 }
@@ -338,16 +338,16 @@ public class SwampController : MonoBehaviour
                 swamp.TimeInSwamp = 0;
                 swamp.Sink(0);
                 swamp.WasInSwamp = false;
-                swamp.ball.ShowLegs();
+                if (swamp.ball != null) swamp.ball.ShowLegs();
                 if (swamp.CoverSprite != null)
                 {
                     swamp.CoverSprite.gameObject.SetActive(false);
                 }
-                if (!swamp.ball.HasPin())
+                if (swamp.ball != null && !swamp.ball.HasPin())
                 {
                     swamp.ball.ShowShadow();
                 }
-                if (swamp.ball.playerControlled)
+                if (swamp.ball != null && swamp.ball.playerControlled)
                 {
                     swamp.ball.whiteBallController.canJump = true;
                 }
