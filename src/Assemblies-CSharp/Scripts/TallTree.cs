@@ -16,7 +16,7 @@ public class TallTree : MonoBehaviour
     void Start()
     {
         lineRenderer = GetComponent<LineRenderer>();
-        lineRenderer.SetVertexCount(sectionCount);
+        lineRenderer.SetVertexCount(sectionCount + 1);
         lineRenderer.useWorldSpace = false;
         basePosition = Vector3.zero;
         swayTime = 0;
@@ -34,11 +34,11 @@ public class TallTree : MonoBehaviour
         float staticSway = Mathf.Sin(swayTime + transform.position.x);
         currentSway = sway * staticSway;
 
-        while (posX <= 1)
+        while (count <= sectionCount)
         {
             lineRenderer.SetPosition(count, Vector3.Lerp(Vector3.Lerp(basePosition, modifiedKneePos, posX), Vector3.Lerp(modifiedKneePos, topPosition + currentSway, posX), posX));
             count++;
-            posX += interStep;
+            posX = count * interStep;
         }
     }
 }
