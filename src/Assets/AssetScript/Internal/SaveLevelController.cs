@@ -36,6 +36,7 @@ public class LevelSaveData
     public void CopyFrom(LevelSaveData otherLevel)
     {
         this.complete = otherLevel.complete;
+        this.visited = otherLevel.visited;
         this.trophyTime = otherLevel.trophyTime;
         this.trophyAllBalls = otherLevel.trophyAllBalls;
         this.trophyNoFoul = otherLevel.trophyNoFoul;
