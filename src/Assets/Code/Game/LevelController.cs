@@ -358,7 +358,7 @@ public class LevelController : MonoBehaviour
         if (rng != null)
         {
             newBallPosition.x = (float)rng.NextDouble() * 150f - 75f;
-            newBallPosition.z = (float)rng.NextDouble() * 150f - 75f;
+            newBallPosition.z = (float)rng.NextDouble() * LevelController.tableHH * 1.5f - LevelController.tableHH * 0.75f;
         }
         else
         {
