@@ -70,7 +70,7 @@ public class CaveEntranceController : MonoBehaviour
 		triggering = true;
 		EntryFaceAnim.Play("CaveFaceClose");
 		eyeBall.PlaySound("MAP_CAVE_EYEBALL_LEAVE_FACE");
-		WaitWhile waitHere = new WaitWhile(isFaceCloseAnimationFinished);
+		WaitWhile waitHere = new WaitWhile(() => !isFaceCloseAnimationFinished());
 		yield return waitHere;
 		eyeBall.Show();
 		eyeBall.rb.transform.position = eyeBallEyeSocketTransform.position;
