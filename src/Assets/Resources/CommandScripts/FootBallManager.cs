@@ -369,7 +369,6 @@ public class FootBallManager : MonoBehaviour
         }
 
         // Kick Ball
-        Kick(currentBall.FacingDirVector, currentBall);
 
 
         // And change target for future
