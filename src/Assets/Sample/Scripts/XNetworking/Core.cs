@@ -618,7 +618,7 @@ namespace Rugs.XNet
             {
                 string	cmdValueStr = string.Empty;
 
-                if (Utility.CmdLineParse.TryFindCmdValue("+connect_lobby", out cmdValueStr))
+                if (Utility.CmdLineParse.TryFindCmdValue("+connect_lobby", out cmdValueStr) && GetSocialInvite() != null)
                 {
                     CSteamID roomID = new CSteamID(ulong.Parse(cmdValueStr));
 
