@@ -50,7 +50,7 @@ namespace Rugs.XNet.Matchmaking {
 
         public virtual Result.eReturnCode RegisterVars(List<VarBase> varList = null) {
             registerVarList.Clear();
-            for( int i = 0; i < varList.Count; i++ ) {
+            for( int i = 0; varList != null && i < varList.Count; i++ ) {
                 VarBase eachParam = varList[i];
 
                 if( eachParam.GetVarType() == eVarType.kRegister ) {
