@@ -147,7 +147,7 @@ public class BallActions
 	{
 		var startIndex = currentActionIndex + 1;
 
-		var newArray = new BallAction[actionArrayLength - startIndex];
+		var newArray = new BallAction[Mathf.Max(0, actionArrayLength - startIndex)];
 
 		for (int i = startIndex; i < actionArrayLength; i++)
 		{
@@ -170,6 +170,7 @@ public class BallActions
 		act.vector3 = position;
 		act.behaviourFloat1 = v;
 		act.actionType = BallActionType.ClearIfTooFar;
+		act.maxTime = 0f;
 		act.waitForCompletion = false;
 
 		actionArrayLength++;
@@ -207,8 +208,36 @@ public class BallActions
     {
         for (int i = 0; i < actions.Length; i++)
 		{
-			BallAction act = actions[i];
-			ballActionList[actionArrayLength++] = act;
+			if (actionArrayLength >= ballActionList.Length)
+			{
+				return;
+			}
+
+			BallAction src = actions[i];
+			BallAction act = ballActionList[actionArrayLength];
+
+			act.Init();
+			act.waitForCompletion = src.waitForCompletion;
+			act.minTime = src.minTime;
+			act.maxTime = src.maxTime;
+			act.behaviourFloat1 = src.behaviourFloat1;
+			act.behaviourFloat2 = src.behaviourFloat2;
+			act.behaviourBool = src.behaviourBool;
+			act.behaviourString = src.behaviourString;
+			act.targetTransform = src.targetTransform;
+			act.ball = src.ball;
+			act.actionType = src.actionType;
+			act.breakOut = src.breakOut;
+			act.requirements = src.requirements;
+			act.BehaviourValue = src.BehaviourValue;
+			act.function = src.function;
+			act.vector3 = src.vector3;
+			act.hat = src.hat;
+			act.layer = src.layer;
+
+			actionArrayLength++;
+
+			FinaliseNewAction();
 		}
 	}
 
@@ -250,6 +279,7 @@ public class BallActions
 		act.ball = ball;
 		act.layer = layer;
 		act.actionType = BallActionType.MoveToLayer;
+		act.maxTime = 0f;
 		act.waitForCompletion = false;
 
 		actionArrayLength++;
