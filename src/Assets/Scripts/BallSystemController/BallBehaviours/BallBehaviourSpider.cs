@@ -111,7 +111,7 @@ public class BallBehaviourSpider : BallBehaviour
 					if (!followProneBalls)
 					{
 						BallBehaviourSpider spider = GetClosestSpider(18);
-						if (spider.followProneBalls)
+						if (spider != null && spider.followProneBalls)
 						{	
 							ballPerson.SetWalkTowards(spider.ballPerson.GetPosition(), walkSpeedFast, .5f, true);
 							ballPerson.PushWalkDirectionAwayFromHoles(15f, false);
@@ -134,6 +134,10 @@ public class BallBehaviourSpider : BallBehaviour
 		for (int i = 0; i < GetSpiderCount(); i++)
 		{
 			BallBehaviourSpider spider = GetSpider(i);
+			if (spider == this)
+			{
+				continue;
+			}
 			float sqrtDistance = RugsUtilities.Vector3XZSqrDistance(ballPerson.GetPosition(), spider.ballPerson.GetPosition());
 			if (sqrtDistance < closestSpiderSqrtDistance)
 			{
