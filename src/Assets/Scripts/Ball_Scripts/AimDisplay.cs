@@ -299,6 +299,10 @@ public class AimDisplay
             {
                 previousBallPerson = collisionBallPerson = BallPersonHelpers.GetBallPersonFromCollider(hit.collider);
                 collisionNonBall = null;
+                if (holePass == pass)
+                {
+                    overHole = false;
+                }
                 otherPosition = collisionBallPerson.GetPosition();
 
 
