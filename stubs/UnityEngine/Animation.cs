@@ -102,6 +102,7 @@ namespace UnityEngine
         public bool HasState(int layerIndex, int stateID) => runtimeAnimatorController != null;
         public bool IsInTransition(int layerIndex) => false;
         public void SetLayerWeight(int layerIndex, float weight) => layerWeights[layerIndex] = weight;
+        public void Update(float deltaTime) => Advance(deltaTime);
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) =>
             layers.TryGetValue(layerIndex, out var s) ? new AnimatorStateInfo { hash = s.hash, time = s.time } : default;

@@ -79,7 +79,9 @@ public class BallHatPlate : MonoBehaviour {
             var animator = Food.GetComponentInChildren<Animator>();
             if (animator != null)
             {
-                StartCoroutine(ResetAnimation(animator));
+                animator.Play("Idle");
+                animator.Update(0f);
+                animator.enabled = false;
             }
         }
 		Destroy(this.gameObject);
