@@ -29,6 +29,7 @@ public class BallHatRat : MonoBehaviour
         if (hat.wearer.ballPersonType != BallPerson.BallPersonType.White)
         {
             hat.RemoveHat();
+            return;
         }
         if (!shrinking)
         {
@@ -76,6 +77,7 @@ public class BallHatRat : MonoBehaviour
         {
             if (hat.wearer == null)
             {
+                shrinking = false;
                 yield break;
             }
 
@@ -91,7 +93,11 @@ public class BallHatRat : MonoBehaviour
             yield return null;
         }
 
-        
+        if (hat.wearer == null)
+        {
+            shrinking = false;
+            yield break;
+        }
         hat.wearer.freeze = false;
         hat.wearer.UpdateBallRadiusFromScale();
         hat.wearer.playAnimation("Standing", 0);
