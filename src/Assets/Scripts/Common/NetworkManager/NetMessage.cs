@@ -49,7 +49,7 @@ namespace Rugs.XNet.Utility
 
         public virtual object MemoryPoolNewItem()
         {
-            return new NetMessage();
+            return Activator.CreateInstance(GetType());
         }
         public virtual int MemoryPoolInitial() { return 100; }
         public virtual int MemoryPoolIncrement() { return 20; }
