@@ -31,7 +31,7 @@ namespace Rugs.XNet.Utility
             {
                 Result.LogOutput(Result.eLogType.kWarning, "NormalToByte called with invalid float range!", CoreBase.eModule.kAll);
             }
-            return (byte)(FLOAT_TO_BYTE_NORMAL_HALF * f);
+            return (byte)(FLOAT_TO_BYTE_NORMAL_HALF * f + FLOAT_TO_BYTE_NORMAL_HALF);
         }
 
         /// <summary>
@@ -47,7 +47,7 @@ namespace Rugs.XNet.Utility
         /// </summary>
         public static float ByteToNormal(byte b)
         {
-            return BYTE_TO_FLOAT_NORMAL_HALF * b;
+            return BYTE_TO_FLOAT_NORMAL_HALF * b - 1.0f;
         }
     }
 }
