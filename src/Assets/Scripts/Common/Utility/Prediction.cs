@@ -30,7 +30,7 @@ namespace Rugs.XNet.Utility
         public static float Predict(float[] f, int[] ticks, int size, int firstIndex)
         {
             float weightedGradient = 0;
-            for (int i = 0; i < size; ++i)
+            for (int i = 0; i < size - 1; ++i)
             {
                 int idx1 = (firstIndex + i) % size;                
                 int idx2 = (firstIndex + 1 + i) % size;
@@ -55,7 +55,7 @@ namespace Rugs.XNet.Utility
         public static int Predict(int[] i, int[] ticks, int size, int firstIndex)
         {
             int weightedGradient = 0;
-            for (int idx = 0; idx < size; ++idx)
+            for (int idx = 0; idx < size - 1; ++idx)
             {
                 int idx1 = (firstIndex + idx) % size;                
                 int idx2 = (firstIndex + 1 + idx) % size;
