@@ -6,6 +6,7 @@ public class GolfRail : MonoBehaviour {
 	public float Speed = 30.0f;
 	public float yOffset = 3.0f;
 	Dictionary<BallPerson, RugsPolyFollower.PolyNotifier> railListeners = new Dictionary<BallPerson, RugsPolyFollower.PolyNotifier>();
+	Dictionary<BallPerson, RugsPolyFollower> railFollowers = new Dictionary<BallPerson, RugsPolyFollower>();
 
 	RugsPoly Rail;
 	List<BallPerson> ballsOnRail;
@@ -38,9 +39,11 @@ public class GolfRail : MonoBehaviour {
 	protected virtual void RailExit(BallPerson ball, RugsPoly poly) {
 		ballsOnRail.Remove(ball);
 		ball.OnPolyFollowEnd -= RailExit;
-		polyFollower.OnDelegateArrivedAtPoint -= railListeners[ball];
+		RugsPolyFollower follower = railFollowers[ball];
+		follower.OnDelegateArrivedAtPoint -= railListeners[ball];
 		railListeners.Remove(ball);
-		polyFollower = null;
+		railFollowers.Remove(ball);
+		if (polyFollower == follower) polyFollower = null;
 	}
 
 	public void AddBall(BallPerson ball) {
@@ -59,6 +62,7 @@ public class GolfRail : MonoBehaviour {
 		RugsPolyFollower.PolyNotifier listener = ((Transform t, RugsPoly p, int i)=>{ RailNextPoint(ball,t,p,i); });
 		
 		railListeners[ball] = listener;
+		railFollowers[ball] = polyFollower;
 		
 		polyFollower.OnDelegateArrivedAtPoint += listener;
 		ball.OnPolyFollowEnd += RailExit;
