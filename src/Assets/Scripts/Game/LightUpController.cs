@@ -67,7 +67,7 @@ public class LightUpController : MonoBehaviour, INetMessageHandler
         Color personColor = bp.GetNetIdentColour();
         Color spriteColor = runObjSpriteRender.color;
 
-        return (personColor.r == spriteColor.r || personColor.g == spriteColor.g || personColor.b == spriteColor.b || personColor.a == spriteColor.a);
+        return (personColor.r == spriteColor.r && personColor.g == spriteColor.g && personColor.b == spriteColor.b && personColor.a == spriteColor.a);
     }
 
     public void NetInit()
