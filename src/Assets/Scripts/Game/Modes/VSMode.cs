@@ -88,7 +88,7 @@ public class VSMode : LevelMode
 	{
 		ball.ballPerson.respawn = true;
 
-		if(!NetLobbyManager.GetInstance().IsOnline() || NetLobbyManager.GetInstance().IsClient())
+		if(NetLobbyManager.GetInstance().IsOnline() && NetLobbyManager.GetInstance().IsClient())
 		{
 			return;
 		}
@@ -206,7 +206,7 @@ public class VSMode : LevelMode
 			{
 				if(GetBallsLeft(tempPlayerIndex + 1) <= 0)
 				{
-					LevelController.instance.ActivateBlackBall( BallPerson.WhiteBall1.GetBallColour(), true);
+					LevelController.instance.ActivateBlackBall( BallPerson.WhiteBalls[tempPlayerIndex].GetBallColour(), true);
 				}
 			}
 		}
