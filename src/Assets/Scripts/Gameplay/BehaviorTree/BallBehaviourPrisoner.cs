@@ -228,7 +228,7 @@ public class BallBehaviourPrisoner : BallBehaviour
 
         if (ballPerson.nearestWhiteBall != null)
         {
-            if (!ballPerson.HasDirectLineOfSightTo(ballPerson.nearestWhiteBall) || ballPerson.nearestWhiteBall.freeze)
+            if (ballPerson.HasDirectLineOfSightTo(ballPerson.nearestWhiteBall) && !ballPerson.nearestWhiteBall.freeze)
             {
                 if (checkOnly)
                 {
