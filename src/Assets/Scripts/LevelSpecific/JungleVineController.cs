@@ -104,7 +104,7 @@ public class JungleVineController : MonoBehaviour
         additionalVineTarget = additionalVineCurrent = additionalVineRegular = additionalVine = additionalVineLength;
 
         rbEnd = endObj.GetComponent<Rigidbody>();
-        rbKnee = endObj.GetComponent<Rigidbody>();
+        rbKnee = kneeObj.GetComponent<Rigidbody>();
 
 
         //Treat the vine end as inside an obstacle until it leaves one.
