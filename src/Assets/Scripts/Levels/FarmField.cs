@@ -754,7 +754,7 @@ public class FarmField : MonoBehaviour
             for (int i = 0; i < this.farmField.fieldTravellers.Count; i++)
             {
                 FieldTraveller ft = this.farmField.fieldTravellers[i];
-                if (ft == this)
+                if (ft == this || ft.finished)
                 {
                     continue;
                 }
