@@ -216,10 +216,6 @@ public class ForestPicnicBench : MonoBehaviour
             BallPerson bp = passengers[i];
             if (bp != null && bp == ball)
             {
-                if (BallAdded != null)
-                {
-                    BallAdded(ball);
-                }
                 passengerCount--;
                 passengers[i] = null;
                 full = (passengerCount == passengers.Length);
