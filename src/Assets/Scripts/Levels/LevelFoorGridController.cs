@@ -214,7 +214,7 @@ public class LevelFoorGridController : BallRespawnPoint
                 {                    
                     bp.HoldRollForXSeconds(1);                
                     bp.KnockOver();
-                    tv = g.transform.position - bp.GetPosition() * 10f;
+                    tv = (g.transform.position - bp.GetPosition()) * 10f;
                     bp.rb.AddForce(tv + Vector3.down * 10f);
                 }
             }
