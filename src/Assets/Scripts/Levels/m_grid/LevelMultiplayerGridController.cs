@@ -192,7 +192,7 @@ public class LevelMultiplayerGridController : BallRespawnPoint
 		xI = ((xI <= 0) ? 0 : ((xI >= this.gridNumCols) ? (this.gridNumCols - 1) : xI));
 		zI = ((zI <= 0) ? 0 : ((zI >= this.gridNumCols) ? (this.gridNumCols - 1) : zI));
 		var gridCell = this.boardCells[xI, zI];
-		if (fb.currentCell != gridCell && gridCell != null && !fb.bp.isStanding() && fb.bp.isOnTable() && !gridCell.IsDead())
+		if (fb.WhiteBallIndex > -1 && fb.currentCell != gridCell && gridCell != null && !fb.bp.isStanding() && fb.bp.isOnTable() && !gridCell.IsDead())
 		{
 			fb.currentCell = gridCell;
 			gridCell.Mark(fb.WhiteBallIndex);
