@@ -78,6 +78,10 @@ public class Multiplayer_Climbing_Coin : MonoBehaviour
 
         bool found = false;
         float maxDist = 20f;
+        if (!coins.Exists(c => c != this && !c.available))
+        {
+            return;
+        }
         while (!found)
         {
             idx++;
