@@ -23,7 +23,7 @@ public class Multiplayer_Table_OppColour_Controller : NetGameModeCountdownContro
 			InitForOnline();
 		}
 
-		ballsLeft = new int[2];
+		ballsLeft = new int[MultiplayerMenuLobbyLocal2Controller.GetMaxPlayers()];
 		for (int i = 0; i < ballsLeft.Length; ++i)
 		{
 			ballsLeft[i] = ballsRequired;
@@ -120,6 +120,7 @@ public class Multiplayer_Table_OppColour_Controller : NetGameModeCountdownContro
 			{
 				--ballsLeft[dest.whiteBallController.playerIndex - 1];
 				++playerScores[dest.whiteBallController.playerIndex - 1];
+				++actualScores[dest.whiteBallController.playerIndex - 1];
 			}
 			else
 			{
