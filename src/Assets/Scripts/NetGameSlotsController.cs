@@ -117,6 +117,9 @@ public class NetGameSlotsController : NetGameModeController
 				Rugs.XNet.Core.GetInstance().GetMatchmaking().Leave(joinLobby);
 			}
 		}
+
+		connectType = ConnectType.kNone;
+		connectingTimeout = 30.0f;
 	}
 
 	private void DoJoin()
@@ -136,7 +139,7 @@ public class NetGameSlotsController : NetGameModeController
 
 	public void DoSearch()
 	{
-		if (connectType != ConnectType.kNone)
+		if (connectType != ConnectType.kNone && connectType != ConnectType.kError)
 		{
 			return;
 		}
@@ -158,7 +161,7 @@ public class NetGameSlotsController : NetGameModeController
 
 	private void DoCreate()
 	{
-		if (connectType != ConnectType.kNone)
+		if (connectType != ConnectType.kNone && connectType != ConnectType.kError)
 		{
 			return;
 		}
