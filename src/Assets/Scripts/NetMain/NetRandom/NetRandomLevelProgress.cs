@@ -244,8 +244,11 @@ public static class NetRandomLevelProgress
 		winnersThisStage = wins;
 		winnersByStage[GetCurrentRound() - 1] = wins;
 
-		// flush stored scores after we have finished round (just in case)
-		StoreScores();
+		// flush stored scores after we have finished round (just in case); the final round is stored by FinishRandomMatch
+		if (!IsRandomMatchComplete())
+		{
+			StoreScores();
+		}
 	}
 
 	private static void StoreScores()
