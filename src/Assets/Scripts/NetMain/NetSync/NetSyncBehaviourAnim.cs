@@ -6,13 +6,15 @@ public class NetSyncBehaviourAnim : NetSyncBehaviour
 	public Animator animator = null;
 
 	private ushort lastPktSequence = 0;
+	private bool pktSequenceRecvd = false;
 
 	public override void NetHandleMsg(ushort pktSequence, NetMessage msg)
 	{
 		if (NetLobbyManager.GetInstance().IsClient() && msg is AnimationStateNetMessage)
 		{
-			if (pktSequence > lastPktSequence)
+			if (!pktSequenceRecvd || (short)(pktSequence - lastPktSequence) > 0)
 			{
+				pktSequenceRecvd = true;
 				lastPktSequence = pktSequence;
 				AnimationStateNetMessage animNetMsg = (AnimationStateNetMessage)msg;
 				animator.Play(animNetMsg.animHash, 0, animNetMsg.playbackTime);
@@ -30,6 +32,12 @@ public class NetSyncBehaviourAnim : NetSyncBehaviour
 			animMsg.playbackTime = stateInfo.normalizedTime;
 			NetLobbyManager.GetInstance().AddPriorityMessage(animMsg, PacketPriority.Priority.kVeryHigh);
 		}
+	}
+
+	public override void NetReset()
+	{
+		base.NetReset();
+		pktSequenceRecvd = false;
 	}
 
 }
