@@ -9,6 +9,7 @@ public class NetSyncBehaviourTransform : NetSyncBehaviour
 	public GameObject gameObjectToSync = null;
 
 	private ushort lastPktSequence = 0;
+	private bool pktSequenceRecvd = false;
 
 	private int transformPredictBuffIndex = 0;
 	private bool updateStateMsgRecvd = false;
@@ -29,8 +30,9 @@ public class NetSyncBehaviourTransform : NetSyncBehaviour
     {
         if (NetLobbyManager.GetInstance().IsClient() && msg is TransformNetMessage)
         {
-            if (pktSequence > lastPktSequence)
+            if (!pktSequenceRecvd || (short)(pktSequence - lastPktSequence) > 0)
             {
+                pktSequenceRecvd = true;
                 lastPktSequence = pktSequence;
 
                 msg.CopyTo(transformNetMessages[transformPredictBuffIndex]);
@@ -41,12 +43,12 @@ public class NetSyncBehaviourTransform : NetSyncBehaviour
                 TransformNetMessage transformNetMsg = (TransformNetMessage)msg;
                 if (syncRotation)
                 {
-                    gameObject.transform.localEulerAngles = new Vector3(transformNetMsg.rotx, transformNetMsg.roty, transformNetMsg.rotz);
+                    gameObjectToSync.transform.localEulerAngles = new Vector3(transformNetMsg.rotx, transformNetMsg.roty, transformNetMsg.rotz);
                 }
 
                 if (syncScale)
                 {
-                    gameObject.transform.localScale = new Vector3(transformNetMsg.scalex, transformNetMsg.scaley, transformNetMsg.scalez);
+                    gameObjectToSync.transform.localScale = new Vector3(transformNetMsg.scalex, transformNetMsg.scaley, transformNetMsg.scalez);
                 }
             }
         }
@@ -66,6 +68,7 @@ public class NetSyncBehaviourTransform : NetSyncBehaviour
 	{
 		base.NetReset();
 		lastPktSequence = 0;
+		pktSequenceRecvd = false;
 		
 		msgBuffer.ClearAll();
 	}
@@ -91,6 +94,7 @@ public class NetSyncBehaviourTransform : NetSyncBehaviour
 				int msgBuffEntries = msgBuffer.GetNumEntries();
 				if (msgBuffEntries > 2)
 				{
+					pos = Vector3.zero;
 					TransformNetMessage msg0 = null;
 					TransformNetMessage msg1 = null;
 
@@ -115,9 +119,9 @@ public class NetSyncBehaviourTransform : NetSyncBehaviour
 							
 							if (syncPosition)
 							{
-								pos.x += (msg1.posx - msg0.posx) * (float)sequenceInc;
-								pos.y += (msg1.posy - msg0.posy) * (float)sequenceInc;
-								pos.z += (msg1.posz - msg0.posz) * (float)sequenceInc;
+								pos.x += (msg1.posx - msg0.posx) / (float)sequenceInc;
+								pos.y += (msg1.posy - msg0.posy) / (float)sequenceInc;
+								pos.z += (msg1.posz - msg0.posz) / (float)sequenceInc;
 							}
 						}
 
@@ -156,7 +160,7 @@ public class NetSyncBehaviourTransform : NetSyncBehaviour
 
 			if (syncPosition)
 			{
-                gameObject.transform.position = pos;
+                gameObjectToSync.transform.position = pos;
 			}
 		}
 	}
