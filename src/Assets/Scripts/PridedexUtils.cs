@@ -49,7 +49,7 @@ internal class PridedexUtils
 
 	public static float Vector3SqrDistance(Vector3 a, Vector3 b)
 	{
-		return (new Vector3(a.x - b.x, 0, a.z - b.z)).sqrMagnitude;
+		return (new Vector3(a.x - b.x, a.y - b.y, a.z - b.z)).sqrMagnitude;
 	}
 
 	// https://stackoverflow.com/questions/217578/how-can-i-determine-whether-a-2d-point-is-within-a-polygon
