@@ -135,10 +135,12 @@ namespace Rugs
 
         public void Restart()
         {
+            Stop();
             StartTrack(audioSource1_1.clip);
         }
         public void RestartLast10()
         {
+            Stop();
             StartTrack(audioSource1_1.clip, true);
         }
 
@@ -193,9 +195,10 @@ namespace Rugs
             }
 
             Stop();
-            audioSource1_1.volume = trackVolume;
-            audioSource1_2.volume = trackVolume;
+            audioSource1_1.volume = trackVolume * _volume;
+            audioSource1_2.volume = trackVolume * _volume;
             audioSource1_1.clip = clip;
+            audioSource1_1.loop = isSimpleLoop;
 
             if (isSimpleLoop)
             {
