@@ -935,6 +935,7 @@ public class RussianDollHalf : MonoBehaviour
             tv.y = torqueRot * 10F;
             rb.AddRelativeTorque(tv);
 
+            tv = closestPossibleOtherHalf.transform.position - transform.position;
             tv.y = 0F;
             tv.Normalize();
             tv *= 700F;
