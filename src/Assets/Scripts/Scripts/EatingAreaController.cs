@@ -57,6 +57,7 @@ public class EatingAreaController : MonoBehaviour
 			{
 				break;
 			}
+			bench.BallAdded -= onBallAdded;
 		}
 	}
 
