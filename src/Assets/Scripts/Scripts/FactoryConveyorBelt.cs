@@ -73,7 +73,7 @@ public class FactoryConveyorBelt : MonoBehaviour
 
 					if(alignment > -0.5)
 					{
-						if(bp.rb.velocity.magnitude>=Speed)
+						if(bp.rb.velocity.magnitude>=Mathf.Abs(Speed))
 						{
 							float maxAngle = Mathf.Abs(Speed) * 0.25f;
 							Quaternion q = Quaternion.RotateTowards(Quaternion.identity, Quaternion.FromToRotation(bp.rb.velocity, movementVelocity), maxAngle);
