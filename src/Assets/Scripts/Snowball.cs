@@ -154,6 +154,10 @@ public class Snowball : MonoBehaviour
     void Reset()
     {
         transform.localScale = Vector3.one;
+        timeBorn = Time.time;
+        wearer = null;
+        pusher = null;
+        prospectivePusher = null;
         SetSize(MinSize);
         SnowBallAnim.Play(GROW_KEY, 0, 0f);
 
