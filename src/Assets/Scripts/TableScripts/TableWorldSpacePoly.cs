@@ -510,7 +510,7 @@ public class TablePoly : MonoBehaviour {
         if (tempHolePositions.Length < desiredSizeOfTempPos) {
             int initialSize = tempHolePositions.Length;
             Array.Resize(ref tempHolePositions, desiredSizeOfTempPos);
-            for (int i = initialSize; i < holes.Count; i++) {
+            for (int i = Math.Max(0, initialSize - 1); i < holes.Count; i++) {
                 tempHolePositions[i] = new Vector3[HOLE_POINT_SIZE];
             }
             if (cutOutPositions.Length > 0) {
@@ -597,7 +597,7 @@ public class TablePoly : MonoBehaviour {
             if (allowHoles)
                 return true;
 
-            return !IsOverHoles(pos);
+            return !IsOverHoles(transform.TransformPoint(pos));
         }
         else
             return false;
@@ -632,7 +632,7 @@ public class TablePoly : MonoBehaviour {
                 for (int y = (int)-maxY + steinerGridSize; y < endY; y += steinerGridSize) {
                     position.x = x;
                     position.z = y;
-                    if (IsOverTablePoly(position, false)) {
+                    if (IsOverTablePoly(transform.TransformPoint(position), false)) {
                         this.steinerPointCount++;
                         Array.Resize(ref steinerPoints, this.steinerPointCount);
                         this.steinerPoints[this.steinerPointCount - 1] = position;
