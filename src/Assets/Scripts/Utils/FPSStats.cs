@@ -49,6 +49,7 @@ public class FPSStats : MonoBehaviour
 	int currentReportSubmitLoop = 0;
 
 	string reportTxt = string.Empty;
+	bool omitIdentity;
 
 	CameraController camCon;
 
@@ -102,7 +103,9 @@ public class FPSStats : MonoBehaviour
     private System.Collections.IEnumerator postReport()
     {
 
+		omitIdentity = true;
 		reportTxt += GetSystemReport();
+		omitIdentity = false;
         WWWForm form = new WWWForm();
         form.AddField("data", reportTxt);
         byte[] rawData = form.data;
@@ -121,7 +124,7 @@ public class FPSStats : MonoBehaviour
         try
         {
             // Write access to the machine name.
-            reportString += (" Machine Name=" + Environment.MachineName);
+            if (!omitIdentity) reportString += (" Machine Name=" + Environment.MachineName);
         }
         finally { }
         try
@@ -135,7 +138,7 @@ public class FPSStats : MonoBehaviour
         try
         {
             // Write access to the user name.
-            reportString += (" User Name=" + Environment.UserName);
+            if (!omitIdentity) reportString += (" User Name=" + Environment.UserName);
         }
         finally { }
         // Get the version of the .NET Framework that is running this process.
@@ -159,7 +162,7 @@ public class FPSStats : MonoBehaviour
         try
         {
             // Write access to the process command line.
-            reportString += (" Command=" + Environment.CommandLine);
+            if (!omitIdentity) reportString += (" Command=" + Environment.CommandLine);
         }
         finally { }
 
@@ -167,7 +170,7 @@ public class FPSStats : MonoBehaviour
         try
         {
             // Write access to the working directory.
-            reportString += (" CWD=" + Environment.CurrentDirectory);
+            if (!omitIdentity) reportString += (" CWD=" + Environment.CurrentDirectory);
 
         }
         finally { }
