@@ -369,7 +369,7 @@ public class WhiteBallController : MonoBehaviour
         }
         else
         {
-            invertAiming = GlobalStuff.InvertAimingP1;
+            invertAiming = GlobalStuff.InvertAimingP2;
         }
 
 
