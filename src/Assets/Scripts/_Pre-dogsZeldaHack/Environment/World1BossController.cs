@@ -123,7 +123,7 @@ public class World1BossController : MonoBehaviour
 
     public void killed()
     {
-        CameraManager.instance.RemoveFocusItem(gameObject);
+        CameraManager.instance.RemoveFocusItem(bossCharacter);
 
         Vector3 pos = transform.position;
         pos.y = TableManager.instance.GetTableYAtXZ(pos.x, pos.z) + 6;
