@@ -201,6 +201,7 @@ public class LevelChurchController : MonoBehaviour
 		public BallPerson bp;
 		public Vector3 trianglePosition;
 		bool inPosition = false;
+		bool crying = false;
 		public LevelChurchController churchController;
 
 		private Vector3 tv;
@@ -233,6 +234,8 @@ public class LevelChurchController : MonoBehaviour
 			
 			tv = bp.GetPosition() - trianglePosition;
 			inPosition = tv.sqrMagnitude < 9;
+			if (inPosition || triangleRaised)
+				crying = false;
 			if (!inPosition)
 			{
 				if (triangleRaised || tv.sqrMagnitude > 400)
@@ -248,7 +251,11 @@ public class LevelChurchController : MonoBehaviour
 				{
 					bp.lookAtThis = BallPerson.BlackBall.rb.transform;
 					bp.playFaceAnimation("Talk");
-					bp.ballActions.Wait(2).LookAt(bp).PlayAnimation(bp, Animator.StringToHash("Cry"));
+					if (!crying)
+					{
+						crying = true;
+						bp.ballActions.Wait(2).LookAt(bp).PlayAnimation(bp, Animator.StringToHash("Cry"));
+					}
 				}
 			} else
 			{
