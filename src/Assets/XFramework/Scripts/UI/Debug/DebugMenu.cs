@@ -280,7 +280,7 @@ namespace Rugs.XNet.Unity.UI
             w -= 40;
             h -= 30;
 
-            int displayCount = (int)((height - x) / gap);
+            int displayCount = (int)((height - 20) / gap);
             int start = 0;
 
             if (selected >= displayCount)
@@ -342,7 +342,7 @@ namespace Rugs.XNet.Unity.UI
             selected--;
 
             if (selected < 0)
-                selected = menuItemList.Count - 1;
+                selected = Math.Max(menuItemList.Count - 1, 0);
         }
 
         public int AddMenuItem(DebugMenuItem item)
@@ -373,6 +373,8 @@ namespace Rugs.XNet.Unity.UI
         public void RemoveMenuItem(int index)
         {
             menuItemList.RemoveAt(index);
+            if (index <= selected && selected > 0)
+                selected--;
         }
 
         public void RemoveMenuItem(DebugMenuItem item)
@@ -380,7 +382,7 @@ namespace Rugs.XNet.Unity.UI
             int index = menuItemList.IndexOf(item);
             if (index > -1) // if the item exists in list remove it
             {   // move down first
-                if(index == selected && selected > 0)
+                if(index <= selected && selected > 0)
                     selected--;
 
                 menuItemList.RemoveAt(index);
