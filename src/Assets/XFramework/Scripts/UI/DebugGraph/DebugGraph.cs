@@ -171,23 +171,27 @@ namespace Rugs.XNet.Unity.UI
         private static void OrderedValues(DebugScrollingGraph.DataSet[] dataSet, int bufferIndex, ref float[] orderedValues, ref Color[] orderedColours)
         {
             float lastMin = float.MinValue;
+            int lastIdx = -1;
 
             for (int i = orderedValues.Length - 1; i >= 0; i--)
             {
                 float min = float.MaxValue;
+                int minIdx = -1;
                 Color col = Color.black;
 
                 for (int j = 0; j < dataSet.Length; j++)
                 {
                     float v = dataSet[j].GetSample(bufferIndex);
-                    if (v <= min && v > lastMin)
+                    if ((v > lastMin || (v == lastMin && j > lastIdx)) && (minIdx < 0 || v < min || (v == min && j < minIdx)))
                     {
                         min = v;
+                        minIdx = j;
                         col = dataSet[j].GetColor();
                     }
                 }
 
                 lastMin = min;
+                lastIdx = minIdx;
 
                 orderedValues[i] = min;
                 orderedColours[i] = col;
