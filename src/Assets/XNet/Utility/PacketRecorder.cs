@@ -143,26 +143,22 @@ namespace Rugs.XNet.Utility
 
             if (mode == Mode.kPlaying)
             {
-                int start = -1;
-                for (int i = 0; i < buffer.Length; i++)
+                uint found = 0;
+                for (int n = 0; n < buffer.Length; n++)
                 {
-                    if (buffer[ i ].time > lastTime)
+                    int start = (current + n) % buffer.Length;
+                    if (buffer[ start ].time > lastTime)
                     {
-                        start = i;
-                        break;
+                        if (found == index)
+                        {
+                            player = null;
+                            data = buffer[ start ].buffer;
+                            size = buffer[ start ].bufSize;
+
+                            return true;
+                        }
+                        found++;
                     }
-                }
-
-                if (start >= 0
-                    && start + index < buffer.Length)
-                {
-                    start += (int)index;
-
-                    player = null;
-                    data = buffer[ start ].buffer;
-                    size = buffer[ start ].bufSize;
-
-                    return true;
                 }
             }
 
