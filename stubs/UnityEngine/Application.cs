@@ -163,6 +163,8 @@ namespace UnityEngine
         public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode) { }
     }
 
+    public enum DeviceType { Unknown, Handheld, Console, Desktop }
+
     public static class SystemInfo
     {
         public static bool supportsShadows => false;
@@ -172,5 +174,6 @@ namespace UnityEngine
         public static string graphicsDeviceVersion => "Null";
         public static string graphicsDeviceVendor => "Null";
         public static string graphicsDeviceName => "Null Device";
+        public static DeviceType deviceType => DeviceType.Desktop;
     }
 }

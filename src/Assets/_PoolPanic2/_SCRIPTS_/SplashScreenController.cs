@@ -53,7 +53,7 @@ public class SplashScreenController : MonoBehaviour
         {
             loadedNextScene = true;
 
-            if (string.IsNullOrEmpty(nextSceneIfPC))
+            if (string.IsNullOrEmpty(nextSceneIfPC) || SystemInfo.deviceType != DeviceType.Desktop)
             {
                 SceneManager.LoadScene(nextSceneName);
             }
