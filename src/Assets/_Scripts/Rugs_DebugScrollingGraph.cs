@@ -39,7 +39,7 @@ namespace Rugs.XNet.Unity.UI
       updateRateCur -= Time.deltaTime;
       if( updateRateCur <= 0.0f || sampleAdded )
       {
-        updateRateCur += updateRateOrig;
+        updateRateCur = updateRateCur <= 0.0f ? updateRateCur + updateRateOrig : updateRateOrig;
 
         for(int i = 0; i < dataSetList.Length; ++i)
         {
