@@ -11,6 +11,7 @@ public static class NetLevelProgress
     public static bool[][] winnersByStage;
     static int matchCurrentRound;
     static int matchMaxRounds;
+    static bool scoresStoredThisRound;
 
     public static bool IsFirstRound()
     {
@@ -44,7 +45,9 @@ public static class NetLevelProgress
         UpdateScores(scoreInc, wins);
         if (IsMatchComplete())
         {
+            scoresStoredThisRound = true;
             FinishMatch();
+            scoresStoredThisRound = false;
         }
         else
         {
@@ -68,7 +71,10 @@ public static class NetLevelProgress
 
         NetGameController.GetInstance().GenerateGUIShowMessage(GUIShowMessage.OverlayType.kRandomResults,
                                                      playerScores, playerWins) ;
-        StoreScores();
+        if (!scoresStoredThisRound)
+        {
+            StoreScores();
+        }
     }
 
     public static void UpdateRoundScores(int[] scoreInc)
