@@ -3054,7 +3054,7 @@ public partial class BallPerson : MonoBehaviour, INetMessageHandler
     {
         if (ballPerson == null || ballPerson.rb == null) return;
 
-        if (pktSquence < latestSequence && (pktSquence - latestSequence < 32767))
+        if (pktSquence < latestSequence && (latestSequence - pktSquence < 32767))
         {
             return;
         }
@@ -4353,6 +4353,7 @@ public partial class BallPerson : MonoBehaviour, INetMessageHandler
                     if (TableManager.instance.IsOverTablePoly(pos, true) == true)
                     {
                         round = true;
+                        break;
                     }
                 }
             }
