@@ -124,7 +124,7 @@ public class CircusPieHat : MonoBehaviour {
           smashed = true;
         }
       }
-      if (timeInState > 2.5f || !RugsUtilities.IsWithinRadiusXZ(targetTransform.position, transform.position, 20)) {
+      if (timeInState > 2.5f || targetTransform == null || !RugsUtilities.IsWithinRadiusXZ(targetTransform.position, transform.position, 20)) {
         returnToHat();
       }
     }
