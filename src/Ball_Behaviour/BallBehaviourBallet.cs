@@ -24,6 +24,7 @@ public class BallBehaviourBallet : BallBehaviour
     float timeSinceJumpFromWhite = 0; // If we jump from the white ball, the other person just chose a target, we don't want to immediately jump away again.
     float timeSinceAwake = 0;
     int KEY_BALLET_JUMP;
+    BalletBallStateMessage.State lastNetState;
 
     public override void Awake(BallPerson _ballPerson)
     {
@@ -367,10 +368,11 @@ public class BallBehaviourBallet : BallBehaviour
             {
                 ballPerson.animator.Play("ballet_ballance");
             }
-            else if (myMessage.state == BalletBallStateMessage.State.kOff)// in the air, not on a target? so either just leave him alone, or make him jump.
+            else if (myMessage.state == BalletBallStateMessage.State.kOff && lastNetState != BalletBallStateMessage.State.kOff)// in the air, not on a target? so either just leave him alone, or make him jump.
             {
                 JumpToBall(null, 1.5f);//just take a random jump. just for fun/.
             }
+            lastNetState = myMessage.state;
         }
         return true;
     }
