@@ -22,6 +22,8 @@ public class BonusRoundBall : MonoBehaviour
     private Sprite sprite;
     private SpriteRenderer sr;
     private bool playerInSmashArea;
+    private bool counted;
+    private bool ended;
 
 	// Use this for initialization
 	void Start () 
@@ -49,6 +51,7 @@ public class BonusRoundBall : MonoBehaviour
 
 		BallsNotOnRail++;
 		BallsActive++;
+		counted = true;
 
 	}
 
@@ -143,6 +146,12 @@ public class BonusRoundBall : MonoBehaviour
 
 	public void Ended()
 	{
+        if (ended)
+        {
+            return;
+        }
+        ended = true;
+
         if (hitBumper != null)
         {
             if (hitBumper.bumperType == BonusEdgeBumper.BonusBumperTypes.Points)
@@ -158,6 +167,22 @@ public class BonusRoundBall : MonoBehaviour
 		BallsActive--;
 		Destroy(this.gameObject);
 	}
+
+    void OnDestroy()
+    {
+        if (!counted)
+        {
+            return;
+        }
+        if (!ended)
+        {
+            BallsActive--;
+        }
+        if (object.ReferenceEquals(rail, null))
+        {
+            BallsNotOnRail--;
+        }
+    }
 
     public void Setup(int i, Color color, bool _potted, bool _used, Sprite _sprite)
     {
