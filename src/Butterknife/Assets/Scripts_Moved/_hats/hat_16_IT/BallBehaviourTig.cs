@@ -335,6 +335,7 @@ public class BallBehaviourTig : BallBehaviour {
                     Its[i] = Its[j];
                     i++;
                 }
+                Its[Its.Length - 1] = null;
 
                 CurrentItCount--;
                 return;
