@@ -339,6 +339,7 @@ public class OverlayMenuBaseController : MonoBehaviour
         }
 
         myInputs.ResetButtons();
+        myInputs.stepThroughTime = 1;
     }
     private void AddMouseEvents()
     {
