@@ -439,7 +439,7 @@ namespace Rugs.XNet.Utility
                     connections[i].sentClockTime != uint.MaxValue)
                 {
                     connections[i].rtt = (ushort)Math.Abs((int)(connections[i].sentClockTime - localClockTicks));
-                    connections[i].rttMs = (ushort)(tickRate * connections[i].rtt);
+                    connections[i].rttMs = (ushort)(tickRate * connections[i].rtt * 1000.0f);
                 }
             }
             
@@ -868,6 +868,19 @@ namespace Rugs.XNet.Utility
                         }
                     }
                 }
+
+                int errorIndex = connectErrorPlayers.FindIndex(x => x.Compare(to));
+                if (errorIndex >= 0)
+                {
+                    connectErrorPlayers.RemoveAt(errorIndex);
+
+                    ConnectErrorMessage cm = MemoryPoolManager.Alloc<ConnectErrorMessage>(ushort.MaxValue);
+
+                    cm.SerialiseHeader(pbw);
+                    cm.Serialise(pbw);
+
+                    MemoryPoolManager.Free(cm);
+                }
             }
         }
 
@@ -1015,8 +1028,8 @@ namespace Rugs.XNet.Utility
                     {
                         localConnectionState.rtt = (ushort)Math.Abs(localClockTicks - rttm.clockTicks);
                         connections[index].rtt = localConnectionState.rtt;
-                        localConnectionState.rttMs = (ushort)(NetConnectionManager.tickRate * localConnectionState.rtt);
-                        connections[index].rttMs = (ushort)(NetConnectionManager.tickRate * connections[index].rtt);
+                        localConnectionState.rttMs = (ushort)(NetConnectionManager.tickRate * localConnectionState.rtt * 1000.0f);
+                        connections[index].rttMs = (ushort)(NetConnectionManager.tickRate * connections[index].rtt * 1000.0f);
                     }
 
                     // rttm.clockTicks is the host's clock
@@ -1026,7 +1039,7 @@ namespace Rugs.XNet.Utility
                         timeDiff = (Math.Sign(timeDiff) * (int)ticksPerSec * 30);
                     }
 
-                    localClockInc = (timeDiff / 2.0f) * tickRate;
+                    localClockInc = tickRate + (timeDiff / 2.0f) * tickRate;
 
                     sendRttReply = true;
                 }
@@ -1059,7 +1072,8 @@ namespace Rugs.XNet.Utility
                         }
                         else
                         {
-                            connectErrorPlayers.Add(from);
+                            if (!connectErrorPlayers.Exists(x => x.Compare(from)))
+                                connectErrorPlayers.Add(from);
                         }
                     }
                     else
@@ -1107,8 +1121,8 @@ namespace Rugs.XNet.Utility
                     {
                         ResetLastRecvd(from);
 
-                        ConnectionData c = connections[dm.playerIndex];
-                        if (c != null &&
+                        ConnectionData c = FindSlotByIndex(dm.playerIndex);
+                        if (c != null && from.Compare(c.player) &&
                             c.state != ConnectionState.kDisconnecting)
                         {
                             c.state = ConnectionState.kDisconnecting;
@@ -1126,8 +1140,8 @@ namespace Rugs.XNet.Utility
                         // Record RTT as time we sent message until now
                         localConnectionState.rtt = (ushort)Math.Abs((int)(c.sentClockTime - rttm.clockTicks));
                         c.rtt = localConnectionState.rtt;
-                        localConnectionState.rttMs = (ushort)(NetConnectionManager.tickRate * localConnectionState.rtt);
-                        c.rttMs = (ushort)(NetConnectionManager.tickRate * c.rtt);
+                        localConnectionState.rttMs = (ushort)(NetConnectionManager.tickRate * localConnectionState.rtt * 1000.0f);
+                        c.rttMs = (ushort)(NetConnectionManager.tickRate * c.rtt * 1000.0f);
 
                         c.sentClockTime = uint.MaxValue;
                     }
