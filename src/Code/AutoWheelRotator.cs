@@ -18,7 +18,7 @@ public class AutoWheelRotator : MonoBehaviour
         Vector3 vel = transform.position - prevPosition;
         prevPosition = transform.position;
         float displacement = Vector3.Dot(vel, Vector3.right);
-        float rot = displacement / (Radius * 2 * Mathf.PI) * Mathf.Rad2Deg;
+        float rot = displacement / (Radius * 2 * Mathf.PI) * 360f;
         transform.Rotate(RotAxis * rot);
     }
 }
