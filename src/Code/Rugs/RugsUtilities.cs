@@ -181,9 +181,9 @@ namespace Rugs
 
         public static Vector3 GetRandomPointAtRange(Vector3 pos, float dist)
         {
-            Vector3 pp = Vector3.up * dist;
+            Vector3 pp = Vector3.zero;
             GetProjectedPoint2D(0, dist, Random.Range(0, 2 * Mathf.PI), ref pp);
-            return pp;
+            return pos + pp;
         }
 
 
@@ -840,9 +840,12 @@ namespace Rugs
             {
                 float otherDist = Mathf.Sqrt(distSqrFromTo);
 
-                force.x /= otherDist;
-                force.y /= otherDist;
-                force.z /= otherDist;
+                if (otherDist > 0)
+                {
+                    force.x /= otherDist;
+                    force.y /= otherDist;
+                    force.z /= otherDist;
+                }
 
                 if (force.x == 0 && force.z == 0)
                 {
@@ -978,9 +981,10 @@ namespace Rugs
                             if (lastSpace != -1)
                             {
                                 a[lastSpace] = '\n';
+                                currentLength = i - lastSpace;
                             }
 
-                            lastSpace = -1;
+                            lastSpace = i;
                         }
                         else
                         {
