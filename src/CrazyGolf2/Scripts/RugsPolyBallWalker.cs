@@ -117,7 +117,7 @@ public class RugsPolyBallWalker
 
 		tv = ballPerson.GetPosition();
 		currentTargetIndex = Rugs.RugsUtilities.getClosestPointIndexOnVectorPoly(ref poly.positions, ballPerson.GetX(), ballPerson.GetZ(), ref d, ref zt, true);
-		var val = Vector3.Dot(ballPerson.GetPosition() - poly.positions[currentTargetIndex], poly.positions[currentTargetIndex >= poly.positions.Length - 1 ? 0 : currentTargetIndex + 1]);
+		var val = Vector3.Dot(ballPerson.GetPosition() - poly.positions[currentTargetIndex], poly.positions[currentTargetIndex >= poly.positions.Length - 1 ? 0 : currentTargetIndex + 1] - poly.positions[currentTargetIndex]);
 		if (val > 0)
 			direction = 1;
 		else 
