@@ -176,6 +176,11 @@ namespace EndlessMode
 
 		public void Kill()
 		{
+			if (!gameObject.activeInHierarchy)
+			{
+				GameObject.Destroy(this.gameObject);
+				return;
+			}
 			explodeParticles.Play();
 			meshRenderer.enabled = false;
 			StartCoroutine(DoKill());
