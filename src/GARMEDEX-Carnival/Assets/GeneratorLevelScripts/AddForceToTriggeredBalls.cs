@@ -29,7 +29,14 @@ public class AddForceToTriggeredBalls : MonoBehaviour
 
     void FixedUpdate () 
     {
-        for (int i = 0; i < collidingBalls.Count; i++)
+        for (int i = collidingBalls.Count - 1; i >= 0; i--)
+        {
+            if (collidingBalls[i] == null || collidingBalls[i].rb == null || !collidingBalls[i].rb.gameObject.activeInHierarchy)
+            {
+                collidingBalls.RemoveAt(i);
+                continue;
+            }
             collidingBalls[i].rb.AddForce(perFrameForce);
+        }
     }
 }
