@@ -534,6 +534,13 @@ public class HatMinerController : MonoBehaviour
 
 			case MinerHatStates.FishingFireHook:
 
+				if (bp == null)
+				{
+					hookState = MinerGrapplingHookStates.ReturningToHat;
+					state = MinerHatStates.Idle;
+					break;
+				}
+
 				if (!bp.isStanding() && timeInState > 2)
 				{
 					timeInState = 2;
