@@ -246,7 +246,7 @@ public class BallBehaviour
     internal Vector3 tv;
     private void checkIfNearEdgeAndAct()
     {
-        if (!ballPerson.isStanding() || ballPerson.currentWalkTarget.active || ballPerson.ballActions.active || !ballPerson.disableBehaviours)
+        if (!ballPerson.isStanding() || ballPerson.currentWalkTarget.active || ballPerson.ballActions.active || ballPerson.disableBehaviours)
             return;
         tv = TableManager.instance.GetClostesteEdgePoint(ballPerson.GetPosition(), 200);
         if (RugsUtilities.Vector3XZSqrDistance(tv, ballPerson.GetPosition()) < worrydistanceToEdge * worrydistanceToEdge)
