@@ -115,7 +115,7 @@ namespace Rugs.XNet.Utility
 
         public char ReadChar(int bits = 8)
         {
-            return BitConverter.ToChar(Read(bits), 0);
+            return BitConverter.ToChar(ReadPadded(bits, 2), 0);
         }
 
 
@@ -139,36 +139,49 @@ namespace Rugs.XNet.Utility
 
         public ushort ReadUShort(int bits = 16)
         {
-            return BitConverter.ToUInt16(Read(bits), 0);
+            return BitConverter.ToUInt16(ReadPadded(bits, 2), 0);
         }
 
 
         public short ReadShort(int bits = 16)
         {
-            return BitConverter.ToInt16(Read(bits), 0);
+            return BitConverter.ToInt16(ReadPadded(bits, 2), 0);
         }
 
 
         public uint ReadUInt(int bits = 32)
         {
-            return BitConverter.ToUInt32(Read(bits), 0);
+            return BitConverter.ToUInt32(ReadPadded(bits, 4), 0);
         }
 
 
         public int ReadInt(int bits = 32)
         {
-            return BitConverter.ToInt32(Read(bits), 0);
+            return BitConverter.ToInt32(ReadPadded(bits, 4), 0);
         }
 
 
         public float ReadFloat(int bits = 32)
         {
-            return BitConverter.ToSingle(Read(bits), 0);
+            return BitConverter.ToSingle(ReadPadded(bits, 4), 0);
         }
 
         public long ReadLong(int bits = 64)
         {
-            return BitConverter.ToInt64(Read(bits), 0); 
+            return BitConverter.ToInt64(ReadPadded(bits, 8), 0); 
+        }
+
+
+        private byte[] ReadPadded(int bits, int size)
+        {
+            byte[] data = Read(bits);
+            if (data.Length >= size)
+            {
+                return data;
+            }
+            byte[] padded = new byte[size];
+            Array.Copy(data, padded, data.Length);
+            return padded;
         }
 
 
