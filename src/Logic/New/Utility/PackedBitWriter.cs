@@ -217,7 +217,7 @@ namespace Rugs.XNet.Utility
                 }
                 else // not packed!!!
                 {
-                    peekByteOffset += data.Length;
+                    peekByteOffset += Math.Min((bits + 7) / 8, data.Length - dataBitOffset / 8);
                 }
             }
             else
@@ -261,9 +261,11 @@ namespace Rugs.XNet.Utility
                 }
                 else
                 {
-                    for (int i = 0; i < data.Length; i++)
+                    int dataByteOffset = dataBitOffset / 8;
+                    int dataByteCount = Math.Min((bits + 7) / 8, data.Length - dataByteOffset);
+                    for (int i = 0; i < dataByteCount; i++)
                     {
-                        buffer[byteOffset++] = data[i];
+                        buffer[byteOffset++] = data[dataByteOffset + i];
                     }
                 }
             }
