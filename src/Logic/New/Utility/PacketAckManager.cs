@@ -33,7 +33,7 @@ namespace Rugs.XNet.Utility
         //===============================================================
         public void OnReceivePacket(NetPacket packet)
         {
-            if (packet.sequence > connectionPool.lastRecvIndex)
+            if ((short)(packet.sequence - connectionPool.lastRecvIndex) > 0)
             {
                 connectionPool.lastRecvIndex = packet.sequence;
             }
@@ -46,10 +46,10 @@ namespace Rugs.XNet.Utility
                 bool acked = (packet.ackBits & ((uint)1 << i)) > 0; 
                 if (acked)
                 {
-                    int actualIndex = (packet.ack - 1 - i) % 65535;
+                    int actualIndex = (packet.ack - 1 - i) % 65536;
                     if (actualIndex < 0) 
                     {
-                        actualIndex += 65535; 
+                        actualIndex += 65536; 
                     }
                     connectionPool.sendPool.AckPacket((ushort)actualIndex);
                 }
@@ -121,10 +121,10 @@ namespace Rugs.XNet.Utility
 
                 for (ushort i = 0; i < 32; i++)
                 {
-                    int actualIndex = ((int)(lastRecvIndex - 1) - i) % 65535;
+                    int actualIndex = ((int)(lastRecvIndex - 1) - i) % 65536;
                     if (actualIndex < 0) 
                     {
-                        actualIndex += 65535; 
+                        actualIndex += 65536; 
                     }
 
                     ackBits |= recvPool.GetPacketAckStatus((ushort)actualIndex) ? ((uint)1 << i) : ((uint)0 << i);
