@@ -67,9 +67,10 @@ namespace Rugs.XNet.Utility
             data = null;
             size = 0;
 
+            lock (messageList)
             if (numAdded >= maxTicksAllowed - 1)
             {
-                if (start != index)
+                if (start != index || messageList[start].buffer != null)
                 {
                     if (messageList[start].buffer != null)
                     {
