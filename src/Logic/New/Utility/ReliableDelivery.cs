@@ -279,7 +279,10 @@ namespace Rugs.XNet.Utility
             {
                 int index = packet.sequence % reliablePacketState.Length;
                 base.OnReceivePacket(packet);
-                ClearPacket(index);
+                if (IsSentPacketAcked(reliablePacketState[index].packetIndex))
+                {
+                    ClearPacket(index);
+                }
 
                 if (IsSentPacketAcked(packet.ack))
                 {
