@@ -68,9 +68,9 @@ public class legacy2_MultiplayerMenuSlotsLocalController : MenuOptionsController
 	{
 		base.Update();
 
-		player2SlotText.text = PoolPanicLanguage.GetText(slotType[0]==SlotType.kClosed?PoolPanicLanguage.Words.MultiplayerMenuSlotType_CLOSED:PoolPanicLanguage.Words.MultiplayerMenuSlotLocalType_PRESSBUTTONTOJOIN, true);
-		player3SlotText.text = PoolPanicLanguage.GetText(slotType[1]==SlotType.kClosed?PoolPanicLanguage.Words.MultiplayerMenuSlotType_CLOSED:PoolPanicLanguage.Words.MultiplayerMenuSlotLocalType_PRESSBUTTONTOJOIN, true);
-		player4SlotText.text = PoolPanicLanguage.GetText(slotType[2]==SlotType.kClosed?PoolPanicLanguage.Words.MultiplayerMenuSlotType_CLOSED:PoolPanicLanguage.Words.MultiplayerMenuSlotLocalType_PRESSBUTTONTOJOIN, true);
+		player2SlotText.text = PoolPanicLanguage.GetText(slotType[0]==SlotType.kClosed?PoolPanicLanguage.Words.MultiplayerMenuSlotLocalType_PRESSBUTTONTOJOIN:PoolPanicLanguage.Words.MultiplayerMenuSlotLocalType_READY, true);
+		player3SlotText.text = PoolPanicLanguage.GetText(slotType[1]==SlotType.kClosed?PoolPanicLanguage.Words.MultiplayerMenuSlotLocalType_PRESSBUTTONTOJOIN:PoolPanicLanguage.Words.MultiplayerMenuSlotLocalType_READY, true);
+		player4SlotText.text = PoolPanicLanguage.GetText(slotType[2]==SlotType.kClosed?PoolPanicLanguage.Words.MultiplayerMenuSlotLocalType_PRESSBUTTONTOJOIN:PoolPanicLanguage.Words.MultiplayerMenuSlotLocalType_READY, true);
 		for (int i=1;i<4;i++)
 		{
             PoolPanicPlayer p = PoolPanicGame.Instance.playerManager.GetPlayer(i);
