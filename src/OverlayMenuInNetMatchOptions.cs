@@ -187,14 +187,14 @@ public class OverlayMenuInNetMatchOptions : OverlayMenuBaseController
 
 		if ( MultiplayerMenuLevelData.lobbyType == MultiplayerMenuLevelData.LobbyType.kOnline )
 		{
-			while ( !NetRandomLevelProgress.HasEnoughPlayers( MultiplayerMenuLevelData.randomLevelNames[valueToSet] ) && ( !MultiplayerMenuLevelData.randomLevelNames[valueToSet].playableOnline && MultiplayerMenuLevelData.LevelTypeAllowed( MultiplayerMenuLevelData.randomLevelNames[valueToSet].gameType ) ) )
+			while ( !NetRandomLevelProgress.HasEnoughPlayers( MultiplayerMenuLevelData.randomLevelNames[valueToSet] ) || ( !MultiplayerMenuLevelData.randomLevelNames[valueToSet].playableOnline || !MultiplayerMenuLevelData.LevelTypeAllowed( MultiplayerMenuLevelData.randomLevelNames[valueToSet].gameType ) ) )
 			{
 				valueToSet = ( valueToSet + 1 ) % MultiplayerMenuLevelData.randomLevelNames.Length;
 			}
 		}
 		else if ( MultiplayerMenuLevelData.lobbyType == MultiplayerMenuLevelData.LobbyType.kLocal )
 		{
-			while ( !NetRandomLevelProgress.HasEnoughPlayers( MultiplayerMenuLevelData.randomLevelNames[valueToSet] ) && MultiplayerMenuLevelData.LevelTypeAllowed( MultiplayerMenuLevelData.randomLevelNames[valueToSet].gameType ) )
+			while ( !NetRandomLevelProgress.HasEnoughPlayers( MultiplayerMenuLevelData.randomLevelNames[valueToSet] ) || !MultiplayerMenuLevelData.LevelTypeAllowed( MultiplayerMenuLevelData.randomLevelNames[valueToSet].gameType ) )
 			{
 				valueToSet = ( valueToSet + 1 ) % MultiplayerMenuLevelData.randomLevelNames.Length;
 			}
