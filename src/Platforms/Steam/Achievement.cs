@@ -74,7 +74,9 @@ namespace Rugs.XNet.Social
             if (Core.GetInstance().IsInitialised() != Result.eReturnCode.kOK) { return Result.eReturnCode.kNotInit; }
 
             if (!SteamUser.BLoggedOn()) { return Result.eReturnCode.kNotInit; }
-            if (!SteamUserStats.SetStat(name, value)) { return Result.eReturnCode.kFail; }
+            int current;
+            if (!SteamUserStats.GetStat(name, out current)) { return Result.eReturnCode.kFail; }
+            if (!SteamUserStats.SetStat(name, current + value)) { return Result.eReturnCode.kFail; }
             if (!SteamUserStats.StoreStats()) { return Result.eReturnCode.kFail; }
             return Result.eReturnCode.kOK;
         }
@@ -84,7 +86,9 @@ namespace Rugs.XNet.Social
             if (Core.GetInstance().IsInitialised() != Result.eReturnCode.kOK) { return Result.eReturnCode.kNotInit; }
 
             if (!SteamUser.BLoggedOn()) { return Result.eReturnCode.kNotInit; }
-            if (!SteamUserStats.SetStat(name, value)) { return Result.eReturnCode.kFail; }
+            float current;
+            if (!SteamUserStats.GetStat(name, out current)) { return Result.eReturnCode.kFail; }
+            if (!SteamUserStats.SetStat(name, current + value)) { return Result.eReturnCode.kFail; }
             if (!SteamUserStats.StoreStats()) { return Result.eReturnCode.kFail; }
             return Result.eReturnCode.kOK;
         }

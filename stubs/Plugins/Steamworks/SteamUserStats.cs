@@ -48,6 +48,23 @@ namespace Steamworks
             return true;
         }
 
+        /// <summary>Any name answers: the value last set, or 0.</summary>
+        public static bool GetStat(string pchName, out int pData)
+        {
+            pData = 0;
+            if (pchName == null) return false;
+            intStats.TryGetValue(pchName, out pData);
+            return true;
+        }
+
+        public static bool GetStat(string pchName, out float pData)
+        {
+            pData = 0;
+            if (pchName == null) return false;
+            floatStats.TryGetValue(pchName, out pData);
+            return true;
+        }
+
         public static bool SetAchievement(string pchName)
         {
             if (pchName == null) return false;
