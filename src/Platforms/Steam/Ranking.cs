@@ -15,6 +15,7 @@ namespace Rugs.XNet.Social
         private CallResult<LeaderboardScoresDownloaded_t> m_RetrieveFriendScoreCB;
 
         private Dictionary<string, SteamLeaderboard_t> m_handlesDict = null;
+        private List<CallResult<LeaderboardFindResult_t>> m_FindLeaderboardCBs = new List<CallResult<LeaderboardFindResult_t>>();
 
         public Ranking() { }
 
@@ -37,7 +38,9 @@ namespace Rugs.XNet.Social
                 {
                     Result.LogOutput(Result.eLogType.kInfo, "Searching for leaderboard " + nameBoards[i], Core.eModule.kSocial_Ranking);
                     SteamAPICall_t call = SteamUserStats.FindLeaderboard(nameBoards[i]);
-                    m_FindLeaderboardCB.Set(call);
+                    CallResult<LeaderboardFindResult_t> findCB = CallResult<LeaderboardFindResult_t>.Create(OnLeaderboardFound);
+                    findCB.Set(call);
+                    m_FindLeaderboardCBs.Add(findCB);
                 }
             }
 
