@@ -290,7 +290,7 @@ public class GameController {
 			bool s = instance.saveData.CompleteLevel(instance.LastPlayedArea, instance.LastPlayedLevel,
 			                                         instance.currentTimeTrophy, instance.currentShotsTakenTrophy, instance.currentAllPottedTrophy, instance.currentNoFoulTrophy,
 			                                         ref instance.newTimeTrophy, ref instance.newShotsTakenTrophy, ref instance.newAllPottedTrophy, ref instance.newNoFoul,
-			                                         level.includeInStoryLevelCount);
+			                                         level != null && level.includeInStoryLevelCount);
 
 			if(instance.GetLevelsLeftInGame() <= 0) {
 				if(!instance.saveData.IsAchievmentAchieved((int)PoolPanicAchievementManager.PPAchievements.ALL_LEVELS_COMPLETE)) {
@@ -640,7 +640,7 @@ public class GameController {
 	}
 	
 	public static bool IsLevelComplete(int level) {
-		return instance.saveData.IsLevelComplete(instance.LastPlayedLevel, level);
+		return instance.saveData.IsLevelComplete(instance.LastPlayedArea, level);
 	}
 	
 	public static bool IsLevelComplete(int area, int level) {
@@ -648,7 +648,7 @@ public class GameController {
 	}
 	
 	public static bool WasLevelJustCompleted(int level) {
-		return instance.saveData.WasLevelJustCompleted(instance.LastPlayedLevel, level);
+		return instance.saveData.WasLevelJustCompleted(instance.LastPlayedArea, level);
 	}
 	
 	public static bool WasLevelJustCompleted(int level, int area) {
@@ -656,7 +656,7 @@ public class GameController {
 	}
 	
 	public static LevelSaveData.TrophyState GetStarRating(int level) {
-		return instance.saveData.GetStarRating(instance.LastPlayedLevel, level);
+		return instance.saveData.GetStarRating(instance.LastPlayedArea, level);
 	}
 	
 	public static LevelSaveData.TrophyState GetStarRating(int area, int level) {
