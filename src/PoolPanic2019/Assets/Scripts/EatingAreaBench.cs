@@ -10,6 +10,10 @@ public class EatingAreaBench : MonoBehaviour
     public event System.Action<BallPerson> BallRemoved;
     public event System.Action<BallPerson> BallAdded;
 
+    void Awake() {
+        passengers = new BallPerson[trackers.Length];
+    }
+
     void Start() {
         rb = GetComponent<Rigidbody>();
         for(int i=0;i<passengers.Length;i++) {
@@ -110,6 +114,7 @@ public class EatingAreaBench : MonoBehaviour
         for(int i=0;i<passengers.Length;i++) {
             if(passengers[i] != null) {
                 ball = passengers[i];
+                passengers[i] = null;
                 break;
             }
         }
