@@ -42,7 +42,7 @@ public class GeyzerHoleSmall : MonoBehaviour {
                 if(ballInCenter) {
                     ballsInCenterCount--;
                     if(filledWithThisPerson.playerControlled) {
-                        filledWithThisPerson.whiteBallController.canAimRolling = true;
+                        filledWithThisPerson.whiteBallController.canAimRolling = false;
                     }
                 }
                 ballInCenter = false;
