@@ -244,8 +244,10 @@ public class CameraControllerLevel : MonoBehaviour {
 				List<BallPerson> localBallPeople = new List<BallPerson> (netGameController.ballPeople);
 				BallPerson localBallPerson = localBallPeople.Find(x => x.IsLocal == true);
 
-				boundsCube.SetMinMax(localBallPerson.GetPosition(), localBallPerson.positionStore);
-				focalPoint = localBallPerson.GetPosition();
+				if (localBallPerson != null) {
+					boundsCube.SetMinMax(localBallPerson.GetPosition(), localBallPerson.positionStore);
+					focalPoint = localBallPerson.GetPosition();
+				}
 
 				for (int j = 0; j < PRIORITY_COUNT; j++) {
 					
@@ -280,8 +282,10 @@ public class CameraControllerLevel : MonoBehaviour {
 					if (boundsEases[j * 2].percentOfApplication < 1) {
                         float val;
 						boundsEases[j * 2].percentOfApplication = boundsEases[j * 2 + 1].percentOfApplication = val = 1;
-						boundsEases[j * 2].current = localBallPerson.positionStore;
-						boundsEases[j * 2 + 1].current = localBallPerson.positionStore;
+						if (localBallPerson != null) {
+							boundsEases[j * 2].current = localBallPerson.positionStore;
+							boundsEases[j * 2 + 1].current = localBallPerson.positionStore;
+						}
 						if (boundsCubePrev.Contains(boundsCubes[j].min) && boundsCube.Contains(boundsCubes[j].max)) {
 							boundsEases[j * 2].current = boundsCubes[j].min;
 							boundsEases[j * 2 + 1].current = boundsCubes[j].max;
