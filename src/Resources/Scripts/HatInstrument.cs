@@ -76,7 +76,7 @@ public class HatInstrument : MonoBehaviour
     void OnCollisionEnter( Collision col)
     {
         BallPerson otherBp = BallPersonHelpers.GetBallPersonFromCollision(col);
-        if (otherBp != null && otherBp.isFastEnoughToKnockOver(60))
+        if (ballHat.wearer != null && otherBp != null && otherBp.isFastEnoughToKnockOver(60))
         {
             ballHat.wearer.rb.velocity *= 0.25f;
             ballHat.wearer.KnockOver();
