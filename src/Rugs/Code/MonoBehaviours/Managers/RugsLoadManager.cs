@@ -166,6 +166,7 @@ namespace Rugs
             {
 		        loadItem.scene = SceneManager.GetSceneByName(_name);
 		        loadItem.loadStatus = SceneManager.LoadSceneAsync(_name);
+		        loadItem.isLoading = true;
 
                 loadItem.loadStatus.allowSceneActivation = loadItem.autoInitialise;
             }
