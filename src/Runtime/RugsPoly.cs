@@ -60,10 +60,11 @@ public class RugsPoly : MonoBehaviour
         {
             if (copyFrom != null)
             {
-                positions = copyFrom.positions;
+                positions = (Vector3[])copyFrom.positions.Clone();
                 copyFrom = null;
             }
             isDirty = true;
+            _totalLength = -1f;
             UpdateMimics();
             NotifyChanged();
         }         
@@ -79,6 +80,7 @@ public class RugsPoly : MonoBehaviour
             }
             Array.Copy( positions, mimicPoly.positions, positions.Length );
             mimicPoly.isDirty = true;
+            mimicPoly._totalLength = -1f;
             mimicPoly.UpdateMimics();
             mimicPoly.NotifyChanged();
         }
@@ -90,6 +92,7 @@ public class RugsPoly : MonoBehaviour
         {
             positions[ index ] = newPos;
             isDirty = true;
+            _totalLength = -1f;
             UpdateMimics();
         }
         NotifyChanged();
