@@ -168,6 +168,11 @@ public class RugsPolyFilled : RugsPoly
                     }
                 }
             }
+            if (!lastPoint)
+            {
+                pointCount = vertexCount;
+                Array.Resize<Vector3>( ref points, pointCount );
+            }
         }
         else
         {
@@ -355,6 +360,13 @@ public class RugsPolyFilled : RugsPoly
         int steinerSteps = 10;
         if (automaticallyAddSteinerPointGrid)
         {
+            maxX = 0;
+            maxY = 0;
+            for (int i = 0; i < positions.Length; i++)
+            {
+                maxX = Mathf.Max( maxX, Mathf.Abs( positions[ i ].x ) );
+                maxY = Mathf.Max( maxY, Mathf.Abs( positions[ i ].z ) );
+            }
             steinerPointCount = 0;
             int maxXIndex = (int)maxX - steinerSteps;
             int maxYIndex = (int)maxY - steinerSteps;
