@@ -194,7 +194,7 @@ public class PowerUpController : MonoBehaviour
                 (WhiteBallController.P1 != null && (WhiteBallController.P1.aiming || !WhiteBallController.P1.ballPerson.isStanding()))
                     || (WhiteBallController.P2 != null && WhiteBallController.P2.isActiveAndEnabled && (WhiteBallController.P2.aiming || !WhiteBallController.P2.ballPerson.isStanding()));
 
-            if (hidden == hidden_now)
+            if (hidden != hidden_now)
             {
                 hidden = !hidden;
             }
