@@ -73,7 +73,7 @@ public class BallBehaviourBandVolvo : BallBehaviour
 
 	public bool AddSock()
 	{
-		if (sockCount >= ballPerson.faceManager.rotateChildrenIn3DSpace.transform.childCount - 1)
+		if (sockCount >= ballPerson.faceManager.rotateChildrenIn3DSpace.transform.childCount)
 		{
 			return false;
 		}
