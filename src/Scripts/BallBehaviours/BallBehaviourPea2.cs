@@ -146,7 +146,7 @@ public class BallBehaviourPea2 : BallBehaviour
             }
 
 
-            if (ballPerson.hat != null && ballPerson.hat.HatType == BallHat.HatTypes.PEAPOD)
+            if (parentPea != null && ballPerson.hat != null && ballPerson.hat.HatType == BallHat.HatTypes.PEAPOD)
             {
                 PassHatTo(parentPea.ballPerson);
             }
