@@ -227,7 +227,7 @@ public class CameraControllerLevel2 : MonoBehaviour
                 if (focalPoint.y > maxPointY)
                     focalPoint.y = maxPointY;
             }
-            mostUpPoint = mostDownPoint = mostLeftPoint = mostRightPoint = focusList[0][0].transform.position;
+            mostUpPoint = mostDownPoint = mostLeftPoint = mostRightPoint = focusList[0].Count > 0 ? focusList[0][0].transform.position : focalPoint;
             for (int p = 0; p < dyingPoints.Length; p++)
                 if (focusList[p].Count > 0 || dyingPoints[p].Count > 0)
                 {
@@ -352,7 +352,7 @@ public class CameraControllerLevel2 : MonoBehaviour
             mostRightPoint.x, mostRightPoint.z,
             mostRightPoint.x - cameraLineHorizontal.x, mostRightPoint.z - cameraLineHorizontal.z, ref X, ref Z, ref ratio);
 
-        tv.x = X;
+        tv.x = lockX ? startX : X;
         tv.y = 40;
         tv.z = Z;
         transform.position = (tv + screenShakeAddon);
