@@ -15,7 +15,7 @@ public class CameraControllerSimpleY : MonoBehaviour {
     private void Awake()
     {
         instance = this;
-        currentPosition = new Vector3();
+        if (currentPosition == Vector3.zero) currentPosition = transform.position;
     }
     // Use this for initialization
     void Start () {
