@@ -444,7 +444,7 @@ public class CarController : MonoBehaviour
                         continue;
                     }
 
-                    Vector3 diff = transform.position - wayPoint.transform.position;
+                    Vector3 diff = wayPoint.transform.position - transform.position;
                     if (diff.magnitude < MinWayPointDistance)
                     {
                         float newForwardness = Vector3.Dot(diff, transform.forward);
