@@ -232,7 +232,7 @@ public class Mushroom : MonoBehaviour {
 	private void SpawnSpores() {
 		float spawns = 4.0f;
 
-		ballMushroom.transform.parent = null;
+		if (ballMushroom != null) ballMushroom.transform.parent = null;
 
 		for(int i = 0; i < spawns; i++) {
 			Mushroom newSpore = Instantiate(this);
@@ -250,7 +250,7 @@ public class Mushroom : MonoBehaviour {
 			
 		}
 
-		ballMushroom.transform.parent = ballMushroomContainer;
+		if (ballMushroom != null) ballMushroom.transform.parent = ballMushroomContainer;
 	}
 	
 
