@@ -23,7 +23,7 @@ public class MushroomDust : MonoBehaviour
             body.AddForce(Vector3.up * floatAidForce);
         }
 
-        Vector3 vToPos = (transform.position - originalPosition).normalized;
+        Vector3 vToPos = (originalPosition - transform.position).normalized;
         body.AddForce(vToPos * BallAttractionForce);
     }
 
