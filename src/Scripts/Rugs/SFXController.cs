@@ -781,7 +781,7 @@ namespace Rugs
             if (resourceType == ResourceType.external)
             {
                 WWW www = new WWW(LatestJSONStreamPath);
-                while (!www.isDone) { }
+                while (!www.isDone) { yield return null; }
                 string data = www.text;
                 mainNode = JSON.Parse(data);
                 if (mainNode == null)
