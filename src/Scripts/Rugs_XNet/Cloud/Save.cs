@@ -140,7 +140,7 @@ namespace Rugs.XNet.Cloud
             if (filesize <= 0)
                 return Result.eReturnCode.kEmpty;
 
-            if(downloadData == null || downloadData.Length < filesize)
+            if(downloadData == null || downloadData.Length != filesize)
                 downloadData = new byte[filesize];
 
             int read = SteamRemoteStorage.FileRead(filename, downloadData, filesize);
