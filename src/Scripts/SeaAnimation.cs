@@ -43,7 +43,7 @@ public class SeaAnimation : MonoBehaviour
 
 
         matTiling = Vector2.Lerp(mat1TileMin, mat1TileMax, currentValue);
-        matTiling.x += currentTime * multiplier2;
+        matTiling.x += currentValue2 * multiplier2;
         mat.SetTextureScale("_MainTex", matTiling);
         matOffset = Vector2.Lerp(mat1OffsetMin, mat1OffsetMax, currentValue);
         matTiling.x += currentTime * multiplier2;
