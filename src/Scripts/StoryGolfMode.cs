@@ -194,7 +194,7 @@ public class StoryGolfMode : StoryMode
         {
             for (int i = 0; i < playerCount; i++)
             {
-                playerShots[i, currentHole] = WhiteBallController.P1.ShotsTaken;
+                playerShots[i, currentHole] = BallPerson.WhiteBalls[i] != null ? BallPerson.WhiteBalls[i].whiteBallController.ShotsTaken : 0;
                 playerTimes[i, currentHole] = Time.timeSinceLevelLoad - startTime;
             }
             pars[GameController.Instance.LastPlayedLevel] = WhiteBallController.P1.ShotsTaken;
