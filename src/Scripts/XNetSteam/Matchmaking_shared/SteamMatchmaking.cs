@@ -311,6 +311,7 @@ namespace Rugs.XNet.Matchmaking
 
                 SteamMatchmaking.LeaveLobby(currentLobby.GetNative());
                 Result.LogOutput(Result.eLogType.kInfo, "Called LeaveLobby(" + currentLobby.GetNative().m_SteamID + ")", CoreBase.eModule.kMatchmaking);
+                currentLobby = null;
                 NotifyOnEvent(LobbyMessages.eMessageStatus.kLeft, new LobbyMessages.MsgLeft());
 
                 return (Result.eReturnCode.kOK);
@@ -519,6 +520,10 @@ namespace Rugs.XNet.Matchmaking
 
                     NotifyOnEvent(LobbyMessages.eMessageStatus.kJoined, new LobbyMessages.MsgJoined(currentLobby));
                 }
+                else
+                {
+                    NotifyOnEvent(LobbyMessages.eMessageStatus.kError, new LobbyMessages.MsgError(LobbyMessages.eMessageStatus.kJoined, LobbyMessages.eErrorType.kUnknown));
+                }
             }
 
             isBusy = false;
@@ -534,6 +539,7 @@ namespace Rugs.XNet.Matchmaking
             {
                 case EChatMemberStateChange.k_EChatMemberStateChangeEntered:
                     Result.LogOutput(Result.eLogType.kInfo, "Member (" + result.m_ulSteamIDUserChanged + ") Entered!", CoreBase.eModule.kMatchmaking);
+                    UpdateLobbyPlayers();
                     NotifyOnEvent(LobbyMessages.eMessageStatus.kPlayerEntered, new LobbyMessages.MsgPlayerEntered { player = FindPlayerBySteamID(result.m_ulSteamIDUserChanged) });
                     break;
 
@@ -544,7 +550,7 @@ namespace Rugs.XNet.Matchmaking
 
                 case EChatMemberStateChange.k_EChatMemberStateChangeDisconnected:
                     Result.LogOutput(Result.eLogType.kInfo, "Member (" + result.m_ulSteamIDUserChanged + ") Disconnected (didn't leave)!", CoreBase.eModule.kMatchmaking);
-                    NotifyOnEvent(LobbyMessages.eMessageStatus.kDestroyed, new LobbyMessages.MsgDestroyed());
+                    NotifyOnEvent(LobbyMessages.eMessageStatus.kPlayerLeft, new LobbyMessages.MsgPlayerLeft { player = FindPlayerBySteamID(result.m_ulSteamIDUserChanged) });
                     break;
 
                 case EChatMemberStateChange.k_EChatMemberStateChangeKicked:
