@@ -124,7 +124,15 @@ public class Multiplayer_CowboyTownController : NetGameModeCountdownController, 
             }
          }
          UpdateFlyingCoins(flyingCoinCanvas);
-         NetRandomLevelProgress.UpdateRoundScores(playerScores);
+         switch (MultiplayerMenuLevelData.gameMode)
+         {
+            case MultiplayerMenuLevelData.GameMode.kRandom:
+               NetRandomLevelProgress.UpdateRoundScores(playerScores);
+               break;
+            case MultiplayerMenuLevelData.GameMode.kTable:
+               NetLevelProgress.UpdateRoundScores(playerScores);
+               break;
+         }
       }
    }
 
