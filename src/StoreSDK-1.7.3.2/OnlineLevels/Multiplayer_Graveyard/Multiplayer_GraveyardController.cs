@@ -157,6 +157,10 @@ public class Multiplayer_GraveyardController : NetGameModeCountdownController, I
                   for (int i = 0; i < actualScores.Length; ++i)
                   {
                      actualScores[i] += (count[i] * 100);
+                     if (count[i] > 0)
+                     {
+                        SpawnFlyingCoin(i, count[i] * 100);
+                     }
                   }
 
                }
