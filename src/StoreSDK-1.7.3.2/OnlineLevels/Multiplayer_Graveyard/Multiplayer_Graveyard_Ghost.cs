@@ -40,7 +40,7 @@ public class Multiplayer_Graveyard_Ghost : MonoBehaviour, INetMessageHandler
 
    public void Update()
    {
-      if(!NetLobbyManager.GetInstance().IsOnline() ||
+      if(!NetLobbyManager.GetInstance().IsOnline() || !NetLobbyManager.GetInstance().IsHost() ||
          (NetLobbyManager.GetInstance().IsHost() && NetLobbyManager.GetInstance().IsChangeLevelFinishedForAll()))
       {
          UpdateCurrentState();
@@ -229,6 +229,7 @@ public class Multiplayer_Graveyard_Ghost : MonoBehaviour, INetMessageHandler
          ghostVelocity.y = ggsMsg.vy;
          ghostVelocity.z = ggsMsg.vz;
          ChangeState(ggsMsg.s);
+         state = ggsMsg.s;
       }
    }
 
