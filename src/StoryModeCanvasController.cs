@@ -94,6 +94,7 @@ public class StoryModeCanvasController : MonoBehaviour
 
     void OnDestroy()
     {
+        SceneManager.sceneLoaded -= OnLevelFinishedLoading;
         instance = null;
     }
 
