@@ -241,7 +241,7 @@ public class RugsPolyFlatLine : RugsPoly
 
 		float percent = 0;
 
-		ResizePoints(vertexCount + 3); 
+		ResizePoints(vertexCount + 2 * positions.Length + 3); 
 		pointCount = 0;
 		percent = 0;
 		currentPoint = -1;
@@ -481,7 +481,7 @@ public class RugsPolyFlatLine : RugsPoly
 			}
 			else if (close)
 			{
-				vertices[vertices.Length - 1] = vertices[0];
+				vertices[vert + 2] = vertices[0];
 
 				uvs[vert + 2].y = 1.0f;
 				uvs[vert + 2].x = textureStartOffset + (texturePercentPerHeight * i);
@@ -522,9 +522,9 @@ public class RugsPolyFlatLine : RugsPoly
 			}
 
 			meshFilter.mesh.Clear();
-			meshFilter.mesh.vertices = vertices;
-			meshFilter.mesh.triangles = triangles;
-			meshFilter.mesh.uv = uvs;
+			meshFilter.mesh.SetVertices(vertices, 0, verticesArrayLength);
+			meshFilter.mesh.SetTriangles(triangles, 0, trianglesArrayLength, 0);
+			meshFilter.mesh.SetUVs(0, uvs, 0, uvsArrayLength);
 
 			if (meshCollider != null)
 			{
@@ -537,9 +537,9 @@ public class RugsPolyFlatLine : RugsPoly
 			meshFilter = GetComponent<MeshFilter>();
 			meshCollider = GetComponent<MeshCollider>();
 
-			mesh.vertices = vertices;
-			mesh.triangles = triangles;
-			mesh.uv = uvs;
+			mesh.SetVertices(vertices, 0, verticesArrayLength);
+			mesh.SetTriangles(triangles, 0, trianglesArrayLength, 0);
+			mesh.SetUVs(0, uvs, 0, uvsArrayLength);
 			meshFilter.mesh = mesh;
 			if (meshRender.sharedMaterial != null)
 			{

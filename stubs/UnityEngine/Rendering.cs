@@ -90,6 +90,9 @@ namespace UnityEngine
         public void Clear() { vertices = new Vector3[0]; triangles = new int[0]; uv = new Vector2[0]; normals = new Vector3[0]; colors = new Color[0]; colors32 = new Color32[0]; }
         public void RecalculateNormals() => normals = new Vector3[vertices.Length];
         public void RecalculateBounds() { }
+        public void SetVertices(Vector3[] inVertices, int start, int length) => vertices = inVertices[start..(start + length)];
+        public void SetTriangles(int[] inTriangles, int trianglesStart, int trianglesLength, int submesh) => triangles = inTriangles[trianglesStart..(trianglesStart + trianglesLength)];
+        public void SetUVs(int channel, Vector2[] inUvs, int start, int length) { if (channel == 0) uv = inUvs[start..(start + length)]; }
     }
 
     public class MeshFilter : Component
