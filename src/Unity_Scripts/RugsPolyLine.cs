@@ -89,7 +89,7 @@ public LineRenderer lineRenderer
 		
 		if (normalOffset != 0)
 		{
-			if (pointNormals.Length != positions.Length)
+			if (pointNormals == null || pointNormals.Length != positions.Length)
 			{
 				Array.Resize(ref pointNormals, positions.Length);
 			}
@@ -145,7 +145,7 @@ public LineRenderer lineRenderer
                 nextPosition  = Vector3.Lerp( point1, point2, percent);
 			}
 			//need to check if we are using world space or not
-			if (_lineRenderer.useWorldSpace)
+			if (lineRenderer.useWorldSpace)
 			{
 				smoothedPoints[i] = transform.TransformPoint(nextPosition);
 			}
@@ -163,7 +163,7 @@ public LineRenderer lineRenderer
                 if (lastPoint == true)
                 {
                     pointCount = i + 1;
-					if (_lineRenderer.useWorldSpace)
+					if (lineRenderer.useWorldSpace)
 					{
 						smoothedPoints[i] = transform.TransformPoint(point2);
 					}
