@@ -102,7 +102,7 @@ public class AreaOfInterest : MonoBehaviour
         if (other.CompareTag("Sphere"))
         {
             BallPerson aoiBallPerson = other.gameObject.GetComponent<BallPersonSphere>().ballPerson;
-            if (IsBallAllowed(aoiBallPerson))
+            if (IsBallAllowed(aoiBallPerson) && currentPoolIndex < POOLSIZE)
             {
                 AreaOfInterestCharacter aoic = GetFromPool();
                 aoic.Init(aoiBallPerson, other.gameObject);
@@ -123,6 +123,10 @@ public class AreaOfInterest : MonoBehaviour
                 {
                     return;
                 }                
+                if (activeCharacters[i].activated)
+                {
+                    activeCharacterCount--;
+                }
                 ReturnToPool(i);
                 return;
             }
@@ -212,6 +216,6 @@ public class AreaOfInterestCharacter
         uniqueDistanceMultiplier = _uniqueDistanceMultiplier;
         ballPerson = _ballPerson;
         colliderGameObject = _colliderGameObject;
-        activated = true;
+        activated = false;
     }
 }
