@@ -49,7 +49,7 @@ public class VignetteController : MonoBehaviour
 			}
 			for (int i = 0; i < iTween.tweens.Count; i++) {
 				Hashtable tween = iTween.tweens[i];
-				if (tween["target"] == (object)gameObject) {
+				if (tween["target"] == (object)vignetteImage.gameObject || tween["target"] == (object)fadeoutImage.gameObject) {
 					return true;
 				}
 			}
