@@ -382,8 +382,12 @@ namespace EndlessMode
                 }
 
                 // Clear combo.
-                comboCount = 0;
-                comboTimer = 0f;
+                comboTimer -= Time.deltaTime;
+                if (comboTimer <= 0f)
+                {
+                    comboCount = 0;
+                    comboTimer = 0f;
+                }
 
                 // Deal with bonus ball.
                 if (bonusBallState == BonusBallStates.Spawned)
@@ -781,7 +785,7 @@ namespace EndlessMode
                     }
                     else
                     {
-                        this.currentAct = Mathf.Max(this.currentAct, this.Properties.ActCount - 1);
+                        this.currentAct = Mathf.Min(this.actsPlayed, this.Properties.ActCount - 1);
                     }
 
                     // Can't play the same area twice in a row.
