@@ -134,7 +134,7 @@ public class PoolPanicInputMouse : PoolPanicInput
 		}
 		
 		mouseFireWasDown = mouseFireIsDown;
-		mouseFireIsDown = Input.GetMouseButton(mouseFireButtonIndex) && !mouseSoftFireIsDown;
+		mouseFireIsDown = Input.GetMouseButton(mouseFireButtonIndex);
 
 		fireReleased = false;
 			if(mouseFireIsDown && !mouseFireWasDown)
@@ -146,7 +146,7 @@ public class PoolPanicInputMouse : PoolPanicInput
 				fireJustClicked = true;
 			}else if(!mouseFireIsDown && mouseFireWasDown)
 			{
-				fireReleased = true;
+				fireReleased = !mouseSoftFireIsDown;
 			}
 
 		if (mouseFireIsDown)
