@@ -1,5 +1,6 @@
 using Rugs;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 public class PolyVelocityRider : MonoBehaviour
@@ -52,7 +53,7 @@ public class PolyVelocityRider : MonoBehaviour
 		int num2 = num;
 		int num3 = num + 1;
 		int direction = 1;
-		if (num2 > 2)
+		if (num2 >= rugsPoly.positions.Count() - 1)
 		{
 			num3 = num2 - 1;
 			direction = -1;
