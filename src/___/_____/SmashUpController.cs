@@ -55,6 +55,7 @@ public class SmashUpController : MonoBehaviour
 			if (smashableColliderFromCollision != null && !smashableColliderFromCollision.finished)
 			{
 				smashableColliderFromCollision.currentHit++;
+				timeSinceLastBump = 0f;
 				if (smashableColliderFromCollision.AnimatorIntParamName != string.Empty)
 				{
 					anim.SetInteger(smashableColliderFromCollision.AnimatorIntParamName, smashableColliderFromCollision.currentHit + 1);
