@@ -83,6 +83,7 @@ public class SpiderWrapController : MonoBehaviour {
 
         if (ballPerson != null){
             ballPerson.OnDestroyDelegate -= OnBallDestroy;
+            ballPerson.OnDelegateCollisionEnter -= OnBallCollisionEnter;
             if (ballPerson.playerControlled){
                 ballPerson.whiteBallController.OnDelegateWhiteBallCueued -= OnWhiteBallFired;
             }
@@ -114,6 +115,13 @@ public class SpiderWrapController : MonoBehaviour {
 	void FixedUpdate () {
 
         if (ballPerson == null || ballPerson.isActiveAndEnabled == false){
+            if (ballPerson != null){
+                ballPerson.OnDestroyDelegate -= OnBallDestroy;
+                ballPerson.OnDelegateCollisionEnter -= OnBallCollisionEnter;
+                if (ballPerson.playerControlled){
+                    ballPerson.whiteBallController.OnDelegateWhiteBallCueued -= OnWhiteBallFired;
+                }
+            }
             ballPerson = null;
             GameObject.Destroy(gameObject);
             return;
@@ -333,6 +341,9 @@ public class SpiderWrapController : MonoBehaviour {
     }
 
     void LateUpdate(){
+        if (ballPerson == null){
+            return;
+        }
         wrapAmount = Mathf.Clamp(wrapAmount, 0f, 1f);
         
         anim.Play (ANIM_SPIDER_WRAP, 0, wrapAmount);
