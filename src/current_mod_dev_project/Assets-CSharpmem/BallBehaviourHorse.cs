@@ -284,6 +284,8 @@ public class BallBehaviourHorse : BallBehaviour
 			if (this.rider.currentAnimatorClipHashName == KEY.Jump)
 			{
 				this.RemoveRider();
+				this.timeInState += Time.deltaTime;
+				return false;
 			}
 			else if (this.rider.currentAnimatorClipHashName != KEY.Sitting)
 			{
