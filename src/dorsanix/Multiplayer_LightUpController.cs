@@ -63,6 +63,9 @@ public class Multiplayer_LightUpController : NetGameModeCountdownController
                         }
                     }
                     if (winning) {
+                        for (int p = 0; p < playerWins.Length; p++) {
+                            playerWins[p] = (p == i);
+                        }
                         guiTimer.StopTimer();
                         DisablePlayers();
                         // Determine who won
