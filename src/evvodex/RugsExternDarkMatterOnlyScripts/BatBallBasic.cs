@@ -224,6 +224,7 @@ public class BatBallBasic : MonoBehaviour
         }
 
         timeInState += Time.deltaTime;
+        timeSinceRoosted += Time.deltaTime;
 
 
         if (isAngry != lastIsAngry)
