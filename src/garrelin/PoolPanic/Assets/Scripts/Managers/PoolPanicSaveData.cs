@@ -217,7 +217,7 @@ public class PoolPanicSaveData
 			{
 				return level;
 			}
-			else if (centreTrackData[level] == 0)
+			else if (centreTrackData[level] == -1)
 			{
 				centreTrackData[level] = currentLevel;
 				dirty = true;
@@ -261,7 +261,7 @@ public class PoolPanicSaveData
 
 	public int GetGoldCountRegular()
 	{
-		return hardMode ? goldsHardCount : goldsCount;
+		return goldsCount;
 	}
 
 	public int LastLevelEntered
