@@ -312,6 +312,9 @@ public class Christopher : MonoBehaviour {
 
         for (int i = 0; i < SwampController.Instance.BallsInSwamp.Length; i++) {
             BallInSwamp ballInSwamp = SwampController.Instance.BallsInSwamp[i];
+            if (ballInSwamp == null || ballInSwamp.ball == null) {
+                continue;
+            }
 
             if (ExclusiveBallTypes.Length > 0 && Array.IndexOf(ExclusiveBallTypes, ballInSwamp.ball.ballPersonType) < 0) {
                 continue;
