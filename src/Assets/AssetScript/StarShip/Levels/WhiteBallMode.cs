@@ -316,7 +316,7 @@ public class VSMode2 : LevelMode
         if (LevelController.instance.BlackBall != null) {
             for (int i = 0; i < playerCount; i++) {
                 if (GetBallsLeft(i+1) <= 0) {
-                    LevelController.instance.ActivateBlackBall(BallPerson.WhiteBall1.GetBallColour(), true);
+                    LevelController.instance.ActivateBlackBall(BallPerson.WhiteBalls[i].GetBallColour(), true);
                 }
             }
         }
