@@ -39,6 +39,11 @@ public class LoopTheLoopHelper : MonoBehaviour
         for (int i = 0; i < collidingBalls.Count; i++)
         {
             BallPerson ballPerson = collidingBalls[i];
+            if (ballPerson == null || ballPerson.rb == null || !ballPerson.rb.gameObject.activeInHierarchy)
+            {
+                collidingBalls.RemoveAt(i--);
+                continue;
+            }
             if (!ballPerson.isStanding())
             {
                 ballPerson.rb.AddForce(ballPerson.velocityLastUpdate * amountOfLastVelToAdd);
