@@ -291,10 +291,10 @@ namespace Rugs.XNet.Utility
 
                 for (ushort i = 0; i < 32; i++)
                 {
-                    int actualIndex = (packet.ack - 1 - i) % 65535;
+                    int actualIndex = (packet.ack - 1 - i) % 65536;
                     if (actualIndex < 0)
                     {
-                        actualIndex += 65535;
+                        actualIndex += 65536;
                     }
 
                     if (IsSentPacketAcked((ushort)actualIndex))
