@@ -237,7 +237,7 @@ public class WorldWhiteBallController : MonoBehaviour
             iTween.MoveTo(Camera.main.gameObject, transform.position - Vector3.forward * 4f, 6f);
 
             VignetteController.instance.TweenToFullScreenOverlayColor(Color.white, 0.5f, 1f);
-            GameController.LoadGameLevel(GameController.Instance.LastPlayedLevel, MapBlackBallController.currentLevelMarker.levelIndex, 2f);
+            GameController.LoadGameLevel(GameController.Instance.LastPlayedArea, MapBlackBallController.currentLevelMarker.levelIndex, 2f);
         }
     }
 
