@@ -625,6 +625,12 @@ public class TablePoly : MonoBehaviour {
     public void GenerateSteinerMesh() {
         Vector3 position = Vector3.zero;
         if (automaticallyAddSteinerPointGrid) {
+            maxX = 0;
+            maxY = 0;
+            for (int i = 0; i < positions.Length; i++) {
+                maxX = Mathf.Max(maxX, Mathf.Abs(positions[i].x));
+                maxY = Mathf.Max(maxY, Mathf.Abs(positions[i].z));
+            }
             this.steinerPointCount = 0;
             int endX = (int)maxX - steinerGridSize;
             int endY = (int)maxY - steinerGridSize;
