@@ -108,7 +108,15 @@ public class Multiplayer_HerdController : NetGameModeCountdownController {
                 }
             }
             UpdateFlyingCoins(flyingCoinCanvas);
-            NetRandomLevelProgress.UpdateRoundScores(playerScores);
+            switch (MultiplayerMenuLevelData.gameMode)
+            {
+                case MultiplayerMenuLevelData.GameMode.kRandom:
+                    NetRandomLevelProgress.UpdateRoundScores(playerScores);
+                    break;
+                case MultiplayerMenuLevelData.GameMode.kTable:
+                    NetLevelProgress.UpdateRoundScores(playerScores);
+                    break;
+            }
         }
     }
 

@@ -87,7 +87,15 @@ public class Multiplayer_HideAndSeekController : NetGameModeCountdownController
                 }
             }
             UpdateFlyingCoins(flyingCoinCanvas);
-            NetRandomLevelProgress.UpdateRoundScores(playerScores);
+            switch (MultiplayerMenuLevelData.gameMode)
+            {
+                case MultiplayerMenuLevelData.GameMode.kRandom:
+                    NetRandomLevelProgress.UpdateRoundScores(playerScores);
+                    break;
+                case MultiplayerMenuLevelData.GameMode.kTable:
+                    NetLevelProgress.UpdateRoundScores(playerScores);
+                    break;
+            }
         }
     }
 

@@ -100,7 +100,15 @@ public class Multiplayer_KingOfTheHatController : NetGameModeCountdownController
                 }
             }
             UpdateFlyingCoins(flyingCoinCanvas);
-            NetRandomLevelProgress.UpdateRoundScores(playerScores);
+            switch (MultiplayerMenuLevelData.gameMode)
+            {
+                case MultiplayerMenuLevelData.GameMode.kRandom:
+                    NetRandomLevelProgress.UpdateRoundScores(playerScores);
+                    break;
+                case MultiplayerMenuLevelData.GameMode.kTable:
+                    NetLevelProgress.UpdateRoundScores(playerScores);
+                    break;
+            }
         }
     }
 

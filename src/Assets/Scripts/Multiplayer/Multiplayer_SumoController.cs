@@ -65,7 +65,15 @@ public class Multiplayer_SumoController : NetGameModeCountdownController
 			
 			UpdateFlyingCoins(flyingCoinCanvas);
 
-			NetRandomLevelProgress.UpdateRoundScores(playerScores);
+			switch (MultiplayerMenuLevelData.gameMode)
+			{
+				case MultiplayerMenuLevelData.GameMode.kRandom:
+					NetRandomLevelProgress.UpdateRoundScores(playerScores);
+					break;
+				case MultiplayerMenuLevelData.GameMode.kTable:
+					NetLevelProgress.UpdateRoundScores(playerScores);
+					break;
+			}
 		}
 	}
 

@@ -65,7 +65,15 @@ public class Multiplayer_Table_Time_Controller : NetGameModeCountdownController
 			
 			UpdateFlyingCoins(flyingCoinCanvas);
 
-			NetRandomLevelProgress.UpdateRoundScores(playerScores);
+			switch (MultiplayerMenuLevelData.gameMode)
+			{
+				case MultiplayerMenuLevelData.GameMode.kRandom:
+					NetRandomLevelProgress.UpdateRoundScores(playerScores);
+					break;
+				case MultiplayerMenuLevelData.GameMode.kTable:
+					NetLevelProgress.UpdateRoundScores(playerScores);
+					break;
+			}
 		}
 	}
 

@@ -171,7 +171,15 @@ public class ZombieVSModeNetController : NetGameModeCountdownController, IZombie
    {
       this.UpdateFlyingCoins(this.flyingCoinCanvas);
 
-      NetRandomLevelProgress.UpdateRoundScores(this.playerScores);
+      switch (MultiplayerMenuLevelData.gameMode)
+      {
+         case MultiplayerMenuLevelData.GameMode.kRandom:
+            NetRandomLevelProgress.UpdateRoundScores(this.playerScores);
+            break;
+         case MultiplayerMenuLevelData.GameMode.kTable:
+            NetLevelProgress.UpdateRoundScores(this.playerScores);
+            break;
+      }
 
       if (this.finished == false && this.isRunning)
       {

@@ -196,7 +196,15 @@ public class Multiplayer_GraveyardController : NetGameModeCountdownController, I
          }
          UpdateFlyingCoins(flyingCoinCanvas);
 
-         NetRandomLevelProgress.UpdateRoundScores(playerScores);
+         switch (MultiplayerMenuLevelData.gameMode)
+         {
+            case MultiplayerMenuLevelData.GameMode.kRandom:
+               NetRandomLevelProgress.UpdateRoundScores(playerScores);
+               break;
+            case MultiplayerMenuLevelData.GameMode.kTable:
+               NetLevelProgress.UpdateRoundScores(playerScores);
+               break;
+         }
       }
    }
 

@@ -795,7 +795,15 @@ public class Multiplayer_AirHockeyController : NetGameModeCountdownController, A
 
         UpdateFlyingCoins(flyingCoinCanvas);
 
-        NetRandomLevelProgress.UpdateRoundScores(playerScores);
+        switch (MultiplayerMenuLevelData.gameMode)
+        {
+            case MultiplayerMenuLevelData.GameMode.kRandom:
+                NetRandomLevelProgress.UpdateRoundScores(playerScores);
+                break;
+            case MultiplayerMenuLevelData.GameMode.kTable:
+                NetLevelProgress.UpdateRoundScores(playerScores);
+                break;
+        }
 
         //Contro change sides of the board
         if (!finished)
