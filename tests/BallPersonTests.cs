@@ -24,4 +24,17 @@ public class BallPersonTests : FrameLoopTest
 
         Assert.True(ball.animator.GetBool(KEY.Scared));
     }
+
+    [Fact]
+    public void ABallPersonsActionsEndOnceTheyHaveMovedItToAnotherLayer() => InFreshPlayer(nameof(MoveToLayer));
+
+    internal void MoveToLayer()
+    {
+        Program.Boot("XNetSetupController.steamBypassChecks=true");
+        BallPerson ball = PlaceBall(BallPerson.BallPersonType.Red, b => b.freeze = true);
+        ball.ballActions.MoveToLayer(ball, KEY.LAYER_FLOOR_ONLY);   // as the bumper car operator queues it
+        EngineLoop.Run(5);
+
+        Assert.False(ball.ballActions.active);   // its behaviours run again
+    }
 }

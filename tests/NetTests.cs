@@ -116,6 +116,11 @@ public class NetTests : FrameLoopTest
         Assert.Same(data, resent);
         Assert.Equal(3, size);
 
+        delivery.OnReceivePacket(0, new NetPacket { sequence = 69 });   // a received sequence on the unacked packet's slot
+        delivery.DoResends(0, 2);
+        delivery.DoResends(0, 2);
+        Assert.Equal(1, delivery.GetResendCount(0));
+
         delivery.OnReceivePacket(0, new NetPacket { sequence = 1, ack = 5 });
         delivery.DoResends(0, 2);
         delivery.DoResends(0, 2);
@@ -136,6 +141,12 @@ public class NetTests : FrameLoopTest
         Assert.True(acks.IsSentPacketAcked(12));
         Assert.False(acks.IsSentPacketAcked(11));
         Assert.True(acks.IsSentPacketAcked(10));
+
+        // across the 16-bit wrap: 0 acknowledged, and 65535 (bit 0) before it
+        for (ushort seq = 65534; seq != 1; seq++) acks.OnSendPacket(seq);
+        acks.OnReceivePacket(new NetPacket { sequence = 4, ack = 0, ackBits = 0b1 });
+        Assert.True(acks.IsSentPacketAcked(65535));
+        Assert.False(acks.IsSentPacketAcked(65534));
     }
 
     [Fact]

@@ -39,5 +39,6 @@ public class OverlayTests : FrameLoopTest
         EngineLoop.Run(420);   // the sequence shows the bonus hats after 5 s
 
         Assert.Equal(new[] { false, true, false, false }, results.playerBonusHatImages.Select(image => image.enabled));
+        Assert.Equal(3, MultiplayerMenuLobbyLocal2Controller.GetPlayerScore(1));   // the last round is added to the lobby's totals once
     }
 }

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Threading;
 using UnityEngine;
 using Xunit;
@@ -20,6 +21,9 @@ public class SaveTests : FrameLoopTest
         Assert.False(GameController.Instance.saveData.IsLevelComplete(3, 2));
 
         GameController.Instance.saveData.SimpleComplete(3, 2);
+        GameController.Instance.saveData.SetLastLevelEntered(2, 4);
+        GameController.SetLevelComplete(true);   // a level with no properties in the game data
+        Assert.Equal(new[] { 0, 1, 0 }, new[] { 5, 7, 5 }.Select(CentralAreaTrack));   // a central area keeps the track it was given first
         PoolPanicSaveManager.NotifyGoodTimeToSave(true);
 
         WaitForTheSave();
@@ -33,6 +37,25 @@ public class SaveTests : FrameLoopTest
         Assert.False(PoolPanicSaveManager.Instance.saveFileBlank);
         Assert.True(GameController.Instance.saveData.IsLevelComplete(3, 2));
         Assert.False(GameController.Instance.saveData.IsLevelComplete(3, 1));
+        Assert.True(GameController.Instance.saveData.IsLevelComplete(2, 4));
+        Assert.Equal(1, CentralAreaTrack(7));
+    }
+
+    [Fact]
+    public void ALevelVisitedIsStillVisitedInTheCopyThatIsSaved()
+    {
+        var level = new LevelSaveData();
+        level.SetFromJSONNODE(2);   // visited, not complete, as a save holds it
+        var saved = new LevelSaveData();
+        saved.CopyFrom(level);   // the save manager writes a copy
+        Assert.Equal(2, saved.GetAsJSONNODE());
+    }
+
+    static int CentralAreaTrack(int level)
+    {
+        Place<LevelController>(levelController => levelController.currentLevel = level);
+        var area = Place<CentralAreaMusicClip>(clip => clip.musics = new[] { new AudioClip(), new AudioClip(), new AudioClip() });
+        return System.Array.IndexOf(area.musics, area.music);
     }
 
     [Fact]
