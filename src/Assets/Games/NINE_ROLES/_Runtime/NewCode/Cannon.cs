@@ -50,7 +50,7 @@ public class Cannon : MonoBehaviour, INetMessageHandler
 
 	private void Update()
 	{
-		bool flag = !NetLobbyManager.GetInstance().IsOnline() || (NetLobbyManager.GetInstance().IsOnline() && NetLobbyManager.GetInstance().IsHost());
+		bool isHostOrOffline = !NetLobbyManager.GetInstance().IsOnline() || (NetLobbyManager.GetInstance().IsOnline() && NetLobbyManager.GetInstance().IsHost());
 		if (!(occupant != null))
 		{
 			timeSinceFired += Time.deltaTime;
@@ -151,9 +151,9 @@ public class Cannon : MonoBehaviour, INetMessageHandler
 
 	private Vector3 GetTopOfTrajectoryArc(Vector3 force, float gravityY, Vector3 startPosition)
 	{
-		float num = (0f - force.y) / gravityY;
-		float y = force.y * num + 0.5f * gravityY * (num * num);
-		force *= num;
+		float timeToTop = (0f - force.y) / gravityY;
+		float y = force.y * timeToTop + 0.5f * gravityY * (timeToTop * timeToTop);
+		force *= timeToTop;
 		force.y = y;
 		return startPosition + force;
 	}
@@ -165,10 +165,10 @@ public class Cannon : MonoBehaviour, INetMessageHandler
 
 	private Vector3 GetLandingPosition(Vector3 force, Vector3 startPositon, float floorY, float gravityY)
 	{
-		float num = floorY - startPositon.y;
-		float num2 = (0f - force.y) - Mathf.Sqrt(force.y * force.y + 2f * gravityY * num) * gravityY;
-		Debug.Log("distanceToFall " + num + " force.y " + force.y + " gravityY " + gravityY + " _ " + num2);
-		Vector3 result = startPositon + force * num2;
+		float distanceToFall = floorY - startPositon.y;
+		float timeToLand = (0f - force.y) - Mathf.Sqrt(force.y * force.y + 2f * gravityY * distanceToFall) * gravityY;
+		Debug.Log("distanceToFall " + distanceToFall + " force.y " + force.y + " gravityY " + gravityY + " _ " + timeToLand);
+		Vector3 result = startPositon + force * timeToLand;
 		result.y = floorY;
 		return result;
 	}
@@ -193,15 +193,15 @@ public class Cannon : MonoBehaviour, INetMessageHandler
 
 	private void OnTriggerEnter(Collider col)
 	{
-		bool num = NetLobbyManager.GetInstance().IsOnline();
-		bool flag = !num || (num && NetLobbyManager.GetInstance().IsHost());
-		if (!flag)
+		bool isOnline = NetLobbyManager.GetInstance().IsOnline();
+		bool isHostOrOffline = !isOnline || (isOnline && NetLobbyManager.GetInstance().IsHost());
+		if (!isHostOrOffline)
 		{
 			return;
 		}
 		if (occupant != null)
 		{
-			if (num)
+			if (isOnline)
 			{
 				power = 1f;
 				Fire();
@@ -211,7 +211,7 @@ public class Cannon : MonoBehaviour, INetMessageHandler
 		}
 		BallPerson ballPersonFromCollider = BallPersonHelpers.GetBallPersonFromCollider(col);
 		AddToCannon(ballPersonFromCollider);
-		if (num)
+		if (isOnline)
 		{
 			ballEnteringMessage = true;
 		}
@@ -290,10 +290,10 @@ public class Cannon : MonoBehaviour, INetMessageHandler
 					if (pktSequence >= lastPktSequence[(int)ballPersonCanonNonInteractiveMessage.state])
 					{
 						lastPktSequence[(int)ballPersonCanonNonInteractiveMessage.state] = pktSequence;
-						BallPerson ballPerson2 = (BallPerson)NetLobbyManager.GetInstance().FindRegisteredNetObject(ballPersonCanonNonInteractiveMessage.ballId);
-						if (ballPerson2 != null)
+						BallPerson ballPerson = (BallPerson)NetLobbyManager.GetInstance().FindRegisteredNetObject(ballPersonCanonNonInteractiveMessage.ballId);
+						if (ballPerson != null)
 						{
-							ballPerson2.rb.position = new Vector3(ballPersonCanonNonInteractiveMessage.x, ballPersonCanonNonInteractiveMessage.y, ballPersonCanonNonInteractiveMessage.z);
+							ballPerson.rb.position = new Vector3(ballPersonCanonNonInteractiveMessage.x, ballPersonCanonNonInteractiveMessage.y, ballPersonCanonNonInteractiveMessage.z);
 						}
 					}
 				}
@@ -303,14 +303,14 @@ public class Cannon : MonoBehaviour, INetMessageHandler
 					{
 						Fire(true);
 					}
-					BallPerson ballPerson3 = (BallPerson)NetLobbyManager.GetInstance().FindRegisteredNetObject(ballPersonCanonNonInteractiveMessage.ballId);
-					if (ballPerson3 != null)
+					BallPerson ballPerson = (BallPerson)NetLobbyManager.GetInstance().FindRegisteredNetObject(ballPersonCanonNonInteractiveMessage.ballId);
+					if (ballPerson != null)
 					{
-						ballPerson3.NetNonInteractive = false;
+						ballPerson.NetNonInteractive = false;
 						if (pktSequence >= lastPktSequence[(int)ballPersonCanonNonInteractiveMessage.state])
 						{
 							lastPktSequence[(int)ballPersonCanonNonInteractiveMessage.state] = pktSequence;
-							ballPerson3.rb.position = new Vector3(ballPersonCanonNonInteractiveMessage.x, ballPersonCanonNonInteractiveMessage.y, ballPersonCanonNonInteractiveMessage.z);
+							ballPerson.rb.position = new Vector3(ballPersonCanonNonInteractiveMessage.x, ballPersonCanonNonInteractiveMessage.y, ballPersonCanonNonInteractiveMessage.z);
 						}
 						if (lastOccupant != null)
 						{
@@ -322,21 +322,21 @@ public class Cannon : MonoBehaviour, INetMessageHandler
 		}
 		else if (NetLobbyManager.GetInstance().IsHost() && msg is BallPersonCanonNonInteractiveMessage)
 		{
-			BallPersonCanonNonInteractiveMessage ballPersonCanonNonInteractiveMessage2 = (BallPersonCanonNonInteractiveMessage)msg;
-			if (ballPersonCanonNonInteractiveMessage2.state == BallPersonNonInteractiveMessage.NonInteractiveState.kDuring)
+			BallPersonCanonNonInteractiveMessage ballPersonCanonNonInteractiveMessage = (BallPersonCanonNonInteractiveMessage)msg;
+			if (ballPersonCanonNonInteractiveMessage.state == BallPersonNonInteractiveMessage.NonInteractiveState.kDuring)
 			{
 				if (occupant != null)
 				{
-					fireVelocity = ballPersonCanonNonInteractiveMessage2.fireVelocity;
+					fireVelocity = ballPersonCanonNonInteractiveMessage.fireVelocity;
 					Fire(true);
 				}
-				if (pktSequence >= lastPktSequence[(int)ballPersonCanonNonInteractiveMessage2.state])
+				if (pktSequence >= lastPktSequence[(int)ballPersonCanonNonInteractiveMessage.state])
 				{
-					lastPktSequence[(int)ballPersonCanonNonInteractiveMessage2.state] = pktSequence;
-					BallPerson ballPerson4 = (BallPerson)NetLobbyManager.GetInstance().FindRegisteredNetObject(ballPersonCanonNonInteractiveMessage2.ballId);
-					if (ballPerson4 != null)
+					lastPktSequence[(int)ballPersonCanonNonInteractiveMessage.state] = pktSequence;
+					BallPerson ballPerson = (BallPerson)NetLobbyManager.GetInstance().FindRegisteredNetObject(ballPersonCanonNonInteractiveMessage.ballId);
+					if (ballPerson != null)
 					{
-						ballPerson4.rb.position = new Vector3(ballPersonCanonNonInteractiveMessage2.x, ballPersonCanonNonInteractiveMessage2.y, ballPersonCanonNonInteractiveMessage2.z);
+						ballPerson.rb.position = new Vector3(ballPersonCanonNonInteractiveMessage.x, ballPersonCanonNonInteractiveMessage.y, ballPersonCanonNonInteractiveMessage.z);
 					}
 				}
 			}
@@ -357,25 +357,25 @@ public class Cannon : MonoBehaviour, INetMessageHandler
 		if (ballFiringMessage && lastOccupant != null)
 		{
 			ballFiringMessage = false;
-			BallPersonCanonNonInteractiveMessage ballPersonCanonNonInteractiveMessage2 = MemoryPoolManager.Alloc<BallPersonCanonNonInteractiveMessage>(this);
-			ballPersonCanonNonInteractiveMessage2.ballId = lastOccupant.NetGetId();
-			ballPersonCanonNonInteractiveMessage2.x = lastOccupant.rb.position.x;
-			ballPersonCanonNonInteractiveMessage2.y = lastOccupant.rb.position.y;
-			ballPersonCanonNonInteractiveMessage2.z = lastOccupant.rb.position.z;
-			ballPersonCanonNonInteractiveMessage2.fireVelocity = fireVelocity;
-			ballPersonCanonNonInteractiveMessage2.state = BallPersonNonInteractiveMessage.NonInteractiveState.kDuring;
-			NetLobbyManager.GetInstance().AddPriorityMessage(ballPersonCanonNonInteractiveMessage2, PacketPriority.Priority.kVeryHigh);
+			BallPersonCanonNonInteractiveMessage ballPersonCanonNonInteractiveMessage = MemoryPoolManager.Alloc<BallPersonCanonNonInteractiveMessage>(this);
+			ballPersonCanonNonInteractiveMessage.ballId = lastOccupant.NetGetId();
+			ballPersonCanonNonInteractiveMessage.x = lastOccupant.rb.position.x;
+			ballPersonCanonNonInteractiveMessage.y = lastOccupant.rb.position.y;
+			ballPersonCanonNonInteractiveMessage.z = lastOccupant.rb.position.z;
+			ballPersonCanonNonInteractiveMessage.fireVelocity = fireVelocity;
+			ballPersonCanonNonInteractiveMessage.state = BallPersonNonInteractiveMessage.NonInteractiveState.kDuring;
+			NetLobbyManager.GetInstance().AddPriorityMessage(ballPersonCanonNonInteractiveMessage, PacketPriority.Priority.kVeryHigh);
 		}
 		else if (ballExitingMessage && lastOccupant != null)
 		{
 			ballExitingMessage = false;
-			BallPersonCanonNonInteractiveMessage ballPersonCanonNonInteractiveMessage3 = MemoryPoolManager.Alloc<BallPersonCanonNonInteractiveMessage>(this);
-			ballPersonCanonNonInteractiveMessage3.ballId = lastOccupant.NetGetId();
-			ballPersonCanonNonInteractiveMessage3.state = BallPersonNonInteractiveMessage.NonInteractiveState.kExiting;
-			ballPersonCanonNonInteractiveMessage3.x = lastOccupant.rb.position.x;
-			ballPersonCanonNonInteractiveMessage3.y = lastOccupant.rb.position.y;
-			ballPersonCanonNonInteractiveMessage3.z = lastOccupant.rb.position.z;
-			NetLobbyManager.GetInstance().AddPriorityMessage(ballPersonCanonNonInteractiveMessage3, PacketPriority.Priority.kVeryHigh);
+			BallPersonCanonNonInteractiveMessage ballPersonCanonNonInteractiveMessage = MemoryPoolManager.Alloc<BallPersonCanonNonInteractiveMessage>(this);
+			ballPersonCanonNonInteractiveMessage.ballId = lastOccupant.NetGetId();
+			ballPersonCanonNonInteractiveMessage.state = BallPersonNonInteractiveMessage.NonInteractiveState.kExiting;
+			ballPersonCanonNonInteractiveMessage.x = lastOccupant.rb.position.x;
+			ballPersonCanonNonInteractiveMessage.y = lastOccupant.rb.position.y;
+			ballPersonCanonNonInteractiveMessage.z = lastOccupant.rb.position.z;
+			NetLobbyManager.GetInstance().AddPriorityMessage(ballPersonCanonNonInteractiveMessage, PacketPriority.Priority.kVeryHigh);
 			lastOccupant.whiteBallController.disableAim = false;
 		}
 	}
