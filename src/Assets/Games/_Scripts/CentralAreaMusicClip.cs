@@ -6,13 +6,13 @@ public class CentralAreaMusicClip : SceneMusicAudioClip
 
 	public override void Awake()
 	{
-		int num = 0;
+		int trackIndex = 0;
 		if (GameController.Instance != null)
 		{
-			num = GameController.Instance.saveData.RegisterCentreTrack(LevelController.instance.currentLevel);
+			trackIndex = GameController.Instance.saveData.RegisterCentreTrack(LevelController.instance.currentLevel);
 		}
 		base.Awake();
-		SceneMusicAudioClip.Instance.music = musics[num];
+		SceneMusicAudioClip.Instance.music = musics[trackIndex];
 	}
 
 	private void Start()

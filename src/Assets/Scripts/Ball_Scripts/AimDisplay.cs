@@ -370,7 +370,7 @@ public class AimDisplay
 
             }
 
-            ReboundManager component = hit.collider.GetComponent<ReboundManager>();
+            ReboundManager reboundManager = hit.collider.GetComponent<ReboundManager>();
             aimSpriteManager.ballTarget = collisionBallPerson;
 
             
@@ -379,15 +379,15 @@ public class AimDisplay
             {
                 aimSpriteManager.TargetingHole(holePass);
             }
-            else if (component != null && !component.ignore && (component.Filter == null || component.Filter.IsAllowed(_ballPersonOrigin)))
+            else if (reboundManager != null && !reboundManager.ignore && (reboundManager.Filter == null || reboundManager.Filter.IsAllowed(_ballPersonOrigin)))
             {
-                if (component.showReboundAngle)
+                if (reboundManager.showReboundAngle)
                 {
-                    aimSpriteManager.SetRebound(myBounceDirection, 10f, component.sprite);
+                    aimSpriteManager.SetRebound(myBounceDirection, 10f, reboundManager.sprite);
                 }
                 else
                 {
-                    aimSpriteManager.TargetSpecial(component.sprite);
+                    aimSpriteManager.TargetSpecial(reboundManager.sprite);
                 }
             }
             else

@@ -69,13 +69,13 @@ public class PicnicBasket : MonoBehaviour
                 for (int j = 0; j < basketPieces.Length; j++)
                 {
                     Transform transform = basketPieces[j].transform;
-                    Vector3 vector = piecesOffsets[j];
+                    Vector3 offset = piecesOffsets[j];
                     tv = transform.localPosition;
-                    tv.y = Mathf.Sin(basketPiecesTime * 3.1415927f) * vector.y + (1f - basketPiecesTime);
-                    tv.x = vector.x * basketPiecesTime;
+                    tv.y = Mathf.Sin(basketPiecesTime * 3.1415927f) * offset.y + (1f - basketPiecesTime);
+                    tv.x = offset.x * basketPiecesTime;
                     transform.localPosition = tv;
                     tv = Vector3.zero;
-                    tv.z = Mathf.Sin(basketPiecesTime * 3.1415927f) * vector.z;
+                    tv.z = Mathf.Sin(basketPiecesTime * 3.1415927f) * offset.z;
                     transform.localEulerAngles = tv;
                 }
             }

@@ -38,12 +38,12 @@ namespace Rugs.XNet.Utility
 
         public void ClearUsed(bool freeMemory)
         {
-            int num = messageList.Length;
+            int poolSize = messageList.Length;
             lock (messageList)
             {
                 if (freeMemory)
                 {
-                    for (int i = start; i != used; i = (i + 1) % num)
+                    for (int i = start; i != used; i = (i + 1) % poolSize)
                     {
                         if (messageList[i] != null)
                         {
@@ -54,7 +54,7 @@ namespace Rugs.XNet.Utility
                 }
                 else
                 {
-                    for (int i = start; i != used; i = (i + 1) % num)
+                    for (int i = start; i != used; i = (i + 1) % poolSize)
                     {
                         messageList[i] = default(T);
                     }

@@ -98,11 +98,11 @@ public class ChalkBoyTrackingPoint : MonoBehaviour
 			}
 			currentPosition.y = startPosition.y + sinValue * Mathf.Abs(sinValue) * bobHeight * bobHeightMultiplier;
 			base.transform.position = currentPosition;
-			float num = 90f - Rugs.RugsUtilities.getAngleXZ(BallPerson.WhiteBall1.positionStore - currentPosition);
-			num = Rugs.RugsUtilities.fixAngle(num + 180f) - 180f;
-			num *= 0.3f;
+			float angleToWhiteBall = 90f - Rugs.RugsUtilities.getAngleXZ(BallPerson.WhiteBall1.positionStore - currentPosition);
+			angleToWhiteBall = Rugs.RugsUtilities.fixAngle(angleToWhiteBall + 180f) - 180f;
+			angleToWhiteBall *= 0.3f;
 			chalkBoy.disableRotation = false;
-			chalkBoy.bodyBaseRotation = Quaternion.RotateTowards(chalkBoy.bodyBaseRotation, Quaternion.Euler(0f, Mathf.Clamp(num, 24f, 65f), 0f), Time.deltaTime * 30f * bobHeightMultiplier);
+			chalkBoy.bodyBaseRotation = Quaternion.RotateTowards(chalkBoy.bodyBaseRotation, Quaternion.Euler(0f, Mathf.Clamp(angleToWhiteBall, 24f, 65f), 0f), Time.deltaTime * 30f * bobHeightMultiplier);
 		}
 		else
 		{
