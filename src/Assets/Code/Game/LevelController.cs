@@ -84,19 +84,19 @@ public class LevelController : MonoBehaviour
     internal AudioSource audioSource;
     internal AudioSource audioSourceNoneLooping;
 
-    internal static void PlaySound(string v)
+    internal static void PlaySound(string soundName)
     {
         if (instance != null)
         {
-            SFXController.Play(v, instance.audioSourceNoneLooping, -1f, -1f);
+            SFXController.Play(soundName, instance.audioSourceNoneLooping, -1f, -1f);
         }
     }
 
-    internal static void PlaySound(int v)
+    internal static void PlaySound(int hashName)
     {
         if (instance != null)
         {
-            SFXController.Play(v, instance.audioSourceNoneLooping, -1f, -1f);
+            SFXController.Play(hashName, instance.audioSourceNoneLooping, -1f, -1f);
         }
     }
 

@@ -24,18 +24,18 @@ public class ForestCabinManager : MonoBehaviour {
 
     void TransportBall(BallPerson bp)
     {
-        bool b = false;
+        bool goingInside = false;
         if (bp.GetX() > 250)
         {
             // Send them out
             bp.rb.transform.position = exitPosition.position;
-            b = false;
+            goingInside = false;
             bp.doNotTrackWithCamera = false;
         } else
         {
             // Send them in
             bp.rb.transform.position = entryPosition.position;
-            b = true;
+            goingInside = true;
             bp.doNotTrackWithCamera = true;
         }
 
@@ -43,9 +43,9 @@ public class ForestCabinManager : MonoBehaviour {
         if (bp.playerControlled)
         {
             // Toggle inside
-            inside = b;
+            inside = goingInside;
 
-            if (b)
+            if (goingInside)
             {
                 internalCamera.enabled = true;
                 externalCamera.enabled = false;

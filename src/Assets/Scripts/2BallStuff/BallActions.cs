@@ -156,7 +156,7 @@ public class BallActions
 		return newArray;
 	}
 
-    internal BallActions ClearIfTooFarFrom(BallPerson ball, Vector3 position, float v)
+    internal BallActions ClearIfTooFarFrom(BallPerson ball, Vector3 position, float maxDistance)
     {
 		if (actionArrayLength >= ballActionList.Length)
 		{
@@ -168,7 +168,7 @@ public class BallActions
 		act.Init();
 		act.ball = ball;
 		act.vector3 = position;
-		act.behaviourFloat1 = v;
+		act.behaviourFloat1 = maxDistance;
 		act.actionType = BallActionType.ClearIfTooFar;
 		act.maxTime = 0f;
 		act.waitForCompletion = false;
@@ -180,7 +180,7 @@ public class BallActions
 		return this;
     }
 
-    internal BallActions ClearIfTooFarFrom(BallPerson ball, Transform tran, float v)
+    internal BallActions ClearIfTooFarFrom(BallPerson ball, Transform tran, float maxDistance)
     {
 		if (actionArrayLength >= ballActionList.Length)
 		{
@@ -192,7 +192,7 @@ public class BallActions
 		act.Init();
 		act.ball = ball;
 		act.targetTransform = tran;
-		act.behaviourFloat1 = v;
+		act.behaviourFloat1 = maxDistance;
 		act.actionType = BallActionType.ClearIfTooFar;
 		act.maxTime = 0f;
 		act.waitForCompletion = false;

@@ -43,9 +43,9 @@ public class AimManagerBase
             LevelController.instance.OnBallEvent += Instance_OnBallEvent;
     }
 
-    void Instance_OnBallEvent(BallEventType arg1, BallPerson arg2)
+    void Instance_OnBallEvent(BallEventType eventType, BallPerson ball)
     {
-        if (whiteBall.aimingAtThisBallPerson == arg2 && arg1 == BallEventType.Destroy)
+        if (whiteBall.aimingAtThisBallPerson == ball && eventType == BallEventType.Destroy)
         {
             whiteBall.lockOn = false;
             whiteBall.lockOnObject = null;

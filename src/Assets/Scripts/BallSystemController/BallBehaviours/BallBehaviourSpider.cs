@@ -126,9 +126,9 @@ public class BallBehaviourSpider : BallBehaviour
 		return false;
 	}
 
-    private BallBehaviourSpider GetClosestSpider(float v)
+    private BallBehaviourSpider GetClosestSpider(float maxDistance)
     {
-		float closestSpiderSqrtDistance = v * v;
+		float closestSpiderSqrtDistance = maxDistance * maxDistance;
 		BallBehaviourSpider closestSpider = null;
 		
 		for (int i = 0; i < GetSpiderCount(); i++)

@@ -133,17 +133,17 @@ namespace Rugs.XNet.Utility
         static List<Type> GetDerivedTypes(Type baseType, Assembly assembly)
         {
             Type[] types = assembly.GetTypes();
-            List<Type> it = new List<Type>();
+            List<Type> derivedTypes = new List<Type>();
             for (int i = 0, n = types.Length; i < n; ++i)
             {
                 Type type = types[i];
                 if (IsSubclassOf(type, baseType))
                 {
-                    it.Add(type);
+                    derivedTypes.Add(type);
                 }
             }
 
-            return it;
+            return derivedTypes;
         }
 
         static bool IsSubclassOf(Type type, Type baseType)
