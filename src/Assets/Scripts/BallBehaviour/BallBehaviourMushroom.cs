@@ -170,8 +170,8 @@ public class BallBehaviourMushroom : BallBehaviour
     {
         if (StoryMode.StoryInstance != null)
         {
-            int StartBallsCount = StoryMode.StoryInstance.GetBallsLeftInLevel();
-            StoryModeCanvasController.instance.NotifyAllBallsUpdated(StartBallsCount == 0);
+            int ballsLeft = StoryMode.StoryInstance.GetBallsLeftInLevel();
+            StoryModeCanvasController.instance.NotifyAllBallsUpdated(ballsLeft == 0);
         }
     }
 

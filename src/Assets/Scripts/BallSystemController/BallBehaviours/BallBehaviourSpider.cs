@@ -128,7 +128,7 @@ public class BallBehaviourSpider : BallBehaviour
 
     private BallBehaviourSpider GetClosestSpider(float maxDistance)
     {
-		float closestSpiderSqrtDistance = maxDistance * maxDistance;
+		float closestSpiderSqrDistance = maxDistance * maxDistance;
 		BallBehaviourSpider closestSpider = null;
 		
 		for (int i = 0; i < GetSpiderCount(); i++)
@@ -138,10 +138,10 @@ public class BallBehaviourSpider : BallBehaviour
 			{
 				continue;
 			}
-			float sqrtDistance = RugsUtilities.Vector3XZSqrDistance(ballPerson.GetPosition(), spider.ballPerson.GetPosition());
-			if (sqrtDistance < closestSpiderSqrtDistance)
+			float sqrDistance = RugsUtilities.Vector3XZSqrDistance(ballPerson.GetPosition(), spider.ballPerson.GetPosition());
+			if (sqrDistance < closestSpiderSqrDistance)
 			{
-				closestSpiderSqrtDistance = sqrtDistance;
+				closestSpiderSqrDistance = sqrDistance;
 				closestSpider = spider;
 			}
 		}
