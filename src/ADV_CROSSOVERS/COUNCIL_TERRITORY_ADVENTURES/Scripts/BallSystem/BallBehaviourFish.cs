@@ -202,7 +202,7 @@ public class BallBehaviourFish : BallBehaviour
 				for (int i = 0; i < fishBalls.Count; i++)
 				{
 					BallBehaviourFish otherFish = fishBalls[i];
-					if ((object)otherFish != this && otherFish.inPond)
+					if (otherFish != this && otherFish.inPond)
 					{
 						ballToCenter =  rb.transform.position - otherFish.ballPerson.rb.transform.position;
 						if (ballToCenter.sqrMagnitude * timeVariation < (10000))

@@ -118,6 +118,6 @@ public class ChalkBoyTrackingPoint : MonoBehaviour
 	private static float Curve(float t, float stay)
 	{
 		float t2 = Mathf.Clamp01(Mathf.PingPong(t, 1f + stay) - stay * 0.5f);
-		return Mathf.Cos(t2 * (float)Mathf.PI);
+		return Mathf.Cos(t2 * Mathf.PI);
 	}
 }

@@ -175,7 +175,7 @@ public class Cannon : MonoBehaviour, INetMessageHandler
 
 	private void AddToCannon(BallPerson bp)
 	{
-		if (bp != null && (double)timeSinceFired > 1.0)
+		if (bp != null && timeSinceFired > 1.0)
 		{
 			power = 0f;
 			timeInCannon = 0f;
