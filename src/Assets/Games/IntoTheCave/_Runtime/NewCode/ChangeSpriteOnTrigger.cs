@@ -17,8 +17,7 @@ public class ChangeSpriteOnTrigger : MonoBehaviour
 	{
 		if (!(other != WorldWhiteBallController3D.instance.sphereCollider))
 		{
-			Collider component = GetComponent<Collider>();
-			component.enabled = false;
+			GetComponent<Collider>().enabled = false;
 			spriteRenderer.sprite = hitSprite;
 			if (!string.IsNullOrEmpty(hitSound))
 			{

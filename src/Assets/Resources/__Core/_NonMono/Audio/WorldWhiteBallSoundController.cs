@@ -40,8 +40,7 @@ public class WorldWhiteBallSoundController : MonoBehaviour
 
     public void EnableControls()
     {
-        WorldWhiteBallController3D componentInParent = base.GetComponentInParent<WorldWhiteBallController3D>();
-        componentInParent.EnableControls();
+        base.GetComponentInParent<WorldWhiteBallController3D>().EnableControls();
     }
 
     private void Update()
