@@ -351,7 +351,7 @@ public class AimManagerBase
         }
         else
         {
-            PridedexUtils.GetProjectedPoint2D(whiteBall.aimStickPositionFocusEased.x, whiteBall.aimStickPositionFocusEased.y, (disAngle) * whiteBall.focusedAimMultiplier * 0.017453292f * extraFocusMultiplier + lockOnAngle * Mathf.Deg2Rad, ref whiteBall.aimStickPositionFocusEased);
+            PridedexUtils.GetProjectedPoint2D(whiteBall.aimStickPositionFocusEased.x, whiteBall.aimStickPositionFocusEased.y, (disAngle) * whiteBall.focusedAimMultiplier * Mathf.Deg2Rad * extraFocusMultiplier + lockOnAngle * Mathf.Deg2Rad, ref whiteBall.aimStickPositionFocusEased);
             whiteBall.aimStickPositionEased = Vector2.Lerp(whiteBall.aimStickPositionEased, whiteBall.aimStickPositionFocusEased, 0.25f + percentOfFocusAim * 0.5f);
         }
     }

@@ -49,11 +49,11 @@ public class PicnicBasket : MonoBehaviour
             lidTime += Time.deltaTime;
             if (lidTime <= 1f)
             {
-                tv.y = Mathf.Sin(lidTime * 3.1415927f) * 5f + (1f - lidTime) * 3.77f;
+                tv.y = Mathf.Sin(lidTime * Mathf.PI) * 5f + (1f - lidTime) * 3.77f;
                 tv.x = 5.4f * lidTime;
                 lidObject.transform.localPosition = tv;
                 tv = Vector3.zero;
-                tv.z = Mathf.Sin(lidTime * 3.1415927f) * 35f;
+                tv.z = Mathf.Sin(lidTime * Mathf.PI) * 35f;
                 lidObject.transform.localEulerAngles = tv;
             }
             else
@@ -71,11 +71,11 @@ public class PicnicBasket : MonoBehaviour
                     Transform transform = basketPieces[j].transform;
                     Vector3 offset = piecesOffsets[j];
                     tv = transform.localPosition;
-                    tv.y = Mathf.Sin(basketPiecesTime * 3.1415927f) * offset.y + (1f - basketPiecesTime);
+                    tv.y = Mathf.Sin(basketPiecesTime * Mathf.PI) * offset.y + (1f - basketPiecesTime);
                     tv.x = offset.x * basketPiecesTime;
                     transform.localPosition = tv;
                     tv = Vector3.zero;
-                    tv.z = Mathf.Sin(basketPiecesTime * 3.1415927f) * offset.z;
+                    tv.z = Mathf.Sin(basketPiecesTime * Mathf.PI) * offset.z;
                     transform.localEulerAngles = tv;
                 }
             }

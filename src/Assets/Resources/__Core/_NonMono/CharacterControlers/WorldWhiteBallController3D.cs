@@ -185,7 +185,7 @@ public class WorldWhiteBallController3D : MonoBehaviour
         }
         this.timeSinceFollowPoly = 0f;
         this.currentRailPosition += Time.deltaTime * this.railTravelSpeed * this.railTravelDirection;
-        float sinFactor = 0.5f - Mathf.Cos(this.currentRailPosition * this.railTravelDirection * 3.1415927f * 2f) * 0.5f;
+        float sinFactor = 0.5f - Mathf.Cos(this.currentRailPosition * this.railTravelDirection * Mathf.PI * 2f) * 0.5f;
         this.currentRailPosition += Time.deltaTime * sinFactor * this.railTravelSinExtra * this.railTravelDirection;
         this.followPoly.GetPointOnPoly(ref this.tv, Mathf.Clamp(this.currentRailPosition, 0f, 1f));
         this.tv = this.followPoly.transform.InverseTransformPoint(this.tv);
