@@ -250,34 +250,34 @@ public class LevelMultiplayerGridController : BallRespawnPoint
 				pos.z = (float)fromCell.transform.position.z;
 			} else
 			{
-				int num1 = 0, num2 = -1;
-				GridCell cell1 = null, cell3 = null;
+				int dist = 0, closestDist = -1;
+				GridCell closestCell = null, cell = null;
 				
 				for (int row = 0; row < this.gridNumCols; row++)
 				{
 					for (int col = 0; col < this.gridNumCols; col++)
 					{
-						cell3 = this.boardCells[row, col];
+						cell = this.boardCells[row, col];
 						
 						
-						if (cell3.IsDead() != isDead)
+						if (cell.IsDead() != isDead)
 						{
 							continue;
 						}
 						
-						num1 = (fromCell.cellXI - cell3.cellXI) * (fromCell.cellXI - cell3.cellXI) + (fromCell.cellZI - cell3.cellZI) * (fromCell.cellZI - cell3.cellZI);
-						if ((cell1 == null || num1 < num2) && cell3 != null)
+						dist = (fromCell.cellXI - cell.cellXI) * (fromCell.cellXI - cell.cellXI) + (fromCell.cellZI - cell.cellZI) * (fromCell.cellZI - cell.cellZI);
+						if ((closestCell == null || dist < closestDist) && cell != null)
 						{
-							num2 = num1;
-							cell1 = cell3;
+							closestDist = dist;
+							closestCell = cell;
 						}
 						
 					}
 				}
-				if (cell1 != null)
+				if (closestCell != null)
 				{
-					pos.x = (float)cell1.transform.position.x;
-					pos.z = (float)cell1.transform.position.z;
+					pos.x = (float)closestCell.transform.position.x;
+					pos.z = (float)closestCell.transform.position.z;
 				}
 			}
 		}
@@ -302,46 +302,46 @@ public class LevelMultiplayerGridController : BallRespawnPoint
 				pos.z = (float)fromCell.transform.position.z;
 			} else
 			{
-				int num1 = 0, num2 = -1, num3 = -1;
-				GridCell cell1 = null, cell2 = null, cell3 = null;
+				int dist = 0, closestDist = -1, closestFreeDist = -1;
+				GridCell closestCell = null, closestFreeCell = null, cell = null;
 				
 				for (int row = 0; row < this.gridNumCols; row++)
 				{
 					for (int col = 0; col < this.gridNumCols; col++)
 					{
-						cell3 = this.boardCells[row, col];
+						cell = this.boardCells[row, col];
 						
-						if (cell3.IsDead() || cell3.marked)
+						if (cell.IsDead() || cell.marked)
 						{
 							continue;
 						}
 						
-						num1 = (fromCell.cellXI - cell3.cellXI) * (fromCell.cellXI - cell3.cellXI) + (fromCell.cellZI - cell3.cellZI) * (fromCell.cellZI - cell3.cellZI);
-						if ((cell1 == null || num1 < num2) && cell3 != null)
+						dist = (fromCell.cellXI - cell.cellXI) * (fromCell.cellXI - cell.cellXI) + (fromCell.cellZI - cell.cellZI) * (fromCell.cellZI - cell.cellZI);
+						if ((closestCell == null || dist < closestDist) && cell != null)
 						{
-							num2 = num1;
-							cell1 = cell3;
+							closestDist = dist;
+							closestCell = cell;
 						}
-						if (cell2 == null || num1 < num3)
+						if (closestFreeCell == null || dist < closestFreeDist)
 						{
-							if (!this.IsBallOccupyingCell(cell3, BallPerson.BallPersonType.Count))
+							if (!this.IsBallOccupyingCell(cell, BallPerson.BallPersonType.Count))
 							{
-								num3 = num1;
-								cell2 = cell3;
+								closestFreeDist = dist;
+								closestFreeCell = cell;
 							}
 						}
 					}
 				}
-				if (cell1 != null)
+				if (closestCell != null)
 				{
-					pos.x = (float)cell1.transform.position.x;
-					pos.z = (float)cell1.transform.position.z;
+					pos.x = (float)closestCell.transform.position.x;
+					pos.z = (float)closestCell.transform.position.z;
 				}
-				if (cell2 != null)
+				if (closestFreeCell != null)
 				{
-					pos.x = (float)cell2.transform.position.x;
-					pos.z = (float)cell2.transform.position.z;
-					cell2.UnMark();
+					pos.x = (float)closestFreeCell.transform.position.x;
+					pos.z = (float)closestFreeCell.transform.position.z;
+					closestFreeCell.UnMark();
 				}
 			}
 		}
