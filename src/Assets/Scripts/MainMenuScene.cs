@@ -66,17 +66,17 @@ public class MainMenuScene : MonoBehaviour
             timeSinceLastJump += Time.deltaTime;
             if (Physics.Raycast(myRay, out myRayHit, 20f) && myRayHit.collider.CompareTag("Furniture"))
             {
-                float num = earthHeightTexture.GetPixel(Mathf.FloorToInt(myRayHit.textureCoord.x * (float)earthHeightTexture.width), Mathf.FloorToInt(myRayHit.textureCoord.y * (float)earthHeightTexture.height)).r;
+                float height = earthHeightTexture.GetPixel(Mathf.FloorToInt(myRayHit.textureCoord.x * (float)earthHeightTexture.width), Mathf.FloorToInt(myRayHit.textureCoord.y * (float)earthHeightTexture.height)).r;
                 if (targetWhiteBallOffset < -0.9f)
                 {
-                    currentWhiteBallOffset = (targetWhiteBallOffset = num);
+                    currentWhiteBallOffset = (targetWhiteBallOffset = height);
                 }
-                if (Mathf.Abs(num - targetWhiteBallOffset) > 0.35f && timeSinceLastJump > 2f)
+                if (Mathf.Abs(height - targetWhiteBallOffset) > 0.35f && timeSinceLastJump > 2f)
                 {
                     whiteBallAnimator.Play("JumpQuick");
                     timeSinceLastJump = 0f;
                 }
-                targetWhiteBallOffset = num;
+                targetWhiteBallOffset = height;
                 whiteBallBlankBallPerson.isOverWater = targetWhiteBallOffset < seaLevel;
             }
             if (targetWhiteBallOffset > 0f)

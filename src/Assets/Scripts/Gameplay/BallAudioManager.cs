@@ -346,6 +346,6 @@ public class BallAudioManager
 
     public void PlayStep()
     {
-        float num2 = Random.Range(0.5f, 1f);
+        float stepVol = Random.Range(0.5f, 1f);
     }
 }

@@ -235,7 +235,7 @@ public class LightHouseBulbHolder : MonoBehaviour
 
     private void FixedUpdate()
     {
-        float num = ((bulbHolderState <= BulbHolderStates.Spinning) ? loweredY : raisedY);
+        float targetY = ((bulbHolderState <= BulbHolderStates.Spinning) ? loweredY : raisedY);
         if (bulbHolderState != BulbHolderStates.Idle)
         {
             tv = base.transform.eulerAngles;
@@ -250,8 +250,8 @@ public class LightHouseBulbHolder : MonoBehaviour
         tv.x = 90f;
         bulbStandingPlace.transform.localEulerAngles = tv;
         tv = base.transform.position;
-        bool flag = Mathf.Abs(num - tv.y) > 0.05f;
-        tv.y = Mathf.Lerp(tv.y, num, raisingSpeed);
+        bool isMoving = Mathf.Abs(targetY - tv.y) > 0.05f;
+        tv.y = Mathf.Lerp(tv.y, targetY, raisingSpeed);
         base.transform.position = tv;
         straightOnTransform.rotation = Quaternion.identity;
         switch (bulbHolderState)
@@ -337,7 +337,7 @@ public class LightHouseBulbHolder : MonoBehaviour
                         }
                     case BlackBallStates.ScrewedIn:
                         {
-                            if (flag)
+                            if (isMoving)
                             {
                                 SetBlackBallState(BlackBallStates.Raising);
                             }
@@ -345,7 +345,7 @@ public class LightHouseBulbHolder : MonoBehaviour
                         }
                     case BlackBallStates.Raising:
                         {
-                            if (!flag)
+                            if (!isMoving)
                             {
                                 if (bulbHolderState >= BulbHolderStates.Raised)
                                 {

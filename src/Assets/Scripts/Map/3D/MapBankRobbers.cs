@@ -19,10 +19,10 @@ public class MapBankRobbers : MonoBehaviour
         }
         else if (levelMarker.isComplete())
         {
-            ColliderWithDelegates[] componentsInChildren = GetComponentsInChildren<ColliderWithDelegates>();
-            for (int i = 0; i < componentsInChildren.Length; i++)
+            ColliderWithDelegates[] colliders = GetComponentsInChildren<ColliderWithDelegates>();
+            for (int i = 0; i < colliders.Length; i++)
             {
-                componentsInChildren[i].OnTriggerEnterDelegate += OnTriggerEnter;
+                colliders[i].OnTriggerEnterDelegate += OnTriggerEnter;
             }
         }
         else

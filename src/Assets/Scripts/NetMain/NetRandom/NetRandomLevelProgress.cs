@@ -338,12 +338,12 @@ public static class NetRandomLevelProgress
 
 	public static bool HasEnoughPlayers(MultiplayerMenuLevelData.NetRandomLevelData ld)
 	{
-		int num = 0;
+		int playerCount = 0;
 		// active lobby players has been shifted to an object
-		if (MultiplayerMenuLevelData.lobbyType == MultiplayerMenuLevelData.LobbyType.kLocal) num = MultiplayerMenuLobbyLocal2Controller.GetActivePlayers();
-		else if (MultiplayerMenuLevelData.lobbyType == MultiplayerMenuLevelData.LobbyType.kOnline) num = Rugs.XNet.Core.GetInstance().GetMatchmaking().GetCurrentLobby().GetPlayers().Count;
+		if (MultiplayerMenuLevelData.lobbyType == MultiplayerMenuLevelData.LobbyType.kLocal) playerCount = MultiplayerMenuLobbyLocal2Controller.GetActivePlayers();
+		else if (MultiplayerMenuLevelData.lobbyType == MultiplayerMenuLevelData.LobbyType.kOnline) playerCount = Rugs.XNet.Core.GetInstance().GetMatchmaking().GetCurrentLobby().GetPlayers().Count;
 
-		return (num >= ld.minPlayers) && (num <= ld.maxPlayers);
+		return (playerCount >= ld.minPlayers) && (playerCount <= ld.maxPlayers);
 	}
 
 	private static string PickRandomLevel()
