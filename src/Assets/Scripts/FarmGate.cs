@@ -44,8 +44,8 @@ public class FarmGate : MonoBehaviour
 
     void OnCollisionEnter(Collision col)
     {
-        BallPerson player = BallPersonHelpers.GetBallPersonFromCollision(col);
-        if (player == null || player.playerControlled)
+        BallPerson ball = BallPersonHelpers.GetBallPersonFromCollision(col);
+        if (ball == null || ball.playerControlled)
         {
             return;
         }
@@ -54,8 +54,8 @@ public class FarmGate : MonoBehaviour
         particleSystem.Play();
         collider.enabled = false;
         spriteRenderer.enabled = false;
-        player.attemptKnockOver(20, true);
-        player.PlaySound("LONGCROPS_FENCE_SMASH", false);
+        ball.attemptKnockOver(20, true);
+        ball.PlaySound("LONGCROPS_FENCE_SMASH", false);
 
     }
 

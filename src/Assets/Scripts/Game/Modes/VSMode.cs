@@ -325,15 +325,15 @@ public class VSMode : LevelMode
 			return null;
 		}
 		GameObject ballObject = (GameObject)MonoBehaviour.Instantiate(resource, position, Quaternion.identity);
-		BallPerson cachedComponent = ballObject.GetComponent<BallPerson>();
+		BallPerson ballPerson = ballObject.GetComponent<BallPerson>();
 		if (!NetLobbyManager.GetInstance().IsOnline() || (NetLobbyManager.GetInstance().IsOnline() && NetLobbyManager.GetInstance().IsHost()))
 		{
 			NetworkObjID networkObjID = (NetworkObjID)ballObject.AddComponent(typeof(NetworkObjID));
-			cachedComponent.NetReset();
-			cachedComponent.NetInit();
+			ballPerson.NetReset();
+			ballPerson.NetInit();
 		}
-		LevelController.instance.RegisterBallPerson(cachedComponent, -1);
-		return cachedComponent;
+		LevelController.instance.RegisterBallPerson(ballPerson, -1);
+		return ballPerson;
 	}
 
 	public override void OnBallResurrected(BallPerson ball)
