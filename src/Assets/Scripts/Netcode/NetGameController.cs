@@ -39,7 +39,7 @@ public class NetGameController : MonoBehaviour
 
     public NetGameController()
     {
-        ballPeople = new BallPerson[(int)4];
+        ballPeople = new BallPerson[4];
     }
 
     public static NetGameController GetInstance()

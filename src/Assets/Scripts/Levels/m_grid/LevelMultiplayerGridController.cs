@@ -73,8 +73,8 @@ public class LevelMultiplayerGridController : BallRespawnPoint
 			Transform child = this.GridCellContainer.GetChild(i);
 			var cell = new LevelMultiplayerGridController.GridCell();
 			cell.transform = child;
-			cell.cellXI = Mathf.RoundToInt(this.gridNumColsHalfCell + (float)child.position.x / this.squareSize);
-			cell.cellZI = Mathf.RoundToInt(this.gridNumColsHalfCell + (float)child.position.z / this.squareSize);
+			cell.cellXI = Mathf.RoundToInt(this.gridNumColsHalfCell + child.position.x / this.squareSize);
+			cell.cellZI = Mathf.RoundToInt(this.gridNumColsHalfCell + child.position.z / this.squareSize);
 			try
 			{
 				this.boardCells[cell.cellXI, cell.cellZI] = cell;
@@ -231,8 +231,8 @@ public class LevelMultiplayerGridController : BallRespawnPoint
 		
 		if (gridCell != null && !gridCell.IsDead())
 		{
-			pos.x = (float)gridCell.transform.position.x;
-			pos.z = (float)gridCell.transform.position.z;
+			pos.x = gridCell.transform.position.x;
+			pos.z = gridCell.transform.position.z;
 		}
 		
 		return pos;
@@ -246,8 +246,8 @@ public class LevelMultiplayerGridController : BallRespawnPoint
 		{
 			if (fromCell.IsDead() == isDead)
 			{
-				pos.x = (float)fromCell.transform.position.x;
-				pos.z = (float)fromCell.transform.position.z;
+				pos.x = fromCell.transform.position.x;
+				pos.z = fromCell.transform.position.z;
 			} else
 			{
 				int dist = 0, closestDist = -1;
@@ -276,8 +276,8 @@ public class LevelMultiplayerGridController : BallRespawnPoint
 				}
 				if (closestCell != null)
 				{
-					pos.x = (float)closestCell.transform.position.x;
-					pos.z = (float)closestCell.transform.position.z;
+					pos.x = closestCell.transform.position.x;
+					pos.z = closestCell.transform.position.z;
 				}
 			}
 		}
@@ -298,8 +298,8 @@ public class LevelMultiplayerGridController : BallRespawnPoint
 		{
 			if (!fromCell.IsDead() && !this.IsBallOccupyingCell(fromCell, ignoreBallType))
 			{
-				pos.x = (float)fromCell.transform.position.x;
-				pos.z = (float)fromCell.transform.position.z;
+				pos.x = fromCell.transform.position.x;
+				pos.z = fromCell.transform.position.z;
 			} else
 			{
 				int dist = 0, closestDist = -1, closestFreeDist = -1;
@@ -334,13 +334,13 @@ public class LevelMultiplayerGridController : BallRespawnPoint
 				}
 				if (closestCell != null)
 				{
-					pos.x = (float)closestCell.transform.position.x;
-					pos.z = (float)closestCell.transform.position.z;
+					pos.x = closestCell.transform.position.x;
+					pos.z = closestCell.transform.position.z;
 				}
 				if (closestFreeCell != null)
 				{
-					pos.x = (float)closestFreeCell.transform.position.x;
-					pos.z = (float)closestFreeCell.transform.position.z;
+					pos.x = closestFreeCell.transform.position.x;
+					pos.z = closestFreeCell.transform.position.z;
 					closestFreeCell.UnMark();
 				}
 			}
@@ -360,7 +360,7 @@ public class LevelMultiplayerGridController : BallRespawnPoint
 		ballPerson.rb.isKinematic = false;
 		ballPerson.MoveToLayer(KEY.LAYER_SPECIAL_ITEM_ONLY);
 		ballPerson.OnVelocityDownSetLayerTo = KEY.LAYER_BALL;
-		ballPerson.ballActions.Clear(false).Freeze(ballPerson, 0.0f).Wait(0.1f).UnFreeze(ballPerson, 0.0f).JumpTo(ballPerson, this.tv + Vector3.up, (float)2.0f, true, false);
+		ballPerson.ballActions.Clear(false).Freeze(ballPerson, 0.0f).Wait(0.1f).UnFreeze(ballPerson, 0.0f).JumpTo(ballPerson, this.tv + Vector3.up, 2.0f, true, false);
 		if (ballPerson.playerControlled)
 		{
 			ballPerson.ballActions.Wait(2.5f).CallFunction(ballPerson, new BallAction.FunctionCall(this.UseUpLife), 0.0f, true);
@@ -427,10 +427,10 @@ public class LevelMultiplayerGridController : BallRespawnPoint
 			set 
 			{ 
 				_transform = value;
-				this.bC = ((Component)this.transform).GetComponent<BoxCollider>();
-				this.anim = ((Component)this.transform).GetComponent<Animator>();
+				this.bC = this.transform.GetComponent<BoxCollider>();
+				this.anim = this.transform.GetComponent<Animator>();
 				this.ps = transform.GetComponentInChildren<ParticleSystem>();
-				this.flameSpriteRenderer = ((Component)_transform.Find("Top/wicky_wild_wild_west/forest_flame_0001")).gameObject.GetComponent<SpriteRenderer>();
+				this.flameSpriteRenderer = _transform.Find("Top/wicky_wild_wild_west/forest_flame_0001").gameObject.GetComponent<SpriteRenderer>();
 			}
 		}
 		
