@@ -189,7 +189,7 @@ public class LevelPirateShipManager : MonoBehaviour
 			BallPerson.WhiteBall1.ballActions.Clear(false);
 			BallPerson.WhiteBall1.playFaceAnimation(KEY.Happy, false);
 			WhiteBallController.P1.disablePlayerControl = true;
-			BallPerson.WhiteBall1.currentWalkAngle = (float)3.14159274;
+			BallPerson.WhiteBall1.currentWalkAngle = Mathf.PI;
 			BallPerson.WhiteBall1.facingAngle = 0f;
 			BallPerson.WhiteBall1.currentWalkSpeed = 2f;
 			BallPerson.WhiteBall1.walkAngleTimeOut = 1.5f;
@@ -231,7 +231,7 @@ public class LevelPirateShipManager : MonoBehaviour
 			{
 				sicknessControllWobble = 0f;
 			}
-			this.controlAdjuster.rotationMovement = -sicknessControllWobble * Mathf.Sin(Time.timeSinceLevelLoad * 2f) * (float)3.1415926535 * 0.05f;
+			this.controlAdjuster.rotationMovement = -sicknessControllWobble * Mathf.Sin(Time.timeSinceLevelLoad * 2f) * Mathf.PI * 0.05f;
 			if (this.feelingSick)
 			{				
 				var animState = BallPerson.WhiteBall1.animator.GetCurrentAnimatorStateInfo(1);
