@@ -22,7 +22,7 @@ public class GolfLevelDisplay : MonoBehaviour
     StringBuilder stringBuilderShots = new StringBuilder(64);
     StringBuilder stringBuilderTime = new StringBuilder(64);
 
-    ushort netObjectId = 65535;
+    ushort netObjectId = NetworkObjID.NET_ID_NULL;
     ushort lastPktSequence;
 
     void Start()
@@ -43,10 +43,10 @@ public class GolfLevelDisplay : MonoBehaviour
 
     public void OnDestroy()
     {
-        if (netObjectId != 65535)
+        if (netObjectId != NetworkObjID.NET_ID_NULL)
         {
             NetLobbyManager.GetInstance().UnregisterNetObject(netObjectId);
-            netObjectId = 65535;
+            netObjectId = NetworkObjID.NET_ID_NULL;
         }
     }
 

@@ -28,8 +28,8 @@ public class GraveStoneController : MonoBehaviour, INetMessageHandler
     ColliderWithDelegates colWithDel;
     ReboundManager reboundManager;
 
-    ushort netObjectId = 65535;
-    ushort lastCollideWhiteBallObjId = 65535;
+    ushort netObjectId = NetworkObjID.NET_ID_NULL;
+    ushort lastCollideWhiteBallObjId = NetworkObjID.NET_ID_NULL;
 
     GraveStates graveState
     {
@@ -138,10 +138,10 @@ public class GraveStoneController : MonoBehaviour, INetMessageHandler
 
     void OnDestroy()
     {
-        if(netObjectId != 65535)
+        if(netObjectId != NetworkObjID.NET_ID_NULL)
         {
             NetLobbyManager.GetInstance().UnregisterNetObject(netObjectId);
-            netObjectId = 65535;
+            netObjectId = NetworkObjID.NET_ID_NULL;
         }
 
 		if(colWithDel != null)
@@ -259,7 +259,7 @@ public class GraveStoneController : MonoBehaviour, INetMessageHandler
     
     public void NetInit()
     {
-        if(netObjectId != 65535)
+        if(netObjectId != NetworkObjID.NET_ID_NULL)
         {
             NetReset();
         }
@@ -269,10 +269,10 @@ public class GraveStoneController : MonoBehaviour, INetMessageHandler
 
     public void NetReset()
     {
-        if (netObjectId != 65535)
+        if (netObjectId != NetworkObjID.NET_ID_NULL)
         {
             NetLobbyManager.GetInstance().UnregisterNetObject(netObjectId);
-            netObjectId = 65535;
+            netObjectId = NetworkObjID.NET_ID_NULL;
         }
     }
 
@@ -321,7 +321,7 @@ public class GraveStoneController : MonoBehaviour, INetMessageHandler
         if (lbm.IsOnline() && stateChanged == true)
         {
             stateChanged = false;
-            GraveStoneStateNetMessage msg = MemoryPoolManager.Alloc<GraveStoneStateNetMessage>(this, 65535);
+            GraveStoneStateNetMessage msg = MemoryPoolManager.Alloc<GraveStoneStateNetMessage>(this, NetworkObjID.NET_ID_NULL);
             msg.graveState = (byte)_graveState;
             msg.playerChanged = lastCollideWhiteBallObjId;
             NetLobbyManager.GetInstance().AddPriorityMessage(msg, PacketPriority.Priority.kVeryHigh);
