@@ -61,11 +61,11 @@ public class BallBehaviourGiantSpiderLeg : BallBehaviour
         {
             return;
         }
-        int num = legs.Count;
+        int i = legs.Count;
 
-        while ((num = num - 1) >= 0)
+        while ((i = i - 1) >= 0)
         {
-            legs[num].DetatchLeg(true);
+            legs[i].DetatchLeg(true);
         }
     }
 
@@ -150,21 +150,21 @@ public class BallBehaviourGiantSpiderLeg : BallBehaviour
         float m = this.tv.magnitude;
         if (this.isAttached && m > this.legMaxLength)
         {
-            float num = (m - this.legMaxLength) / this.legMaxLength;
-            this.tv2 = this.tv * num;
+            float overstretch = (m - this.legMaxLength) / this.legMaxLength;
+            this.tv2 = this.tv * overstretch;
             ballPerson.rb.velocity *= 0.88f;
-            ballPerson.rb.AddForce(this.tv.normalized * 200f * num);
+            ballPerson.rb.AddForce(this.tv.normalized * 200f * overstretch);
             m = this.legTopLength + this.legBottomLength;
         }
 
         float y = Mathf.Cos((this.tv.sqrMagnitude + this.legTopLength * this.legTopLength + this.legBottomLength * this.legBottomLength) / (2f * m * this.legTopLength));
-        float num2 = this.legTopLength * this.legTopLength - (this.tv * 0.5f).sqrMagnitude;
-        float num3 = 1f;
-        if (num2 > 0f)
+        float kneeHeightSqr = this.legTopLength * this.legTopLength - (this.tv * 0.5f).sqrMagnitude;
+        float kneeHeight = 1f;
+        if (kneeHeightSqr > 0f)
         {
-            num3 = Mathf.Max(1f, Mathf.Sqrt(num2));
+            kneeHeight = Mathf.Max(1f, Mathf.Sqrt(kneeHeightSqr));
         }
-        this.kneePosition = this.tv * 0.5f + Vector3.up * num3;
+        this.kneePosition = this.tv * 0.5f + Vector3.up * kneeHeight;
         this.legLine.MovePointTo(this.kneePosition, 1);
         return false;
     }
