@@ -128,8 +128,7 @@ public class BallBehaviourGiantSpiderLeg : BallBehaviour
         {
             this.tv = ballPerson.spriteContainer.transform.InverseTransformPoint(BallPerson.BlackBall.GetPosition());
             this.legLine.MovePointTo(this.tv, 2);
-            Vector3 position = ballPerson.spriteContainer.transform.TransformPoint(this.tv);
-            this.legJuiceParticles.transform.position = position;
+            this.legJuiceParticles.transform.position = ballPerson.spriteContainer.transform.TransformPoint(this.tv);
         }
         else
         {

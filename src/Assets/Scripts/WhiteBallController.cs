@@ -1580,8 +1580,7 @@ public class WhiteBallController : MonoBehaviour
             Vibrate(0.2f * speed, 0.96f * speed, 0.2f, 0.6f);
 
             BallCollisionData data = ballPerson.NotifyDirectionChange(vector);
-            GameObject newColliderObject = data.otherObject;
-            aimingAtThisGameObject = newColliderObject;
+            aimingAtThisGameObject = data.otherObject;
             if (aimingAtThisGameObject != null)
             {
                 if (data._otherBall)
