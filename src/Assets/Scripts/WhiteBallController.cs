@@ -1547,9 +1547,9 @@ public class WhiteBallController : MonoBehaviour
             walkReleasedSinceFire = !player.Input.IsWalking();
             speed *= 1.2f;
 
-            Vector3 vector = new Vector3(0f, 0f, 0f);
-            vector.x += Mathf.Cos(angle);
-            vector.z += Mathf.Sin(angle);
+            Vector3 firePower = new Vector3(0f, 0f, 0f);
+            firePower.x += Mathf.Cos(angle);
+            firePower.z += Mathf.Sin(angle);
             if (backSpin == true)
             {
                 speed *= lowPowerPercent;
@@ -1560,8 +1560,8 @@ public class WhiteBallController : MonoBehaviour
                 player.Input.VibrateSpecial(PPVibrateHD.HIT_CUE_FAST);
             }
 
-            vector = vector * fireForceMultiplier * speed * customFireForceMultiplier;
-            rb.velocity = vector * Time.fixedDeltaTime;
+            firePower = firePower * fireForceMultiplier * speed * customFireForceMultiplier;
+            rb.velocity = firePower * Time.fixedDeltaTime;
 
             if (applyFireToLastVelocity)
             {
@@ -1579,28 +1579,28 @@ public class WhiteBallController : MonoBehaviour
 
             Vibrate(0.2f * speed, 0.96f * speed, 0.2f, 0.6f);
 
-            BallCollisionData data = ballPerson.NotifyDirectionChange(vector);
+            BallCollisionData data = ballPerson.NotifyDirectionChange(firePower);
             aimingAtThisGameObject = data.otherObject;
             if (aimingAtThisGameObject != null)
             {
                 if (data._otherBall)
                 {
-                    this.ballPerson.notifyAllWhiteBallCueue(ballPerson, data._otherBall, vector);
+                    this.ballPerson.notifyAllWhiteBallCueue(ballPerson, data._otherBall, firePower);
                 }
                 else
                 {
-                    this.ballPerson.notifyAllWhiteBallCueue(ballPerson, null, vector);
+                    this.ballPerson.notifyAllWhiteBallCueue(ballPerson, null, firePower);
                 }  
             }
             else
             {
-                this.ballPerson.notifyAllWhiteBallCueue(ballPerson, null, vector);
+                this.ballPerson.notifyAllWhiteBallCueue(ballPerson, null, firePower);
             }
 
 
             if (OnDelegateWhiteBallCueued != null)
             {
-                OnDelegateWhiteBallCueued(this.ballPerson, null, vector);
+                OnDelegateWhiteBallCueued(this.ballPerson, null, firePower);
             }
 
 

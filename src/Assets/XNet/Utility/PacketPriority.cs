@@ -78,12 +78,12 @@ namespace Rugs.XNet.Utility
 
         public int GetNumMessagesWritten()
         {
-            int num = 0;
+            int total = 0;
             for (int i = 0; i < pools.Length; i++)
             {
-                num += pools[ i ].GetNumMessagesWritten();
+                total += pools[ i ].GetNumMessagesWritten();
             }
-            return num;
+            return total;
         }
 
 
