@@ -258,13 +258,13 @@ internal class PridedexUtils
 			return false;  // No Collision
         }
 
-		float phyh = Mathf.Cos(Mathf.Asin(d / radius)) * radius;
-		if (t + phyh < 0)
+		float halfChord = Mathf.Cos(Mathf.Asin(d / radius)) * radius;
+		if (t + halfChord < 0)
         {
 			return false;
         }
 
-		t -= phyh;  // distance from circle center (nearest line point) to intersect points
+		t -= halfChord;  // distance from circle center (nearest line point) to intersect points
 		if (t < 0)
         {
 			x = 0;

@@ -281,8 +281,8 @@ public class Snowball : MonoBehaviour
         }
 
         TablePoly.TableHole closestPocket = TableManager.instance.GetClosestPocket(transform.position);
-        float sqrDist = (closestPocket.GetGlobalPosition() - transform.position).magnitude;
-        if (sqrDist < 8f)
+        float pocketDistance = (closestPocket.GetGlobalPosition() - transform.position).magnitude;
+        if (pocketDistance < 8f)
         {
             inHole = true;
             currentHole = closestPocket;

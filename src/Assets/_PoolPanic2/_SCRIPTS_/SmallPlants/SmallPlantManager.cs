@@ -122,8 +122,8 @@ public class SmallPlantManager : MonoBehaviour
             if(!sp.autoGrow || smashingThem)
             {  
                 tv              = sp.transform.position;  
-                float xx        = sp.transform.position.x - postion.x, dy = sp.transform.position.z - postion.z;
-                float sqrDist   = xx * xx + dy * dy;  
+                float dx        = sp.transform.position.x - postion.x, dy = sp.transform.position.z - postion.z;
+                float sqrDist   = dx * dx + dy * dy;  
 
                 if(sqrDist > sprayRadiusSq)
                     continue;   
