@@ -252,10 +252,10 @@ public class BallFlareController : MonoBehaviour
 
     public static PocketFlareController CreatePocketFlare(Vector3 position)
     {
-        var go3 = Resources.Load<GameObject> ("_Prefabs/PocketFlare");
-        var go2 = Instantiate(go3);
-        PocketFlareController pocketFlare = go2.GetComponent<PocketFlareController>();
-        go2.transform.position = position;
+        var prefab = Resources.Load<GameObject> ("_Prefabs/PocketFlare");
+        var flareObject = Instantiate(prefab);
+        PocketFlareController pocketFlare = flareObject.GetComponent<PocketFlareController>();
+        flareObject.transform.position = position;
 
         return pocketFlare;
     }
