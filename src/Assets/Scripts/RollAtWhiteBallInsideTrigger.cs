@@ -17,7 +17,7 @@ public class RollAtWhiteBallInsideTrigger : MonoBehaviour {
 			currentTimer -= Time.deltaTime;
 			if(currentTimer<0f)
 			{
-				BallPerson player = (BallPerson)BallPerson.GetClosestNonFrozenBall( BallPerson.WhiteBall1.positionStore, 20f, BallPerson.BallPersonType.White, BallPerson.BallPersonType.Count , null, null);
+				BallPerson player = BallPerson.GetClosestNonFrozenBall( BallPerson.WhiteBall1.positionStore, 20f, BallPerson.BallPersonType.White, BallPerson.BallPersonType.Count , null, null);
 				if (player != null)
 				{
 					player.ballActions.Clear(false);

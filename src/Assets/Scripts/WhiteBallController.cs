@@ -419,7 +419,7 @@ public class WhiteBallController : MonoBehaviour
 
         if (powerUps.Count > 0)
         {
-            PowerUpController.PowerUpTypes type = (PowerUpController.PowerUpTypes)powerUps[0];
+            PowerUpController.PowerUpTypes type = powerUps[0];
             switch (type)
             {
                 case PowerUpController.PowerUpTypes.JumpSmash:

@@ -24,8 +24,8 @@ namespace Rugs.XNet.Unity.UI
       w -= 20.0f;
       h -= 40.0f;
 
-      float panelW = (float)w / 32.0f;
-      float panelH = (float)h / 32.0f;
+      float panelW = w / 32.0f;
+      float panelH = h / 32.0f;
 
       if (panelData != null)
       {

@@ -75,7 +75,7 @@ namespace Rugs.XNet.Unity
 
         GameObject prefab = (GameObject)Resources.Load("_Prefabs/XNetSetup");
 
-        GameObject gmi = (GameObject) Instantiate( prefab );
+        GameObject gmi = Instantiate( prefab );
       }
 
       return s_instance;

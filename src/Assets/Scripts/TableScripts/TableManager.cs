@@ -174,7 +174,7 @@ public class TableManager : MonoBehaviour {
         position.y = 0f;
         TablePoly.TableHole hole = tablePoly.AddHole(position, size, mayFall, false, closeInXSeconds, ejectDirection, ejectDuration, ejectDistance);
         if (hole != null && createBerm && bermPrefab != null) {
-            GameObject berm = (GameObject)Instantiate(bermPrefab, hole.GetGlobalPosition(), Quaternion.identity);
+            GameObject berm = Instantiate(bermPrefab, hole.GetGlobalPosition(), Quaternion.identity);
             berm.transform.parent = hole.holeMarker.transform;
             berm.transform.localScale = Vector3.one * size;
         }

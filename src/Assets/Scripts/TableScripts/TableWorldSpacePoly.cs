@@ -276,7 +276,7 @@ public class TablePoly : MonoBehaviour {
             } else {
                 holeMarker.transform.localPosition = position;
             }
-            this.collider.center = position - holeMarker.transform.localPosition + Vector3.down * (((float)collider.height / 2) - ((float)collider.radius / 2));
+            this.collider.center = position - holeMarker.transform.localPosition + Vector3.down * ((collider.height / 2) - (collider.radius / 2));
 
             holeShading.transform.localScale = Vector3.one * this.currentSize * .54f;
             holeShading.transform.position = table.transform.TransformPoint(position) + Vector3.up * MIN_HOLE_SIZE;

@@ -166,7 +166,7 @@ public class SkullTotem : MonoBehaviour
                 {
                 
 
-                    int rowOfBoss = (int)Mathf.Max(Mathf.Min(2, boss.rowCount-2), 0);
+                    int rowOfBoss = Mathf.Max(Mathf.Min(2, boss.rowCount-2), 0);
                     int bonesVisible = boss.currentBonesCount;
                     float distSq = Vector3.SqrMagnitude(boss.ballPerson.GetPosition() - transform.position);
                     if (unbounded[rowOfBoss] == -1 || distSq < unbounded[rowOfBoss])
