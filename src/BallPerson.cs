@@ -2897,11 +2897,11 @@ public partial class BallPerson : MonoBehaviour, INetMessageHandler
 
 	BallPersonStateNetMessage lastPkt = new BallPersonStateNetMessage();
 
-    private ushort netObjectId = 65535;
+    private ushort netObjectId = NetworkObjID.NET_ID_NULL;
 
     public ushort GetUniqueBallObjIndex()
     {
-        return networkObjID == null ? (ushort)0xffff : networkObjID.GetUniqueBallObjIndex();
+        return networkObjID == null ? NetworkObjID.NET_ID_NULL : networkObjID.GetUniqueBallObjIndex();
     }
 
     public float shadowScale = 1f;
@@ -2961,10 +2961,10 @@ public partial class BallPerson : MonoBehaviour, INetMessageHandler
 
     public void NetReset()
     {
-        if (netObjectId != 0xffff)
+        if (netObjectId != NetworkObjID.NET_ID_NULL)
         {
             NetLobbyManager.GetInstance().UnregisterNetObject(netObjectId);
-            netObjectId = 0xffff;
+            netObjectId = NetworkObjID.NET_ID_NULL;
         }
 
         for (int i = 0; i < ballBehaviours.Count; i++)
@@ -2986,7 +2986,7 @@ public partial class BallPerson : MonoBehaviour, INetMessageHandler
 
     public void NetInit()
     {
-        if (netObjectId != 0xffff)
+        if (netObjectId != NetworkObjID.NET_ID_NULL)
         {
             NetReset();
         }
@@ -3645,10 +3645,10 @@ public partial class BallPerson : MonoBehaviour, INetMessageHandler
     {
         isDestroyed = true;
 
-        if (this.netObjectId != 0xffff)
+        if (this.netObjectId != NetworkObjID.NET_ID_NULL)
         {
             NetLobbyManager.GetInstance().UnregisterNetObject(this.netObjectId);
-            this.netObjectId = 0xffff;
+            this.netObjectId = NetworkObjID.NET_ID_NULL;
         }
 
         if (OnDestroyDelegate != null)

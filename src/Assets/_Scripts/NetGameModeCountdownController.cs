@@ -62,7 +62,7 @@ public class NetGameModeCountdownController
             if(NetLobbyManager.GetInstance().IsChangeLevelFinishedForAll() && countdownTimer != null &&
               (msg is TimeSyncNetMessage)) {
                 TimeSyncNetMessage tsm = (TimeSyncNetMessage)msg;
-                if(tsm.objId == 65535 && pktSequence > timeSyncLastSeq) {
+                if(tsm.objId == NetworkObjID.NET_ID_NULL && pktSequence > timeSyncLastSeq) {
                     countdownTimer.StartCountDown(NetLobbyManager.GetInstance().IsClient());
                     if(countdownTimer.NotifyGo == null) {
                         countdownTimer.NotifyGo += ActivateWorld;
