@@ -224,10 +224,10 @@ public class BallBehaviourGiantSpider : BallBehaviour
             int tt = 0;
             for (int k = 0; k < BallBehaviourGiantSpiderLeg.legs.Count; k++)
             {
-                BallBehaviourGiantSpiderLeg legs = BallBehaviourGiantSpiderLeg.legs[k];
-                if (legs.ballPerson.isOnTable())
+                BallBehaviourGiantSpiderLeg spiderLeg = BallBehaviourGiantSpiderLeg.legs[k];
+                if (spiderLeg.ballPerson.isOnTable())
                 {
-                    this.centralPosition += legs.ballPerson.GetPosition();
+                    this.centralPosition += spiderLeg.ballPerson.GetPosition();
                     tt++;
                 }
             }
