@@ -392,10 +392,10 @@ public class WhiteBallController : MonoBehaviour
         int totalHumen = 0;
         for (int b = 0; b < BallManager.GetBallCount(); b++)
         {
-            BallPerson balls = BallManager.GetBall(b);
-            if (balls != null && balls.ballPersonType == BallPerson.BallPersonType.White)
+            BallPerson ball = BallManager.GetBall(b);
+            if (ball != null && ball.ballPersonType == BallPerson.BallPersonType.White)
             {
-                AudioListener a = balls.sphere.GetComponent<AudioListener>();
+                AudioListener a = ball.sphere.GetComponent<AudioListener>();
                 if (a != null)
                 {
                     a.enabled = totalHumen == 0;
