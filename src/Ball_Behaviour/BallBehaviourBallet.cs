@@ -192,7 +192,7 @@ public class BallBehaviourBallet : BallBehaviour
                     countDownToJump -= Time.deltaTime;
                     if (countDownToJump <= 0)
                     {
-                        currentTarget = BallPerson.GetClosestBall(ballPerson, 20, BallPerson.BallPersonType.White, BallPerson.BallPersonType.Count, lastPinnedTarget, (BallPerson)null, false);
+                        currentTarget = BallPerson.GetClosestBall(ballPerson, 20, BallPerson.BallPersonType.White, BallPerson.BallPersonType.Count, lastPinnedTarget, null, false);
                         if (currentTarget && (jumpThreashold < maxJumpThreashold))
                         {
                             JumpToBall(currentTarget, 1.6f);
@@ -200,7 +200,7 @@ public class BallBehaviourBallet : BallBehaviour
                         else
                         {
                             //Walk to closest ball then, bud.
-                            currentTarget = BallPerson.GetClosestBall(ballPerson, 150, BallPerson.BallPersonType.White, BallPerson.BallPersonType.Count, lastPinnedTarget, (BallPerson)null, false);
+                            currentTarget = BallPerson.GetClosestBall(ballPerson, 150, BallPerson.BallPersonType.White, BallPerson.BallPersonType.Count, lastPinnedTarget, null, false);
                             if (currentTarget && currentTarget.isStanding())
                             {
                                 ballPerson.tempWalkTarget.setTarget(currentTarget.rb.gameObject);

@@ -1987,7 +1987,7 @@ public class NetLobbyManager
                         pbw.Peek(true);
                         netPacket.SerialiseHeader(pbw);
 
-                        if ((int)pbw.GetPositionInBits() >= (int)pbw.GetLengthInBits(false))
+                        if (pbw.GetPositionInBits() >= pbw.GetLengthInBits(false))
                         {
                             pbw.Peek(false);
                             Debug.LogError("Out of buffer space. Could not serialise network packet header!");
@@ -2006,7 +2006,7 @@ public class NetLobbyManager
                                     // Reliable out should always be messages instead...
                                     pbw.Peek(true);
                                     reliableDelivery.OnSendMessage(index, netPacket.sequence, pbw);
-                                    if ((int)pbw.GetPositionInBits() >= (int)pbw.GetLengthInBits(false))
+                                    if (pbw.GetPositionInBits() >= pbw.GetLengthInBits(false))
                                     {
                                         pbw.Peek(false);
                                         Debug.LogError("Out of buffer space. Could not write reliable delivery data!");
@@ -2039,7 +2039,7 @@ public class NetLobbyManager
 
                             pbw.Peek(true);
                             pbw.Copy(allPlayersPbw);
-                            if ((int)pbw.GetPositionInBits() >= (int)pbw.GetLengthInBits(false))
+                            if (pbw.GetPositionInBits() >= pbw.GetLengthInBits(false))
                             {
                                 pbw.Peek(false);
                                 Debug.LogError("Out of buffer space. Could not write common messages!");
@@ -2103,7 +2103,7 @@ public class NetLobbyManager
                     pbw.Peek(true);
                     netPacket.SerialiseHeader(pbw);
 
-                    if ((int)pbw.GetPositionInBits() >= (int)pbw.GetLengthInBits(false))
+                    if (pbw.GetPositionInBits() >= pbw.GetLengthInBits(false))
                     {
                         pbw.Peek(false);
                         Debug.LogError("Out of buffer space. Could not serialise network packet header!");
@@ -2342,7 +2342,7 @@ public class NetLobbyManager
 
                     if (player != null)
                     {
-                        ProcessRcvdData(data, (int)data.Length, player, false);
+                        ProcessRcvdData(data, data.Length, player, false);
                     }
                 }
                 else

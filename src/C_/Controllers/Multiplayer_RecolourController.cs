@@ -85,8 +85,8 @@ public class Multiplayer_RecolourController : NetGameModeCountdownController
 				}
 			}
 
-			actualScores[(int)bp1.affectedByPlayerIndex - 1]++;
-			SpawnFlyingCoin ((int)bp1.affectedByPlayerIndex - 1, 1);
+			actualScores[bp1.affectedByPlayerIndex - 1]++;
+			SpawnFlyingCoin (bp1.affectedByPlayerIndex - 1, 1);
 			bp1.Legs.color = bp1.affectedByPlayerObject.GetBallColour ();
 			bp1.ballBodyRenderer.material.color = bp1.affectedByPlayerObject.GetBallColour ();
         }

@@ -85,13 +85,13 @@ namespace Rugs
         {
             float pi = Mathf.PI;
             float delta = pi * (3 - Mathf.Sqrt(5));
-            float domain = 2 / (float)TotalPoints; //find the domain each x will returning values apart
+            float domain = 2 / TotalPoints; //find the domain each x will returning values apart
             float y = (currentPointIndex * domain - 1) + (domain / 2); //find the y rangin from -1 to 1.
-            float r = Mathf.Sqrt(1 - (float)(Mathf.Pow(y, 2)));//find the radius at current y
+            float r = Mathf.Sqrt(1 - Mathf.Pow(y, 2));//find the radius at current y
             float phi = currentPointIndex * delta; //convert i onto the 0 <-> PI domain, which is not actually 0<->PI :)
-            vec.x = (float)(Mathf.Cos(phi) * r);
-            vec.z = (float)(Mathf.Sin(phi) * r);
-            vec.y = (float)y;
+            vec.x = Mathf.Cos(phi) * r;
+            vec.z = Mathf.Sin(phi) * r;
+            vec.y = y;
         }
         public static float Vector3XZSqrDistance(this Vector3 a, Vector3 b)
         {
@@ -199,7 +199,7 @@ namespace Rugs
             {
                 return Vector3.down * v3.magnitude;
             }
-            var round = (float)Mathf.Round(angle / snapAngle);
+            var round = Mathf.Round(angle / snapAngle);
             var remainder = round * snapAngle - angle;
             Vector3 axis = Vector3.Cross(Vector3.up, v3);
             

@@ -121,7 +121,7 @@ namespace Rugs.XNet.Utility
 
                 for (ushort i = 0; i < 32; i++)
                 {
-                    int actualIndex = ((int)(lastRecvIndex - 1) - i) % 65536;
+                    int actualIndex = ((lastRecvIndex - 1) - i) % 65536;
                     if (actualIndex < 0) 
                     {
                         actualIndex += 65536; 
