@@ -192,26 +192,26 @@ public class FaceManager : MonoBehaviour
                     float childScaleDifference;
                     while (--j >= 0)
                     {
-                        SpriteRenderer spriteRenderer2 = rotateChildrenSpriteRenderers[j];
-                        spriteRenderer2.transform.localRotation = tempQuarternion;
+                        SpriteRenderer childSpriteRenderer = rotateChildrenSpriteRenderers[j];
+                        childSpriteRenderer.transform.localRotation = tempQuarternion;
                         if (scaleFlipRotatables)
                         {
                             hatRotation = vOne * rotatablesScale;
-                            float childTargetScale = Mathf.Clamp(spriteRenderer2.transform.position.x - childCenterX, -1f, 1f);
+                            float childTargetScale = Mathf.Clamp(childSpriteRenderer.transform.position.x - childCenterX, -1f, 1f);
                             if (childTargetScale < 0.99f && childTargetScale > -0.99f)
                             {
                                 childTargetScale = ((childTargetScale < 0f) ? -0.99f : 0.99f);
                             }
-                            childScaleDifference = childTargetScale - spriteRenderer2.transform.localScale.x;
+                            childScaleDifference = childTargetScale - childSpriteRenderer.transform.localScale.x;
                             if (childScaleDifference > 0.04f || childScaleDifference < -0.04f)
                             {
                                 hatRotation.x = Mathf.Lerp(childTargetScale - childScaleDifference, childTargetScale, Time.deltaTime * 10f);
-                                spriteRenderer2.transform.localScale = hatRotation;
+                                childSpriteRenderer.transform.localScale = hatRotation;
                             }
                         }
                         else
                         {
-                            spriteRenderer2.flipX = (spriteRenderer2.transform.position.x < childCenterX);
+                            childSpriteRenderer.flipX = (childSpriteRenderer.transform.position.x < childCenterX);
                         }
                     }
                     lastChildRotationQuaternion = rotateChildrenIn3DSpace.transform.localRotation;
@@ -224,20 +224,20 @@ public class FaceManager : MonoBehaviour
                     float stillScaleDifference;
                     while (--k >= 0)
                     {
-                        SpriteRenderer spriteRenderer3 = rotateChildrenSpriteRenderers[k];
+                        SpriteRenderer stillSpriteRenderer = rotateChildrenSpriteRenderers[k];
                         if (scaleFlipRotatables)
                         {
                             hatRotation = vOne * rotatablesScale;
-                            float stillTargetScale = Mathf.Clamp(spriteRenderer3.transform.position.x - stillCenterX, -1f, 1f);
+                            float stillTargetScale = Mathf.Clamp(stillSpriteRenderer.transform.position.x - stillCenterX, -1f, 1f);
                             if (stillTargetScale < 0.99f && stillTargetScale > -0.99f)
                             {
                                 stillTargetScale = ((stillTargetScale < 0f) ? -0.99f : 0.99f);
                             }
-                            stillScaleDifference = stillTargetScale - spriteRenderer3.transform.localScale.x;
+                            stillScaleDifference = stillTargetScale - stillSpriteRenderer.transform.localScale.x;
                             if (stillScaleDifference > 0.04f || stillScaleDifference < -0.04f)
                             {
                                 hatRotation.x = Mathf.Lerp(stillTargetScale - stillScaleDifference, stillTargetScale, Time.deltaTime * 10f);
-                                spriteRenderer3.transform.localScale = hatRotation;
+                                stillSpriteRenderer.transform.localScale = hatRotation;
                             }
                         }
                     }

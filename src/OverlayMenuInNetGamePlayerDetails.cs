@@ -41,14 +41,14 @@ public class OverlayMenuInNetGamePlayerDetails : ModeBridge
 
 		if ( MultiplayerMenuLevelData.lobbyType == MultiplayerMenuLevelData.LobbyType.kOnline )
 		{
-			List<Player> list = Core.GetInstance().GetMatchmaking().GetCurrentLobby().GetPlayers();
-			playerCount = list.Count;
+			List<Player> players = Core.GetInstance().GetMatchmaking().GetCurrentLobby().GetPlayers();
+			playerCount = players.Count;
 
 			for ( int i = 0; i < playerNames.Length; i++ )
 			{
-				if ( i < list.Count )
+				if ( i < players.Count )
 				{
-					playerNames[i].text = list[i].GetName();
+					playerNames[i].text = players[i].GetName();
 					scores[i].text = string.Format( "0000", "0" );
 					playerNames[i].enabled = true;
 					bgBars[i].enabled = true;

@@ -34,9 +34,9 @@ namespace EndlessMode
 			{
 				lightTime = LightDuration;
 				
-				Vector3 a = (collision.collider.transform.position - base.transform.position).normalized;
+				Vector3 direction = (collision.collider.transform.position - base.transform.position).normalized;
 				
-				ballPersonFromCollision.rb.AddForce(a * BounceFactor, ForceMode.VelocityChange);
+				ballPersonFromCollision.rb.AddForce(direction * BounceFactor, ForceMode.VelocityChange);
 				PachinkoBonus.instance.SuspendRoll( LightDuration );
 			}
 		}

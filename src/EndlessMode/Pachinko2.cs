@@ -45,21 +45,21 @@ namespace EndlessMode {
             base.Start();
             WhiteBallController.P1.aimManager.disableMouseAdjustments = true;
 
-            List<int> indexesTaken = new List<int>(TableManager.GetPocketCount());
+            List<int> freePocketIndexes = new List<int>(TableManager.GetPocketCount());
 
             for (var i = 0; i < TableManager.GetPocketCount(); i++)
             {
-                indexesTaken.Add(i);
+                freePocketIndexes.Add(i);
             }
 
             for (var i = 0; i < pocketBonus.Length; i++)
             {
                 var p = pocketBonus[i];
-                var limits = UnityEngine.Random.Range(0, indexesTaken.Count);
-                var pi =  indexesTaken[limits]
+                var randomIndex = UnityEngine.Random.Range(0, freePocketIndexes.Count);
+                var pi =  freePocketIndexes[randomIndex]
                     
                     ;
-                indexesTaken.RemoveAt(limits);
+                freePocketIndexes.RemoveAt(randomIndex);
 
                 var pocket = TableManager.instance.GetPocket(pi);
                 p.myPocket = pocket;

@@ -879,15 +879,15 @@ namespace Rugs
             {
                 return -1;
             }
-            int tiles = -1;
+            int highest = -1;
             for (int i = 0; i < b.Length; i++)
             {
-                if (b[i] > tiles)
+                if (b[i] > highest)
                 {
-                    tiles = b[i];
+                    highest = b[i];
                 }
             }
-            return tiles;
+            return highest;
         }
         public static int GetMostPopularValueInIntArray(int[] b)
         {

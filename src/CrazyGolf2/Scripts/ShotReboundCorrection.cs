@@ -127,11 +127,11 @@ public class ShotReboundCorrection {
 		{
 			predictedBallPath = aimDisplay.aimSpriteManagers[i];
 			
-			var ref2 = items[currentIndex];
-			ref2.bpFired = parent;
-			ref2.ballFiredStartPosition = startPos;
-			ref2.bpHit = bp;
-			ref2.normalisedDirectionVector = predictedBallPath.direction.normalized;
+			var item = items[currentIndex];
+			item.bpFired = parent;
+			item.ballFiredStartPosition = startPos;
+			item.bpHit = bp;
+			item.normalisedDirectionVector = predictedBallPath.direction.normalized;
 
 			if (maxCollisions) break;
 			

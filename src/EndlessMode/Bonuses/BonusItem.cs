@@ -53,14 +53,14 @@ namespace EndlessMode
 			}
 			if (DoesExpire)
 			{
-				float num = Time.time - spawnTime;
-				if (num > Duration)
+				float timeSinceSpawn = Time.time - spawnTime;
+				if (timeSinceSpawn > Duration)
 				{
 					Destroy(gameObject);
 				}
-				else if (num > Duration - 2f)
+				else if (timeSinceSpawn > Duration - 2f)
 				{
-					if (num % 0.3f < 0.1f)
+					if (timeSinceSpawn % 0.3f < 0.1f)
 					{
 						HideSprites();
 					}

@@ -42,15 +42,15 @@ namespace Rugs.XNet.Utility
         //===============================================================
         public int GetCount()
         {
-            int num = 0;
+            int count = 0;
             for(int i=0; i < oooEntries.Length; i++)
             {
                 if (oooEntries[i].buffer != null)
                 {
-                    num++;
+                    count++;
                 }
             }
-            return num;
+            return count;
         }
 
 
