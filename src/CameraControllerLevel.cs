@@ -280,8 +280,7 @@ public class CameraControllerLevel : MonoBehaviour {
 					}
 					
 					if (boundsEases[j * 2].percentOfApplication < 1) {
-                        float val;
-						boundsEases[j * 2].percentOfApplication = boundsEases[j * 2 + 1].percentOfApplication = val = 1;
+						boundsEases[j * 2].percentOfApplication = boundsEases[j * 2 + 1].percentOfApplication = 1;
 						if (localBallPerson != null) {
 							boundsEases[j * 2].current = localBallPerson.positionStore;
 							boundsEases[j * 2 + 1].current = localBallPerson.positionStore;
@@ -323,9 +322,8 @@ public class CameraControllerLevel : MonoBehaviour {
 					
 					if (focusList[j].Count == 0 && dyingPoints[j].Count == 0) {
 						if (boundsEases[j * 2].percentOfApplication > .01f) {
-                            float val;
                             boundsEases[j * 2].percentOfApplication -= Time.deltaTime;
-							boundsEases[j * 2 + 1].percentOfApplication = val = boundsEases[j * 2].percentOfApplication;
+							boundsEases[j * 2 + 1].percentOfApplication = boundsEases[j * 2].percentOfApplication;
 							boundsEases[j * 2].Update();
 							boundsEases[j * 2 + 1].Update();
 							boundsCubes[j].SetMinMax(boundsEases[j * 2].current, boundsEases[j * 2 + 1].current);
@@ -390,8 +388,7 @@ public class CameraControllerLevel : MonoBehaviour {
 						}
 						
 						if (boundsEases[j * 2].percentOfApplication < 1) {
-                            float val;
-							boundsEases[j * 2].percentOfApplication = boundsEases[j * 2 + 1].percentOfApplication = val = 1;
+							boundsEases[j * 2].percentOfApplication = boundsEases[j * 2 + 1].percentOfApplication = 1;
 							boundsEases[j * 2].current = BallPerson.WhiteBall1.GetPosition();
 							boundsEases[j * 2 + 1].current = BallPerson.WhiteBall1.GetPosition();
 							if (boundsCubePrev.Contains(boundsCubes[j].min) && boundsCube.Contains(boundsCubes[j].max)) {

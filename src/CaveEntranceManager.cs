@@ -96,10 +96,9 @@ public class CaveEntranceManager : MonoBehaviour
             BallPerson ballPerson = this.ballPeopleOnWayIn[i];
             if (ballPerson.isStanding())
             {
-                BallPerson standingBall = ballPerson;
                 float currentWalkAngle = 1.57079637f;
                 ballPerson.currentWalkAngle = currentWalkAngle;
-                standingBall.targetWalkAngle = currentWalkAngle;
+                ballPerson.targetWalkAngle = currentWalkAngle;
                 ballPerson.currentWalkSpeed = 30f;
             }
             else
@@ -113,10 +112,9 @@ public class CaveEntranceManager : MonoBehaviour
             BallPerson leavingBall = this.ballPeopleOnWayOut[j];
             if (leavingBall.isStanding())
             {
-                BallPerson standingLeavingBall = leavingBall;
                 float exitWalkAngle = -1.57079637f;
                 leavingBall.currentWalkAngle = exitWalkAngle;
-                standingLeavingBall.targetWalkAngle = exitWalkAngle;
+                leavingBall.targetWalkAngle = exitWalkAngle;
                 leavingBall.currentWalkSpeed = 45f;
             }
             else

@@ -37,8 +37,7 @@ public class FlareFromLevelMarkerToCenter : MonoBehaviour
 
     public static void Create(Vector3 startPosition, GameObject target, float upForce = 2f, float offsetY = 0f)
     {
-        GameObject original = Resources.Load<GameObject>("_Prefabs/Map/PocketFlareParticalToTower");
-        GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(original);
+        GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(Resources.Load<GameObject>("_Prefabs/Map/PocketFlareParticalToTower"));
         FlareFromLevelMarkerToCenter.currentFlare = gameObject.AddComponent<FlareFromLevelMarkerToCenter>();
         gameObject.transform.position = startPosition - Vector3.up * offsetY;
         FlareFromLevelMarkerToCenter.currentFlare.target = target;

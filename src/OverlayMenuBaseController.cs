@@ -503,8 +503,7 @@ public class OverlayMenuBaseController : MonoBehaviour
             if (currentMenuItemIndex < menuItems.Count) { menuItems[currentMenuItemIndex].UnHighlight(); }
             for (int i = 0; i < menuItems.Count; i++)
             {
-                GameObject gameObject = menuItems[i].text.gameObject;
-                if ( gameObject == itemGameObject)
+                if ( menuItems[i].text.gameObject == itemGameObject)
                 {
                     currentMenuItemIndex = i;
                     break;
@@ -537,8 +536,7 @@ public class OverlayMenuBaseController : MonoBehaviour
         if (!isCurrentOverlay || waitForMouseEvents) { return; }
         for (int i = 0; i < menuItems.Count; i++)
         {
-            GameObject gameObject = menuItems[i].text.gameObject;
-            if (gameObject == menuItem)
+            if (menuItems[i].text.gameObject == menuItem)
             {
                 NotifySelected(menuItems[i].name);
                 return;

@@ -941,8 +941,7 @@ namespace Rugs
 
         public static void WrapTextMeshToWidth(int wantedWidth, ref TextMesh textMesh)
         {
-            string temp2 = textMesh.text;
-            textMesh.text = wrapLines(temp2, wantedWidth);
+            textMesh.text = wrapLines(textMesh.text, wantedWidth);
         }
 
             private static string wrapLines(string s, int charW)

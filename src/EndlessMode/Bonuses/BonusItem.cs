@@ -107,8 +107,7 @@ namespace EndlessMode
 			}
 			for (int j = 0; j < sprites.Length; j++)
 			{
-				SpriteRenderer spriteRenderer = sprites[j];
-				spriteRenderer.enabled = false;
+				sprites[j].enabled = false;
 			}
 			spritesHidden = true;
 		}
@@ -121,8 +120,7 @@ namespace EndlessMode
 			}
 			for (int j = 0; j < sprites.Length; j++)
 			{
-				SpriteRenderer spriteRenderer = sprites[j];
-				spriteRenderer.enabled = true;
+				sprites[j].enabled = true;
 			}
 			spritesHidden = false;
 		}
