@@ -161,7 +161,7 @@ public class FaceManager : MonoBehaviour
                 facingAngle -= angleDifference * 0.25f;
             }
             lookPosition = restPosition;
-            lookPosition.y += (0.5f - Mathf.Cos(Mathf.Abs(facingAngle) * 3.1415927f) * 0.5f) * 0.25f;
+            lookPosition.y += (0.5f - Mathf.Cos(Mathf.Abs(facingAngle) * Mathf.PI) * 0.5f) * 0.25f;
             lookPosition.x += facingAngle;
             faceTilt = Mathf.Clamp(faceTilt, 0f, 90f);
             lookPosition.z -= faceTilt / 450f;
