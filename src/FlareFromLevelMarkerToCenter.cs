@@ -37,9 +37,9 @@ public class FlareFromLevelMarkerToCenter : MonoBehaviour
 
     public static void Create(Vector3 startPosition, GameObject target, float upForce = 2f, float offsetY = 0f)
     {
-        GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(Resources.Load<GameObject>("_Prefabs/Map/PocketFlareParticalToTower"));
-        FlareFromLevelMarkerToCenter.currentFlare = gameObject.AddComponent<FlareFromLevelMarkerToCenter>();
-        gameObject.transform.position = startPosition - Vector3.up * offsetY;
+        GameObject flareObject = UnityEngine.Object.Instantiate<GameObject>(Resources.Load<GameObject>("_Prefabs/Map/PocketFlareParticalToTower"));
+        FlareFromLevelMarkerToCenter.currentFlare = flareObject.AddComponent<FlareFromLevelMarkerToCenter>();
+        flareObject.transform.position = startPosition - Vector3.up * offsetY;
         FlareFromLevelMarkerToCenter.currentFlare.target = target;
         FlareFromLevelMarkerToCenter.currentFlare.startVelY = upForce;
         FlareFromLevelMarkerToCenter.currentFlare.triggerBallFlareOnArrival = true;
