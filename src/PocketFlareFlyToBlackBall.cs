@@ -59,21 +59,21 @@ public class PocketFlareFlyToBlackBall : MonoBehaviour
 
 	public static PocketFlareFlyToBlackBall Create(Vector3 position, bool triggerBallFlareOnArrival = false, Color? _color = default(Color?))
 	{
-		PocketFlareFlyToBlackBall component = (Object.Instantiate(Resources.Load<GameObject>("_Prefabs/PocketFlareParticalToBlack")) as GameObject).GetComponent<PocketFlareFlyToBlackBall>();
-		component.startVelY = 7f;
-		((Component)component).gameObject.transform.position = position - Vector3.up * 25f;
-		component.triggerBallFlareOnArrival = triggerBallFlareOnArrival;
+		PocketFlareFlyToBlackBall flare = (Object.Instantiate(Resources.Load<GameObject>("_Prefabs/PocketFlareParticalToBlack")) as GameObject).GetComponent<PocketFlareFlyToBlackBall>();
+		flare.startVelY = 7f;
+		((Component)flare).gameObject.transform.position = position - Vector3.up * 25f;
+		flare.triggerBallFlareOnArrival = triggerBallFlareOnArrival;
 		if (!_color.HasValue)
 		{
-			component.color = defaultColor;
+			flare.color = defaultColor;
 		}
 		else
 		{
 			Color valueOrDefault = _color.GetValueOrDefault();
-			component.color = valueOrDefault;
-			component.useDefaultColor = false;
+			flare.color = valueOrDefault;
+			flare.useDefaultColor = false;
 		}
-		return component;
+		return flare;
 	}
 
 	public static PocketFlareFlyToBlackBall Create(Vector3 position, Color[] _colors, bool triggerBallFlareOnArrival = false)

@@ -27,10 +27,10 @@ public class PolyVelocityRider : MonoBehaviour
 
 	private void FixedUpdate()
 	{
-		int num = BallManager.Instance.ballPersonList.Count;
-		while (--num >= 0)
+		int i = BallManager.Instance.ballPersonList.Count;
+		while (--i >= 0)
 		{
-			BallPerson ballPerson = BallManager.Instance.ballPersonList[num];
+			BallPerson ballPerson = BallManager.Instance.ballPersonList[i];
 			if (ballPerson.polyFollower != null && ballPerson.polyFollower.active && (Object)ballPerson.polyFollower.poly == (Object)rugsPoly && !Mathf.Approximately(constantSpeedForce, 0f))
 			{
 				ballPerson.polyFollower.speed += constantSpeedForce * Time.deltaTime;
@@ -49,16 +49,16 @@ public class PolyVelocityRider : MonoBehaviour
 
 	public bool AttachToPolyIfWithinThreashold(BallPerson bp, float dotThreashold)
 	{
-		int num = RugsUtilities.getClosestPointIndexOnVectorPoly(ref rugsPoly.positions, bp.GetPosition(), false);
-		int num2 = num;
-		int num3 = num + 1;
+		int closestIndex = RugsUtilities.getClosestPointIndexOnVectorPoly(ref rugsPoly.positions, bp.GetPosition(), false);
+		int fromIndex = closestIndex;
+		int toIndex = closestIndex + 1;
 		int direction = 1;
-		if (num2 >= rugsPoly.positions.Count() - 1)
+		if (fromIndex >= rugsPoly.positions.Count() - 1)
 		{
-			num3 = num2 - 1;
+			toIndex = fromIndex - 1;
 			direction = -1;
 		}
-		tv = rugsPoly.positions[num3] - rugsPoly.positions[num2];
+		tv = rugsPoly.positions[toIndex] - rugsPoly.positions[fromIndex];
 		tv2 = bp.rb.velocity;
 		tv.Normalize();
 		tv2.Normalize();

@@ -206,7 +206,7 @@ public class AirHockeyPuck : MonoBehaviour
 	{
 		float closestDistance = 10000000f;
 		AirHockeyPuck puck = null;
-		AirHockeyPuck airHockeyPuck = null;
+		AirHockeyPuck closestPuck = null;
 		if (AirHockeyPuck.pucks == null)
 		{
 			Debug.Log("No pucks");
@@ -221,11 +221,11 @@ public class AirHockeyPuck : MonoBehaviour
 				if (distance < closestDistance)
 				{
 					closestDistance = distance;
-					airHockeyPuck = puck;
+					closestPuck = puck;
 				}
 			}
 		}
-		return airHockeyPuck;
+		return closestPuck;
 	}
 
 	public static AirHockeyPuck GetClosestPuck(Vector3 pos)

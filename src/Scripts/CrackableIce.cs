@@ -8,8 +8,8 @@ public class CrackableIce : MonoBehaviour
 
 	private void OnCollisionEnter(Collision collision)
 	{
-		Snowball component = collision.collider.gameObject.GetComponent<Snowball>();
-		if (component != null && component.Size > component.BallPottableSize)
+		Snowball snowball = collision.collider.gameObject.GetComponent<Snowball>();
+		if (snowball != null && snowball.Size > snowball.BallPottableSize)
 		{
 			base.gameObject.SetActive(false);
 		}

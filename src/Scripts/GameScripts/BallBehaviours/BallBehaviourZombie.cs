@@ -78,7 +78,7 @@ public class BallBehaviourZombie : BallBehaviour
         if (zombies != null) zombies.Remove(this);
     }
 
-	internal static BallBehaviourZombie GetClosestZombie(Vector3 vector3, float maxDistance)
+	internal static BallBehaviourZombie GetClosestZombie(Vector3 position, float maxDistance)
 	{
         if (zombies == null) return null;
         BallBehaviourZombie closestZombie = null;
@@ -91,7 +91,7 @@ public class BallBehaviourZombie : BallBehaviour
             BallBehaviourZombie zombie = zombies[count];
 
             if (!zombie.ballPerson.gameObject.activeInHierarchy) continue;
-            float sqdDist = Vector3.SqrMagnitude(zombie.ballPerson.GetPosition() - vector3);
+            float sqdDist = Vector3.SqrMagnitude(zombie.ballPerson.GetPosition() - position);
 
            
             if (sqdDist < bestDistanceSqd)
