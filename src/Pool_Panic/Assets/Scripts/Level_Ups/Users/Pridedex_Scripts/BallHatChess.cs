@@ -17,27 +17,27 @@ public class BallHatChess : MonoBehaviour {
         if (hat.wearer != null && hat.wearer.isStanding() == false)
         {
             tv = hat.wearer.rb.velocity;
-            float currwAngle = RugsUtilities.getAngleXZ(tv);
-            float tagetAngle = currwAngle;
+            float currentAngle = RugsUtilities.getAngleXZ(tv);
+            float targetAngle = currentAngle;
 
             switch (hat.HatType)
             {
                 case BallHat.HatTypes.CHESS_BISHOP:
-                    tagetAngle = Mathf.Round((currwAngle - 45) / 90) * 90 + 45;
+                    targetAngle = Mathf.Round((currentAngle - 45) / 90) * 90 + 45;
                     break;
                 case BallHat.HatTypes.CHESS_ROOK:
                 case BallHat.HatTypes.CHESS_KNITE:
                 case BallHat.HatTypes.CHESS_PAWN:
-                    tagetAngle = Mathf.Round((currwAngle) / 90) * 90;
+                    targetAngle = Mathf.Round((currentAngle) / 90) * 90;
                     break; 
                 case BallHat.HatTypes.CHESS_QUEEN:
                 case BallHat.HatTypes.CHESS_KING:
-                    tagetAngle = Mathf.Round((currwAngle) / 45) * 45;
+                    targetAngle = Mathf.Round((currentAngle) / 45) * 45;
                     break;  
             }
 
-            float ffear = RugsUtilities.shortestDistanceBetweenAngles(tagetAngle, currwAngle);
-            RugsUtilities.GetProjectedPoint2D(tv.x, tv.z, Mathf.Deg2Rad * ffear, ref tv);
+            float angleCorrection = RugsUtilities.shortestDistanceBetweenAngles(targetAngle, currentAngle);
+            RugsUtilities.GetProjectedPoint2D(tv.x, tv.z, Mathf.Deg2Rad * angleCorrection, ref tv);
 
             if(startedRolling == false)
             {
