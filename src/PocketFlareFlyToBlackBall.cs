@@ -50,7 +50,7 @@ public class PocketFlareFlyToBlackBall : MonoBehaviour
 
 	public static PocketFlareFlyToBlackBall Create(GameObject pocket, bool triggerBallFlareOnArrival = false, Color? _color = default(Color?))
 	{
-		if ((Object)pocket == (Object)null)
+		if (pocket == null)
 		{
 			return null;
 		}
@@ -61,7 +61,7 @@ public class PocketFlareFlyToBlackBall : MonoBehaviour
 	{
 		PocketFlareFlyToBlackBall flare = (Object.Instantiate(Resources.Load<GameObject>("_Prefabs/PocketFlareParticalToBlack")) as GameObject).GetComponent<PocketFlareFlyToBlackBall>();
 		flare.startVelY = 7f;
-		((Component)flare).gameObject.transform.position = position - Vector3.up * 25f;
+		flare.gameObject.transform.position = position - Vector3.up * 25f;
 		flare.triggerBallFlareOnArrival = triggerBallFlareOnArrival;
 		if (!_color.HasValue)
 		{
@@ -86,7 +86,7 @@ public class PocketFlareFlyToBlackBall : MonoBehaviour
 	public static PocketFlareFlyToBlackBall Create(GameObject pocket, GameObject target, Color[] _colors, float upForce = 5f, float offsetY = 0f)
 	{
 		PocketFlareFlyToBlackBall pocketFlareFlyToBlackBall = Create(pocket.transform.position);
-		((Component)pocketFlareFlyToBlackBall).transform.position = pocket.transform.position - Vector3.up * offsetY;
+		pocketFlareFlyToBlackBall.transform.position = pocket.transform.position - Vector3.up * offsetY;
 		pocketFlareFlyToBlackBall.blackBall = target;
 		pocketFlareFlyToBlackBall.startVelY = upForce;
 		pocketFlareFlyToBlackBall.triggerBallFlareOnArrival = false;
@@ -99,7 +99,7 @@ public class PocketFlareFlyToBlackBall : MonoBehaviour
 	{
 		vel = Vector3.zero;
 		vel.y = startVelY;
-		if ((Object)LevelController.instance != (Object)null)
+		if (LevelController.instance != null)
 		{
 			vel += LevelController.instance.flareParticleStartForceAddition;
 		}
@@ -169,15 +169,15 @@ public class PocketFlareFlyToBlackBall : MonoBehaviour
 	{
 		if (!arrived)
 		{
-			if ((Object)blackBall == (Object)null)
+			if (blackBall == null)
 			{
 				blackBallPerson = BallPerson.GetClosestBall(base.transform.position, 20000f, BallPerson.BallPersonType.Count, BallPerson.BallPersonType.Black, null, null);
-				if ((Object)blackBallPerson != (Object)null)
+				if (blackBallPerson != null)
 				{
-					blackBall = ((Component)blackBallPerson.rb).gameObject;
+					blackBall = blackBallPerson.rb.gameObject;
 				}
 			}
-			if ((Object)blackBall == (Object)null || !blackBall.activeInHierarchy)
+			if (blackBall == null || !blackBall.activeInHierarchy)
 			{
 				Object.Destroy(base.gameObject);
 				return;
@@ -226,7 +226,7 @@ public class PocketFlareFlyToBlackBall : MonoBehaviour
 			base.transform.position += vel;
 			return;
 		}
-		if ((Object)blackBall == (Object)null || !blackBall.activeInHierarchy)
+		if (blackBall == null || !blackBall.activeInHierarchy)
 		{
 			Object.Destroy(base.gameObject);
 		}

@@ -36,11 +36,11 @@ public class PocketFlareFlyToUIBlackBall : MonoBehaviour
 
 	public static void Create(GameObject pocket, Vector3 uiPos, Color? _color = default(Color?))
 	{
-		if (!((Object) pocket == (Object) null))
+		if (!(pocket == null))
 		{
 			PocketFlareFlyToUIBlackBall pocketFlareFlyToUIBlackBall = (Object.Instantiate(Resources.Load<GameObject>("_Prefabs/PocketFlareParticalToBlack")) as GameObject).AddComponent<PocketFlareFlyToUIBlackBall>();
 			pocketFlareFlyToUIBlackBall.startVelY = 4f;
-			((Component) pocketFlareFlyToUIBlackBall).gameObject.transform.position = pocket.transform.position - Vector3.up * 5f;
+			pocketFlareFlyToUIBlackBall.gameObject.transform.position = pocket.transform.position - Vector3.up * 5f;
 			pocketFlareFlyToUIBlackBall.targetScreenPosition = uiPos;
 			if (!_color.HasValue)
 			{
@@ -56,7 +56,7 @@ public class PocketFlareFlyToUIBlackBall : MonoBehaviour
 	public static void Create(GameObject pocket, Vector3 uiPos, float upForce = 5f, float offsetY = 0f)
 	{
 		PocketFlareFlyToUIBlackBall pocketFlareFlyToUIBlackBall = (Object.Instantiate(Resources.Load<GameObject>("_Prefabs/PocketFlareParticalToBlack")) as GameObject).AddComponent<PocketFlareFlyToUIBlackBall>();
-		((Component) pocketFlareFlyToUIBlackBall).gameObject.transform.position = pocket.transform.position - Vector3.up * offsetY;
+		pocketFlareFlyToUIBlackBall.gameObject.transform.position = pocket.transform.position - Vector3.up * offsetY;
 		pocketFlareFlyToUIBlackBall.targetScreenPosition = uiPos;
 		pocketFlareFlyToUIBlackBall.startVelY = upForce;
 		pocketFlareFlyToUIBlackBall.triggerBallFlareOnArrival = false;
@@ -72,7 +72,7 @@ public class PocketFlareFlyToUIBlackBall : MonoBehaviour
 		timeBeforeDeath = 1f;
 		targetScreenPosition.z = 76f;
 		tR = GetComponent<TrailRenderer>();
-		if ((Object)tR != (Object)null)
+		if (tR != null)
 		{
 			tR.startWidth = 0.12f;
 			tR.endWidth = 0.28f;

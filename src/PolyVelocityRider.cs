@@ -31,7 +31,7 @@ public class PolyVelocityRider : MonoBehaviour
 		while (--i >= 0)
 		{
 			BallPerson ballPerson = BallManager.Instance.ballPersonList[i];
-			if (ballPerson.polyFollower != null && ballPerson.polyFollower.active && (Object)ballPerson.polyFollower.poly == (Object)rugsPoly && !Mathf.Approximately(constantSpeedForce, 0f))
+			if (ballPerson.polyFollower != null && ballPerson.polyFollower.active && ballPerson.polyFollower.poly == rugsPoly && !Mathf.Approximately(constantSpeedForce, 0f))
 			{
 				ballPerson.polyFollower.speed += constantSpeedForce * Time.deltaTime;
 			}
@@ -41,7 +41,7 @@ public class PolyVelocityRider : MonoBehaviour
 	private void OnTriggerEnter(Collider col)
 	{
 		BallPerson ballPersonFromCollider = col.GetBallPersonFromCollider();
-		if ((Object)ballPersonFromCollider != (Object)null && (!rollingOnly || !ballPersonFromCollider.isStanding()))
+		if (ballPersonFromCollider != null && (!rollingOnly || !ballPersonFromCollider.isStanding()))
 		{
 			AttachToPolyIfWithinThreashold(ballPersonFromCollider, angularDotThreashold);
 		}
