@@ -69,8 +69,7 @@ public class PocketFlareFlyToBlackBall : MonoBehaviour
 		}
 		else
 		{
-			Color valueOrDefault = _color.GetValueOrDefault();
-			flare.color = valueOrDefault;
+			flare.color = _color.GetValueOrDefault();
 			flare.useDefaultColor = false;
 		}
 		return flare;
@@ -131,9 +130,7 @@ public class PocketFlareFlyToBlackBall : MonoBehaviour
 	{
 		if (colors != null)
 		{
-			SpriteRenderer obj = number1;
-			Color color = colors[0];
-			number2.color = (obj.color = color);
+			number2.color = (number1.color = colors[0]);
 			if (particleSystems != null && particleSystems.Length != 0)
 			{
 				fullColourKeyList = new GradientColorKey[colors.Length];
