@@ -238,15 +238,15 @@ public class GameController {
 	}
 	
 	public float GetPercentOfTowerComplete() {
-		return ((float)saveData.levelCompletePointsUsed) / ((float)(gameProperties.levelCount * gameProperties.percentCompleteForTower));
+		return ((float)saveData.levelCompletePointsUsed) / (gameProperties.levelCount * gameProperties.percentCompleteForTower);
 	}
 	
 	public float GetPercentOfTowerPerLevel() {
-		return 1.0f / ((float)(gameProperties.levelCount * gameProperties.percentCompleteForTower));
+		return 1.0f / (gameProperties.levelCount * gameProperties.percentCompleteForTower);
 	}
 	
 	public int GetLevelsLeftInGameToOpenEnd() {
-		int result =  Mathf.CeilToInt(((float)(gameProperties.levelCount * gameProperties.percentCompleteForTower))) - saveData.levelCompletePointsUsed;
+		int result =  Mathf.CeilToInt(gameProperties.levelCount * gameProperties.percentCompleteForTower) - saveData.levelCompletePointsUsed;
 		if(result < 0) return 0;
 		return result;
 	}
