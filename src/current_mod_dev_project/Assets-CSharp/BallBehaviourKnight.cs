@@ -99,12 +99,12 @@ public class BallBehaviourKnight : BallBehaviour
 		tran.SetParent(null);
 		foreach (object obj in tran)
 		{
-			Transform transform = (Transform)obj;
-			transform.gameObject.SetActive(true);
-			Rigidbody component = transform.GetComponent<Rigidbody>();
-			if (component != null)
+			Transform child = (Transform)obj;
+			child.gameObject.SetActive(true);
+			Rigidbody childBody = child.GetComponent<Rigidbody>();
+			if (childBody != null)
 			{
-				component.AddForce(Vector3.up * forcePower);
+				childBody.AddForce(Vector3.up * forcePower);
 			}
 		}
 	}
@@ -134,7 +134,7 @@ public class BallBehaviourKnight : BallBehaviour
 			}
 			else
 			{
-				bool flag = false;
+				bool headingForHat = false;
 				float minDistanceBeforeMarchOnSpot = 0f;
 				if (this.ballPerson.hat == null)
 				{
@@ -143,10 +143,10 @@ public class BallBehaviourKnight : BallBehaviour
 					{
 						this.tv = closestUnWorn.transform.position;
 						minDistanceBeforeMarchOnSpot = 0f;
-						flag = true;
+						headingForHat = true;
 					}
 				}
-				if (!flag && this.ballPerson.nearestWhiteBall != null && this.ballPerson.HasDirectLineOfSightTo(this.ballPerson.nearestWhiteBall))
+				if (!headingForHat && this.ballPerson.nearestWhiteBall != null && this.ballPerson.HasDirectLineOfSightTo(this.ballPerson.nearestWhiteBall))
 				{
 					this.tv = this.ballPerson.nearestWhiteBall.GetPosition();
 					minDistanceBeforeMarchOnSpot = 20f;
@@ -165,16 +165,16 @@ public class BallBehaviourKnight : BallBehaviour
 	public void TakeStepTowards(Vector3 pos, float minDistanceBeforeMarchOnSpot)
 	{
 		this.tv = this.ballPerson.GetPosition() - pos;
-		bool flag = this.tv.sqrMagnitude <= minDistanceBeforeMarchOnSpot * minDistanceBeforeMarchOnSpot;
+		bool marchOnSpot = this.tv.sqrMagnitude <= minDistanceBeforeMarchOnSpot * minDistanceBeforeMarchOnSpot;
 		this.targetDirection = RugsUtilities.getAngleXZ(this.tv) + 90f;
 		this.currentDirection = this.ballPerson.currentWalkAngle * 57.29578f;
-		float num = Mathf.DeltaAngle(this.currentDirection, this.targetDirection);
+		float turnToTarget = Mathf.DeltaAngle(this.currentDirection, this.targetDirection);
 		if (!this.justFinishedRollSoJumpToRotation)
 		{
-			this.currentDirection += Mathf.Clamp(num, -this.maxTurn, this.maxTurn);
-			if (Mathf.Abs(num) > 80f)
+			this.currentDirection += Mathf.Clamp(turnToTarget, -this.maxTurn, this.maxTurn);
+			if (Mathf.Abs(turnToTarget) > 80f)
 			{
-				flag = true;
+				marchOnSpot = true;
 			}
 		}
 		else
@@ -183,7 +183,7 @@ public class BallBehaviourKnight : BallBehaviour
 			this.currentDirection = this.targetDirection;
 		}
 		this.ballPerson.targetFacingAngle = (this.ballPerson.targetWalkAngle = this.currentDirection * 0.017453292f);
-		if (flag)
+		if (marchOnSpot)
 		{
 			this.ballPerson.currentWalkSpeed = 0f;
 			if (this.ballPerson.currentAnimatorClipHashName == KEY.Standing || this.ballPerson.currentAnimatorClipHashName == KEY.Run)

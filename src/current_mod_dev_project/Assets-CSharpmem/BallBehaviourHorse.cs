@@ -119,8 +119,8 @@ public class BallBehaviourHorse : BallBehaviour
 		{
 			return false;
 		}
-		float num = RugsUtilities.Vector3XZSqrDistance(this.ballPerson.GetPosition(), targetPos);
-		if (num > minDist * minDist)
+		float sqrDistance = RugsUtilities.Vector3XZSqrDistance(this.ballPerson.GetPosition(), targetPos);
+		if (sqrDistance > minDist * minDist)
 		{
 			this.ballPerson.SetWalkTowards(targetPos, speed, 0.1f, false);
 			return false;
@@ -430,9 +430,9 @@ public class BallBehaviourHorse : BallBehaviour
 			else if (ballPersonFromCollision.playerControlled && ballPersonFromCollision.isFastEnoughToKnockOver(60f) && this.rider != null)
 			{
 				this.timeSinceLastRiderKnockedOff = 0f;
-				BallPerson ballPerson = this.rider;
+				BallPerson knockedOffRider = this.rider;
 				this.RemoveRider();
-				ballPerson.rb.AddExplosionForce(col.relativeVelocity.magnitude * 30f, ballPersonFromCollision.GetPosition(), 30f);
+				knockedOffRider.rb.AddExplosionForce(col.relativeVelocity.magnitude * 30f, ballPersonFromCollision.GetPosition(), 30f);
 				this.timeUntilWalkAllowed = 2f;
 			}
 			else if (!ballPersonFromCollision.isStanding() && ballPersonFromCollision.isFastEnoughToKnockOver(60f))
@@ -498,11 +498,11 @@ public class BallBehaviourHorse : BallBehaviour
 	{
 		if (_ballPerson != this.ballPerson && col == this.cueCollider)
 		{
-			BallBehaviourHorse behaviourByType = _ballPerson.GetBehaviourByType<BallBehaviourHorse>();
-			if (behaviourByType != null && behaviourByType.rider != null)
+			BallBehaviourHorse otherHorse = _ballPerson.GetBehaviourByType<BallBehaviourHorse>();
+			if (otherHorse != null && otherHorse.rider != null)
 			{
-				_ballPerson = behaviourByType.rider;
-				behaviourByType.RemoveRider();
+				_ballPerson = otherHorse.rider;
+				otherHorse.RemoveRider();
 			}
 			_ballPerson.attemptKnockOver(1f, true);
 			this.tv = _ballPerson.GetPosition() - this.ballPerson.GetPosition();
@@ -536,17 +536,17 @@ public class BallBehaviourHorse : BallBehaviour
 	public static BallBehaviourHorse GetClosestJouster(Vector3 pos, BallBehaviourHorse ignore = null)
 	{
 		BallBehaviourHorse result = null;
-		float num = 1E+06f;
+		float closestSqrDistance = 1E+06f;
 		for (int i = 0; i < BallBehaviourHorse.horses.Count; i++)
 		{
-			BallBehaviourHorse ballBehaviourHorse = BallBehaviourHorse.horses[i];
-			if (ballBehaviourHorse.horseState > BallBehaviourHorse.horseStates.BallJumpingOn && !ballBehaviourHorse.assignedToJoust && ballBehaviourHorse.targetWalkTo == null && ignore != ballBehaviourHorse)
+			BallBehaviourHorse horse = BallBehaviourHorse.horses[i];
+			if (horse.horseState > BallBehaviourHorse.horseStates.BallJumpingOn && !horse.assignedToJoust && horse.targetWalkTo == null && ignore != horse)
 			{
-				float num2 = RugsUtilities.Vector3XZSqrDistance(ballBehaviourHorse.ballPerson.GetPosition(), pos);
-				if (num2 < num)
+				float sqrDistance = RugsUtilities.Vector3XZSqrDistance(horse.ballPerson.GetPosition(), pos);
+				if (sqrDistance < closestSqrDistance)
 				{
-					num = num2;
-					result = ballBehaviourHorse;
+					closestSqrDistance = sqrDistance;
+					result = horse;
 				}
 			}
 		}
