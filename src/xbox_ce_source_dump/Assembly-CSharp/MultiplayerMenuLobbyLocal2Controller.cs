@@ -129,15 +129,15 @@ public class MultiplayerMenuLobbyLocal2Controller : MenuOptionsController
 				MultiplayerMenuLobbyLocal2Controller.ready[playerIndex] = true;
 				MultiplayerMenuLobbyLocal2Controller.refreshGUI = true;
 			}
-			bool flag = true;
+			bool allReady = true;
 			for (int i = 0; i < MultiplayerMenuLobbyLocal2Controller.GetMaxPlayers(); i++)
 			{
 				if (MultiplayerMenuLobbyLocal2Controller.connected[i] && !MultiplayerMenuLobbyLocal2Controller.ready[i])
 				{
-					flag = false;
+					allReady = false;
 				}
 			}
-			if (flag)
+			if (allReady)
 			{
 				this.ShowOptions();
 			}
@@ -225,8 +225,8 @@ public class MultiplayerMenuLobbyLocal2Controller : MenuOptionsController
 
 	public static int GetMaxHatForPlayer(int p, int hatListSize = 9)
 	{
-		int num = 3;
-		return hatListSize - num + Math.Min(MultiplayerMenuLobbyLocal2Controller.playerTrophies[p], num);
+		int trophyHats = 3;
+		return hatListSize - trophyHats + Math.Min(MultiplayerMenuLobbyLocal2Controller.playerTrophies[p], trophyHats);
 	}
 
 	public void CancelQuit()
@@ -354,31 +354,31 @@ public class MultiplayerMenuLobbyLocal2Controller : MenuOptionsController
 	{
 		for (int i = 0; i < this.playerGUIComponents.Length; i++)
 		{
-			int num = MultiplayerMenuLobbyLocal2Controller.playerColoursIndex[i];
+			int colourIndex = MultiplayerMenuLobbyLocal2Controller.playerColoursIndex[i];
 			MultiplayerMenuLobbyLocal2Controller.PlayerGUIComponents playerGUIComponents = this.playerGUIComponents[i];
-			float a = (!MultiplayerMenuLobbyLocal2Controller.connected[i]) ? 0.25f : 1f;
-			float a2 = (!MultiplayerMenuLobbyLocal2Controller.connected[i]) ? 0f : 1f;
+			float backgroundAlpha = (!MultiplayerMenuLobbyLocal2Controller.connected[i]) ? 0.25f : 1f;
+			float foregroundAlpha = (!MultiplayerMenuLobbyLocal2Controller.connected[i]) ? 0f : 1f;
 			if (initialUpdate)
 			{
-				int num2 = MultiplayerMenuLobbyLocal2Controller.playerTrophies[i];
+				int trophyCount = MultiplayerMenuLobbyLocal2Controller.playerTrophies[i];
 				if (MultiplayerMenuLobbyLocal2Controller.playerWonMatch[i])
 				{
 					MultiplayerMenuLobbyLocal2Controller.playerWonMatch[i] = false;
 					int[] array = MultiplayerMenuLobbyLocal2Controller.playerTrophies;
 					int num3 = i;
 					array[num3]++;
-					num2++;
-					GameObject gameObject = playerGUIComponents.trophyContainer.GetChild(Math.Min(num2 - 1, playerGUIComponents.trophyContainer.childCount - 1)).gameObject;
-					if (gameObject != null)
+					trophyCount++;
+					GameObject newTrophy = playerGUIComponents.trophyContainer.GetChild(Math.Min(trophyCount - 1, playerGUIComponents.trophyContainer.childCount - 1)).gameObject;
+					if (newTrophy != null)
 					{
-						iTween.MoveFrom(gameObject, iTween.Hash(new object[]
+						iTween.MoveFrom(newTrophy, iTween.Hash(new object[]
 						{
 							"x",
-							gameObject.transform.position.x,
+							newTrophy.transform.position.x,
 							"y",
-							gameObject.transform.position.y + 1500f,
+							newTrophy.transform.position.y + 1500f,
 							"z",
-							gameObject.transform.position.z,
+							newTrophy.transform.position.z,
 							"time",
 							2f,
 							"delay",
@@ -388,16 +388,16 @@ public class MultiplayerMenuLobbyLocal2Controller : MenuOptionsController
 						}));
 					}
 				}
-				if (num2 < playerGUIComponents.trophyContainer.childCount)
+				if (trophyCount < playerGUIComponents.trophyContainer.childCount)
 				{
-					int num4 = playerGUIComponents.trophyContainer.childCount;
-					while (--num4 >= num2)
+					int childIndex = playerGUIComponents.trophyContainer.childCount;
+					while (--childIndex >= trophyCount)
 					{
-						playerGUIComponents.trophyContainer.GetChild(num4).gameObject.SetActive(false);
+						playerGUIComponents.trophyContainer.GetChild(childIndex).gameObject.SetActive(false);
 					}
 				}
 			}
-			playerGUIComponents.teamColBG.color = this.SetAlpha(playerGUIComponents.teamColBG.color, a);
+			playerGUIComponents.teamColBG.color = this.SetAlpha(playerGUIComponents.teamColBG.color, backgroundAlpha);
 			if (playerGUIComponents.pressStartText != null && playerGUIComponents.pressStartText.gameObject != null)
 			{
 				playerGUIComponents.pressStartText.gameObject.SetActive(!MultiplayerMenuLobbyLocal2Controller.connected[i]);
@@ -406,45 +406,45 @@ public class MultiplayerMenuLobbyLocal2Controller : MenuOptionsController
 			{
 				playerGUIComponents.continueImage.gameObject.SetActive(false);
 			}
-			playerGUIComponents.playerNameText.color = this.SetAlpha(playerGUIComponents.playerNameText.color, a2);
-			playerGUIComponents.scoreValueText.color = this.SetAlpha(playerGUIComponents.scoreValueText.color, a2);
-			playerGUIComponents.scoreText.color = this.SetAlpha(playerGUIComponents.scoreText.color, a2);
-			playerGUIComponents.arrowLeft.color = this.SetAlpha(playerGUIComponents.arrowLeft.color, a2);
-			playerGUIComponents.arrowRight.color = this.SetAlpha(playerGUIComponents.arrowLeft.color, a2);
-			playerGUIComponents.arrowUp.color = this.SetAlpha(playerGUIComponents.arrowLeft.color, a2);
-			playerGUIComponents.arrowDown.color = this.SetAlpha(playerGUIComponents.arrowLeft.color, a2);
-			playerGUIComponents.hat.color = this.SetAlpha(playerGUIComponents.hat.color, a2);
-			playerGUIComponents.teamColBG.sprite = this.teamTextures.teamTextures[num].teamColorBg;
+			playerGUIComponents.playerNameText.color = this.SetAlpha(playerGUIComponents.playerNameText.color, foregroundAlpha);
+			playerGUIComponents.scoreValueText.color = this.SetAlpha(playerGUIComponents.scoreValueText.color, foregroundAlpha);
+			playerGUIComponents.scoreText.color = this.SetAlpha(playerGUIComponents.scoreText.color, foregroundAlpha);
+			playerGUIComponents.arrowLeft.color = this.SetAlpha(playerGUIComponents.arrowLeft.color, foregroundAlpha);
+			playerGUIComponents.arrowRight.color = this.SetAlpha(playerGUIComponents.arrowLeft.color, foregroundAlpha);
+			playerGUIComponents.arrowUp.color = this.SetAlpha(playerGUIComponents.arrowLeft.color, foregroundAlpha);
+			playerGUIComponents.arrowDown.color = this.SetAlpha(playerGUIComponents.arrowLeft.color, foregroundAlpha);
+			playerGUIComponents.hat.color = this.SetAlpha(playerGUIComponents.hat.color, foregroundAlpha);
+			playerGUIComponents.teamColBG.sprite = this.teamTextures.teamTextures[colourIndex].teamColorBg;
 			if (playerGUIComponents.pressStartText != null && playerGUIComponents.pressStartText.gameObject != null)
 			{
 				playerGUIComponents.pressStartText.text = PoolPanicLanguage.GetText(PoolPanicLanguage.Words.MultiplayerMenuSlotLocalType_PRESSBUTTONTOJOIN, true);
 			}
-			playerGUIComponents.playerNameText.text = PoolPanicLanguage.GetText(this.teamTextures.teamTextures[num].teamName, false);
+			playerGUIComponents.playerNameText.text = PoolPanicLanguage.GetText(this.teamTextures.teamTextures[colourIndex].teamName, false);
 			playerGUIComponents.scoreText.text = PoolPanicLanguage.GetText(PoolPanicLanguage.Words.MultiplayerMenuSlotLocalType_WINS, true);
 			playerGUIComponents.scoreValueText.text = MultiplayerMenuLobbyLocal2Controller.playerTrophies[i].ToString();
-			playerGUIComponents.hat.sprite = this.teamTextures.teamTextures[num].hatTextures[MultiplayerMenuLobbyLocal2Controller.playerHatIndex[i]];
-			Vector2 size = new Vector2(this.teamTextures.teamTextures[num].hatTextures[MultiplayerMenuLobbyLocal2Controller.playerHatIndex[i]].rect.width, this.teamTextures.teamTextures[num].hatTextures[MultiplayerMenuLobbyLocal2Controller.playerHatIndex[i]].rect.height);
+			playerGUIComponents.hat.sprite = this.teamTextures.teamTextures[colourIndex].hatTextures[MultiplayerMenuLobbyLocal2Controller.playerHatIndex[i]];
+			Vector2 size = new Vector2(this.teamTextures.teamTextures[colourIndex].hatTextures[MultiplayerMenuLobbyLocal2Controller.playerHatIndex[i]].rect.width, this.teamTextures.teamTextures[colourIndex].hatTextures[MultiplayerMenuLobbyLocal2Controller.playerHatIndex[i]].rect.height);
 			if (playerGUIComponents.hat.rectTransform != null)
 			{
 				playerGUIComponents.hat.rectTransform.sizeDelta = size;
 			}
-			Vector2 vector = playerGUIComponents.hat.rectTransform.sizeDelta;
-			vector *= playerGUIComponents.hat.pixelsPerUnit;
+			Vector2 sizeInPixels = playerGUIComponents.hat.rectTransform.sizeDelta;
+			sizeInPixels *= playerGUIComponents.hat.pixelsPerUnit;
 			Vector2 pivot = playerGUIComponents.hat.sprite.pivot;
-			Vector2 pivot2 = new Vector2(pivot.x / vector.x, pivot.y / vector.y);
-			playerGUIComponents.hat.rectTransform.pivot = pivot2;
+			Vector2 normalisedPivot = new Vector2(pivot.x / sizeInPixels.x, pivot.y / sizeInPixels.y);
+			playerGUIComponents.hat.rectTransform.pivot = normalisedPivot;
 			playerGUIComponents.highlight.enabled = MultiplayerMenuLobbyLocal2Controller.connected[i];
 			if (playerGUIComponents.ballBody.activeSelf != MultiplayerMenuLobbyLocal2Controller.connected[i])
 			{
 				playerGUIComponents.ballBody.SetActive(MultiplayerMenuLobbyLocal2Controller.connected[i]);
 				if (MultiplayerMenuLobbyLocal2Controller.connected[i])
 				{
-					Animator component = playerGUIComponents.ballBody.GetComponent<Animator>();
-					if (component != null)
+					Animator ballAnimator = playerGUIComponents.ballBody.GetComponent<Animator>();
+					if (ballAnimator != null)
 					{
-						component.Play("MultiplayerMenuBallPerson", 0, UnityEngine.Random.value);
-						component.Play("MultiplayerMenuBallPersonLegs", 1, UnityEngine.Random.value);
-						component.Play("MultiplayerMenuBallPersonFace", 2, UnityEngine.Random.value);
+						ballAnimator.Play("MultiplayerMenuBallPerson", 0, UnityEngine.Random.value);
+						ballAnimator.Play("MultiplayerMenuBallPersonLegs", 1, UnityEngine.Random.value);
+						ballAnimator.Play("MultiplayerMenuBallPersonFace", 2, UnityEngine.Random.value);
 					}
 				}
 			}
@@ -499,26 +499,26 @@ public class MultiplayerMenuLobbyLocal2Controller : MenuOptionsController
 
 	public void StorePlayerSettings()
 	{
-		Color[] array = new Color[this.playerGUIComponents.Length];
-		Sprite[] array2 = new Sprite[this.playerGUIComponents.Length];
-		Vector3[] array3 = new Vector3[this.playerGUIComponents.Length];
-		Sprite[] array4 = new Sprite[this.playerGUIComponents.Length];
-		Sprite[] array5 = new Sprite[this.playerGUIComponents.Length];
-		Texture[] array6 = new Texture[this.playerGUIComponents.Length];
-		Sprite[] array7 = new Sprite[this.playerGUIComponents.Length];
-		string[] array8 = new string[this.playerGUIComponents.Length];
+		Color[] teamColours = new Color[this.playerGUIComponents.Length];
+		Sprite[] playerHats = new Sprite[this.playerGUIComponents.Length];
+		Vector3[] hatOffsets = new Vector3[this.playerGUIComponents.Length];
+		Sprite[] teamBGs = new Sprite[this.playerGUIComponents.Length];
+		Sprite[] teamBars = new Sprite[this.playerGUIComponents.Length];
+		Texture[] cueTextures = new Texture[this.playerGUIComponents.Length];
+		Sprite[] teamSpotlights = new Sprite[this.playerGUIComponents.Length];
+		string[] playerNames = new string[this.playerGUIComponents.Length];
 		for (int i = 0; i < this.playerGUIComponents.Length; i++)
 		{
-			array[i] = this.GetPlayerColour(i);
-			array2[i] = this.GetPlayerHatSprite(i);
-			array3[i] = this.GetPlayerHatOffset(i);
-			array4[i] = this.GetPlayerTeamBG(i);
-			array5[i] = this.GetPlayerTeamBar(i);
-			array6[i] = this.GetPlayerCueTexture(i);
-			array7[i] = this.GetPlayerTeamSpotLight(i);
-			array8[i] = PoolPanicLanguage.GetText(this.GetPlayerName(i), false);
+			teamColours[i] = this.GetPlayerColour(i);
+			playerHats[i] = this.GetPlayerHatSprite(i);
+			hatOffsets[i] = this.GetPlayerHatOffset(i);
+			teamBGs[i] = this.GetPlayerTeamBG(i);
+			teamBars[i] = this.GetPlayerTeamBar(i);
+			cueTextures[i] = this.GetPlayerCueTexture(i);
+			teamSpotlights[i] = this.GetPlayerTeamSpotLight(i);
+			playerNames[i] = PoolPanicLanguage.GetText(this.GetPlayerName(i), false);
 		}
-		MultiplayerMenuLevelData.StorePlayerSettings(array, array2, array3, array4, array5, array6, array7, array8);
+		MultiplayerMenuLevelData.StorePlayerSettings(teamColours, playerHats, hatOffsets, teamBGs, teamBars, cueTextures, teamSpotlights, playerNames);
 	}
 
 	public static void PrepareMatch()
