@@ -201,9 +201,7 @@ public class MultiplayerMenuLobbyLocal2Controller : MenuOptionsController
 		else if (t == MenuOptionsController.MenuSelectionType.kUp)
 		{
 			MultiplayerMenuLobbyLocal2Controller.ready[playerIndex] = false;
-			int[] array = MultiplayerMenuLobbyLocal2Controller.playerHatIndex;
-			int num = playerIndex;
-			array[num]--;
+			MultiplayerMenuLobbyLocal2Controller.playerHatIndex[playerIndex]--;
 			if (MultiplayerMenuLobbyLocal2Controller.playerHatIndex[playerIndex] < 0)
 			{
 				MultiplayerMenuLobbyLocal2Controller.playerHatIndex[playerIndex] = MultiplayerMenuLobbyLocal2Controller.GetMaxHatForPlayer(playerIndex, 9) - 1;
@@ -212,9 +210,7 @@ public class MultiplayerMenuLobbyLocal2Controller : MenuOptionsController
 		else if (t == MenuOptionsController.MenuSelectionType.kDown)
 		{
 			MultiplayerMenuLobbyLocal2Controller.ready[playerIndex] = false;
-			int[] array2 = MultiplayerMenuLobbyLocal2Controller.playerHatIndex;
-			int num2 = playerIndex;
-			array2[num2]++;
+			MultiplayerMenuLobbyLocal2Controller.playerHatIndex[playerIndex]++;
 			if (MultiplayerMenuLobbyLocal2Controller.playerHatIndex[playerIndex] >= MultiplayerMenuLobbyLocal2Controller.GetMaxHatForPlayer(playerIndex, 9))
 			{
 				MultiplayerMenuLobbyLocal2Controller.playerHatIndex[playerIndex] = 0;
@@ -364,9 +360,7 @@ public class MultiplayerMenuLobbyLocal2Controller : MenuOptionsController
 				if (MultiplayerMenuLobbyLocal2Controller.playerWonMatch[i])
 				{
 					MultiplayerMenuLobbyLocal2Controller.playerWonMatch[i] = false;
-					int[] array = MultiplayerMenuLobbyLocal2Controller.playerTrophies;
-					int num3 = i;
-					array[num3]++;
+					MultiplayerMenuLobbyLocal2Controller.playerTrophies[i]++;
 					trophyCount++;
 					GameObject newTrophy = playerGUIComponents.trophyContainer.GetChild(Math.Min(trophyCount - 1, playerGUIComponents.trophyContainer.childCount - 1)).gameObject;
 					if (newTrophy != null)
