@@ -33,10 +33,10 @@ public class SmashUpController : MonoBehaviour
 	private void Start()
 	{
 		anim = GetComponent<Animator>();
-		int num = smashableColliders.Length;
-		while (--num >= 0)
+		int i = smashableColliders.Length;
+		while (--i >= 0)
 		{
-			smashableColliders[num].finished = false;
+			smashableColliders[i].finished = false;
 		}
 		timeSinceLastBump = 2f;
 	}
@@ -75,12 +75,12 @@ public class SmashUpController : MonoBehaviour
 	private SmashableCollider GetSmashableColliderFromCollision(Collision col)
 	{
 		Collider thisCollider = col.contacts[0].thisCollider;
-		int num = smashableColliders.Length;
-		while (--num >= 0)
+		int i = smashableColliders.Length;
+		while (--i >= 0)
 		{
-			if ((Object)smashableColliders[num].collider == (Object)thisCollider)
+			if ((Object)smashableColliders[i].collider == (Object)thisCollider)
 			{
-				return smashableColliders[num];
+				return smashableColliders[i];
 			}
 		}
 		return null;

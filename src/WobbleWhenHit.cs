@@ -120,17 +120,17 @@ public class WobbleWhenHit : MonoBehaviour
         if (Wobble)
         {
             Wobbler.Update();
-            Vector3 vector = Vector3.zero;
-            vector.x = Wobbler.current;
+            Vector3 wobbleOffset = Vector3.zero;
+            wobbleOffset.x = Wobbler.current;
             if ((WobbleAxes & Axes.Y) == Axes.Y)
             {
-                vector.y = Wobbler.current;
+                wobbleOffset.y = Wobbler.current;
             }
             if ((WobbleAxes & Axes.Z) == Axes.Z)
             {
-                vector.z = Wobbler.current;
+                wobbleOffset.z = Wobbler.current;
             }
-            ((Component)renderer).gameObject.transform.position = vector + startPos;
+            ((Component)renderer).gameObject.transform.position = wobbleOffset + startPos;
         }
     }
 }
