@@ -73,7 +73,7 @@ public class TavernInteriorScene : MonoBehaviour
                 StartStrawSup();
             }
 
-            tavernStraw.angryAnim = this;
+            tavernStraw.competitor = this;
             playerApproached = false;
         }
 

@@ -3,7 +3,7 @@ using UnityEngine;
 // the straw in a tavern competitor's drink; its top follows the drinker's face point until trackTo is cleared
 public class TavernStraw : MonoBehaviour
 {
-    internal TavernInteriorScene.TavernCompetitor angryAnim;
+    internal TavernInteriorScene.TavernCompetitor competitor;
     internal Transform trackTo;
 
     public void SetDrinker(Animator drinkerAnim, Transform faceTrackingPoint, AudioSource drinkerAudioSource)

@@ -108,12 +108,12 @@ public class MultiplayerMenuSlotsController : MenuOptionsController
 
 	public static int GetNumInviteSlots()
 	{
-		int num = 0;
+		int inviteSlots = 0;
 		for (int i=0;i<slotType.Length;i++)
 		{
 			if (slotType[i]==SlotType.kInvite)
-				num ++;
+				inviteSlots ++;
 		}
-		return num;
+		return inviteSlots;
 	}
 }

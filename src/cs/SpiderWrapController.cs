@@ -52,11 +52,11 @@ public class SpiderWrapController : MonoBehaviour {
             g = (GameObject) Resources.Load("_Prefabs/InsideCave/SpiderWrapJungle");
         }
 
-        var leaf = GameObject.Instantiate(g);
+        var wrapObject = GameObject.Instantiate(g);
         
         
 
-        var wrap = leaf.GetComponent<SpiderWrapController>();
+        var wrap = wrapObject.GetComponent<SpiderWrapController>();
         wrap.ballPerson = bp;
         return wrap;
     }

@@ -195,8 +195,8 @@ public class DebugLevelSelectorCanvas : MonoBehaviour {
                 }
             }
             string col;
-            string foo = string.Empty + level.status;
-            statusColours.TryGetValue(foo, out col);
+            string statusKey = string.Empty + level.status;
+            statusColours.TryGetValue(statusKey, out col);
             outputString += col;
 
             outputString += ">"
@@ -212,8 +212,8 @@ public class DebugLevelSelectorCanvas : MonoBehaviour {
         outputString += level.description + "\n";
 
         string col;
-        string foo = string.Empty + level.status;
-        statusColours.TryGetValue(foo, out col);
+        string statusKey = string.Empty + level.status;
+        statusColours.TryGetValue(statusKey, out col);
 
         outputString += "Status : " + "<color=" + col + ">" + level.status + "</color>\n";
 

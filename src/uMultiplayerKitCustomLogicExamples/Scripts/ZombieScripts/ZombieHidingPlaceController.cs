@@ -156,7 +156,7 @@ public class ZombieHidingPlaceController : BallRespawnPoint
 		return false;
 	}
 
-	internal static ZombieHidingPlaceController GetClosestHidingPlace(Vector3 vector3, float maxDistance)
+	internal static ZombieHidingPlaceController GetClosestHidingPlace(Vector3 position, float maxDistance)
 	{
 		if(ZombieHidingPlaces == null || ZombieHidingPlaces.Count == 0)
 		{
@@ -169,7 +169,7 @@ public class ZombieHidingPlaceController : BallRespawnPoint
 		for(int i = ZombieHidingPlaces.Count - 1; i >= 0; i--)
 		{
 			ZombieHidingPlaceController placeInList = ZombieHidingPlaces[i];
-			float currentDist = (placeInList.transform.position - vector3).sqrMagnitude;
+			float currentDist = (placeInList.transform.position - position).sqrMagnitude;
 			if(currentDist < closestDist)
 			{
 				closestDist = currentDist;

@@ -143,14 +143,14 @@ public class MushroomSpore : MonoBehaviour {
         sqrShroomBallMaxDist = props.reseptorMaxDist * props.reseptorMaxDist;
         for (int b = 0; b < MushroomSporeReseptorShape.shapes.Count; b++)
         {
-            MushroomSporeReseptorShape ball = MushroomSporeReseptorShape.shapes[b];
+            MushroomSporeReseptorShape shape = MushroomSporeReseptorShape.shapes[b];
 
-            if (ball.used || ball.type != this.sporeType)
+            if (shape.used || shape.type != this.sporeType)
             {
                 continue;
             }
 
-            distance = this.transform.position - ball.transform.position;
+            distance = this.transform.position - shape.transform.position;
             distance.y = 0;
             if (distance.sqrMagnitude > sqrShroomBallMaxDist)
             {
@@ -168,7 +168,7 @@ public class MushroomSpore : MonoBehaviour {
             velocity -= distance * force;
             if (dis < props.reseptorMinDist)
             {
-                chosenShape = ball;
+                chosenShape = shape;
                 chosenShape.used = true;
                 break;
             }
