@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Object = UnityEngine.Object;
 
 public class SmashUpController : MonoBehaviour
 {
@@ -49,7 +48,7 @@ public class SmashUpController : MonoBehaviour
 	private void OnCollisionEnter(Collision col)
 	{
 		BallPerson ballPersonFromCollision = col.GetBallPersonFromCollision();
-		if ((Object)ballPersonFromCollision != (Object)null && !(timeSinceLastBump < 0.3f))
+		if (ballPersonFromCollision != null && !(timeSinceLastBump < 0.3f))
 		{
 			SmashableCollider smashableColliderFromCollision = GetSmashableColliderFromCollision(col);
 			if (smashableColliderFromCollision != null && !smashableColliderFromCollision.finished)
@@ -78,7 +77,7 @@ public class SmashUpController : MonoBehaviour
 		int i = smashableColliders.Length;
 		while (--i >= 0)
 		{
-			if ((Object)smashableColliders[i].collider == (Object)thisCollider)
+			if (smashableColliders[i].collider == thisCollider)
 			{
 				return smashableColliders[i];
 			}

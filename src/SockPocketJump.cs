@@ -26,12 +26,12 @@ public class SockPocketJump : MonoBehaviour
 			yield return null;
 			delay -= Time.deltaTime;
 		}
-		Object.Destroy(((Component)this).gameObject);
+		Object.Destroy(gameObject);
 	}
 
 	public static void ReadyReasources()
 	{
-		if ((Object)resource == (Object)null)
+		if (resource == null)
 		{
 			resource = (Resources.Load("_Prefabs/SockPocketJump") as GameObject);
 		}

@@ -77,11 +77,11 @@ public class WobbleWhenHit : MonoBehaviour
             GameObject gameObject = new GameObject("temp wobble shrapnel");
             if (Particles != null && Particles.transform != transform)
             {
-                ((Component)Particles).transform.parent = gameObject.transform;
+                Particles.transform.parent = gameObject.transform;
             }
-            if (audioSource != null && ((Component)audioSource).transform != transform)
+            if (audioSource != null && audioSource.transform != transform)
             {
-                ((Component)audioSource).transform.parent = gameObject.transform;
+                audioSource.transform.parent = gameObject.transform;
             }
             DestroyAfterDelay destroyAfterDelay = gameObject.AddComponent<DestroyAfterDelay>();
             destroyAfterDelay.delay = 5f;
@@ -130,7 +130,7 @@ public class WobbleWhenHit : MonoBehaviour
             {
                 wobbleOffset.z = Wobbler.current;
             }
-            ((Component)renderer).gameObject.transform.position = wobbleOffset + startPos;
+            renderer.gameObject.transform.position = wobbleOffset + startPos;
         }
     }
 }

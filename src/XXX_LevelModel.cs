@@ -4,7 +4,7 @@ public class EmptyLevelMode : LevelMode
 {
 	protected override void Awake()
 	{
-		if ((Object)LevelMode.instance != (Object)null)
+		if (LevelMode.instance != null)
 		{
 			Object.Destroy(base.gameObject);
 		}

@@ -297,7 +297,7 @@ public class ZombieLevelController : MonoBehaviour
 			return;
 		}		
 
-		int movePieces = (int)Math.Min(piecesPerCue - cuePiecesInUse.Count, cuePiecesInBag.Count);
+		int movePieces = Math.Min(piecesPerCue - cuePiecesInUse.Count, cuePiecesInBag.Count);
 
 		if (cuePiecesInBag.Count > 0)
 		{
