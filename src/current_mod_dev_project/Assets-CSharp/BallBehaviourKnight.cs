@@ -182,7 +182,7 @@ public class BallBehaviourKnight : BallBehaviour
 			this.justFinishedRollSoJumpToRotation = false;
 			this.currentDirection = this.targetDirection;
 		}
-		this.ballPerson.targetFacingAngle = (this.ballPerson.targetWalkAngle = this.currentDirection * 0.017453292f);
+		this.ballPerson.targetFacingAngle = (this.ballPerson.targetWalkAngle = this.currentDirection * Mathf.Deg2Rad);
 		if (marchOnSpot)
 		{
 			this.ballPerson.currentWalkSpeed = 0f;

@@ -310,7 +310,7 @@ public class BallBehaviourHorse : BallBehaviour
 			{
 				this.currentDirection += Mathf.DeltaAngle(this.currentDirection, this.targetDirection) * 0.05f;
 			}
-			this.ballPerson.targetWalkAngle = this.currentDirection * 0.017453292f;
+			this.ballPerson.targetWalkAngle = this.currentDirection * Mathf.Deg2Rad;
 			if (this.waiting)
 			{
 				this.ballPerson.currentWalkSpeed = 0f;
