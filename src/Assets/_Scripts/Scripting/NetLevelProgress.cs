@@ -11,7 +11,6 @@ public static class NetLevelProgress
     public static bool[][] winnersByStage;
     static int matchCurrentRound;
     static int matchMaxRounds;
-    static bool scoresStoredThisRound;
 
     public static bool IsFirstRound()
     {
@@ -45,9 +44,7 @@ public static class NetLevelProgress
         UpdateScores(scoreInc, wins);
         if (IsMatchComplete())
         {
-            scoresStoredThisRound = true;
             FinishMatch();
-            scoresStoredThisRound = false;
         }
         else
         {
@@ -71,10 +68,7 @@ public static class NetLevelProgress
 
         NetGameController.GetInstance().GenerateGUIShowMessage(GUIShowMessage.OverlayType.kRandomResults,
                                                      playerScores, playerWins) ;
-        if (!scoresStoredThisRound)
-        {
-            StoreScores();
-        }
+        StoreScores();
     }
 
     public static void UpdateRoundScores(int[] scoreInc)
@@ -129,8 +123,11 @@ public static class NetLevelProgress
         winnersThisStage = wins;
         winnersByStage[NetLevelProgress.GetCurrentRound() - 1] = wins;
 
-        // store
-        StoreScores();
+        // store; the final round is stored by FinishMatch
+        if (!IsMatchComplete())
+        {
+            StoreScores();
+        }
     }
 
     static void StoreScores()
