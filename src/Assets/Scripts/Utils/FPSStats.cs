@@ -49,7 +49,6 @@ public class FPSStats : MonoBehaviour
 	int currentReportSubmitLoop = 0;
 
 	string reportTxt = string.Empty;
-	bool omitIdentity;
 
 	CameraController camCon;
 
@@ -103,9 +102,7 @@ public class FPSStats : MonoBehaviour
     private System.Collections.IEnumerator postReport()
     {
 
-		omitIdentity = true;
-		reportTxt += GetSystemReport();
-		omitIdentity = false;
+		reportTxt += GetSystemReport(false);
         WWWForm form = new WWWForm();
         form.AddField("data", reportTxt);
         byte[] rawData = form.data;
@@ -115,7 +112,7 @@ public class FPSStats : MonoBehaviour
         Application.Quit();
     }
 
-    string GetSystemReport()
+    string GetSystemReport(bool withIdentity = true)
     {
         string reportString = string.Empty;
 
@@ -124,7 +121,7 @@ public class FPSStats : MonoBehaviour
         try
         {
             // Write access to the machine name.
-            if (!omitIdentity) reportString += (" Machine Name=" + Environment.MachineName);
+            if (withIdentity) reportString += (" Machine Name=" + Environment.MachineName);
         }
         finally { }
         try
@@ -138,7 +135,7 @@ public class FPSStats : MonoBehaviour
         try
         {
             // Write access to the user name.
-            if (!omitIdentity) reportString += (" User Name=" + Environment.UserName);
+            if (withIdentity) reportString += (" User Name=" + Environment.UserName);
         }
         finally { }
         // Get the version of the .NET Framework that is running this process.
@@ -162,7 +159,7 @@ public class FPSStats : MonoBehaviour
         try
         {
             // Write access to the process command line.
-            if (!omitIdentity) reportString += (" Command=" + Environment.CommandLine);
+            if (withIdentity) reportString += (" Command=" + Environment.CommandLine);
         }
         finally { }
 
@@ -170,7 +167,7 @@ public class FPSStats : MonoBehaviour
         try
         {
             // Write access to the working directory.
-            if (!omitIdentity) reportString += (" CWD=" + Environment.CurrentDirectory);
+            if (withIdentity) reportString += (" CWD=" + Environment.CurrentDirectory);
 
         }
         finally { }
