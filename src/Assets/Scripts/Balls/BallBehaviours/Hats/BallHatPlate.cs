@@ -89,13 +89,6 @@ public class BallHatPlate : MonoBehaviour {
         isDestroyed = true;
 	}
 
-    IEnumerator ResetAnimation(Animator animator)
-    {
-        animator.Play("Idle");
-        yield return new WaitForSeconds(0.1f);
-        animator.enabled = false;
-    }
-
     void Update()
 	{
 		if(Food!=null && Food.activeSelf == false)
