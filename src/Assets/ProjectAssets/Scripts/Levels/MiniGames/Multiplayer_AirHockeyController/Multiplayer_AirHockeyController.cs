@@ -531,13 +531,13 @@ public class Multiplayer_AirHockeyController : NetGameModeCountdownController, A
         if (goalIndex == 1)
         {
             p1Score++; //Score for the player
-            SpawnFlyingCoin(ballPeople[1].whiteBallController.playerIndex - 1, 1);
+            SpawnFlyingCoin(ballPeople[0].whiteBallController.playerIndex - 1, 1);
         }
 
         else
         {
             p2Score++; //Score for the opponent
-            SpawnFlyingCoin(ballPeople[0].whiteBallController.playerIndex - 1, 1);
+            SpawnFlyingCoin(ballPeople[1].whiteBallController.playerIndex - 1, 1);
         }
 
         LevelController.PlaySound("AIR_HOCKEY_PUCK_GOAL");
@@ -749,7 +749,10 @@ public class Multiplayer_AirHockeyController : NetGameModeCountdownController, A
 
         for (int i = 0; i < ballPeople.Length; ++i)
         {
-            ballPeople[i].whiteBallController.walkSpeedMultiplier = 1.5f;
+            if (ballPeople[i] != null)
+            {
+                ballPeople[i].whiteBallController.walkSpeedMultiplier = 1.5f;
+            }
         }
 
         if (guiTimer != null && guiTimer.IsStarted())
@@ -808,14 +811,14 @@ public class Multiplayer_AirHockeyController : NetGameModeCountdownController, A
         //Contro change sides of the board
         if (!finished)
         {
-            if (ballPeople[1].GetZ() > 10.0f)
+            if (ballPeople[1] != null && ballPeople[1].GetZ() > 10.0f)
             {
                 tv = ballPeople[1].GetPosition();
                 tv.z *= -1.0f;
                 ballPeople[1].rb.transform.position = tv;
             }
 
-            if (ballPeople[0].GetZ() < -10.0f)
+            if (ballPeople[0] != null && ballPeople[0].GetZ() < -10.0f)
             {
                 tv = ballPeople[0].GetPosition();
                 tv.z *= -1.0f;
