@@ -57,7 +57,12 @@ public class Multiplayer_TerritoryController : NetGameModeCountdownController
 					ushort netIdCollide = flagPole.GetLastCollidedWhiteBallObjID();
 					if (netIdCollide != NetworkObjID.NET_ID_NULL) 
 					{ 
-						scoreIncrease[(int)netIdCollide]++;
+						int playerIdx = netIdCollide;
+						if (MultiplayerMenuLevelData.lobbyType == MultiplayerMenuLevelData.LobbyType.kOnline)
+						{
+							playerIdx = ((BallPerson)NetLobbyManager.GetInstance().FindRegisteredNetObject(netIdCollide)).whiteBallController.playerIndex - 1;
+						}
+						scoreIncrease[playerIdx]++;
 					}
 				}
 
