@@ -200,8 +200,8 @@ public class CaveEntranceManager : MonoBehaviour
     private void ReleaseBallStore()
     {
         this.releaseBallStore = true;
-        this.ReleaseCurrentBallStoreBall();
         CameraManager.instance.SetSoloTarget(this.caveEntranceCameraArea);
+        this.ReleaseCurrentBallStoreBall();
     }
 
     private void ReleaseCurrentBallStoreBall()
