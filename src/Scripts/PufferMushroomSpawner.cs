@@ -34,12 +34,12 @@ public class PufferMushroomSpawner : MonoBehaviour
             if (Random.value < 0.5f)
             {
                 puffer.Type = SporeType.Square;
-                puffer.SporePrefab = TriangleSporePrefab;
+                puffer.SporePrefab = SquareSporePrefab;
             }
             else
             {
                 puffer.Type = SporeType.Triangle;
-                puffer.SporePrefab = SquareSporePrefab;
+                puffer.SporePrefab = TriangleSporePrefab;
             }
 
             Vector3 position = TableManager.instance.GetRandomPointOnTable();
