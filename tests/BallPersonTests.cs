@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -36,5 +37,34 @@ public class BallPersonTests : FrameLoopTest
         EngineLoop.Run(5);
 
         Assert.False(ball.ballActions.active);   // its behaviours run again
+    }
+
+    [Fact]
+    public void AHerdBallThatIsNotItRunsFromTheWhiteBallWhenNoBlackBallIsOut() => InFreshPlayer(nameof(Herd));
+
+    internal void Herd()
+    {
+        Program.Boot("XNetSetupController.steamBypassChecks=true");
+        EngineLoop.Run(1);
+        Place<TablePoly>(t => t.positions = new[] { new Vector3(-200, 0, -100), new Vector3(200, 0, -100), new Vector3(200, 0, 100), new Vector3(-200, 0, 100) });
+        var herd = new[] { BallBehaviour.BehaviourNames.Herd };
+        BallPerson white = PlaceBall(BallPerson.BallPersonType.White, b =>
+        {
+            b.addonBallBehaviours = herd;
+            b.GetComponent<WhiteBallController>().enabled = false;   // no player aims it: its cue's art is not shipped
+        });
+        BallPerson[] reds = new[] { new Vector3(20, 0, 0), new Vector3(-20, 0, 0) }.Select(at => PlaceBall(BallPerson.BallPersonType.Red, b =>
+        {
+            b.addonBallBehaviours = herd;
+            b.transform.position = at;
+        })).ToArray();
+        foreach (BallPerson ball in reds.Append(white))
+        {
+            ball.rb.isKinematic = true;   // standing where placed, as freeze would but with its behaviours running
+            ball.forceIsOnTableTrue = true;
+        }
+        EngineLoop.Run(80);   // after a second of the level one red is made it, and it stands still for two
+
+        Assert.Contains(reds, red => red.currentWalkSpeed > 0);   // the other runs from the white ball
     }
 }

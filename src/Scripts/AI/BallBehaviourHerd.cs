@@ -298,7 +298,7 @@ public class BallBehaviourHerd : BallBehaviour
         float t;
 
 
-        retVal = BallPerson.BlackBall;
+        retVal = BallPerson.BlackBall != null ? BallPerson.BlackBall : ballPerson.nearestWhiteBall;
 
         if (ballPerson.nearestWhiteBall != null && BallPerson.BlackBall != null)
         {
@@ -338,6 +338,7 @@ public class BallBehaviourHerd : BallBehaviour
 					Its [i] = Its [j];
 					i++;
 				}
+				Its [i] = null;
                 CurrentItCount--;
 				break;
 			}
@@ -367,7 +368,7 @@ public class BallBehaviourHerd : BallBehaviour
 	{
         BallBehaviourHerd check = null;
 
-        if (TigPlayers.Count == 0 || (ignoreWhite && TigPlayers.Count < 2) || CurrentItCount >= MaxItCount)
+        if (TigPlayers.Count == 0 || (ignoreWhite && TigPlayers.Count < 2) || CurrentItCount >= MaxItCount || !TigPlayers.Exists(p => CanBeIt(p, ignoreWhite)))
 		{
 			return;
 		}
@@ -376,7 +377,7 @@ public class BallBehaviourHerd : BallBehaviour
         {
             check = TigPlayers[Random.Range(0, TigPlayers.Count)];
 
-            if ((ignoreWhite && check.ballPerson.ballPersonType == BallPerson.BallPersonType.White) || check.waitForBlackBallActive)
+            if (!CanBeIt(check, ignoreWhite))
 			{
                 check = null;
 			}
@@ -391,6 +392,12 @@ public class BallBehaviourHerd : BallBehaviour
 
 
 	}
+
+
+    static bool CanBeIt(BallBehaviourHerd check, bool ignoreWhite)
+    {
+        return !(ignoreWhite && check.ballPerson.ballPersonType == BallPerson.BallPersonType.White) && !check.waitForBlackBallActive && !check.iAmIt;
+    }
 
 
     static void SetIt(BallBehaviourHerd newIt)
