@@ -125,9 +125,9 @@ public class BallBehaviourHockeyPlayer : BallBehaviour
                     }
                     else
                     {
-                        if (closestPuck.rb.velocity.z > zDirectionToOtherGoal)
+                        if (closestPuck.rb.velocity.z * zDirectionToOtherGoal > 1)
                         {
-                            if (closestPuck.transform.position.z - ballPerson.GetZ() > zDirectionToOtherGoal)
+                            if ((closestPuck.transform.position.z - ballPerson.GetZ()) * zDirectionToOtherGoal > 1)
                             {
                                 if (ballPerson.isStanding())
                                 {
