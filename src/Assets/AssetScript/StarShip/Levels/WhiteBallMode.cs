@@ -665,7 +665,9 @@ public class VSMode2 : LevelMode
                     ballPerson.respawn = true;
                     playerBallPerson.HoldRollForXSeconds(2.0f);
                     playerBallPerson.attemptKnockOver(0, true);
-                    VignetteController.instance.FlashVignetteBad(1.0f, 2.0f);
+                    if (VignetteController.instance != null) {
+                        VignetteController.instance.FlashVignetteBad(1.0f, 2.0f);
+                    }
                     if (this.pottedBallCount[player - 1] > 0) AddToMultiplayerScore(player, -1);
                 }
                 else

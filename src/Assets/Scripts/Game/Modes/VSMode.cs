@@ -387,7 +387,10 @@ public class VSMode : LevelMode
 				ballPerson.respawn = true;
 				brokeTheBall.HoldRollForXSeconds(2);
 				brokeTheBall.attemptKnockOver(0, true);
-				VignetteController.instance.FlashVignetteBad(1, 2);
+				if(VignetteController.instance != null)
+				{
+					VignetteController.instance.FlashVignetteBad(1, 2);
+				}
 
 				//Take away points..
 				AddToMultiplayerScore(affectPlayerIndex, -1);
