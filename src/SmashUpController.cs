@@ -51,7 +51,7 @@ public class SmashUpController : MonoBehaviour
 		if (ballPersonFromCollision != null && !(timeSinceLastBump < 0.3f))
 		{
 			SmashableCollider smashableColliderFromCollision = GetSmashableColliderFromCollision(col);
-			if (smashableColliderFromCollision != null && !smashableColliderFromCollision.finished)
+			if (smashableColliderFromCollision != null && !smashableColliderFromCollision.finished && col.relativeVelocity.magnitude >= smashableColliderFromCollision.minForce)
 			{
 				smashableColliderFromCollision.currentHit++;
 				timeSinceLastBump = 0f;
