@@ -129,6 +129,35 @@ public class NetTests : FrameLoopTest
     }
 
     [Fact]
+    public void AFullAckStatusAcknowledgesOnlyThePacketsTheOtherSideReceived() => InFreshPlayer(nameof(FullAckStatus));
+
+    void FullAckStatus()
+    {
+        Program.Boot("XNetSetupController.steamBypassChecks=true");
+        EngineLoop.Run(1);
+        NetLobbyManager.GetInstance();   // the lobby readies the message pools that the ack status is sent in
+        var sender = new ReliableDelivery(1024, 1);
+        var receiver = new ReliableDelivery(1024, 1);
+        byte[] data = { 1 };
+        for (ushort seq = 2000; seq <= 2004; seq++)
+        {
+            sender.OnSendPacket(0, null, new NetPacket { sequence = seq }, data, data.Length);
+            if (seq != 2002) receiver.OnReceivePacket(0, new NetPacket { sequence = seq });   // 2002 is lost
+            receiver.OnReceiveMessage(0, new PktAckStatusRequestMessage());
+            var writer = new PackedBitWriter();
+            receiver.OnSendMessage(0, (ushort)(seq + 1), writer);
+            var reader = new PackedBitReader(writer.GetBuffer());
+            var response = new PktAckStatusResponseMessage();
+            response.DeserialiseHeader(reader);
+            response.Deserialise(reader);
+            sender.OnReceiveMessage(0, response);
+        }
+        Assert.True(sender.IsSentPacketAcked(0, 2003));
+        Assert.True(sender.IsSentPacketAcked(0, 2001));
+        Assert.False(sender.IsSentPacketAcked(0, 2002));
+    }
+
+    [Fact]
     public void AckBitsAcknowledgeTheEarlierPacketsTheyName()
     {
         var acks = new PacketAckManager(64);

@@ -159,6 +159,7 @@ namespace Rugs.XNet.Utility
             //=========================================================================
             public byte[] GetFullAckState(ushort sequence)
             {
+                System.Array.Clear(fullAckState, 0, fullAckState.Length);
                 int bufferBitSize = this.bufferSize;
                 for (ushort i = 0; i < bufferBitSize; i++)
                 {
@@ -168,9 +169,9 @@ namespace Rugs.XNet.Utility
                     int index = sequence - i - 1;
                     if (index < 0) 
                     { 
-                        index += this.bufferSize; 
+                        index += 65536; 
                     }
-                    index %= this.bufferSize;
+                    index %= 65536;
 
                     fullAckState[bytePos] |= recvPool.GetPacketAckStatus((ushort)index) ? (byte)(1 << bitPos) : (byte)(0 << bitPos);
                 }
