@@ -139,10 +139,11 @@ public class NetTests : FrameLoopTest
         var sender = new ReliableDelivery(1024, 1);
         var receiver = new ReliableDelivery(1024, 1);
         byte[] data = { 1 };
-        for (ushort seq = 2000; seq <= 2004; seq++)
+        for (ushort seq = 65533; seq != 3; seq++)   // across the 16-bit wrap
         {
             sender.OnSendPacket(0, null, new NetPacket { sequence = seq }, data, data.Length);
-            if (seq != 2002) receiver.OnReceivePacket(0, new NetPacket { sequence = seq });   // 2002 is lost
+            if (seq != 65535) receiver.OnReceivePacket(0, new NetPacket { sequence = seq });   // 65535 is lost
+            if (seq > 2) continue;
             receiver.OnReceiveMessage(0, new PktAckStatusRequestMessage());
             var writer = new PackedBitWriter();
             receiver.OnSendMessage(0, (ushort)(seq + 1), writer);
@@ -152,9 +153,10 @@ public class NetTests : FrameLoopTest
             response.Deserialise(reader);
             sender.OnReceiveMessage(0, response);
         }
-        Assert.True(sender.IsSentPacketAcked(0, 2003));
-        Assert.True(sender.IsSentPacketAcked(0, 2001));
-        Assert.False(sender.IsSentPacketAcked(0, 2002));
+        Assert.True(sender.IsSentPacketAcked(0, 2));
+        Assert.True(sender.IsSentPacketAcked(0, 0));
+        Assert.True(sender.IsSentPacketAcked(0, 65534));
+        Assert.False(sender.IsSentPacketAcked(0, 65535));
     }
 
     [Fact]

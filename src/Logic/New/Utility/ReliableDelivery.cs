@@ -259,7 +259,7 @@ namespace Rugs.XNet.Utility
                         int actualIndex = a.sequence - 1 - i;
                         if (actualIndex < 0)
                         {
-                            actualIndex += reliablePacketState.Length;
+                            actualIndex += 65536;
                         }
 
                         if ((a.ackBits[bytePos] & (1 << bitPos)) > 0)
